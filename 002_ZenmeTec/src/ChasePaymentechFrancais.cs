@@ -1,0 +1,93 @@
+namespace ZenmeTec
+{
+    /// <summary>
+    /// French counterpart of ChasePaymentechEnglish. Member names must stay identical in both
+    /// classes.
+    /// </summary>
+    public static class ChasePaymentechFrancais
+    {
+        /// <summary>
+        /// French texts are longer than the English ones. TXT_TIMED_OUT here runs past the
+        /// 40-column LINE_WIDTH, so where it is printed, that output has to wrap or cut it. Labels
+        /// keep the same leading spaces and ": " as the English class.
+        /// </summary>
+        public const string
+                TXT_DUPLICATE = "DUPLICATA",
+        TXT_DEMO_MODE = "MODE DEMO",
+        TXT_MID = "IDM: ",
+        TXT_TID = "IDT: ",
+        TXT_REF_NUMBER = "NO REF: ",
+        TXT_BATCH_NUMBER = "NO LOT: ",
+        TXT_RRN = "NRE: ",
+        TXT_APPR_CODE = "CODE APPR: ",
+        TXT_CLERK_ID = "NO COMMIS: ",
+        TXT_EXPIRATION = "**/**  ",
+        TXT_AMOUNT = " MONTANT",
+        TXT_TIP = " POURB",
+        TXT_CASHBACK = " RETRAIT",
+        TXT_SURCHARGE = " FRAIS SUPP.",
+        TXT_TOTAL = " TOTAL",
+        TXT_SIGNATURE_NOT_REQUIRED = "SIGNATURE NON REQUISE",
+        TXT_AID = "AID: ",
+        TXT_TVR = "TVR: ",
+        TXT_TSI = "TSI: ",
+        TXT_INVOICE_NUMBER = "FACTURE#: ",
+        TXT_MERCHANT_COPY = "COPIE MARCHAND",
+        TXT_CUSTOMER_COPY = "COPIE CLIENT",
+        TXT_SETTLEMENT_RPT = "RAP REGLEMENT",
+        TXT_BATCH_SALES = "VENTES",
+        TXT_BATCH_TIPS = "  POURB",
+        TXT_BATCH_CASHBACK = "  REMISE D'ARGENT",
+        TXT_BATCH_RETURNS = "RETOURS",
+        TXT_BATCH_VOID = "ANNULATIONS",
+        TXT_BATCH_TOTAL = "TOTAL",
+        TXT_SETTLEMENT_SUCCESSFUL = "REGLEMENT ACCOMPLI",
+        TXT_ACCEPTED = "ACCEPTE",
+        TXT_END_OF_REPORT = "FIN DE RAPPORT",
+        TXT_DECLINED_BY_HOST = "REFUSEE PAR L'HOTE",
+        TXT_COMMUNICATION_ERROR = "ERREUR DE COMMUNICATION",
+        TXT_CANCELLED_BY_USER = "ANNULEE PAR L'USAGER",
+        TXT_TIMED_OUT = "DELAI DE TEMPS DEPASSE SUR LA SAISIE PAR L'UTILISATEUR",
+        TXT_TRANSACTION_NOT_COMPLETED = "TRANSACTION NON COMPLETEE",
+        TXT_BATCH_EMPTY = "LOT VIDE",
+        TXT_DECLINED_BY_MERCHANT = "REFUSEE PAR LE MARCHAND",
+        TXT_RECORD_NOT_FOUND = "ENREGISTREMENT NON TROUVE",
+        TXT_TRANSACTION_ALREADY_VOIDED = "TRANSACTION DEJA ANNULEE",
+        TXT_INVALID_ECR_PARAMETER = "MAUVAIS PARAMETRE ECR",
+        TXT_BATTERY_LOW = "BATTERIE FAIBLE",
+        TXT_UNKNOWN_STATUS = "STATUT INCONNU",
+        TXT_DEBIT_SALE = "VENTE DEBIT",
+        TXT_DEBIT_RETURN = "RETOUR DEBIT",
+        TXT_DEBIT_VOID = "ANNULER VENTE DEBIT",
+        TXT_SALE = "VENTE",
+        TXT_RETURN = "RETOUR",
+        TXT_VOID_SALE = "ANNULER VENTE",
+        TXT_DEBIT = "DEBIT",
+        TXT_VISA = "VISA",
+        TXT_MASTERCARD = "MASTERCARD",
+        TXT_AMEX = "AMEX",
+        TXT_DINERS_CLUB = "DINERS CLUB",
+        TXT_DISCOVER = "DISCOVER",
+        TXT_JCB = "JCB",
+        TXT_UNION_PAY_CARD = "CARTE UNION PAY",
+        TXT_CREDIT_CARD = "CARTE DE CREDIT",
+        TXT_GIFT_CARD = "CARTE CADEAU",
+        TXT_CASH = "COMPTANT",
+        TXT_EBT_FOOD_STAMP = "EBT FOOD STAMP",
+        TXT_EBT_CASH_BENEFIT = "EBT CASH BENEFIT",
+        TXT_APPROVED = "APPROUVEE",
+        TXT_DECLINED = "REFUSEE",
+        TXT_TRANSACTION_CANCELLED = "OPERATION ANNULEE",
+        TXT_NOT_COMPLETED = "NON COMPLETEE",
+        TXT_SWIPED = "Glissee",
+        TXT_CHIP = "Puce",
+        TXT_PROXIMITY = "Proximite",
+        TXT_MANUAL_CP = "Manuelle CP",
+        TXT_CHIP_SWIPED = "Puce/Glissee",
+        TXT_CHIP_MANUAL = "Puce/Manuelle",
+        TXT_MANUAL_CNP = "Manuelle CNP",
+        TXT_DEFAULT = "PAR DEFAUT",
+        TXT_SAVINGS = "EPARGNE",
+        TXT_CHEQUING = "CHEQUES";
+    }
+}
