@@ -1,7 +1,3 @@
-using Moneris.MonerisCAN.Messages.Shared;
-using Moneris.MonerisCAN.Source.Requests;
-using Moneris.MonerisCAN.Source.Responses;
-using Moneris.MonerisCAN.Utils.Json;
 using Newtonsoft.Json;
 using System;
 using System.Data;
@@ -10,10 +6,7 @@ using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.Encodings;
-using System.Text.Encodings.Web;
 using System.Threading;
-using ZenmeTec.MonerisCAN.Responses;
 using ZenmeTec.MonerisCAN.Utils.Json;
 
 namespace ZenmeTec

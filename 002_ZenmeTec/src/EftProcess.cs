@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Text;
-using System.Windows;
 using System.Windows.Forms;
 using static Ingenico.CLI.CLI_Constants;
 

@@ -56,4 +56,13 @@ namespace ZenmeTec
         FRENCH = 1,
         SPANISH = 2
     }
+
+    /// <summary>
+    /// The POS language (as LanvaliaEftCardLanguage): French = 0, English = 1.
+    /// </summary>
+    public enum Language
+    {
+        French = 0,
+        English = 1
+    }
 }

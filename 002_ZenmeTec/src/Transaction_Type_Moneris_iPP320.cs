@@ -1,5 +1,3 @@
-using com.ingenico.cli.comconcert.control;
-using com.ingenico.cli.comconcert.message;
 using Newtonsoft.Json;
 
 namespace ZenmeTec

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using Ingenico.CLI;
 using System.Windows.Forms;
 using static Ingenico.CLI.CLI_Constants;
-using System.Windows;
 using System.Security;
 
 namespace ZenmeTec
