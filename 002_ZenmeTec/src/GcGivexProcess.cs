@@ -14,7 +14,7 @@ namespace ZenmeTec
     /// and a backup host over TLS, a reversal when a forced redemption gets no reply, and bilingual
     /// receipt JSON.
     /// </summary>
-    public class GcGivexProcess : EftProcessTools
+    public partial class GcGivexProcess : EftProcessTools
     {
         /// <summary>
         /// Copies the gift-card connection settings from the request into pipeValues so later

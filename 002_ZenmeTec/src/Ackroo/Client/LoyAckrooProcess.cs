@@ -7,7 +7,6 @@ namespace  ZenmeTec.Ackroo.Client
     using System.Net.Http.Headers;
     using ZenmeTec.Ackroo.Utils.Json;
     using ZenmeTec.Ackroo.Utils.Http;
-    using Ingenico.CTLSLib;
     using Newtonsoft.Json.Linq;
 
 

@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.AntavoSoldezo.Translations;
 
 namespace ZenmeTec.AntavoSoldezo.Client;

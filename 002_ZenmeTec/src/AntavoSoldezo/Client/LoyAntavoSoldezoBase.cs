@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.Encodings.Web;
 using Newtonsoft.Json;
 
 namespace ZenmeTec.AntavoSoldezo.Client
@@ -49,7 +48,7 @@ namespace ZenmeTec.AntavoSoldezo.Client
 
         protected string UrlEncode(string s)
         {
-            return UrlEncoder.Default.Encode(s);
+            return System.Uri.EscapeDataString(s);
         }
 
         /// <summary>
@@ -93,7 +92,7 @@ namespace ZenmeTec.AntavoSoldezo.Client
         /// Returns the HTTP status and body on success, or an Error; exceptions are logged and
         /// never rethrown.
         /// </summary>
-        protected (HttpStatusCode? status, string res, Error err) Send(string method, string path, string query, object body)
+        protected (HttpStatusCode? status, string res, Error err) Send(string method, string path, string query = null, object body = null)
         {
             // Both credentials must be set before any call, and Log also relies on them when
             // masking.

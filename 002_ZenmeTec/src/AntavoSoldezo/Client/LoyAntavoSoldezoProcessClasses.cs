@@ -1,11 +1,11 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using ZenmeTec.AntavoSoldezo.Translations;
-using static EftProcessTools.TaggedReceiptBuilder;
+using static ZenmeTec.EftProcessTools.TaggedReceiptBuilder;
 
 namespace ZenmeTec.AntavoSoldezo.Client
 {

@@ -1,5 +1,5 @@
 using System;
-using static EftProcessTools.TaggedReceiptBuilder;
+using static ZenmeTec.EftProcessTools.TaggedReceiptBuilder;
 
 namespace ZenmeTec.AnyCard.Client
 {

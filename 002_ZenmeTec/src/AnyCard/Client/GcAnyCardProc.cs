@@ -1,7 +1,7 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
-using static EftProcessTools;
-using static EftProcessTools.TaggedReceiptBuilder;
+using static ZenmeTec.EftProcessTools;
+using static ZenmeTec.EftProcessTools.TaggedReceiptBuilder;
 
 namespace ZenmeTec.AnyCard.Client
 {

@@ -1,4 +1,4 @@
-using static EftProcessTools.TaggedReceiptBuilder;
+using static ZenmeTec.EftProcessTools.TaggedReceiptBuilder;
 
 namespace ZenmeTec.AnyCard.Client
 {

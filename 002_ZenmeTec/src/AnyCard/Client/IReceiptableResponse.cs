@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.AnyCard.Translations;
 
 namespace ZenmeTec.AnyCard.Client;

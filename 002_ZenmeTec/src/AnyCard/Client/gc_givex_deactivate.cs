@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 
 namespace ZenmeTec.AnyCard.Client
 {

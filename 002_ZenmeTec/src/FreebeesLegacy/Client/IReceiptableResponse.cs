@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.FreebeesLegacy.Translations;
 
 namespace ZenmeTec.FreebeesLegacy.Client;

@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.Encodings.Web;
 using System.Xml;
 using System.Xml.Serialization;
 using ZenmeTec.FreebeesLegacy.Translations;
@@ -80,7 +79,7 @@ namespace ZenmeTec.FreebeesLegacy.Client
 
 		protected string UrlEncode( string s )
 		{
-			return UrlEncoder.Default.Encode( s );
+			return System.Uri.EscapeDataString( s );
 		}
 
 		public static string SanitiseCardNum( string s )

@@ -1,5 +1,5 @@
 using ZenmeTec.FreebeesLegacy.Translations;
-using static EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 
 namespace ZenmeTec.FreebeesLegacy.Client
 {

@@ -26,7 +26,7 @@ namespace ZenmeTec.FreebeesLegacy.Client
         #region Base override
         public override (ResponseBody, Error) Send(IVelbeTecRequest req)
         {
-            (System.Net.HttpStatusCode? status, string content, Error error) = Send(POST, url: "Lanvalia/1.1/Freebees/Transaction", card: string.Empty, body: new RequestBody(this, Card, Manual) { Invoice = this.Invoice });
+            (System.Net.HttpStatusCode? status, string content, Error error) = Send(POST, "Lanvalia/1.1/Freebees/Transaction", string.Empty, new RequestBody(this, Card, Manual) { Invoice = this.Invoice });
 
             if (error is not null)
             {

@@ -1,5 +1,5 @@
 using System;
-using static EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.FreebeesLegacy.Translations;
 
 namespace ZenmeTec.FreebeesLegacy.Client

@@ -182,10 +182,10 @@ namespace ZenmeTec.Givex.Client
                         // Logs the whole buffer up to the first ETX, not just the n bytes read.
                         Log(hname + " -> " + ToLogRecv(resBytes));
 
-                        var slice = resBytes.AsSpan();
+                        var slice = resBytes.AsEnumerable();
                         // Keeps only the bytes actually received so trailing zeroes of the buffer
                         // are not parsed.
-                        slice = slice.Slice(0, n);
+                        slice = slice.Take(n);
                         return (slice.ToArray(), null);
                     }
                     catch (Exception ex)

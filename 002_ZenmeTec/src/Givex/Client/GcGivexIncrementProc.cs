@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.Givex.Translations;
 
 namespace ZenmeTec.Givex.Client

@@ -1,7 +1,5 @@
 using System;
-using System.Buffers.Text;
-using EftProcessTools;
-using ZenmeTec.Socket;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.Givex.Translations;
 
 namespace ZenmeTec.Givex.Client
@@ -64,12 +62,12 @@ namespace ZenmeTec.Givex.Client
         {
             if (card.Length >= 16)
             {
-                return card[..6] + "XXXXX" + card[11..^1] + "X";
+                return card.Substring(0, 6) + "XXXXX" + card.Substring(11, card.Length - 12) + "X";
             }
 
             if (card.Length >= 10 && card.Length <= 15)
             {
-                return "XXXXX" + card[5..^1] + "X";
+                return "XXXXX" + card.Substring(5, card.Length - 6) + "X";
             }
 
             return new string('X', card.Length);
@@ -85,7 +83,7 @@ namespace ZenmeTec.Givex.Client
                 var builder = new TaggedReceiptBuilder();
                 
                 builder.AddLeftRight(tl.LBL_DATETIME, 
-                    EftProcessTools.EftProcessTools.DateCourante() + " " + EftProcessTools.EftProcessTools.HeureCourante());
+                    EftProcessTools.DateCourante() + " " + EftProcessTools.HeureCourante());
                 builder.AddLeftRight(tl.LBL_USER, req.GC_UserId);
 
                 if (!small && req.NoCheck != 0)

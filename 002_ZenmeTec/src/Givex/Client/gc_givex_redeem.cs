@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.Givex.Translations;
 
 namespace ZenmeTec.Givex.Client
@@ -164,7 +164,7 @@ namespace ZenmeTec.Givex.Client
             Amount = amount;
         }
 
-        public override (byte[] body, string contentType) Serialise()
+        public override (byte[], string) Serialise()
         {
             return Serialise(TransactionType.FORCED_REDEMPTION, Iter, [
                 Language, TransactionCode, UserId, Password, Card, Amount, PIN

@@ -1,5 +1,5 @@
 using System;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.Givex.Translations;
 
 namespace ZenmeTec.Givex.Client
@@ -161,7 +161,7 @@ namespace ZenmeTec.Givex.Client
             Amount = amount;
         }
 
-        public override (byte[] body, string contentType) Serialise()
+        public override (byte[], string) Serialise()
         {
             return Serialise(TransactionType.REGISTER, Iter, [
                 Language, TransactionCode, UserId, Password, Amount

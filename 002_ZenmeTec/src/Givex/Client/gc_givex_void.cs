@@ -1,4 +1,4 @@
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using ZenmeTec.Givex.Translations;
 
 namespace ZenmeTec.Givex.Client
@@ -136,7 +136,7 @@ namespace ZenmeTec.Givex.Client
             Transaction = transaction;
         }
 
-        public override (byte[] body, string contentType) Serialise()
+        public override (byte[], string) Serialise()
         {
             return Serialise(TransactionType.CANCEL, Iter, [
                 Language, TransactionCode, UserId, Password, Card, Amount, Transaction, PIN

@@ -1,19 +1,18 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
-	/// Loyalty points enquiry on the Brinelix card endpoint; replies parse into LoyResponse, not
+	/// Loyalty points enquiry on the Freebees card endpoint; replies parse into LoyResponse, not
 	/// GcResponse.
 	/// </summary>
-	public class LoyBrinelixLegacyLoyBalance : LoyBrinelixLegacyBase<Loy, LoyBrinelixLegacyLoyBalance.RequestBody, LoyBrinelixLegacyLoyBalance.ResponseBody> {
-		public LoyBrinelixLegacyLoyBalance(IVelbeTecRequest req) : base(req) { }
+	public class LoyFreebeesLegacyLoyBalance : LoyFreebeesLegacyBase<Loy, LoyFreebeesLegacyLoyBalance.RequestBody, LoyFreebeesLegacyLoyBalance.ResponseBody> {
+		public LoyFreebeesLegacyLoyBalance(IVelbeTecRequest req) : base(req) { }
 
 		public override (ResponseBody, Error) Send(IVelbeTecRequest req) {
-			(var code, var output, var err) = Send(POST, "Lanvalia/1.1/Brinelix/Card", "", new RequestBody(this, this.Card));
+			(var code, var output, var err) = Send(POST, "Lanvalia/1.1/Freebees/Card", "", new RequestBody(this, this.Card));
 			if (err != null) {
 				return (null, err);
 			}
@@ -40,7 +39,7 @@ namespace ZenmeTec.BrinelixLegacy.Client {
 					// Each balance is printed only if the server sent it, so any of the three
 					// lines may be left out.
 					if (Card.ExclusiveBalance != null) { receipt.AddLeftRight(tl.LBL_EXCLUSIVE_BALANCE, Card.ExclusiveBalance.Value.ToString()); }
-					if (Card.BrinelixBalance != null) { receipt.AddLeftRight(tl.LBL_BRINELIX_BALANCE, Card.BrinelixBalance.Value.ToString()); }
+					if (Card.FreebeesBalance != null) { receipt.AddLeftRight(tl.LBL_FREEBEES_BALANCE, Card.FreebeesBalance.Value.ToString()); }
 					// The total is printed in large type, as the main figure.
 					if (Card.TotalBalance != null) { receipt.AddLeftRight(tl.LBL_TOTAL_BALANCE, Card.TotalBalance.Value.ToString(), TaggedReceiptBuilder.ReceiptPartSize.LARGE); }
 				}
@@ -51,10 +50,10 @@ namespace ZenmeTec.BrinelixLegacy.Client {
 				public String FirstName { get; set; }
 				[XmlElement("LastName")]
 				public String LastName { get; set; }
-				[XmlElement("BrinelixBalance")]
-				public int? BrinelixBalance { get; set; }
-				[XmlElement("BrinelixOpeningBalance")]
-				public int? BrinelixOpeningBalance { get { return BrinelixBalance; } set { BrinelixBalance = value; } }
+				[XmlElement("FreebeesBalance")]
+				public int? FreebeesBalance { get; set; }
+				[XmlElement("FreebeesOpeningBalance")]
+				public int? FreebeesOpeningBalance { get { return FreebeesBalance; } set { FreebeesBalance = value; } }
 				[XmlElement("ExclusiveBalance")]
 				public int? ExclusiveBalance { get; set; }
 				[XmlElement("ExclusiveOpeningBalance")]

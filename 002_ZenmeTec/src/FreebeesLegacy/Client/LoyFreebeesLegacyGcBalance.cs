@@ -1,16 +1,15 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
 	/// Gift card balance enquiry: posts a CardRequest for the current card and reads back a
 	/// CardResponse.
 	/// </summary>
-	public class LoyBrinelixLegacyGcBalance : LoyBrinelixLegacyBase<Gc, LoyBrinelixLegacyGcBalance.RequestBody, LoyBrinelixLegacyGcBalance.ResponseBody> {
-		public LoyBrinelixLegacyGcBalance(IVelbeTecRequest req) : base(req) { }
+	public class LoyFreebeesLegacyGcBalance : LoyFreebeesLegacyBase<Gc, LoyFreebeesLegacyGcBalance.RequestBody, LoyFreebeesLegacyGcBalance.ResponseBody> {
+		public LoyFreebeesLegacyGcBalance(IVelbeTecRequest req) : base(req) { }
 
 		public override (ResponseBody, Error) Send(IVelbeTecRequest req) {
 			(var code, var output, var err) = Send(POST, "Lanvalia/1.1/GiftCard/Card", "", new RequestBody(this, this.Card));

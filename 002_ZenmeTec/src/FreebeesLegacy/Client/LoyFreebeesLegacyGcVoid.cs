@@ -1,19 +1,18 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
 	/// Gift card void, sent as type "02", cancelling an earlier transaction named in the invoice.
 	/// </summary>
-	public class LoyBrinelixLegacyGcVoid : LoyBrinelixLegacyBase<Gc, LoyBrinelixLegacyGcVoid.RequestBody, LoyBrinelixLegacyGcVoid.ResponseBody> {
+	public class LoyFreebeesLegacyGcVoid : LoyFreebeesLegacyBase<Gc, LoyFreebeesLegacyGcVoid.RequestBody, LoyFreebeesLegacyGcVoid.ResponseBody> {
 
 		public bool Manual { get; set; }
 		public VoidedInvoice Invoice { get; set; }
 
-		public LoyBrinelixLegacyGcVoid(IVelbeTecRequest req) : base(req) {
+		public LoyFreebeesLegacyGcVoid(IVelbeTecRequest req) : base(req) {
 			Manual = false;
 			Invoice = new VoidedInvoice(req);
 		}

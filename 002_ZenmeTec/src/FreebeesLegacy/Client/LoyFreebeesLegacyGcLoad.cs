@@ -1,14 +1,13 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
 	/// Gift card top-up, sent as transaction type "05".
 	/// </summary>
-	public class LoyBrinelixLegacyGcLoad : LoyBrinelixLegacyBase<Gc, LoyBrinelixLegacyGcLoad.RequestBody, LoyBrinelixLegacyGcLoad.ResponseBody> {
+	public class LoyFreebeesLegacyGcLoad : LoyFreebeesLegacyBase<Gc, LoyFreebeesLegacyGcLoad.RequestBody, LoyFreebeesLegacyGcLoad.ResponseBody> {
 
 		public bool Manual { get; set; }
 		/// <summary>
@@ -16,7 +15,7 @@ namespace ZenmeTec.BrinelixLegacy.Client {
 		/// </summary>
 		public GcInvoiceWithAmount Invoice { get; set; }
 
-		public LoyBrinelixLegacyGcLoad(IVelbeTecRequest req) : base(req) {
+		public LoyFreebeesLegacyGcLoad(IVelbeTecRequest req) : base(req) {
 			Manual = false;
 			Invoice = new GcInvoiceWithAmount(req);
 		}

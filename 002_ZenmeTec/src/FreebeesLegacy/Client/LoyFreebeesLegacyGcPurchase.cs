@@ -1,14 +1,13 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
 	/// Gift card purchase; one class covers both the sale and its reversal.
 	/// </summary>
-	public class LoyBrinelixLegacyGcPurchase : LoyBrinelixLegacyBase<Gc, LoyBrinelixLegacyGcPurchase.RequestBody, LoyBrinelixLegacyGcPurchase.ResponseBody> {
+	public class LoyFreebeesLegacyGcPurchase : LoyFreebeesLegacyBase<Gc, LoyFreebeesLegacyGcPurchase.RequestBody, LoyFreebeesLegacyGcPurchase.ResponseBody> {
 
 		public bool Manual { get; set; }
 		/// <summary>
@@ -17,7 +16,7 @@ namespace ZenmeTec.BrinelixLegacy.Client {
 		public bool Negative { get; set; }
 		public GcInvoiceWithAmount Invoice { get; set; }
 
-		public LoyBrinelixLegacyGcPurchase(IVelbeTecRequest req, bool negative) : base(req) {
+		public LoyFreebeesLegacyGcPurchase(IVelbeTecRequest req, bool negative) : base(req) {
 			Manual = false;
 			Negative = negative;
 			Invoice = new GcInvoiceWithAmount(req);

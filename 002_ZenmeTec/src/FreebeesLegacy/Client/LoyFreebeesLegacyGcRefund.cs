@@ -1,19 +1,18 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
 	/// Gift card refund, sent as type "03", pointing back at the sale it refunds.
 	/// </summary>
-	public class LoyBrinelixLegacyGcRefund : LoyBrinelixLegacyBase<Gc, LoyBrinelixLegacyGcRefund.RequestBody, LoyBrinelixLegacyGcRefund.ResponseBody> {
+	public class LoyFreebeesLegacyGcRefund : LoyFreebeesLegacyBase<Gc, LoyFreebeesLegacyGcRefund.RequestBody, LoyFreebeesLegacyGcRefund.ResponseBody> {
 
 		public bool Manual { get; set; }
 		public RefundedInvoice Invoice { get; set; }
 
-		public LoyBrinelixLegacyGcRefund(IVelbeTecRequest req) : base(req) {
+		public LoyFreebeesLegacyGcRefund(IVelbeTecRequest req) : base(req) {
 			Manual = false;
 			Invoice = new RefundedInvoice(req);
 		}

@@ -1,19 +1,18 @@
-using EftRestJsonClient;
-using EftProcessTools;
+using static ZenmeTec.EftProcessTools;
 using System.Xml.Serialization;
 using System;
-using ZenmeTec.BrinelixLegacy.Translations;
+using ZenmeTec.FreebeesLegacy.Translations;
 
-namespace ZenmeTec.BrinelixLegacy.Client {
+namespace ZenmeTec.FreebeesLegacy.Client {
 	/// <summary>
 	/// Cash-out of a gift card, sent as transaction type "06" to the shared transaction endpoint.
 	/// </summary>
-	public class LoyBrinelixLegacyGcEmpty : LoyBrinelixLegacyBase<Gc, LoyBrinelixLegacyGcEmpty.RequestBody, LoyBrinelixLegacyGcEmpty.ResponseBody> {
+	public class LoyFreebeesLegacyGcEmpty : LoyFreebeesLegacyBase<Gc, LoyFreebeesLegacyGcEmpty.RequestBody, LoyFreebeesLegacyGcEmpty.ResponseBody> {
 
 		public bool Manual { get; set; }
 		public GenericGcInvoice Invoice { get; set; }
 
-		public LoyBrinelixLegacyGcEmpty(IVelbeTecRequest req) : base(req) {
+		public LoyFreebeesLegacyGcEmpty(IVelbeTecRequest req) : base(req) {
 			Manual = false;
 			// The invoice is built from the request up front; callers may replace it before Send.
 			Invoice = new GenericGcInvoice(req);
