@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using LogLib;
 using ZenmeTec;
 using ZenmeTec.DataCandy;
 using ZenmeTec.DataCandy.Client;
 using ZenmeTec.DataCandy.Utils.Http;
-using ZenmeTec.DataCandy.Utils.Number;
 
 namespace ZenmeTec.DataCandy.Client
 {
@@ -3102,7 +3100,7 @@ namespace ZenmeTec.DataCandy.Client
 			
 			try 
 			{
-				response = ZenmeTec.DataCandy.Client.EftProcessTools.RemplaceCaracteresChaineXml(response);
+				response = EftProcessTools.RemplaceCaracteresChaineXml(response);
 
 				string [] keyWordPairs = response.Split('&');
 

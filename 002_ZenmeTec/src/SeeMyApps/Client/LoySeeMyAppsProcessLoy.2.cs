@@ -1,6 +1,5 @@
 using System;
 
-using EFT;
 
 namespace ZenmeTec.SeeMyApps.Client
 {

@@ -4,8 +4,6 @@ using System.Xml;
 
 using ZenmeTec.SeeMyApps.Client;
 
-using EFT;
-using EFT.Secondary;
 
 namespace ZenmeTec.SeeMyApps.Client
 {
@@ -127,7 +125,7 @@ namespace ZenmeTec.SeeMyApps.Client
 				if (isRequestReceipt == true)
 				{
 					XmlAttribute xmlReceiptSize = _xmlRequest.CreateAttribute("receiptSize");
-					xmlReceiptSize.Value = ((int)EftProcessTools.ReceiptLineLength.Rl_24Pp).ToString();
+					xmlReceiptSize.Value = SeeMyAppsConst.SMA_RECEIPT_SIZE.ToString();
 					attribs.Append(xmlReceiptSize);
 				}
 

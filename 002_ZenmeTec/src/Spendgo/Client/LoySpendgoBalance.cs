@@ -59,7 +59,7 @@ namespace ZenmeTec.Spendgo.Client
         public override ValueTuple<FoundResponseBody,Error> Send( IVelbeTecRequest req )
         {
             // The id is escaped so that characters such as '/' or '+' cannot change the path.
-            string            url  = $"/loyalty/accounts/{Uri.EscapeDataString(SpendgoId)}/balance"        ;
+            string            url  = $"/loyalty/accounts/{System.Uri.EscapeDataString(SpendgoId)}/balance"        ;
             var (code, body, err)  = Send( GET, url, null, null )                             ;
 
             // On a transport or service error the body is not parsed, and the caller gets only the

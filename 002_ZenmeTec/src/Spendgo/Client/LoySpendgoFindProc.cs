@@ -31,7 +31,7 @@ namespace ZenmeTec.Spendgo.Client
                 SetResponseFromError(
                     req,
                     resp,
-                    new Error( req.Language == LanvaliaEftCardLanguage.French ?
+                    new Error( req.Language == (int)LanvaliaEftCardLanguage.French ?
                         "Membre en attente de vérification de courriel" :
                         "Member awaiting email verification" ) );
                 return;

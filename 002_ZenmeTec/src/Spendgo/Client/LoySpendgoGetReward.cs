@@ -26,7 +26,7 @@ namespace ZenmeTec.Spendgo.Client
         public override ValueTuple<RewardResponse,Error> Send( IVelbeTecRequest req )
         {
             // The account id is escaped, for the same reason as in the balance lookup.
-            string url = $"/loyalty/accounts/{Uri.EscapeDataString( SpendgoId )}/orders/rewards";
+            string url = $"/loyalty/accounts/{System.Uri.EscapeDataString( SpendgoId )}/orders/rewards";
 
             var (code, body, err) = Send( POST, url, null, Order.FromRequest( OrderDetails, Vendor, Brand ) );
 
@@ -60,8 +60,8 @@ namespace ZenmeTec.Spendgo.Client
         public override ValueTuple<RewardResponse,Error> Send( IVelbeTecRequest req )
         {
             // The store is escaped inside the query string. A null Store would throw here.
-            string queryString = $"store={Uri.EscapeDataString( Store )}";
-            string              url  = $"/loyalty/accounts/{Uri.EscapeDataString( SpendgoId )}/rewards" ;
+            string queryString = $"store={System.Uri.EscapeDataString( Store )}";
+            string              url  = $"/loyalty/accounts/{System.Uri.EscapeDataString( SpendgoId )}/rewards" ;
             var (code, body, err)  = Send( GET, url, queryString, null)  ;
 
             if( err != null ) return ( null, err );

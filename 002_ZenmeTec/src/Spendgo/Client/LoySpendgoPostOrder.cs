@@ -57,7 +57,7 @@ namespace ZenmeTec.Spendgo.Client
 
         public override ValueTuple<PostedResponseBody,Error> Send( IVelbeTecRequest req )
         {
-            string            url  = $"/loyalty/accounts/{Uri.EscapeDataString(SpendgoId)}/orders"         ;
+            string            url  = $"/loyalty/accounts/{System.Uri.EscapeDataString(SpendgoId)}/orders"         ;
             // The body is built from the order details, the vendor and the brand.
             var (code, body, err)  = Send( POST, url, null, Order.FromRequest( OrderDetails, Vendor, Brand ) );
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using static EFT.Protocole;
 
 namespace ZenmeTec.Spendgo.Client
 {

@@ -10,7 +10,7 @@ namespace ZenmeTec.Spendgo.Client
         {
             resp.Result          = 0                   ;
             resp.TransactionType = req.TransactionType ;
-            if( req.Language == LanvaliaEftCardLanguage.French )
+            if( req.Language == (int)LanvaliaEftCardLanguage.French )
             {
                 resp.Message = "OPERATION NON SUPPORTÉE";
             }
@@ -30,7 +30,7 @@ namespace ZenmeTec.Spendgo.Client
 
             // Configuration needs no call to the service and always reports success.
             resp.Result  = 1                               ;
-            resp.Message = (req.Language == LanvaliaEftCardLanguage.English) ? "SUCCESS" : "SUCCÈS" ;
+            resp.Message = (req.Language == (int)LanvaliaEftCardLanguage.English) ? "SUCCESS" : "SUCCÈS" ;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using com.ingenico.cli.comconcert;
 using ZenmeTec.Spendgo.Client;
 
 namespace ZenmeTec.Spendgo.Client

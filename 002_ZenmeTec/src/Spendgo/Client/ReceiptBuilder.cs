@@ -1,6 +1,6 @@
 using System;
-using static EftProcessTools;
-using static EftProcessTools.TaggedReceiptBuilder;
+using static ZenmeTec.EftProcessTools;
+using static ZenmeTec.EftProcessTools.TaggedReceiptBuilder;
 
 namespace ZenmeTec.Spendgo.Client
 {

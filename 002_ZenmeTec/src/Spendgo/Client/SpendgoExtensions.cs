@@ -83,7 +83,7 @@ namespace ZenmeTec.Spendgo.Client
         /// strings map to Undefined. A null string throws here, because ToLowerInvariant is called
         /// on it.
         /// </summary>
-        public static ProfileList.ProfileStatusT ProfileStatusFromSpendgoStatus( string s, bool linked )
+        public static ProfileList.ProfileStatusT ProfileStatusFromSpendgoStatus( this string s, bool linked )
         {
             switch( s.ToLowerInvariant() )
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ZenmeTec.WinWin.Utils.Json;
 using ZenmeTec.WinWin.Utils.Http;
-using ZenmeTec.WinWin.Utils.BusinessLogic;
 using Newtonsoft.Json;
 
 namespace ZenmeTec.WinWin.Client

@@ -8,6 +8,16 @@ namespace ZenmeTec.WinWin.Utils.Json
     /// </summary>
     public class Member
     {
+        /// <summary>
+        /// How the POS searches a member (request.SearchType, as LanvaliaSearchType).
+        /// </summary>
+        public enum enumSearchType
+        {
+            BY_NUMBER = 1,
+            BY_TELEPHONE = 2,
+            BY_EMAIL = 3
+        }
+
         public int Id { get; set; }
         public int MerchantId { get; set; }
         public string FirstName { get; set; }
