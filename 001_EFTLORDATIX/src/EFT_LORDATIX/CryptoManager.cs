@@ -385,7 +385,7 @@ namespace EFT_LORDATIX
                 {
                     RSAPublicKeySpec keySpec = new RSAPublicKeySpec(modulus, exponent);
                     KeyFactory fact = KeyFactory.getInstance("RSA");
-                    PublicKey pubKey = fact.generatePublic(keySpec);
+                    java.security.PublicKey pubKey = fact.generatePublic(keySpec);
 
                     return pubKey;
                 }
@@ -527,7 +527,7 @@ namespace EFT_LORDATIX
         {
             try
             {
-                PublicKey publicKeyDec = (PublicKey)readKeyFromFileGen(publicKeyPath, 2);
+                java.security.PublicKey publicKeyDec = (java.security.PublicKey)readKeyFromFileGen(publicKeyPath, 2);
 
                 encryptDecryptFile(licEncPath, licDecPath, publicKeyDec, Cipher.DECRYPT_MODE);
                 return true;
@@ -545,7 +545,7 @@ namespace EFT_LORDATIX
             {
                 // Any failure is reported only as null, which LicenseFileCheck treats as no
                 // licence.
-                PublicKey publicKeyDec = (PublicKey)readKeyFromFileGen(publicKeyPath, 2);
+                java.security.PublicKey publicKeyDec = (java.security.PublicKey)readKeyFromFileGen(publicKeyPath, 2);
                 return Encoding.UTF8.GetString(encryptDecryptFile(licEndPath, publicKeyDec, Cipher.DECRYPT_MODE));
             }
             catch (Exception e)

@@ -5,6 +5,7 @@ namespace EFT_LORDATIX
     using EFT_LORDATIX.Models;
     using EFT_LORDATIX.Socket;
     using EFT_LORDATIX.License;
+    using EFT_LORDATIX.Utilities;
     using NLog;
     using System;
     using System.Collections.Generic;
@@ -27,7 +28,11 @@ namespace EFT_LORDATIX
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        public string Process(string xml)
+        /// <summary>
+        /// Licence-gated path. An explicit pinpad socket and grace-period file system may be passed;
+        /// null keeps the defaults (own TCP socket, disk).
+        /// </summary>
+        public string Process(string xml, ISocket pinpadSocket = null, IFileSystem fileSystem = null)
         {
             EFTValues eftvalues;
 	        string xmlMessageFromSever;
@@ -72,7 +77,8 @@ namespace EFT_LORDATIX
                 // An empty or missing terminal address is treated like a failed licence check and
                 // answered with CANNOT_CONNECT instead of attempting a connection.
                 string ipAddress = eftvalues.settings.getIpAddress();
-                if (LicenseCheck.isValidAndCheck(eftvalues) && ipAddress != null && ipAddress.Length > 0)
+                if (fileSystem != null) LicenseCheck.injectFileSystem(fileSystem);
+                if (LicenseCheck.IsValidAndCheck(eftvalues) && ipAddress != null && ipAddress.Length > 0)
                 {
                     // Any value other than "comm" (case-insensitive) selects the socket path.
                     if (PosReceiver.data["communicationMode"].ToLower().Equals("comm"))
@@ -82,7 +88,7 @@ namespace EFT_LORDATIX
                     }
                     else
                     {
-                        socket = new PinpadClientSocket(eftvalues);
+                        socket = new PinpadClientSocket(eftvalues, pinpadSocket);
                         toSend = socket.StartClient(eftvalues);
 
                     }

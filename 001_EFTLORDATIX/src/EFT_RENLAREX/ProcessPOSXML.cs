@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using EFT_RENLAREX;
+using EFT_LORDATIX;
 using EFT_LORDATIX.Models;
 using NLog;
 using NLog.Config;

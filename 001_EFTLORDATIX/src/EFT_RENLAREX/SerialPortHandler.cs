@@ -3,6 +3,7 @@ using System.IO.Ports;
 using System.Text;
 using System.Collections.Generic;
 using NLog;
+using EFT_LORDATIX;
 
 namespace EFT_RENLAREX
 {

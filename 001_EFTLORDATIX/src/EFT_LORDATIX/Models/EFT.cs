@@ -17,7 +17,7 @@ namespace EFT_LORDATIX.Models
     /// <summary>
     /// Standard XML response model sent to POS
     /// </summary>
-    public class PosResponseXmlModel
+    public partial class PosResponseXmlModel
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -181,7 +181,7 @@ namespace EFT_LORDATIX.Models
         /// <summary>
         /// Builds standard XML response to POS from a Tyro Error object.
         /// </summary>
-        public PosResponseXmlModel(Error error, EFTValues eftValues) : this(eftValues)
+        public PosResponseXmlModel(Tyro.Integ.Domain.Error error, EFTValues eftValues) : this(eftValues)
         {
             String asString = String.Format(
                     "Tyro error details - Message: {0}, Transaction ID: {1}, Transaction started: {2}",

@@ -8,16 +8,31 @@ namespace EFT_LORDATIX.Models
     /// </summary>
     public class Error
     {
-        private int code;
-        private string descEn;
-        private string descFr;
         private static ILanguage lang;
 
-        public Error(int code, string englishDescription, string frenchDescription)
+        /// <summary>
+        /// Initializes a new instance of the <see cref="T:EFT_LORDATIX.Models.Error"/> class.
+        /// </summary>
+        /// <param name="code">Code.</param>
+        /// <param name="message">Message.</param>
+        public Error(int code, string message)
         {
             this.code = code;
-            this.descEn = englishDescription;
-            this.descFr = frenchDescription;
+            this.message = message;
+            if (lang == null) lang = new LanguageUtil();
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="T:EFT_LORDATIX.Models.Error"/> class.
+        /// </summary>
+        /// <param name="code">Code.</param>
+        /// <param name="messageEN">Message en.</param>
+        /// <param name="messageFR">Message fr.</param>
+        public Error(int code, string messageEN, string messageFR)
+        {
+            this.code = code;
+            this.messageEN = messageEN;
+            this.messageFR = messageFR;
             // Creates a default language source on first construction only. An instance injected
             // earlier is kept.
             if (lang == null) lang = new LanguageUtil();
@@ -28,12 +43,43 @@ namespace EFT_LORDATIX.Models
             lang = ilang;
         }
 
+        /// <summary>
+        /// Gets or sets the message.
+        /// </summary>
+        /// <value>The message.</value>
+        public string message { get; set; }
+
+        /// <summary>
+        /// Gets or sets the timestamp.
+        /// </summary>
+        /// <value>The timestamp.</value>
+        public long timestamp { get; set; }
+
+        /// <summary>
+        /// Gets or sets the code.
+        /// </summary>
+        /// <value>The code.</value>
+        public int code { get; set; }
+
+        /// <summary>
+        /// Gets or sets the message en.
+        /// </summary>
+        /// <value>The message en.</value>
+        public string messageEN { get; set; }
+
+        /// <summary>
+        /// Gets or sets the message fr.
+        /// </summary>
+        /// <value>The message fr.</value>
+        public string messageFR { get; set; }
+
         public int Code { get => this.code; }
         /// <summary>
-        /// Only the code "fr" selects French, and every other code falls back to English.
+        /// Only the code "fr" selects French, and every other code falls back to English. An error
+        /// built from a single message has neither text and gives that message.
         /// </summary>
-        public String Description { get => lang.getLanguageCode().Equals("fr") ? this.descFr : this.descEn; }
-        public String DescriptionEn { get => this.descEn;}
-        public String DescriptionFr { get => this.descFr;}
+        public String Description { get => (lang.getLanguageCode().Equals("fr") ? this.messageFR : this.messageEN) ?? this.message; }
+        public String DescriptionEn { get => this.messageEN;}
+        public String DescriptionFr { get => this.messageFR;}
     }
 }
