@@ -614,56 +614,56 @@ namespace ZenmeTec
         private string Connect_Transaction(IVelbeTecRequest request){
             // Terminal operations (connect, ping, authCard, readCard, tip) use address A and port
             // A. Gateway REST operations use address B and port B.
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v2/connect", request.CfgAddressA, request.CfgPortA); 
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v2/connect", request.CfgAddressA, request.CfgPortA); 
         }
 
         private string Disconnect_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v2/disconnect" , request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v2/disconnect" , request.CfgAddressA, request.CfgPortA);
         }
 
         private string Ping_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v2/ping", request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v2/ping", request.CfgAddressA, request.CfgPortA);
         }
 
         private string AuthCard_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v3/authCard" , request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v3/authCard" , request.CfgAddressA, request.CfgPortA);
         }
 
         private string AuthCardManual_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v3/authManual" , request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v3/authManual" , request.CfgAddressA, request.CfgPortA);
         }
 
         private string ReadCard_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v2/readCard" , request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v2/readCard" , request.CfgAddressA, request.CfgPortA);
         }
 
         private string ReadCardManual_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v2/readManual" , request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v2/readManual" , request.CfgAddressA, request.CfgPortA);
         }
 
         private string Tip_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/api/v3/tip" , request.CfgAddressA, request.CfgPortA);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/api/v3/tip" , request.CfgAddressA, request.CfgPortA);
         }
 
         private string CloseBatch_Transaction(IVelbeTecRequest request){
             // The merchant ID is put into the path, not the query string.
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/cardconnect/rest/closebatch/" + request.NoMerchant, request.CfgAddressB, request.CfgPortB);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/cardconnect/rest/closebatch/" + request.NoMerchant, request.CfgAddressB, request.CfgPortB);
         }
 
         private string Settlement_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/cardconnect/rest/settlestat", request.CfgAddressB, request.CfgPortB);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/cardconnect/rest/settlestat", request.CfgAddressB, request.CfgPortB);
         }
 
         private string Capture_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/cardconnect/rest/capture", request.CfgAddressB, request.CfgPortB);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/cardconnect/rest/capture", request.CfgAddressB, request.CfgPortB);
         }
 
         private string Void_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/cardconnect/rest/void", request.CfgAddressB, request.CfgPortB);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/cardconnect/rest/void", request.CfgAddressB, request.CfgPortB);
         }
 
         private string Refund_Transaction(IVelbeTecRequest request){
-            return CardConnectUSA.Utils.Http.Client.CreateRequest("/cardconnect/rest/auth", request.CfgAddressB, request.CfgPortB);
+            return NuveiCAN.Utils.Http.Client.CreateRequest("/cardconnect/rest/auth", request.CfgAddressB, request.CfgPortB);
         }
 
         /// <summary>
@@ -845,7 +845,7 @@ namespace ZenmeTec
             try
             {
 
-                responseRaw = CardConnectUSA.Utils.Http.Client.HttpPost(requestUrl, query, request.Authorization, request.Token, out responseHeader);
+                responseRaw = NuveiCAN.Utils.Http.Client.HttpPost(requestUrl, query, request.Authorization, request.Token, out responseHeader);
 
                 int transactionCode = request.TransactionType;
                 // Only sale and auth-only replies are cleaned up. Connect sets the type to 20 so
@@ -904,7 +904,7 @@ namespace ZenmeTec
             {
 
 
-                string responseRaw = CardConnectUSA.Utils.Http.Client.HttpGet(requestUrl, query, request.LogPath, request.Username, request.Password);
+                string responseRaw = NuveiCAN.Utils.Http.Client.HttpGet(requestUrl, query, request.LogPath, request.Username, request.Password);
 
                 // Substring(0,1) throws on an empty reply, and the catch then returns null.
                 if (responseRaw.Substring(0,1) == "[")
@@ -945,7 +945,7 @@ namespace ZenmeTec
 
             try
             {
-                string responseRaw = CardConnectUSA.Utils.Http.Client.HttpPut(requestUrl, query, request.LogPath, request.Username, request.Password);
+                string responseRaw = NuveiCAN.Utils.Http.Client.HttpPut(requestUrl, query, request.LogPath, request.Username, request.Password);
 
                 //process only transaction types that return tagData, entryMode, amount2, sig that isn't already "quoted".  Web sanitized.
                 if (request.TransactionType == 2)  //Auth a.k.a. Refund

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Encodings.Web;
 using System.Linq;
 using System.Net.Sockets;
 using System.IO;

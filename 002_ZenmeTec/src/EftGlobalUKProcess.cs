@@ -644,8 +644,8 @@ namespace ZenmeTec
                                             }
                                         }
 
-                                        EftProcessTools.BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
-                                        EftProcessTools.BlankLine(ref jReceipt, ref reversalLines, SingleFont);
+                                        BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
+                                        BlankLine(ref jReceipt, ref reversalLines, SingleFont);
 
                                         // Resets the wrap state so the next DCC block starts
                                         // fresh. The current line's raw text is then restored,
@@ -736,8 +736,8 @@ namespace ZenmeTec
                                 {
                                     if (isAddedCheckLine !=true)
                                     {
-                                        EftProcessTools.BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
-                                        EftProcessTools.BlankLine(ref jReceipt, ref reversalLines, SingleFont);
+                                        BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
+                                        BlankLine(ref jReceipt, ref reversalLines, SingleFont);
                                         isAddedCheckLine = true;
                                     }
 
@@ -778,8 +778,8 @@ namespace ZenmeTec
                                             }
                                         }
 
-                                        EftProcessTools.BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
-                                        EftProcessTools.BlankLine(ref jReceipt, ref reversalLines, SingleFont);
+                                        BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
+                                        BlankLine(ref jReceipt, ref reversalLines, SingleFont);
 
                                         TheText = "";
                                         SpacePos = 0;
@@ -945,7 +945,7 @@ namespace ZenmeTec
                                             }
                                         }
 
-                                        EftProcessTools.BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
+                                        BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
 
                                         TheText = "";
                                         SpacePos = 0;
@@ -1003,7 +1003,7 @@ namespace ZenmeTec
                                 {
                                     if (!isAddedCheckLine)
                                     {
-                                        EftProcessTools.BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
+                                        BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
                                         isAddedCheckLine = true;
                                     }
 
@@ -1041,7 +1041,7 @@ namespace ZenmeTec
                                             }
                                         }
 
-                                        EftProcessTools.BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
+                                        BlankLine(ref jsonReceipt, ref NbLig, SingleFont);
 
                                         TheText = "";
                                         SpacePos = 0;
@@ -1809,7 +1809,7 @@ namespace ZenmeTec
                         customerReceiptData = customerReceiptData + "{ \"Font\": " + singleFont.ToString() + ", \"Text\": \"" + incomingD + "\" },";
                         NbLig++;
 
-                        EftProcessTools.BlankLine(ref customerReceiptData, ref NbLig, 0);
+                        BlankLine(ref customerReceiptData, ref NbLig, 0);
 
                         while (linePosition < Receiptoutput.Length)
                         {
@@ -1895,7 +1895,7 @@ namespace ZenmeTec
                                             }
                                         }
 
-                                        EftProcessTools.BlankLine(ref customerReceiptData, ref NbLig, singleFont);
+                                        BlankLine(ref customerReceiptData, ref NbLig, singleFont);
 
                                         accumulatedT = "";
                                         SpacePos = 0;
@@ -1953,7 +1953,7 @@ namespace ZenmeTec
                                 {
                                     if (!isAddedBlankLine)
                                     {
-                                        EftProcessTools.BlankLine(ref customerReceiptData, ref NbLig, singleFont);
+                                        BlankLine(ref customerReceiptData, ref NbLig, singleFont);
                                         isAddedBlankLine = true;
                                     }
 
@@ -1991,7 +1991,7 @@ namespace ZenmeTec
                                             }
                                         }
 
-                                        EftProcessTools.BlankLine(ref customerReceiptData, ref NbLig, singleFont);
+                                        BlankLine(ref customerReceiptData, ref NbLig, singleFont);
 
                                         accumulatedT = "";
                                         SpacePos = 0;

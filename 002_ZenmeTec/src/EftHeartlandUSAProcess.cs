@@ -972,7 +972,7 @@ namespace ZenmeTec
                                 PrinterText = EftProcessTools.TextWithSpaceAtTheEnd("X_____________________________________ ", 40, true);
                                 AddLineToTicket(ref pData, ref cLength, ref line, ref PrinterText);
                                 AddLineToTicket(ref sData, ref length, ref line, ref PrinterText);
-                                if (XcardType == (int)LanvaliaEftCardBrand.Credit)
+                                if (XcardType != (int)LanvaliaEftCardBrand.Debit && XcardType != (int)LanvaliaEftCardBrand.Unknown)
                                 {
                                     if (mValues.ContainsKey(SPSI_Heartland.CardholderName.ToString()))
                                     {
@@ -994,7 +994,7 @@ namespace ZenmeTec
                             PrinterText = EftProcessTools.TextWithSpaceAtTheEnd("X_____________________________________ ", 40, true);
                             AddLineToTicket(ref pData, ref cLength, ref line, ref PrinterText);
                             AddLineToTicket(ref sData, ref length, ref line, ref PrinterText);
-                            if (XcardType == (int)LanvaliaEftCardBrand.Credit)
+                            if (XcardType != (int)LanvaliaEftCardBrand.Debit && XcardType != (int)LanvaliaEftCardBrand.Unknown)
                             {
                                 if (mValues.ContainsKey(SPSI_Heartland.CardholderName.ToString()))
                                 {

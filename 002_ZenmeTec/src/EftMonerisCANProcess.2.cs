@@ -7,10 +7,7 @@ using System.Threading;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Runtime;
-using Ingenico.CLI.ConComLib;
 using System.Windows.Forms;
-using EffiMessageClass = Ingenico.CLI.EffiLib.EFT_SDK_Class;
-using EferException = Ingenico.CLI.EffiLib.EferException;
 using System.Linq.Expressions;
 using System.Diagnostics.Eventing.Reader;
 using System.Security.AccessControl;
@@ -190,7 +187,7 @@ namespace ZenmeTec
                         // In SPT mode with pinpad data exchange, this process relays host traffic
                         // itself. An empty relay reply ends the loop, and any traffic restarts the
                         // timeout clock.
-                        if ((terminalMode == Moneris_POSPAD_Mode.SPT_MODE) && (request.CommunicationType == (int)CommunicationType.PAYMENT_DATA_EXCHANGE_THROUGH_PINPAD))
+                        if ((terminalMode == Moneris_POSPAD_Mode.SPT_MODE) && (request.CommunicationType == 0))
                         {
                             respStr = DoHostCommunicationP400Pospad(request, mySerialPort);
                             if (respStr.Length <= 0)

@@ -2,16 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Text.Encodings.Web;
 using System.Windows.Forms;
-using com.ingenico.connection.cli;
-using Moneris;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Otter.Com.Payment.Device;
-using Otter.Com.Payment.EFT;
-using Otter.Com.Payment.Payzone;
-using Otter.Com.Payment.Signpad;
 
 namespace ZenmeTec
 {

@@ -1249,7 +1249,7 @@ namespace ZenmeTec
 					string text2 = "";
 					// In SPT mode over serial, the reply comes through the host-communication path
 					// and not a plain read.
-					if (modePOSPAD == Moneris_POSPAD_Mode.SPT_MODE && request.CommunicationType == VelbeTecCommunicationType.Serial)
+					if (modePOSPAD == Moneris_POSPAD_Mode.SPT_MODE && request.CommunicationType == 0)
 					{
 						text2 = this.DoHostCommunicationP400Pospad(request, port);
 					}
@@ -1295,7 +1295,7 @@ namespace ZenmeTec
 		private bool WriteDataP400Pospad(IVelbeTecRequest request, string requestData, TcpClient client, SerialPort port)
 		{
 			bool result = false;
-			if (request.CommunicationType == VelbeTecCommunicationType.Ethernet)
+			if (request.CommunicationType == 1)
 			{
 				try
 				{
@@ -1314,7 +1314,7 @@ namespace ZenmeTec
 					EftProcessTools.LogToFile("***Erreur: " + ex.ToString(), request.LogPath);
 				}
 			}
-			else if (request.CommunicationType == VelbeTecCommunicationType.Serial)
+			else if (request.CommunicationType == 0)
 			{
 				try
 				{
@@ -1342,15 +1342,15 @@ namespace ZenmeTec
 		private string ReadDataP400Pospad(IVelbeTecRequest request, TcpClient client, SerialPort port)
 		{
 			string result;
-			if (request.CommunicationType == VelbeTecCommunicationType.Ethernet)
+			if (request.CommunicationType == 1)
 			{
 				// Ethernet reads go through the shared base reader; every other communication type
 				// is treated as serial.
-				result = base.ReadDataP400Ethernet(client);
+				result = this.ReadDataP400Ethernet(client);
 			}
 			else
 			{
-				result = base.ReadDataP400PospadSerial(request, port);
+				result = ReadDataP400PospadSerial(request, port);
 			}
 			return result;
 		}

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using com.ingenico.cli.comconcert;
 using System.Net.Sockets;
-using EFT_RENLAREX;
 using System.IO.Ports;
 using System.Threading;
 using ZenmeTec.VelCloud.Utils.Http;
 using Newtonsoft.Json;
-using ZenmeTec.VelCloud.API.Request;
 using Newtonsoft.Json.Serialization;
 
 namespace ZenmeTec
@@ -17,7 +14,7 @@ namespace ZenmeTec
     /// Talks to the payment terminal over either TCP or a serial port; each exchange writes one
     /// request, then reads until a non-empty answer arrives and maps its code to a result.
     /// </summary>
-    public class EftMonerisCANProcess : EftProcessTools
+    public partial class EftMonerisCANProcess : EftProcessTools
     {
         readonly Dictionary<SPSI_Moneris, string> mValues = new Dictionary<SPSI_Moneris, string>();
 

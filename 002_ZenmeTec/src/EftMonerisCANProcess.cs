@@ -619,6 +619,7 @@ namespace ZenmeTec
                     request_message = EFT_State(request);
                     break;
                 case 18: // Initialization
+                case (int)EftTransactionType.TRANSACTION_BINRANGE_REFRESH: // Initialization, then the BIN ranges are refreshed
                     request_message = EFT_Initialization(request);
                     break;
                 case 78: // Tokenize

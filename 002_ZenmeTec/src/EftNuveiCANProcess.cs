@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Net;
 using System.Security.Policy;
 using System.Text.RegularExpressions;
-using Http = ZenmeTec.CardConnectUSA.Utils.Http;
+using Http = ZenmeTec.NuveiCAN.Utils.Http;
 using ZenmeTec.CardConnectUSA.Utils.Json;
 
 namespace ZenmeTec

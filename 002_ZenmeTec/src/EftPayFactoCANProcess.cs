@@ -950,10 +950,10 @@ namespace ZenmeTec
 				{
 					lineStyle = 0;
 					line = GetTransactionDescriptionFromCode(languageMerch, transaction.TrxCode.Trim());
-					line = TextWithSpaceAtTheEnd(line, 40, allCenter: true);
+					line = TextWithSpaceAtTheEnd(line, 40, centered: true);
 					AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					line = GetTransactionDescriptionFromCode(customerLanguage, transaction.TrxCode.Trim());
-					line = TextWithSpaceAtTheEnd(line, 40, allCenter: true);
+					line = TextWithSpaceAtTheEnd(line, 40, centered: true);
 					AddLineToTicket(ref customerText, ref endLineNumberCustomer, ref lineStyle, ref line);
 					AddLineToTicket(ref shortText, ref endLineNumberShort, ref lineStyle, ref line);
 					hasContent = true;
@@ -1192,20 +1192,20 @@ namespace ZenmeTec
 					value = transaction.ReceiptDisp.Trim();
 					if (languageMerch == 1)
 					{
-						line = TextWithSpaceAtTheEnd(value, 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd(value, 40, centered: true);
 					}
 					else if (languageMerch == 0)
 					{
-						line = TextWithSpaceAtTheEnd(value, 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd(value, 40, centered: true);
 					}
 					AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					if (customerLanguage == 1)
 					{
-						line = TextWithSpaceAtTheEnd(value, 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd(value, 40, centered: true);
 					}
 					else if (customerLanguage == 0)
 					{
-						line = TextWithSpaceAtTheEnd(value, 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd(value, 40, centered: true);
 					}
 					AddLineToTicket(ref customerText, ref endLineNumberCustomer, ref lineStyle, ref line);
 					AddLineToTicket(ref shortText, ref endLineNumberShort, ref lineStyle, ref line);
@@ -1226,25 +1226,25 @@ namespace ZenmeTec
 					BlankLine(ref merchantText, ref endLineNumberMerchant);
 					line = "X_____________________________________ ";
 					lineStyle = 0;
-					line = TextWithSpaceAtTheEnd(line, 40, allCenter: true);
+					line = TextWithSpaceAtTheEnd(line, 40, centered: true);
 					AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					hasContent = true;
 					if (languageMerch == 1)
 					{
-						line = TextWithSpaceAtTheEnd("I, THE CARDHOLDER, AGREE TO PAY THE", 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd("I, THE CARDHOLDER, AGREE TO PAY THE", 40, centered: true);
 						AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
-						line = TextWithSpaceAtTheEnd("ABOVE TOTAL AMOUNT ACCORDING TO THE", 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd("ABOVE TOTAL AMOUNT ACCORDING TO THE", 40, centered: true);
 						AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
-						line = TextWithSpaceAtTheEnd("CARDHOLDER AGREEMENT.", 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd("CARDHOLDER AGREEMENT.", 40, centered: true);
 						AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					}
 					else if (languageMerch == 0)
 					{
-						line = TextWithSpaceAtTheEnd("J'ACCEPTE DE PAYER LE MONTANT CI-DESSUS", 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd("J'ACCEPTE DE PAYER LE MONTANT CI-DESSUS", 40, centered: true);
 						AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
-						line = TextWithSpaceAtTheEnd("SELON LA CONVENTION DE L'ÉMETTEUR DE LA", 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd("SELON LA CONVENTION DE L'ÉMETTEUR DE LA", 40, centered: true);
 						AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
-						line = TextWithSpaceAtTheEnd("CARTE.", 40, allCenter: true);
+						line = TextWithSpaceAtTheEnd("CARTE.", 40, centered: true);
 						AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					}
 					hasContent = true;
@@ -1262,7 +1262,7 @@ namespace ZenmeTec
 					{
 						line = "COPIE DU MARCHAND";
 					}
-					line = TextWithSpaceAtTheEnd(line, 40, allCenter: true);
+					line = TextWithSpaceAtTheEnd(line, 40, centered: true);
 					AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					lineStyle = 0;
 					if (customerLanguage == 1)
@@ -1273,7 +1273,7 @@ namespace ZenmeTec
 					{
 						line = "COPIE DU CLIENT";
 					}
-					line = TextWithSpaceAtTheEnd(line, 40, allCenter: true);
+					line = TextWithSpaceAtTheEnd(line, 40, centered: true);
 					AddLineToTicket(ref customerText, ref endLineNumberCustomer, ref lineStyle, ref line);
 					AddLineToTicket(ref shortText, ref endLineNumberShort, ref lineStyle, ref line);
 				}
@@ -1339,7 +1339,7 @@ namespace ZenmeTec
 					{
 						line = "FERMETURE DE LOT";
 					}
-					line = TextWithSpaceAtTheEnd(line, 40, allCenter: true);
+					line = TextWithSpaceAtTheEnd(line, 40, centered: true);
 					AddLineToTicket(ref merchantText, ref endLineNumberMerchant, ref lineStyle, ref line);
 					BlankLine(ref merchantText, ref endLineNumberMerchant);
 					lineStyle = 0;
