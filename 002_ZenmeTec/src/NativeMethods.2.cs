@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -23,7 +24,7 @@ namespace ZenmeTec
         public class Client
         {
             public SafeFileHandle handle;
-            public FileStream stream;
+            public Stream stream;
         }
 
         [DllImport("kernel32.dll", SetLastError = true)]
@@ -82,6 +83,11 @@ namespace ZenmeTec
 
         private void ListenForClients()
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                ListenForClientsManaged();
+                return;
+            }
             while (!stopRequested)
             {
                 bool bConnected = false;
@@ -169,6 +175,28 @@ namespace ZenmeTec
                 string versionString = String.Format("{0:000}{1:000}", version.Major, version.Minor);
                 string versionMessage = versionString + "\0";
                 SendMessage(versionMessage, clientse);
+            }
+        }
+
+        /// <summary>
+        /// The lane server where kernel32's named pipes don't exist: a byte-mode NamedPipeServerStream
+        /// (a Unix socket /tmp/CoreFxPipe_name under Mono), served by the same Read thread and greeting.
+        /// </summary>
+        private void ListenForClientsManaged()
+        {
+            while (!stopRequested)
+            {
+                var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous, NativeMethods.BUFFER_SIZE, NativeMethods.BUFFER_SIZE);
+                EftProcessTools.LogToFile("Opening on # " + pipeNumber.ToString(), logPath);
+                server.WaitForConnection();
+                EftProcessTools.LogToFile("Connection on # " + pipeNumber.ToString(), logPath);
+                clientse = new Client { handle = new SafeFileHandle(IntPtr.Zero, false), stream = server };
+                var contextClient = clientse;
+                new Thread(() => { Read(contextClient); }).Start();
+
+                System.Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+                SendMessage(String.Format("{0:000}{1:000}", version.Major, version.Minor) + "\0", clientse);
             }
         }
 
@@ -2033,7 +2061,7 @@ namespace ZenmeTec
         public void ProcessGlobalPaymentsCAN(IVelbeTecRequest request, IVelbeTecResponse response)
         {
             string message = "";
-            EftGlobalCANProcess com = new EftGlobalCANProcess();
+            EftElavonCANProcess com = new EftElavonCANProcess();
 
             switch (request.DeviceModel)
             {
@@ -2214,7 +2242,7 @@ namespace ZenmeTec
         public void ProcessChasePaymentechCAN(IVelbeTecRequest request, IVelbeTecResponse response)
         {
             string message = "";
-            EftChaseCANProcess com = new EftChaseCANProcess();
+            EftElavonCANProcess com = new EftElavonCANProcess();
 
             switch (request.DeviceModel)
             {
@@ -2374,7 +2402,7 @@ namespace ZenmeTec
         public void ProcessTDBankCAN(IVelbeTecRequest request, IVelbeTecResponse response)
         {
             string message = "";
-            EftTDBankCANProcess com = new EftTDBankCANProcess();
+            EftElavonCANProcess com = new EftElavonCANProcess();
 
             switch (request.DeviceModel)
             {
