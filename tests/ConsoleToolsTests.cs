@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -10,14 +9,6 @@ namespace Enterprise.Tests
     /// <summary>Runs the two console tools (003, 005) under Mono the way a user does.</summary>
     public class ConsoleToolsTests
     {
-        static string RepoPath(params string[] parts)
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Enterprise.sln")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, Path.Combine(parts));
-        }
-
         static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "enterprise-" + Guid.NewGuid().ToString("N"));
@@ -27,14 +18,7 @@ namespace Enterprise.Tests
 
         static string RunMono(string exe, string args, string workDir)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
-            {
-                WorkingDirectory = workDir,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (var p = Process.Start(psi))
+            using (var p = TestSupport.StartMono(exe, args, workDir, true))
             {
                 string output = p.StandardOutput.ReadToEnd();
                 Assert.True(p.WaitForExit(60000));
@@ -63,7 +47,7 @@ namespace Enterprise.Tests
             byte[] before = data.ToArray();
             File.WriteAllBytes(Path.Combine(dir, "file1802.dat"), before);
 
-            RunMono(RepoPath("003_IncludedItemsScript", "bin", "Debug", "net48", "IncludedItemsScript.exe"), "", dir);
+            RunMono(TestSupport.RepoPath("003_IncludedItemsScript", "bin", "Debug", "net48", "IncludedItemsScript.exe"), "", dir);
 
             byte[] after = File.ReadAllBytes(Path.Combine(dir, "file1802.dat"));
             Assert.Equal(before, File.ReadAllBytes(Path.Combine(dir, "file1802.dat.backup")));
@@ -77,7 +61,7 @@ namespace Enterprise.Tests
         static string VtaeFolder()
         {
             string dir = TempDir();
-            string bin = RepoPath("005_ObbeVel", "bin", "Debug", "net48");
+            string bin = TestSupport.RepoPath("005_ObbeVel", "bin", "Debug", "net48");
             foreach (var f in new[] { "VTAE.exe", "Newtonsoft.Json.dll" })
                 File.Copy(Path.Combine(bin, f), Path.Combine(dir, f));
             return dir;
@@ -135,7 +119,7 @@ namespace Enterprise.Tests
         [Fact]
         public void Vtae_WrongArgumentCountPrintsUsage()
         {
-            string output = RunMono(RepoPath("005_ObbeVel", "bin", "Debug", "net48", "VTAE.exe"), "2024-03-01", Path.GetTempPath());
+            string output = RunMono(TestSupport.RepoPath("005_ObbeVel", "bin", "Debug", "net48", "VTAE.exe"), "2024-03-01", Path.GetTempPath());
             Assert.Contains("Usage: VTAE.exe <start_date> <end_date>", output);
         }
     }

@@ -24,7 +24,7 @@ namespace Enterprise.Tests
 
             public ExampleCopy()
             {
-                string built = new[] { "Debug", "Release" }.Select(c => RepoPath("001_EFTLORDATIX", "example", "bin", c, "net48"))
+                string built = new[] { "Debug", "Release" }.Select(c => TestSupport.RepoPath("001_EFTLORDATIX", "example", "bin", c, "net48"))
                     .First(d => File.Exists(Path.Combine(d, "RenlarexExample.exe")));
                 foreach (string f in Directory.GetFiles(built, "*", SearchOption.AllDirectories).Where(f => !f.Contains("C:")))
                 {
@@ -43,14 +43,6 @@ namespace Enterprise.Tests
         public EftRenlarexTests(ExampleCopy copy) { dir = copy.Dir; }
 
         public void Dispose() { pinpad.Dispose(); }
-
-        static string RepoPath(params string[] parts)
-        {
-            var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(d.FullName, "Enterprise.sln")))
-                d = d.Parent;
-            return Path.Combine(d.FullName, Path.Combine(parts));
-        }
 
         /// <summary>Runs the example with the stand-in pinpad's port; returns its standard output.</summary>
         private string Run(params string[] args) { return RunWith(null, null, args); }
@@ -122,7 +114,7 @@ namespace Enterprise.Tests
         [Fact]
         public void SaleOnSerialPinpad()
         {
-            string shim = RepoPath("stubs", "Pinpad", "bin", "libptyioctl.so");
+            string shim = TestSupport.RepoPath("stubs", "Pinpad", "bin", "libptyioctl.so");
             Assert.True(File.Exists(shim), "build the pty shim first: gcc -shared -fPIC -o stubs/Pinpad/bin/libptyioctl.so stubs/Pinpad/ptyioctl.c -ldl");
             using (var serial = new SerialPinpad())
             {

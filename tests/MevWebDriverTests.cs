@@ -54,7 +54,7 @@ namespace Enterprise.Tests
             Assert.Equal("DEV", (string)environment["ENVIRN"]);
             Assert.Equal("HTTP Status Code : 200", (string)Reply(mev.AddUser("{\"USERNAME\":\"env\"}"))["StatusCode"]);
 
-            Assert.True(mev.SetEnvironment("{\"UTILISATEURSURL\":\"http://127.0.0.1:" + FreePort() + "/utilisateur\"}"));
+            Assert.True(mev.SetEnvironment("{\"UTILISATEURSURL\":\"http://127.0.0.1:" + TestSupport.FreePort() + "/utilisateur\"}"));
             JObject refused = Reply(mev.DeleteUser("{\"USERNAME\":\"env\"}"));
             Assert.Equal(1, (int)refused["ErrorMessageCount"]);
             Assert.Contains("ConnectFailure", (string)refused["ErrorMessage1"]);
@@ -192,15 +192,6 @@ namespace Enterprise.Tests
                 return reader.ReadToEnd();
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// The stand-in MEV-WEB service on a free port; its console output is kept.
         /// </summary>
@@ -211,7 +202,7 @@ namespace Enterprise.Tests
 
             public StandIn()
             {
-                int port = FreePort();
+                int port = TestSupport.FreePort();
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MevWebService.exe");
                 bool mono = Type.GetType("Mono.Runtime") != null;
                 var started = new ManualResetEventSlim();

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -25,7 +23,7 @@ namespace Enterprise.Tests
 
         internal MiriRenGateway(bool byPassClose)
         {
-            string bin = RepoPath("002_ZenmeTec", "bin", "Debug", "net48");
+            string bin = TestSupport.RepoPath("002_ZenmeTec", "bin", "Debug", "net48");
             Directory.CreateDirectory(Folder);
             foreach (string file in Directory.GetFiles(bin))
                 File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
@@ -38,7 +36,7 @@ namespace Enterprise.Tests
             }
             xml.Save(config);
 
-            Process = Start(Path.Combine(Folder, "MiriRen.exe"), "", Folder);
+            Process = TestSupport.StartMono(Path.Combine(Folder, "MiriRen.exe"), "", Folder);
             var until = DateTime.Now.AddSeconds(30);
             while (!File.Exists(SocketPath(5)) && DateTime.Now < until)
                 System.Threading.Thread.Sleep(100);
@@ -51,7 +49,7 @@ namespace Enterprise.Tests
         /// <summary>Runs the POS stand-in on a lane: the greeting, then one reply line per request.</summary>
         public List<string> Pos(int lane, params string[] requests)
         {
-            using (var pos = Start(RepoPath("stubs", "Pos", "bin", "Debug", "net48", "Pos.exe"), lane + " " + Name, Folder, true))
+            using (var pos = TestSupport.StartMono(TestSupport.RepoPath("stubs", "Pos", "bin", "Debug", "net48", "Pos.exe"), lane + " " + Name, Folder, true))
             {
                 foreach (string request in requests)
                     pos.StandardInput.WriteLine(request);
@@ -67,36 +65,6 @@ namespace Enterprise.Tests
         {
             Assert.Equal(int.Parse(line.Substring(0, 6)), line.Length - 6);
             return JObject.Parse(line.Substring(6));
-        }
-
-        public static int ClosedPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public static string RepoPath(params string[] parts)
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Enterprise.sln")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, Path.Combine(parts));
-        }
-
-        static Process Start(string exe, string args, string folder, bool redirect = false)
-        {
-            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
-            {
-                WorkingDirectory = folder,
-                UseShellExecute = false,
-                RedirectStandardInput = redirect,
-                RedirectStandardOutput = redirect,
-            };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            return Process.Start(psi);
         }
 
         public void Dispose()
@@ -130,7 +98,7 @@ namespace Enterprise.Tests
         [Fact]
         public void LaneSession_StoresInitialization_RejectsNonJson_AndClosesThePipe()
         {
-            int port = MiriRenGateway.ClosedPort();
+            int port = TestSupport.FreePort();
             var output = gateway.Pos(4,
                 "{\"TransactionType\": 20, \"Acquirer\": 7, \"Language\": 1, \"LogPath\": \"" + gateway.LogPath("lane4") + "\", \"DeviceModel\": 8, \"CommunicationType\": 1, \"IpAddress\": \"127.0.0.1\", \"NoPort\": " + port + ", \"Timeout\": 5}",
                 "hello",
@@ -155,7 +123,7 @@ namespace Enterprise.Tests
         [Fact]
         public void Dispatch_ReachesProcessorsAndAnswersTheirCommunicationErrors()
         {
-            int port = MiriRenGateway.ClosedPort();
+            int port = TestSupport.FreePort();
             string init = "{\"TransactionType\": 20, \"Acquirer\": %A, \"Language\": %L, \"LogPath\": \"" + gateway.LogPath("lane1") + "\", \"DeviceModel\": 8, \"CommunicationType\": 1, \"IpAddress\": \"127.0.0.1\", \"NoPort\": " + port + ", \"Timeout\": 5}";
             string sale = "{\"TransactionType\": 1, \"Amount\": 1250, \"NoCheck\": 42}";
 
