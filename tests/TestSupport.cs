@@ -41,5 +41,42 @@ namespace Enterprise.Tests
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(psi);
         }
+
+        static string tlsFolder;
+
+        /// <summary>
+        /// The folder of this run's test CA: ca.pem, trusted by Mono for this user (cert-sync --user), and
+        /// localhost.pfx (password "test"), a server certificate for DNS:localhost signed by it, which the
+        /// TLS and HTTPS stand-ins load. Made once with openssl, as the README shows for a run by hand.
+        /// </summary>
+        internal static string TlsFolder()
+        {
+            lock (typeof(TestSupport))
+            {
+                if (tlsFolder != null)
+                    return tlsFolder;
+                string dir = Path.Combine(Path.GetTempPath(), "tls-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "ext.cnf"), "subjectAltName=DNS:localhost\nextendedKeyUsage=serverAuth\n");
+                Run(dir, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj /CN=EnterpriseTestCA");
+                Run(dir, "openssl", "req -newkey rsa:2048 -nodes -keyout localhost.key -out localhost.csr -subj /CN=localhost");
+                Run(dir, "openssl", "x509 -req -in localhost.csr -CA ca.pem -CAkey ca.key -CAcreateserial -days 30 -extfile ext.cnf -out localhost.pem");
+                Run(dir, "openssl", "pkcs12 -export -inkey localhost.key -in localhost.pem -out localhost.pfx -passout pass:test -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+                Run(dir, "cert-sync", "--user ca.pem");
+                return tlsFolder = dir;
+            }
+        }
+
+        static void Run(string folder, string program, string args)
+        {
+            var psi = new ProcessStartInfo(program, args) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var p = Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new InvalidOperationException(program + " " + args + ": " + output);
+            }
+        }
     }
 }
