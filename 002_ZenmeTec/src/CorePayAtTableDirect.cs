@@ -47,12 +47,12 @@ namespace ZenmeTec
 
                 counter = 0;
 
-                coreLogPath = Application.StartupPath.ToUpper();
-                int iPosMiriren = coreLogPath.IndexOf("MIRIREN");
+                coreLogPath = Application.StartupPath;
+                int iPosMiriren = coreLogPath.ToUpper().IndexOf("MIRIREN");
                 if (iPosMiriren != -1)
                     coreLogPath = coreLogPath.Substring(0, iPosMiriren) + "pospad.log";
                 else
-                    coreLogPath = coreLogPath + "\\pospad.log";
+                    coreLogPath = coreLogPath + System.IO.Path.DirectorySeparatorChar + "pospad.log";
 
                 while (true)
                 {
@@ -102,7 +102,7 @@ namespace ZenmeTec
                 NetworkStream clientStream = clientSocket.GetStream();
                 try
                 {
-                    clientStream.Read(bytes, 0, clientSocket.ReceiveBufferSize);                                            
+                    clientStream.Read(bytes, 0, Math.Min(bytes.Length, clientSocket.ReceiveBufferSize));                                            
                     clientStream.Flush();			                
 
                     string message = Encoding.UTF8.GetString(bytes).Substring(2);
@@ -120,7 +120,8 @@ namespace ZenmeTec
                     {
                         pipeStream = new NamedPipeClientStream(".", "MiriRenAtTable", PipeDirection.InOut, PipeOptions.None);
                         pipeStream.Connect(5000);
-                        pipeStream.ReadMode = PipeTransmissionMode.Message;
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                            pipeStream.ReadMode = PipeTransmissionMode.Message;
                                                 
                         if (transaction != null)
                         {
@@ -157,7 +158,7 @@ namespace ZenmeTec
                             messageToSend = Encoding.UTF8.GetString(buffer).TrimEnd('\0');
                             LogToFile("Reception de v: " + messageToSend, coreLogPath);
 
-                        } while (pipeStream.IsMessageComplete == false);
+                        } while (Environment.OSVersion.Platform == PlatformID.Win32NT && pipeStream.IsMessageComplete == false);
                     }
                     catch (Exception exception)
                     {                        
@@ -589,8 +590,8 @@ namespace ZenmeTec
                     resultErrorCodeCore = 621;
                     break;
                 default:
-                    resultText = "OK";
-                    resultErrorCodeCore = 200;
+                    resultText = "NO OPEN TABLES";
+                    resultErrorCodeCore = 615;
                     break;
 				}
 			errorCodePayAtTable = resultErrorCodeCore;

@@ -41,12 +41,12 @@ namespace ZenmeTec
                 int counter = 0;
                 serverSocket.Start();
                 counter = 0;
-                patLogPath = Application.StartupPath.ToUpper();
-                int index = patLogPath.IndexOf("VELPAY");
+                patLogPath = Application.StartupPath;
+                int index = patLogPath.ToUpper().IndexOf("VELPAY");
                 if(index != -1)
-                    patLogPath = patLogPath.Substring(0, index) + @"\" + "pospad.log";
+                    patLogPath = patLogPath.Substring(0, index) + Path.DirectorySeparatorChar + "pospad.log";
                 else
-                    patLogPath += @"\" + "pospad.log";
+                    patLogPath += Path.DirectorySeparatorChar + "pospad.log";
 
                 while (true)
                 {
@@ -106,7 +106,8 @@ namespace ZenmeTec
                     {
                         pipeClient = new NamedPipeClientStream(".", @"VelPayAtTable", PipeDirection.InOut, PipeOptions.None);
                         pipeClient.Connect(5000);
-                        pipeClient.ReadMode = PipeTransmissionMode.Message;
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                            pipeClient.ReadMode = PipeTransmissionMode.Message;
 
                         strTType = GetBetween(s, "ttype='", "'");
                         EftProcessTools.LogToFile("ttype: " + strTType, patLogPath);
@@ -130,7 +131,7 @@ namespace ZenmeTec
                             pipeClient.Read(buffer, 0, bufferLength);
                             s = Encoding.UTF8.GetString(buffer).TrimEnd('\0');
                              EftProcessTools.LogToFile("Reception de v: " + s, patLogPath);
-                        } while (!pipeClient.IsMessageComplete);
+                        } while (Environment.OSVersion.Platform == PlatformID.Win32NT && !pipeClient.IsMessageComplete);
                     }
                     catch (Exception eX)
                     {

@@ -1,5 +1,6 @@
 // Stand-in for the POS, the host program that drives MiriRen over its lane pipes.
 // Usage: Pos.exe <lane number> [pipe base name, default MiriRen]
+//        Pos.exe table <pipe name> <seed>   the POS side of pay at the table (Tables.cs)
 // It connects to the lane's pipe, prints the version greeting, then sends each JSON request line it
 // reads from standard input and prints each framed reply (6-digit length + body), one at a time.
 using System;
@@ -15,6 +16,8 @@ namespace Pos
 
         static int Main(string[] args)
         {
+            if (args[0] == "table")
+                return Tables.Serve(args[1], args[2]);
             string pipe = (args.Length > 1 ? args[1] : "MiriRen") + args[0];
             using (var client = new NamedPipeClientStream(".", pipe, PipeDirection.InOut))
             {
