@@ -21,7 +21,8 @@ namespace Enterprise.Tests
 
         public MiriRenGateway() : this(false) { }
 
-        internal MiriRenGateway(bool byPassClose)
+        /// <param name="settings">more app settings of MiriRen.exe.config, as key, value, key, value…</param>
+        internal MiriRenGateway(bool byPassClose, params string[] settings)
         {
             string bin = TestSupport.RepoPath("002_ZenmeTec", "bin", "Debug", "net48");
             Directory.CreateDirectory(Folder);
@@ -33,6 +34,8 @@ namespace Enterprise.Tests
             {
                 if ((string)add.Attribute("key") == "PipeBaseName") add.SetAttributeValue("value", Name);
                 if ((string)add.Attribute("key") == "ByPassCloseMiriRen") add.SetAttributeValue("value", byPassClose ? "true" : "false");
+                int setting = Array.IndexOf(settings, (string)add.Attribute("key"));
+                if (setting >= 0) add.SetAttributeValue("value", settings[setting + 1]);
             }
             xml.Save(config);
 

@@ -1,8 +1,9 @@
 // Stand-in for the pay-at-table terminal, the device that asks MiriRen for tables and checks and
 // applies its payments. It sends one request and prints the reply.
-//   mono PatTerminal.exe xml localhost <port> "<POSRequest>…</POSRequest>"
-//     PayAtTable: TLS (the server certificate must be trusted), the XML prefixed with the count of
-//     waiting messages (one digit) and its length (four digits); prints the reply as received.
+//   mono PatTerminal.exe xml localhost <port> "<POSRequest>…</POSRequest>" [ca.pem]
+//     PayAtTable: TLS, the XML prefixed with the count of waiting messages (one digit) and its
+//     length (four digits); prints the reply as received. The server certificate must be for the
+//     host and chain to the trusted roots, or to ca.pem alone when it is given.
 //   mono PatTerminal.exe core 127.0.0.1 <port> '{"action": "getTables", …}'
 //     CorePayAtTableDirect: TCP, the JSON prefixed with its length in two bytes, big-endian; prints
 //     the reply's length prefix on one line, then its JSON.
@@ -10,6 +11,7 @@ using System;
 using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace PatTerminal
@@ -18,7 +20,7 @@ namespace PatTerminal
     {
         static int Main(string[] args)
         {
-            if (args.Length != 4 || (args[0] != "xml" && args[0] != "core"))
+            if (args.Length < 4 || (args[0] != "xml" && args[0] != "core"))
             {
                 Console.Error.WriteLine("usage: PatTerminal.exe xml|core <host> <port> <request>");
                 return 2;
@@ -28,7 +30,10 @@ namespace PatTerminal
                 byte[] body = Encoding.UTF8.GetBytes(args[3]);
                 if (args[0] == "xml")
                 {
-                    using (var tls = new SslStream(client.GetStream()))
+                    RemoteCertificateValidationCallback check = null;
+                    if (args.Length > 4)
+                        check = (sender, certificate, chain, errors) => ChainsTo(new X509Certificate2(args[4]), certificate, errors);
+                    using (var tls = new SslStream(client.GetStream(), false, check))
                     {
                         tls.AuthenticateAsClient(args[1]);
                         byte[] request = Encoding.UTF8.GetBytes("0" + body.Length.ToString("D4") + args[3]);
@@ -56,6 +61,17 @@ namespace PatTerminal
                 Console.WriteLine(reply == null ? "connection closed" : Encoding.UTF8.GetString(reply));
                 return 0;
             }
+        }
+
+        static bool ChainsTo(X509Certificate2 ca, X509Certificate certificate, SslPolicyErrors errors)
+        {
+            if ((errors & ~SslPolicyErrors.RemoteCertificateChainErrors) != SslPolicyErrors.None)
+                return false;
+            var chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
+            chain.ChainPolicy.ExtraStore.Add(ca);
+            return chain.Build(new X509Certificate2(certificate)) && chain.ChainElements[chain.ChainElements.Count - 1].Certificate.Thumbprint == ca.Thumbprint;
         }
 
         /// <summary>Reads count bytes, or returns null when the connection closes first.</summary>
