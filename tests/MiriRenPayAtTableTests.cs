@@ -161,6 +161,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "12", "14", "15" }, tables.Select(t => (string)t["tableId"]));
             Assert.Equal(7520, (int)tables[0]["tableTotalAmount"]);
             Assert.Equal(7520, (int)tables[0]["tableRemainingAmount"]);
+            Assert.Equal(1850, (int)tables[1]["tableTotalAmount"]);
         }
 
         [Fact]
