@@ -77,6 +77,8 @@ namespace Enterprise.Tests
             foreach (var pos in posSides)
                 if (!pos.HasExited)
                     pos.Kill();
+            foreach (string pipe in PosOutput.Keys)
+                File.Delete("/tmp/CoreFxPipe_" + pipe);
             MiriRen.Dispose();
         }
     }
