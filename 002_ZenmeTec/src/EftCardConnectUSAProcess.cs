@@ -279,10 +279,9 @@ namespace ZenmeTec
                                         if (request.TransactionType == 1 && request.AskForTip != 0 && (tipTransaction != null && tipTransaction.ErrorCode == null))
                                         {
                                             transaction.Amount = tipTransaction.Amount; 
-                                            // tipTransaction.Amount is taken as dollars here,
-                                            // while MakeReceipt divides the same fields by 100
-                                            // again.
-                                            respAmount = Convert.ToInt32(Convert.ToDecimal(transaction.Amount, CultureInfo.InvariantCulture) * 100);
+                                            // The tip reply's Amount, Tip and Total are cents,
+                                            // as Total and Tip are read above and MakeReceipt reads them.
+                                            respAmount = Convert.ToInt32(Convert.ToDecimal(transaction.Amount, CultureInfo.InvariantCulture));
                                             transaction.Tip = tipTransaction.Tip;
                                             transaction.Total = tipTransaction.Total;
                                         }

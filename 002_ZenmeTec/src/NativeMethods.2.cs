@@ -3205,9 +3205,9 @@ namespace ZenmeTec
                                 response.TransactionType = request.TransactionType;
                                 response.DeviceModel = request.DeviceModel;
 
-                                if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
+                                if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
                                     response.Message = GatewayConst.ERR_EN_OPERATION_NOT_SUPPORTED;
-                                else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
+                                else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
                                     response.Message = GatewayConst.ERR_FR_OPERATION_NOT_SUPPORTED;
 
                                 SerializeMessage(response, out message);
@@ -3223,9 +3223,9 @@ namespace ZenmeTec
                     response.TransactionType = request.TransactionType;
                     response.DeviceModel = request.DeviceModel;
 
-                    if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
+                    if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
                         response.Message = GatewayConst.ERR_EN_TERMINAL_NOT_SUPPORTED;
-                    else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
+                    else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
                         response.Message = GatewayConst.ERR_FR_TERMINAL_NOT_SUPPORTED;
 
                     SerializeMessage(response, out message);
@@ -3278,9 +3278,9 @@ namespace ZenmeTec
                                 response.TransactionType = request.TransactionType;
                                 response.DeviceModel = request.DeviceModel;
 
-                                if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
+                                if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
                                     response.Message = GatewayConst.ERR_EN_OPERATION_NOT_SUPPORTED;
-                                else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
+                                else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
                                     response.Message = GatewayConst.ERR_FR_OPERATION_NOT_SUPPORTED;
 
                                 SerializeMessage(response, out message);
@@ -3296,9 +3296,9 @@ namespace ZenmeTec
                     response.TransactionType = request.TransactionType;
                     response.DeviceModel = request.DeviceModel;
 
-                    if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
+                    if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
                         response.Message = GatewayConst.ERR_EN_TERMINAL_NOT_SUPPORTED;
-                    else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
+                    else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
                         response.Message = GatewayConst.ERR_FR_TERMINAL_NOT_SUPPORTED;
 
                     SerializeMessage(response, out message);

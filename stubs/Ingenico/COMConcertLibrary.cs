@@ -93,7 +93,6 @@ namespace com.ingenico.cli.comconcert
     public static class COMConcertLibrary
     {
         private static readonly object sync = new object();
-        private static bool started;
         private static int transactionNumber;
         private static int lastAmount;
         private static bool lastRefund;
@@ -110,12 +109,7 @@ namespace com.ingenico.cli.comconcert
         {
             lock (sync)
             {
-                if (port == 0 || baudRate == 0 || parity > 4 || stopBits > 2 || flowControl > 3 || (byteSize != 0 && (byteSize < 5 || byteSize > 8)))
-                {
-                    return ConcertErrMsg.ConcertErrMsgWrongParameter;
-                }
-                started = true;
-                return ConcertErrMsg.ConcertErrMsgOK;
+                return ComConcert.SerialLink.Open(port, baudRate, byteSize, parity, stopBits, flowControl) ? ConcertErrMsg.ConcertErrMsgOK : ConcertErrMsg.ConcertErrMsgWrongParameter;
             }
         }
 
@@ -123,12 +117,7 @@ namespace com.ingenico.cli.comconcert
         {
             lock (sync)
             {
-                if (!started)
-                {
-                    return ConcertErrMsg.ConcertErrMsgPortNotOpen;
-                }
-                started = false;
-                return ConcertErrMsg.ConcertErrMsgOK;
+                return ComConcert.SerialLink.Close() ? ConcertErrMsg.ConcertErrMsgOK : ConcertErrMsg.ConcertErrMsgPortNotOpen;
             }
         }
 
@@ -136,7 +125,7 @@ namespace com.ingenico.cli.comconcert
         {
             lock (sync)
             {
-                if (!started)
+                if (!ComConcert.SerialLink.IsOpen)
                 {
                     return ConcertErrMsg.ConcertErrMsgPortNotOpen;
                 }
