@@ -227,7 +227,7 @@ namespace CardConnect
                 case "/cardconnect/rest/capture":
                 case "/cardconnect/rest/void":
                     {
-                        if (!auths.TryGetValue((string)q["retref"] ?? "", out Auth a) || a.MerchId != merchid || a.Voided)
+                        if (!auths.TryGetValue((string)q["retref"] ?? "", out Auth a) || a.MerchId != merchid || a.Voided || !openBatch.TryGetValue(merchid, out int batch) || batch != a.Batch)
                         {
                             json = new JObject { ["merchid"] = merchid, ["retref"] = (string)q["retref"], ["respstat"] = "C", ["respcode"] = "29", ["resptext"] = "Txn not found" }.ToString();
                             return 200;

@@ -1,6 +1,7 @@
 // Stand-in for the Ingenico Concert library (com.ingenico.cli.comconcert.dll, the managed wrapper
 // over the native ComConcert.dll, not served by NuGet) together with the serial Ingenico terminal
-// it drives. It is a plain stand-in terminal: ConcertStart_ opens a session (no serial I/O), and
+// it drives. It is a plain stand-in terminal: ConcertStart_ opens a session (no serial I/O) through
+// ComConcert.dll (stubs/ComConcert, the native library's stand-in, which holds the link), and
 // each ConcertTransaction_ is answered at once as an idle terminal would: a payment is approved
 // for the amount and currency sent, "TICKET" returns the receipts of the last payment, and the
 // administrative requests (EOD, XBAL, STATE, ...) return a Concert response record. Only the
