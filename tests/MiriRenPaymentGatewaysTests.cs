@@ -243,8 +243,17 @@ namespace Enterprise.Tests
         }
 
         [Theory]
-        [InlineData(19, 1, "READY")]
-        [InlineData(19, 0, "PRET")]
+        [InlineData(1, "READY")]
+        [InlineData(0, "PRET")]
+        public void GlobalUK_State_ReadsTheTerminalsReadyFlag(int language, string message)
+        {
+            var reply = Run(4, GlobalUK(language, "uk-state"), "{\"TransactionType\": 19}")[1];
+
+            Assert.Equal(1, (int)reply["Result"]);
+            Assert.Equal(message, (string)reply["Message"]);
+        }
+
+        [Theory]
         [InlineData(98, 1, "TRANSACTION COMPLETE")]
         [InlineData(102, 0, "TRANSACTION COMPLETEE")]
         [InlineData(30, 1, "TRANSACTION COMPLETE")]
