@@ -1,6 +1,7 @@
 // Stand-in for the Ingenico Concert library (com.ingenico.cli.comconcert.dll, the managed wrapper
 // over the native ComConcert.dll, not served by NuGet) together with the serial Ingenico terminal
-// it drives. It is a plain stand-in terminal: ConcertStart_ opens a session (no serial I/O), and
+// it drives. It is a plain stand-in terminal: ConcertStart_ opens a session (no serial I/O) through
+// ComConcert.dll (stubs/ComConcert, the native library's stand-in, which holds the link), and
 // each ConcertTransaction_ is answered at once as an idle terminal would: a payment is approved
 // for the amount and currency sent, "TICKET" returns the receipts of the last payment, and the
 // administrative requests (EOD, XBAL, STATE, ...) return a Concert response record. Only the
@@ -93,7 +94,6 @@ namespace com.ingenico.cli.comconcert
     public static class COMConcertLibrary
     {
         private static readonly object sync = new object();
-        private static bool started;
         private static int transactionNumber;
         private static int lastAmount;
         private static bool lastRefund;
@@ -110,12 +110,7 @@ namespace com.ingenico.cli.comconcert
         {
             lock (sync)
             {
-                if (port == 0 || baudRate == 0 || parity > 4 || stopBits > 2 || flowControl > 3 || (byteSize != 0 && (byteSize < 5 || byteSize > 8)))
-                {
-                    return ConcertErrMsg.ConcertErrMsgWrongParameter;
-                }
-                started = true;
-                return ConcertErrMsg.ConcertErrMsgOK;
+                return ComConcert.SerialLink.Open(port, baudRate, byteSize, parity, stopBits, flowControl) ? ConcertErrMsg.ConcertErrMsgOK : ConcertErrMsg.ConcertErrMsgWrongParameter;
             }
         }
 
@@ -123,12 +118,7 @@ namespace com.ingenico.cli.comconcert
         {
             lock (sync)
             {
-                if (!started)
-                {
-                    return ConcertErrMsg.ConcertErrMsgPortNotOpen;
-                }
-                started = false;
-                return ConcertErrMsg.ConcertErrMsgOK;
+                return ComConcert.SerialLink.Close() ? ConcertErrMsg.ConcertErrMsgOK : ConcertErrMsg.ConcertErrMsgPortNotOpen;
             }
         }
 
@@ -136,7 +126,7 @@ namespace com.ingenico.cli.comconcert
         {
             lock (sync)
             {
-                if (!started)
+                if (!ComConcert.SerialLink.IsOpen)
                 {
                     return ConcertErrMsg.ConcertErrMsgPortNotOpen;
                 }
