@@ -1,0 +1,332 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// MiriRen with the loyalty stand-ins: LoyaltyServices on localhost:443 (Antavo, Freebees,
+    /// Spendgo) and the VelCloud coupon service over http and https. MiriRen and the stand-ins run
+    /// with a HOME of their own that trusts the run's test CA, so no other run's cert-sync touches it.
+    /// </summary>
+    public sealed class LoyaltyServicesFixture : IDisposable
+    {
+        public readonly MiriRenGateway Gateway;
+        public readonly int CouponPort = TestSupport.FreePort(), CouponTlsPort = TestSupport.FreePort();
+        readonly List<Process> standIns = new List<Process>();
+
+        public LoyaltyServicesFixture()
+        {
+            string tls = TestSupport.TlsFolder();
+            string home = Path.Combine(Path.GetTempPath(), "loyalty-home-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            var sync = new ProcessStartInfo("cert-sync", "--user " + Path.Combine(tls, "ca.pem")) { UseShellExecute = false, RedirectStandardOutput = true };
+            sync.EnvironmentVariables["HOME"] = home;
+            using (var p = Process.Start(sync)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
+
+            string previous = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", home);
+            try
+            {
+                string pfx = Path.Combine(tls, "localhost.pfx");
+                standIns.Add(TestSupport.StartMono(TestSupport.RepoPath("stubs", "LoyaltyServices", "bin", "Debug", "net48", "LoyaltyServices.exe"), "443 " + pfx + " test", home));
+                string coupons = TestSupport.RepoPath("stubs", "VelCloudCoupons", "bin", "Debug", "net48", "VelCloudCoupons.exe");
+                standIns.Add(TestSupport.StartMono(coupons, CouponPort + " tok-abc 4321", home));
+                standIns.Add(TestSupport.StartMono(coupons, CouponTlsPort + " tok-abc 4321 " + pfx + " test", home));
+                Gateway = new MiriRenGateway();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", previous);
+            }
+            foreach (int port in new[] { 443, CouponPort, CouponTlsPort })
+                WaitForPort(port);
+        }
+
+        static void WaitForPort(int port)
+        {
+            var until = DateTime.Now.AddSeconds(20);
+            while (true)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) when (DateTime.Now < until) { System.Threading.Thread.Sleep(100); }
+            }
+        }
+
+        public void Dispose()
+        {
+            Gateway.Dispose();
+            foreach (var p in standIns)
+            {
+                if (!p.HasExited) p.Kill();
+                p.WaitForExit(5000);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The jobs of Antavo (2005), Freebees gift card (1006) and loyalty (2006), Spendgo (2004) and
+    /// VelCloud coupons (3000), run through a lane as the POS runs them. Everything that uses port
+    /// 443 is in this one class, so only one listener ever binds it.
+    /// </summary>
+    public class MiriRenLoyaltyTests : IClassFixture<LoyaltyServicesFixture>
+    {
+        readonly LoyaltyServicesFixture services;
+        readonly MiriRenGateway gateway;
+
+        public MiriRenLoyaltyTests(LoyaltyServicesFixture services)
+        {
+            this.services = services;
+            gateway = services.Gateway;
+        }
+
+        static string J(object o) => JsonConvert.SerializeObject(o);
+
+        /// <summary>The replies to the requests, in order, after the lane's greeting.</summary>
+        List<JObject> Run(int lane, params object[] requests)
+        {
+            var output = gateway.Pos(lane, requests.Select(r => r as string ?? J(r)).ToArray());
+            Assert.Equal(requests.Length + 1, output.Count);
+            return output.Skip(1).Select(MiriRenGateway.Reply).ToList();
+        }
+
+        /// <summary>The text of a tagged receipt: its chunks joined.</summary>
+        static string Receipt(JObject reply, string field = "TaggedCustomerReceipt") =>
+            string.Concat(((JObject)reply[field])["Chunks"].Select(c => (string)c));
+
+        static void Ok(JObject reply)
+        {
+            Assert.True((int)reply["Result"] == 1, (string)reply["Message"]);
+        }
+
+        // ---------------------------------------------------------------- Antavo (2005)
+
+        object AntavoConfig(int language, string key = "antavo-key-7f3a") => new
+        {
+            TransactionType = 51, Acquirer = 2005, Language = language, LogPath = gateway.LogPath("antavo"), NoStation = 3,
+            LanvaliaLicence = 1207, LOY_Host1 = "localhost", LOY_UserId = "store-042", LOY_UserPw = key, LOY_Timeout = 5000,
+        };
+
+        static object Order(int subTotal, int loyaltyPaid = 0) => new
+        {
+            Id = "ord", SubTotal = subTotal, Total = subTotal, CurrencyCode = "CAD", OrderingModeName = "Dine in",
+            Items = new[] { new { ItemId = "11", PLU = "1011", Name = "Burger", Division = "FOOD", Quantity = 2, MealCount = 1, UnitPrice = subTotal / 2, TotalPrice = subTotal } },
+            Payments = loyaltyPaid > 0 ? new[] { new { Tender = 7, Amount = loyaltyPaid } } : new object[0],
+        };
+
+        [Fact]
+        public void Antavo_StateAndBalance_GiveThePointsAndTheirValue()
+        {
+            var r = Run(1, AntavoConfig(1), new { TransactionType = 50 }, new { TransactionType = 56, NoCard = "mAB-2222-3333-4444-5555" });
+            Assert.Equal("SUCCESS", (string)r[0]["Message"]);
+            Ok(r[1]);
+            Ok(r[2]);
+            Assert.Equal(800, (int)r[2]["LoyPtsAvailable"]);
+            Assert.Equal(800, (int)r[2]["LoyPtsAvailableDollars"]);
+            Assert.Equal(1, (int)r[2]["LoyRedeemable"]);
+            string receipt = Receipt(r[2]);
+            Assert.Contains("CARD INFO", receipt);
+            Assert.Contains("[ST]ACCOUNT: [/ST]AB-22**-****-****-5555", receipt);
+            Assert.Contains("[ST]AVAIL. POINTS: [/ST]800[CR][ST]AVAIL. VALUE: [/ST]$8.00", receipt);
+        }
+
+        [Fact]
+        public void Antavo_ReserveThenCommit_BurnsTheHoldAndEarnsOnThePaidAmount()
+        {
+            const string card = "AB-1234-5678-9012-3456";
+            var r = Run(1, AntavoConfig(0),
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 60, NoCard = card, Amount = 500, NoCheck = 4201 },
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 55, NoCard = card, NoCheck = 4201, LOY_OrderDetails = Order(2000, 500) },
+                new { TransactionType = 56, NoCard = card });
+            int before = (int)r[1]["LoyPtsAvailable"];
+            Ok(r[2]);
+            Assert.Equal(500, (int)r[2]["Amount"]);
+            Assert.Equal("1207-4201", (string)r[2]["NoTransaction"]);
+            Assert.Equal(before - 500, (int)r[3]["LoyPtsAvailable"]);
+            Ok(r[4]);
+            Assert.Equal("1207-4201", (string)r[4]["NoTransaction"]);
+            // 20.00 less the 5.00 paid in points: 150 points, 15 more for the gold tier, 500 burned.
+            int after = before + 165 - 500;
+            string receipt = Receipt(r[4]);
+            Assert.Contains("ACCUMULATION", receipt);
+            Assert.Contains("[ST]TRANS: [/ST]1207-4201", receipt);
+            Assert.Contains("[ST]POINTS GAGNÉS: [/ST]150[CR][ST]POINTS BONUS: [/ST]15[CR][ST]TOT. POINTS GAGNÉS: [/ST]165[CR][ST]POINTS UTILISÉS: [/ST]500", receipt);
+            Assert.Contains("[ST]POINTS DISPO.: [/ST]" + after + "[CR][ST]VALEUR DISPO.: [/ST]$" + (after / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), receipt);
+            Assert.Equal(after, (int)r[5]["LoyPtsAvailable"]);
+        }
+        // ---------------------------------------------------------------- Freebees gift card (1006)
+
+        object GiftConfig(int language, string key = "fb-secret-55") => new
+        {
+            TransactionType = 32, Acquirer = 1006, Language = language, LogPath = gateway.LogPath("freebees-gc"), NoStation = 3,
+            GC_Host1 = "localhost", GC_Branch = "partner-9", GC_UserId = "loc-31", GC_UserPw = key, GC_Timeout = 5000,
+        };
+
+        [Fact]
+        public void FreebeesGift_StateAndBalance_GiveTheBalanceInFrench()
+        {
+            var r = Run(2, GiftConfig(0), new { TransactionType = 49 }, new { TransactionType = 34, NoCard = "6001000000000002" });
+            Assert.Equal("SUCCÈS", (string)r[0]["Message"]);
+            Ok(r[1]);
+            Assert.Equal("SUCCÈS", (string)r[1]["Message"]);
+            Ok(r[2]);
+            Assert.Equal(2500, (int)r[2]["Total"]);
+            Assert.Equal("[ST]Carte cadeau Freebees: [/ST]************0002[CR]", Receipt(r[2]).Substring(0, 52));
+            Assert.Contains("[ST][/ST]Approuvée[CR][CR][ST]Solde: [/ST]$25.00[CR][ST][/ST]Carte active", Receipt(r[2]));
+        }
+
+        [Fact]
+        public void FreebeesGift_Redemption_DebitsTheCardAndCancelRestoresIt()
+        {
+            const string card = "6001000000000001";
+            var r = Run(2, GiftConfig(0),
+                new { TransactionType = 34, NoCard = card },
+                new { TransactionType = 40, NoCard = card, Amount = 1250, NoCheck = 77, NameEmployee = "Bob" },
+                new { TransactionType = 34, NoCard = card });
+            int before = (int)r[1]["Total"];
+            Ok(r[2]);
+            Assert.Equal(1250, (int)r[2]["Amount"]);
+            string auth = (string)r[2]["NoTransaction"];
+            Assert.Matches(@"^\d{6}$", auth);
+            string receipt = Receipt(r[2]);
+            Assert.Contains("[ST]Facture #[/ST]77[CR][ST]Achat[/ST]$12.50", receipt);
+            Assert.Contains("[ST]Autorisation: [/ST]" + auth + "[CR][ST][/ST]Approuvée", receipt);
+            Assert.Contains("[ST]Solde: [/ST]$" + ((before - 1250) / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), receipt);
+            Assert.Equal(before - 1250, (int)r[3]["Total"]);
+        }
+
+        // ---------------------------------------------------------------- Freebees loyalty (2006)
+
+        object PointsConfig(int language, string key = "fb-secret-55") => new
+        {
+            TransactionType = 51, Acquirer = 2006, Language = language, LogPath = gateway.LogPath("freebees-loy"), NoStation = 3,
+            LanvaliaLicence = 12, LOY_Host1 = "localhost", LOY_Branch = "partner-9", LOY_UserId = "loc-31", LOY_UserPw = key, LOY_Timeout = 5000,
+        };
+
+        [Fact]
+        public void FreebeesLoyalty_StateAndBalance_GiveTheThreeBalances()
+        {
+            var r = Run(3, PointsConfig(1), new { TransactionType = 50 }, new { TransactionType = 52, NoCard = "7001000000000002" });
+            Ok(r[1]);
+            Assert.Equal("SUCCESS", (string)r[1]["Message"]);
+            Ok(r[2]);
+            Assert.Equal(400, (int)r[2]["LoyPtsAvailable"]);
+            Assert.Equal(1, (int)r[2]["LoyRedeemable"]);
+            Assert.Contains("[ST]Exclusive balance: [/ST]0[CR][ST]Freebees balance: [/ST]400[CR][LARGE][ST]Total: [/ST]400[/LARGE]", Receipt(r[2]));
+        }
+
+        [Fact]
+        public void FreebeesLoyalty_Redemption_SpendsPointsAndEarnsOnTheMoneyPaid()
+        {
+            const string card = "7001000000000001";
+            var r = Run(3, PointsConfig(1),
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 60, NoCard = card, Amount = 1000, NoCheck = 90, LOY_OrderDetails = Order(5000) },
+                new { TransactionType = 56, NoCard = card });
+            int before = (int)r[1]["LoyPtsAvailable"];
+            Ok(r[2]);
+            // 10.00 of a 50.00 bill paid in points; the 40.00 paid in money earns 5 %: 200 points.
+            Assert.Equal(1000, (int)r[2]["Total"]);
+            Assert.Equal(200 - 1000, (int)r[2]["LoyPtsEarned"]);
+            string auth = (string)r[2]["NoTransaction"];
+            string receipt = Receipt(r[2]);
+            Assert.Contains("[ST]Check #[/ST]90[CR][CR][ST]Authorization: [/ST]" + auth + "[CR][ST][/ST]Approved", receipt);
+            Assert.Contains("[ST]Freebees added: [/ST]200[CR][ST]Freebees spent: [/ST]-1000", receipt);
+            Assert.Contains("[LARGE][ST]Total: [/ST]" + (before - 800) + "[/LARGE]", receipt);
+            Assert.Equal(before - 800, (int)r[3]["LoyPtsAvailable"]);
+        }
+
+        // ---------------------------------------------------------------- Spendgo (2004)
+
+        object SpendgoConfig(int language, string secret = "c3BlbmRnby1obWFjLXNlY3JldC1mb3ItdGVzdHM=") => new
+        {
+            TransactionType = 51, Acquirer = 2004, Language = language, LogPath = gateway.LogPath("spendgo"), NoStation = 3,
+            LOY_Host1 = "localhost", LOY_UserId = "store-12", LOY_Branch = "brand-1", LOY_Timeout = 5000,
+            // The POS sends the account key as LOY_ClientSecret and the HMAC secret as LOY_UserPw.
+            LOY_ClientSecret = "sg-account-314", LOY_UserPw = secret,
+            LOY_PtsAvailable = 1, LOY_RewardAvailable = 1, LOY_RegistrationStatus = 1, LOY_PrintAccumulationReceipt = 1,
+        };
+
+        static object SpendgoOrder(string id, int status, int subTotal, string transaction = null, string reward = null) => new
+        {
+            Id = id, Status = status, SubTotal = subTotal, Total = subTotal, LoyaltyTransactionId = transaction,
+            OrderedAt = "2026-12-14T10:00:00Z", DueAt = "2026-12-14T10:00:00Z",
+            Items = new[] { new { ItemId = "11", Name = "Burger", Division = "FOOD", Quantity = 1, UnitPrice = subTotal, TotalPrice = subTotal } },
+            LoyaltyItems = reward == null ? new object[0] : new[] { new { Type = 2, LoyaltyId = reward, PLU = "900", LoyaltyValue = -250, TotalPrice = -250 } },
+        };
+
+        [Fact]
+        public void Spendgo_Balance_GivesThePointsAndTheStoreRewards()
+        {
+            var r = Run(4, SpendgoConfig(1), new { TransactionType = 50 }, new { TransactionType = 56, NoCard = "5145550001" });
+            Ok(r[1]);
+            Ok(r[2]);
+            int points = (int)r[2]["LoyPtsAvailable"];
+            Assert.Equal("points", (string)r[2]["LoyPtsLabel"]);
+            var discounts = (JObject)r[2]["DiscountsList"];
+            Assert.Equal("rw-coffee", (string)discounts["Discounts"][0]["Discount"]);
+            Assert.Equal("250", (string)discounts["Discounts"][0]["Value"]);
+            string receipt = Receipt(r[2]);
+            Assert.Contains("ACCOUNT INFO", receipt);
+            Assert.Contains("[ST]ACCOUNT: [/ST]******0001", receipt);
+            Assert.Contains("[ST]POINTS: [/ST]" + points + "[CR]", receipt);
+            Assert.Contains("[CENTER][ST]Free coffee[/ST][/CENTER][CR][ST]QTY: [/ST]" + points / 50 + "[CR][ST]COST: [/ST]50 points", receipt);
+        }
+
+        [Fact]
+        public void Spendgo_CommitWithAReward_AccruesConsumesTheRewardAndPrintsTheBalance()
+        {
+            var r = Run(4, SpendgoConfig(1),
+                new { TransactionType = 56, NoCard = "5145550001" },
+                new { TransactionType = 82, NoCard = "5145550001", NoCheck = 61, LOY_OrderDetails = SpendgoOrder("ord-61", 7, 3250, reward: "rw-coffee") });
+            int before = (int)r[0 + 1]["LoyPtsAvailable"];
+            Ok(r[2]);
+            // 32.50 less the 2.50 reward earns 30 points; the reward costs 50.
+            int after = before + 30 - 50;
+            Assert.Matches("^T\\d+$", (string)r[2]["NoTransaction"]);
+            Assert.Equal("30 points earned, balance " + after, (string)r[2]["CustomMessage"][0]);
+            Assert.Equal(after, (int)r[2]["LoyPtsAvailable"]);
+            Assert.Contains("[ST]POINTS: [/ST]" + after + "[CR]", Receipt(r[2]));
+        }
+
+        // ---------------------------------------------------------------- VelCloud coupons (3000)
+
+        object CouponConfig(int language, int secure = 0) => new
+        {
+            TransactionType = 72, Acquirer = 3000, Language = language, LogPath = gateway.LogPath("coupons"), NoStation = 3,
+            CPN_Host = (secure == 1 ? "localhost:" + services.CouponTlsPort : "127.0.0.1:" + services.CouponPort),
+            CPN_Token = "tok-abc", CPN_Licence = 4321, CPN_Secure = secure, CPN_Timeout = 5000,
+        };
+
+        [Fact]
+        public void Coupons_ListApplyAndDuplicate_GiveTheCouponAndMarkItApplied()
+        {
+            var r = Run(5, CouponConfig(1),
+                new { TransactionType = 73, NoEmployee = 7, NameEmployee = "Bob" },
+                new { TransactionType = 74, Coupon = "DUO2024", NoEmployee = 7, NameEmployee = "Bob" },
+                new { TransactionType = 73 },
+                new { TransactionType = 20, Acquirer = 3000, Language = 1 },
+                new { TransactionType = 4 });
+            Assert.Equal("SUCCESS", (string)r[0]["Message"]);
+            Ok(r[1]);
+            Assert.Contains("DUO2024", ((JArray)r[1]["ReportDetail"]).Select(c => (string)c["Code"]));
+            Ok(r[2]);
+            Assert.Equal(0, (int)r[2]["Code"]);
+            Assert.Equal(2, (int)r[2]["CardType"]);
+            Assert.Equal(new[] { "2101", "2102", "175", "175" }, new[] { "Plu1", "Plu2", "Plu1Amount", "Plu2Amount" }.Select(f => (string)r[2][f]));
+            Assert.DoesNotContain("DUO2024", ((JArray)r[3]["ReportDetail"]).Select(c => (string)c["Code"]));
+            Ok(r[5]);
+            Assert.Equal("DUO2024", (string)r[5]["NoTransaction"]);
+            Assert.Equal(2, (int)r[5]["CardType"]);
+        }
+    }
+}
+
