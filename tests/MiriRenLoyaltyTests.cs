@@ -162,6 +162,63 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]POINTS DISPO.: [/ST]" + after + "[CR][ST]VALEUR DISPO.: [/ST]$" + (after / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), receipt);
             Assert.Equal(after, (int)r[5]["LoyPtsAvailable"]);
         }
+        [Fact]
+        public void Antavo_Release_DropsTheHoldOnce()
+        {
+            const string card = "AB-2222-3333-4444-5555";
+            var r = Run(1, AntavoConfig(1),
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 60, NoCard = card, Amount = 300, NoCheck = 4301 },
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 94, NoCard = card, NoCheck = 4301 },
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 94, NoCard = card, NoCheck = 4301 });
+            int before = (int)r[1]["LoyPtsAvailable"];
+            Ok(r[2]);
+            Assert.Equal(before - 300, (int)r[3]["LoyPtsAvailable"]);
+            Ok(r[4]);
+            Assert.Equal(before, (int)r[5]["LoyPtsAvailable"]);
+            Assert.Equal(0, (int)r[6]["Result"]);
+            Assert.Equal("HTTP 471 (Points already released) from AntavoSoldezo. Points already released", (string)r[6]["Message"]);
+        }
+
+        [Fact]
+        public void Antavo_Void_ReversesThePurchaseOnce()
+        {
+            const string card = "AB-2222-3333-4444-5555";
+            var r = Run(1, AntavoConfig(1),
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 55, NoCard = card, NoCheck = 4401, LOY_OrderDetails = Order(1000) },
+                new { TransactionType = 58, NoCard = card, NoCheck = 4401 },
+                new { TransactionType = 58, NoCard = card, NoCheck = 4401 });
+            int before = (int)r[1]["LoyPtsAvailable"];
+            // A silver card earns 100 points on 10.00 and no bonus.
+            Assert.Contains("[ST]POINTS EARNED: [/ST]100[CR][ST]AVAIL. POINTS: [/ST]" + (before + 100), Receipt(r[2]));
+            Ok(r[3]);
+            string receipt = Receipt(r[3]);
+            Assert.Contains("CANCEL", receipt);
+            Assert.Contains("[ST]TRANS: [/ST]1207-4401", receipt);
+            Assert.Contains("[ST]AVAIL. POINTS: [/ST]" + before + "[CR][ST]AVAIL. VALUE: [/ST]$" + before / 100 + ".00", receipt);
+            Assert.Equal(0, (int)r[4]["Result"]);
+            Assert.Equal("HTTP 260 from AntavoSoldezo. Transaction already refunded", (string)r[4]["Message"]);
+        }
+
+        [Fact]
+        public void Antavo_Mistakes_UnknownOrInactiveCardShortPointsAndWrongKeyAreRefused()
+        {
+            var r = Run(1, AntavoConfig(1),
+                new { TransactionType = 56, NoCard = "AB-0000-0000-0000-0000" },
+                new { TransactionType = 56, NoCard = "AB-9999-0000-1111-2222" },
+                new { TransactionType = 60, NoCard = "AB-2222-3333-4444-5555", Amount = 90000, NoCheck = 4501 },
+                AntavoConfig(1, "wrong-key"),
+                new { TransactionType = 50 });
+            Assert.Equal("HTTP 490 (Card not found) from AntavoSoldezo. Card not found", (string)r[1]["Message"]);
+            Assert.Equal("HTTP 491 (Card inactive) from AntavoSoldezo. Card inactive", (string)r[2]["Message"]);
+            Assert.Equal("HTTP 480 (Not enough points) from AntavoSoldezo. Not enough points", (string)r[3]["Message"]);
+            Assert.Equal("HTTP 401 (Invalid API key) from AntavoSoldezo. Invalid API key", (string)r[5]["Message"]);
+            Assert.All(new[] { r[1], r[2], r[3], r[5] }, x => Assert.Equal(0, (int)x["Result"]));
+        }
+
         // ---------------------------------------------------------------- Freebees gift card (1006)
 
         object GiftConfig(int language, string key = "fb-secret-55") => new
