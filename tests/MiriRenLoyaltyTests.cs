@@ -260,6 +260,90 @@ namespace Enterprise.Tests
             Assert.Equal(before - 1250, (int)r[3]["Total"]);
         }
 
+        static string Dollars(int cents) => "$" + (cents / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+
+        [Fact]
+        public void FreebeesGift_RedemptionCancel_UndoesTheDebitOnce()
+        {
+            const string card = "6001000000000001";
+            var r = Run(2, GiftConfig(1),
+                new { TransactionType = 34, NoCard = card },
+                new { TransactionType = 40, NoCard = card, Amount = 700, NoCheck = 79 });
+            string auth = (string)r[2]["NoTransaction"];
+            var cancel = new { TransactionType = 35, NoCard = card, Amount = 700, NoCheck = 80, NoTransaction = auth, NoCheckToReverse = 79, NoStationToReverse = 3, OriginalTransactionType = 40 };
+            var c = Run(2, GiftConfig(1), cancel, new { TransactionType = 34, NoCard = card }, cancel);
+            Ok(c[1]);
+            Assert.NotEqual(auth, (string)c[1]["NoTransaction"]);
+            Assert.Contains("Void purchase", Receipt(c[1]));
+            Assert.Contains("[ST]Authorization: [/ST]" + c[1]["NoTransaction"] + "[CR][ST][/ST]Approved", Receipt(c[1]));
+            Assert.Equal((int)r[1]["Total"], (int)c[2]["Total"]);
+            Assert.Equal(0, (int)c[3]["Result"]);
+            Assert.Equal("[E3003] Transaction already cancelled", (string)c[3]["Message"]);
+        }
+
+        [Fact]
+        public void FreebeesGift_RefundAndReload_CreditTheCard()
+        {
+            const string card = "6001000000000002";
+            var r = Run(2, GiftConfig(1),
+                new { TransactionType = 34, NoCard = card },
+                new { TransactionType = 48, NoCard = card, Amount = 500, NoCheck = 81 },
+                new { TransactionType = 39, NoCard = card, Amount = 1000, NoCheck = 82 },
+                new { TransactionType = 34, NoCard = card });
+            int before = (int)r[1]["Total"];
+            Ok(r[2]);
+            Assert.Contains("[ST]Balance: [/ST]" + Dollars(before + 500), Receipt(r[2]));
+            Ok(r[3]);
+            Assert.Equal(1000, (int)r[3]["Total"]);
+            Assert.Contains("[ST]Add funds[/ST]$10.00", Receipt(r[3]));
+            Assert.Contains("[ST]Balance: [/ST]" + Dollars(before + 1500), Receipt(r[3]));
+            Assert.Equal(before + 1500, (int)r[4]["Total"]);
+        }
+
+        [Fact]
+        public void FreebeesGift_CashOut_EmptiesTheCard()
+        {
+            const string card = "6001000000000004";
+            var r = Run(2, GiftConfig(0), new { TransactionType = 43, NoCard = card, NoCheck = 83 }, new { TransactionType = 34, NoCard = card });
+            Ok(r[1]);
+            Assert.Equal(1875, (int)r[1]["Total"]);
+            Assert.Contains("Retirer fonds", Receipt(r[1]));
+            Assert.Contains("[ST]Solde: [/ST]$0.00", Receipt(r[1]));
+            Assert.Equal(0, (int)r[2]["Total"]);
+        }
+
+        [Fact]
+        public void FreebeesGift_ActivationAndItsCancel_SwitchTheCardOnAndOff()
+        {
+            const string card = "6001000000000003";
+            var r = Run(2, GiftConfig(1),
+                new { TransactionType = 47, NoCard = card, NoCheck = 84 },
+                new { TransactionType = 34, NoCard = card });
+            Ok(r[1]);
+            Assert.Contains("Activation", Receipt(r[1]));
+            Assert.Contains("Active card", Receipt(r[2]));
+            var c = Run(2, GiftConfig(1),
+                new { TransactionType = 67, NoCard = card, NoCheck = 85, NoTransaction = (string)r[1]["NoTransaction"], NoCheckToReverse = 84, NoStationToReverse = 3, OriginalTransactionType = 47 },
+                new { TransactionType = 34, NoCard = card });
+            Ok(c[1]);
+            Assert.Contains("Void activation", Receipt(c[1]));
+            Assert.Contains("Inactive card", Receipt(c[2]));
+        }
+
+        [Fact]
+        public void FreebeesGift_Mistakes_UnknownCardShortBalanceAndWrongKeyAreRefusedInThePosLanguage()
+        {
+            var r = Run(2, GiftConfig(0),
+                new { TransactionType = 34, NoCard = "6009999999999999" },
+                new { TransactionType = 40, NoCard = "6001000000000002", Amount = 99999, NoCheck = 86 },
+                GiftConfig(1, "wrong"),
+                new { TransactionType = 49 });
+            Assert.Equal("[E2001] Carte introuvable", (string)r[1]["Message"]);
+            Assert.Equal("[E3001] Solde insuffisant", (string)r[2]["Message"]);
+            Assert.Equal("[E1001] Invalid credentials", (string)r[4]["Message"]);
+            Assert.All(new[] { r[1], r[2], r[4] }, x => Assert.Equal(0, (int)x["Result"]));
+        }
+
         // ---------------------------------------------------------------- Freebees loyalty (2006)
 
         object PointsConfig(int language, string key = "fb-secret-55") => new

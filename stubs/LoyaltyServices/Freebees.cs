@@ -28,6 +28,7 @@ namespace StandIns
             ["6001000000000001"] = new GiftCard { Balance = 5000, Active = true },
             ["6001000000000002"] = new GiftCard { Balance = 2500, Active = true },
             ["6001000000000003"] = new GiftCard { Balance = 0, Active = false },
+            ["6001000000000004"] = new GiftCard { Balance = 1875, Active = true },
         };
         readonly Dictionary<string, Member> members = new Dictionary<string, Member>
         {
