@@ -284,7 +284,7 @@ namespace Enterprise.Tests
         [Fact]
         public void FreebeesGift_RefundAndReload_CreditTheCard()
         {
-            const string card = "6001000000000002";
+            const string card = "6001000000000001";
             var r = Run(2, GiftConfig(1),
                 new { TransactionType = 34, NoCard = card },
                 new { TransactionType = 48, NoCard = card, Amount = 500, NoCheck = 81 },
@@ -355,13 +355,13 @@ namespace Enterprise.Tests
         [Fact]
         public void FreebeesLoyalty_StateAndBalance_GiveTheThreeBalances()
         {
-            var r = Run(3, PointsConfig(1), new { TransactionType = 50 }, new { TransactionType = 52, NoCard = "7001000000000002" });
+            var r = Run(3, PointsConfig(1), new { TransactionType = 50 }, new { TransactionType = 52, NoCard = "7001000000000003" });
             Ok(r[1]);
             Assert.Equal("SUCCESS", (string)r[1]["Message"]);
             Ok(r[2]);
-            Assert.Equal(400, (int)r[2]["LoyPtsAvailable"]);
-            Assert.Equal(1, (int)r[2]["LoyRedeemable"]);
-            Assert.Contains("[ST]Exclusive balance: [/ST]0[CR][ST]Freebees balance: [/ST]400[CR][LARGE][ST]Total: [/ST]400[/LARGE]", Receipt(r[2]));
+            Assert.Equal(900, (int)r[2]["LoyPtsAvailable"]);
+            Assert.Equal(0, (int)r[2]["LoyRedeemable"]);
+            Assert.Contains("[ST]Exclusive balance: [/ST]0[CR][ST]Freebees balance: [/ST]900[CR][LARGE][ST]Total: [/ST]900[/LARGE]", Receipt(r[2]));
         }
 
         [Fact]
@@ -383,6 +383,69 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]Freebees added: [/ST]200[CR][ST]Freebees spent: [/ST]-1000", receipt);
             Assert.Contains("[LARGE][ST]Total: [/ST]" + (before - 800) + "[/LARGE]", receipt);
             Assert.Equal(before - 800, (int)r[3]["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void FreebeesLoyalty_AccumulationAndItsVoid_EarnThenTakeBackThePoints()
+        {
+            const string card = "7001000000000002";
+            var r = Run(3, PointsConfig(1),
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 55, NoCard = card, NoCheck = 91, LOY_OrderDetails = Order(3000) });
+            int before = (int)r[1]["LoyPtsAvailable"];
+            Ok(r[2]);
+            Assert.Equal(150, (int)r[2]["LoyPtsEarned"]);
+            Assert.Equal(0, (int)r[2]["Total"]);
+            Assert.Contains("[ST]Freebees added: [/ST]150[CR][ST]Freebees spent: [/ST]0[CR][ST]Freebees balance: [/ST]" + (before + 150), Receipt(r[2]));
+            var v = Run(3, PointsConfig(1),
+                new { TransactionType = 58, NoCard = card, NoCheck = 92, NoTransaction = (string)r[2]["NoTransaction"], NoCheckToReverse = 91, NoStationToReverse = 3, OriginalTransactionType = 55 },
+                new { TransactionType = 56, NoCard = card });
+            Ok(v[1]);
+            Assert.Contains("Void purchase", Receipt(v[1]));
+            Assert.Contains("[ST]Authorization: [/ST]" + v[1]["NoTransaction"], Receipt(v[1]));
+            Assert.Equal(before, (int)v[2]["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void FreebeesLoyalty_LinkedAndManualRefunds_GiveThePointsBack()
+        {
+            const string card = "7001000000000002";
+            var r = Run(3, PointsConfig(1),
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 60, NoCard = card, Amount = 100, NoCheck = 93, LOY_OrderDetails = Order(2000) });
+            int before = (int)r[1]["LoyPtsAvailable"];
+            Ok(r[2]);
+            var f = Run(3, PointsConfig(1),
+                new { TransactionType = 83, NoCard = card, Amount = 100, NoCheck = 94, NoTransaction = (string)r[2]["NoTransaction"], NoCheckToReverse = 93, NoStationToReverse = 3 },
+                new { TransactionType = 56, NoCard = card },
+                new { TransactionType = 83, NoCard = card, Amount = 300, NoCheck = 95 },
+                new { TransactionType = 56, NoCard = card });
+            Ok(f[1]);
+            // The linked refund gives back the 100 points paid and takes back the 95 earned on 19.00.
+            Assert.Equal(100, (int)f[1]["Total"]);
+            Assert.Equal(100 - 95, (int)f[1]["LoyPtsEarned"]);
+            Assert.Contains("[ST]Refund[/ST]$1.00", Receipt(f[1]));
+            Assert.Equal(before, (int)f[2]["LoyPtsAvailable"]);
+            Ok(f[3]);
+            Assert.Equal(300, (int)f[3]["Total"]);
+            Assert.Equal(300, (int)f[3]["LoyPtsEarned"]);
+            Assert.Equal(before + 300, (int)f[4]["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void FreebeesLoyalty_Mistakes_UnknownCardBarredOrShortPointsAndWrongKeyAreRefusedInThePosLanguage()
+        {
+            var r = Run(3, PointsConfig(0),
+                new { TransactionType = 56, NoCard = "7009999999999999" },
+                new { TransactionType = 60, NoCard = "7001000000000003", Amount = 100, NoCheck = 96 },
+                new { TransactionType = 60, NoCard = "7001000000000002", Amount = 99999, NoCheck = 97 },
+                PointsConfig(0, "wrong"),
+                new { TransactionType = 50 });
+            Assert.Equal("[E2001] Carte introuvable", (string)r[1]["Message"]);
+            Assert.Equal("[E3004] Utilisation des points non autorisée", (string)r[2]["Message"]);
+            Assert.Equal("[E3005] Points insuffisants", (string)r[3]["Message"]);
+            Assert.Equal("[E1001] Identifiants invalides", (string)r[5]["Message"]);
+            Assert.All(new[] { r[1], r[2], r[3], r[5] }, x => Assert.Equal(0, (int)x["Result"]));
         }
 
         // ---------------------------------------------------------------- Spendgo (2004)
