@@ -501,6 +501,75 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]POINTS: [/ST]" + after + "[CR]", Receipt(r[2]));
         }
 
+        [Fact]
+        public void Spendgo_FindAndRegister_ByPhoneAndEmail()
+        {
+            var r = Run(4, SpendgoConfig(1),
+                new { TransactionType = 41, SearchType = 2, SearchString = "5145550001" },
+                new { TransactionType = 41, SearchType = 3, SearchString = "cy@example.com" },
+                new { TransactionType = 65, Phone = "5145550777" },
+                new { TransactionType = 41, SearchType = 2, SearchString = "5145550777" });
+            Ok(r[1]);
+            Assert.Equal("5145550001", (string)r[1]["NoCard"]);
+            Assert.Equal(3, (int)r[1]["ProfilesList"]["Profiles"][0]["Status"]);     // activated
+            Ok(r[2]);
+            Assert.Equal(5, (int)r[2]["ProfilesList"]["Profiles"][0]["Status"]);     // starter, not linked: external
+            Ok(r[3]);
+            Assert.Equal("5145550777", (string)r[3]["NoCard"]);
+            Ok(r[4]);
+            Assert.Equal(1, (int)r[4]["ProfilesList"]["NbProfiles"]);
+            Assert.Equal(2, (int)r[4]["ProfilesList"]["Profiles"][0]["Status"]);     // the new member: starter
+        }
+
+        [Fact]
+        public void Spendgo_OrderRefundAndVoid_AccrueThenTakeBackThePoints()
+        {
+            const string phone = "5145550003";
+            var r = Run(4, SpendgoConfig(1), new { TransactionType = 55, NoCard = phone, NoCheck = 62, LOY_OrderDetails = SpendgoOrder("ord-62", 7, 4000) });
+            Ok(r[1]);
+            string txn = (string)r[1]["NoTransaction"];
+            var m = System.Text.RegularExpressions.Regex.Match((string)r[1]["CustomMessage"][0], @"^40 points earned, balance (\d+)$");
+            Assert.True(m.Success, (string)r[1]["CustomMessage"][0]);
+            int balance = int.Parse(m.Groups[1].Value);
+            var f = Run(4, SpendgoConfig(1),
+                new { TransactionType = 55, NoCard = phone, NoCheck = 63, NoTransaction = txn, LOY_OrderDetails = SpendgoOrder("ord-62", 9, 1000) },
+                new { TransactionType = 58, NoCard = phone, NoCheck = 64, NoTransaction = txn, LOY_OrderDetails = SpendgoOrder("ord-62", 11, 4000) },
+                new { TransactionType = 58, NoCard = phone, NoCheck = 65, NoTransaction = txn, LOY_OrderDetails = SpendgoOrder("ord-62", 11, 4000) });
+            Ok(f[1]);
+            Assert.Equal("10 points removed, balance " + (balance - 10), (string)f[1]["CustomMessage"][0]);
+            Ok(f[2]);
+            Assert.Equal("30 points removed, balance " + (balance - 40), (string)f[2]["CustomMessage"][0]);
+            Assert.NotEqual(txn, (string)f[2]["NoTransaction"]);
+            Assert.Equal(0, (int)f[3]["Result"]);
+            Assert.Equal("[422] Transaction already voided", (string)f[3]["Message"]);
+        }
+
+        [Fact]
+        public void Spendgo_GuestOrder_IsRecordedWithoutAMember()
+        {
+            var r = Run(4, SpendgoConfig(1), new { TransactionType = 55, NoCard = "", NoCheck = 66, LOY_OrderDetails = SpendgoOrder("ord-66", 7, 1500) });
+            Ok(r[1]);
+            Assert.Matches("^T\\d+$", (string)r[1]["NoTransaction"]);
+            Assert.Equal("Guest order recorded", (string)r[1]["CustomMessage"][0]);
+        }
+
+        [Fact]
+        public void Spendgo_Mistakes_UnknownOrUnverifiedMemberAndWrongSignature()
+        {
+            var r = Run(4, SpendgoConfig(0),
+                new { TransactionType = 41, SearchType = 2, SearchString = "5140000000" },
+                new { TransactionType = 41, SearchType = 2, SearchString = "5145550002" },
+                SpendgoConfig(0, Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("not-the-secret"))),
+                new { TransactionType = 56, NoCard = "5145550001" });
+            Ok(r[1]);
+            Assert.Equal(0, (int)r[1]["ProfilesList"]["NbProfiles"]);
+            Assert.Equal(0, (int)r[2]["Result"]);
+            Assert.Equal("Membre en attente de vérification de courriel", (string)r[2]["Message"]);
+            Assert.Equal(0, (int)r[4]["Result"]);
+            Assert.Equal("[401] Invalid key or signature", (string)r[4]["Message"]);
+            Assert.Equal(401, (int)r[4]["Code"]);
+        }
+
         // ---------------------------------------------------------------- VelCloud coupons (3000)
 
         object CouponConfig(int language, int secure = 0) => new

@@ -165,7 +165,7 @@ namespace ZenmeTec.Spendgo.Client
         // A nonzero code wins and is formatted like Error(GenericError), without the HTTP prefix.
         // Otherwise the first non-empty of Message, Details and Status follows the HTTP prefix.
         if (respObj.Code != 0)
-          return new Error($"[{respObj.Code}] {(string.IsNullOrEmpty(respObj.Message) ? respObj.Details : respObj.Message)}");
+          return new Error(respObj);
         else if (!string.IsNullOrEmpty(respObj.Message))
           return new Error($"{prefix}{respObj.Message}");
         else if (!string.IsNullOrEmpty(respObj.Details))
