@@ -600,6 +600,28 @@ namespace Enterprise.Tests
             Assert.Equal("DUO2024", (string)r[5]["NoTransaction"]);
             Assert.Equal(2, (int)r[5]["CardType"]);
         }
+
+        [Theory]
+        [InlineData("NOPE1", 1, 1, "THE COUPON IS NOT FOUND")]
+        [InlineData("SUMMER19", 1, 2, "THE COUPON HAS EXPIRED")]
+        [InlineData("NOPE1", 0, 1, "LE COUPON EST INEXISTANT")]
+        [InlineData("SUMMER19", 0, 2, "LE COUPON EST EXPIRE")]
+        public void Coupons_UnknownOrExpiredCode_IsRefusedInThePosLanguage(string code, int language, int expectedCode, string message)
+        {
+            var r = Run(5, CouponConfig(language), new { TransactionType = 74, Coupon = code });
+            Assert.Equal(0, (int)r[1]["Result"]);
+            Assert.Equal(expectedCode, (int)r[1]["Code"]);
+            Assert.Equal(message, (string)r[1]["Message"]);
+        }
+
+        [Fact]
+        public void Coupons_OverHttps_ApplyTheCoupon()
+        {
+            var r = Run(5, CouponConfig(0, 1), new { TransactionType = 74, Coupon = "SAVE5" });
+            Assert.Equal("SUCCÈS", (string)r[1]["Message"]);
+            Assert.Equal(1, (int)r[1]["CardType"]);
+            Assert.Equal("4001", (string)r[1]["Plu1"]);
+            Assert.Equal("500", (string)r[1]["Plu1Amount"]);
+        }
     }
 }
-
