@@ -23,6 +23,8 @@ namespace Enterprise.Tests
 
         public LoyaltyServicesFixture()
         {
+            try { using (new TcpClient("127.0.0.1", 443)) throw new InvalidOperationException("port 443 is already taken"); }
+            catch (SocketException) { }
             string tls = TestSupport.TlsFolder();
             string home = Path.Combine(Path.GetTempPath(), "loyalty-home-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
