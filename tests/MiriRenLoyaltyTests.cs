@@ -504,6 +504,20 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Spendgo_DiscountPromosForAnOrder_GiveTheRewardsItCanTake()
+        {
+            var r = Run(4, SpendgoConfig(1),
+                new { TransactionType = 59, NoCard = "5145550001", LOY_OrderDetails = SpendgoOrder("ord-67", 5, 300) },
+                new { TransactionType = 59, NoCard = "5145550001", LOY_OrderDetails = SpendgoOrder("ord-68", 5, 200) });
+            Ok(r[1]);
+            var discounts = (JObject)r[1]["DiscountsList"];
+            Assert.Equal(1, (int)discounts["DiscountCount"]);
+            Assert.Equal("Free coffee", (string)discounts["Discounts"][0]["Description"]);
+            Ok(r[2]);
+            Assert.Equal(0, (int)r[2]["DiscountsList"]["DiscountCount"]);
+        }
+
+        [Fact]
         public void Spendgo_FindAndRegister_ByPhoneAndEmail()
         {
             var r = Run(4, SpendgoConfig(1),
