@@ -126,7 +126,9 @@ namespace ZenmeTec
                 pipeValues.NoPort = request.NoPort;
                 pipeValues.CommunicationType = request.CommunicationType;
                 pipeValues.IpAddress = request.IpAddress;
-                pipeValues.Language = request.OriginalLanguage;
+                // Only the Initialization carries the POS's language; a state test (19) has none.
+                if (request.TransactionType == 20)
+                    pipeValues.Language = request.OriginalLanguage;
                 pipeValues.PrintOnPOS = request.PrintOnPOS;
             }
 

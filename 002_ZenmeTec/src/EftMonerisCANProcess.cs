@@ -346,6 +346,8 @@ namespace ZenmeTec
                     }
                     else if (request.TransactionType == 19)
                     {
+                        // The terminal answered the state request: that is its success.
+                        result = true;
                         if (request.Language == 0)
                         {
                             leMessage = "SUCCESS";

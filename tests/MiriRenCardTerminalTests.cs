@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using Pinpad;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The stand-in terminals, started once for the class: the SPSI terminal for Elavon / Global
+    /// Payments CA / Chase and for Moneris DX8000, the Heartland SIP terminal, and the length-prefixed
+    /// pinpad First Data speaks to (in-process, so its requests can be read).
+    /// </summary>
+    public sealed class CardTerminals : IDisposable
+    {
+        public readonly int Elavon = TestSupport.FreePort(), Moneris = TestSupport.FreePort(), Heartland = TestSupport.FreePort();
+        public readonly TcpPinpad FirstData = new TcpPinpad(0);
+        readonly List<Process> processes = new List<Process>();
+
+        public CardTerminals()
+        {
+            Start("SpsiTerminal", "elavon " + Elavon, Elavon);
+            Start("SpsiTerminal", "moneris " + Moneris, Moneris);
+            Start("SipTerminal", Heartland.ToString(), Heartland);
+        }
+
+        void Start(string name, string args, int port)
+        {
+            var p = TestSupport.StartMono(TestSupport.RepoPath("stubs", name, "bin", "Debug", "net48", name + ".exe"), args, System.IO.Path.GetTempPath(), true);
+            p.OutputDataReceived += (s, e) => { };
+            p.BeginOutputReadLine();
+            processes.Add(p);
+            var until = DateTime.Now.AddSeconds(20);
+            while (DateTime.Now < until)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) { System.Threading.Thread.Sleep(100); }
+            }
+        }
+
+        public void Dispose()
+        {
+            FirstData.Dispose();
+            foreach (var p in processes)
+            {
+                if (!p.HasExited) p.Kill();
+                p.WaitForExit(5000);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Card sales on the SPSI, length-prefixed and SIP terminals, run as the POS runs them: the
+    /// Initialization (20) with the terminal's address, then the transactions, replies read from the lane.
+    /// </summary>
+    public class MiriRenCardTerminalTests : IClassFixture<MiriRenGateway>, IClassFixture<CardTerminals>
+    {
+        readonly MiriRenGateway gateway;
+        readonly CardTerminals terminals;
+
+        public MiriRenCardTerminalTests(MiriRenGateway gateway, CardTerminals terminals)
+        {
+            this.gateway = gateway;
+            this.terminals = terminals;
+        }
+
+        string Init(int acquirer, int model, int port, int language, int timeout = 3000) =>
+            "{\"TransactionType\": 20, \"Acquirer\": " + acquirer + ", \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("cards") +
+            "\", \"DeviceModel\": " + model + ", \"CommunicationType\": 1, \"IpAddress\": \"127.0.0.1\", \"NoPort\": " + port +
+            ", \"Timeout\": " + timeout + ", \"PrintOnPOS\": 1, \"NoMerchant\": \"M77\"}";
+
+        static string Tx(int type, int amount = 0, int check = 0) =>
+            "{\"TransactionType\": " + type + ", \"Amount\": " + amount + ", \"NoCheck\": " + check + "}";
+
+        /// <summary>The replies of a lane session, one per request.</summary>
+        List<JObject> Session(int lane, params string[] requests)
+        {
+            var output = gateway.Pos(lane, requests);
+            Assert.Equal(requests.Length + 1, output.Count);
+            return output.Skip(1).Select(MiriRenGateway.Reply).ToList();
+        }
+
+        static string Lines(JToken receipt) => string.Join("\n", receipt["Lines"].Select(l => ((string)l["Text"]).Trim()));
+
+        static void Approved(JObject reply, int type, int amount, string message)
+        {
+            Assert.Equal(type, (int)reply["TransactionType"]);
+            Assert.Equal(1, (int)reply["Result"]);
+            Assert.Equal(message, (string)reply["Message"]);
+            Assert.Equal(amount, (int)reply["Amount"]);
+            Assert.Equal(amount, (int)reply["Total"]);
+        }
+
+        [Theory]
+        [InlineData(1, "OPEN PORT OK", "SUCCESS", "SALE", "RETURN", "APPR CODE: A", "INVOICE#: 42", "DUPLICATE", "CLOSE PORT OK")]
+        [InlineData(0, "OUVERTURE DU PORT OK", "SUCCÈS", "VENTE", "RETOUR", "CODE APPR: A", "FACTURE#: 42", "DUPLICATA", "FERMETURE DU PORT OK")]
+        public void Elavon_SaleRefundReprintAndPorts_InThePosLanguage(int language, string open, string success, string sale, string refund, string approval, string invoice, string duplicate, string close)
+        {
+            var r = Session(1, Init(7, 8, terminals.Elavon, language), Tx(1, 1250, 42), Tx(2, 500, 43), Tx(4), Tx(19), Tx(21));
+
+            Assert.Equal(open, (string)r[0]["Message"]);
+            Assert.Equal(1, (int)r[0]["Result"]);
+            Approved(r[1], 1, 1250, success);
+            int reference = int.Parse((string)r[1]["NoTransaction"]);
+            string receipt = Lines(r[1]["CustomerReceipt"]);
+            Assert.Contains(sale + "\n", receipt);
+            Assert.Contains("$12.50", receipt);
+            Assert.Contains(approval + reference.ToString("00000"), receipt);
+            Assert.Contains("REF: " + reference.ToString("00000000"), receipt.Replace("REF#: ", "REF: ").Replace("NO REF: ", "REF: "));
+            Assert.Contains(invoice, receipt);
+            Assert.Equal(1, (int)r[1]["CardBrand"]);
+
+            Approved(r[2], 2, 500, success);
+            Assert.Equal((reference + 1).ToString(), (string)r[2]["NoTransaction"]);
+            Assert.Contains(refund + "\n", Lines(r[2]["MerchantReceipt"]));
+            Assert.Contains("$5.00", Lines(r[2]["MerchantReceipt"]));
+
+            // The reprint is the terminal's last transaction, the refund, marked as a duplicate.
+            Approved(r[3], 4, 500, success);
+            Assert.Equal((reference + 1).ToString(), (string)r[3]["NoTransaction"]);
+            Assert.Contains(refund + "\n" + duplicate, Lines(r[3]["CustomerReceipt"]));
+
+            Assert.Equal(1, (int)r[4]["Result"]);
+            Assert.Equal(success, (string)r[4]["Message"]);
+            Assert.Equal(close, (string)r[5]["Message"]);
+        }
+
+        [Fact]
+        public void Elavon_DeclinedSale_ComesBackWithTheTerminalsText()
+        {
+            var r = Session(1, Init(7, 8, terminals.Elavon, 1), Tx(1, 5100, 44));
+
+            Assert.Equal(0, (int)r[1]["Result"]);
+            Assert.Equal("DECLINED", (string)r[1]["Message"]);
+            Assert.Equal(5100, (int)r[1]["Amount"]);
+            Assert.Contains("DECLINED", Lines(r[1]["CustomerReceipt"]));
+        }
+
+        [Theory]
+        [InlineData(5)]
+        [InlineData(6)]
+        public void GlobalPaymentsAndChase_SaleOnTheSpsiTerminal(int acquirer)
+        {
+            var r = Session(2, Init(acquirer, 8, terminals.Elavon, 1), Tx(1, 3075, 50));
+
+            Assert.Equal("OPEN PORT OK", (string)r[0]["Message"]);
+            Assert.Equal(acquirer, (int)r[1]["Acquirer"]);
+            Approved(r[1], 1, 3075, "SUCCESS");
+            Assert.Contains("$30.75", Lines(r[1]["CustomerReceipt"]));
+            Assert.Contains("APPR CODE: A" + int.Parse((string)r[1]["NoTransaction"]).ToString("00000"), Lines(r[1]["CustomerReceipt"]));
+        }
+
+        [Fact]
+        public void MonerisDx8000_PurchaseRefundReprintStateAndDecline()
+        {
+            var r = Session(3, Init(4, 8, terminals.Moneris, 1), Tx(1, 1250, 42), Tx(2, 500, 43), Tx(4), Tx(19), Tx(1, 5100, 44), Tx(21));
+
+            Assert.Equal("OPEN PORT OK", (string)r[0]["Message"]);
+            Approved(r[1], 1, 1250, "SUCCESS");
+            int reference = int.Parse((string)r[1]["NoTransaction"]);
+            string receipt = Lines(r[1]["MerchantReceipt"]);
+            Assert.Contains("PURCHASE\n", receipt);
+            Assert.Contains("$12.50", receipt);
+            Assert.Contains("AUTH#: A" + reference.ToString("00000"), receipt);
+            Assert.Contains("REFERENCE #: T0000001 " + reference, receipt);
+
+            Approved(r[2], 2, 500, "SUCCESS");
+            Assert.Equal((reference + 1).ToString(), (string)r[2]["NoTransaction"]);
+            Assert.Contains("REFUND\n", Lines(r[2]["MerchantReceipt"]));
+
+            Approved(r[3], 4, 500, "SUCCESS");
+            Assert.Contains("REFUND\nDUPLICATE", Lines(r[3]["MerchantReceipt"]));
+
+            Assert.Equal(1, (int)r[4]["Result"]);
+            Assert.Equal("SUCCESS", (string)r[4]["Message"]);
+
+            Assert.Equal(0, (int)r[5]["Result"]);
+            Assert.Equal("DECLINED", (string)r[5]["Message"]);
+            Assert.Equal("CLOSE PORT OK", (string)r[6]["Message"]);
+        }
+    }
+}
