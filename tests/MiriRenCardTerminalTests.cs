@@ -181,5 +181,103 @@ namespace Enterprise.Tests
             Assert.Equal("DECLINED", (string)r[5]["Message"]);
             Assert.Equal("CLOSE PORT OK", (string)r[6]["Message"]);
         }
+        [Theory]
+        [InlineData(1, "OPEN PORT OK", "OPERATION NOT SUPPORTED", "CLOSE PORT OK", "TERMINAL NOT SUPPORTED")]
+        [InlineData(0, "OUVERTURE DU PORT OK", "OPERATION NON SUPPORTÉE", "FERMETURE DU PORT OK", "TERMINAL NON SUPPORTÉ")]
+        public void Heartland_PortsAndUnsupportedRequests_InThePosLanguage(int language, string open, string operation, string close, string terminal)
+        {
+            // Credit auth (5) reaches the dispatcher's Heartland branch, which has no case for it.
+            var r = Session(4, Init(8, 19, terminals.Heartland, language), Tx(5, 1000, 45), Tx(21), Init(8, 8, terminals.Heartland, language));
+
+            Assert.Equal(open, (string)r[0]["Message"]);
+            Assert.Equal(1, (int)r[0]["Result"]);
+            Assert.Equal(operation, (string)r[1]["Message"]);
+            Assert.Equal(0, (int)r[1]["Result"]);
+            Assert.Equal(close, (string)r[2]["Message"]);
+            Assert.Equal(1, (int)r[2]["Result"]);
+            Assert.Equal(terminal, (string)r[3]["Message"]);
+        }
+
+        [Fact]
+        public void Heartland_SaleRefundCardVerifyAndDecline()
+        {
+            var r = Session(4, Init(8, 19, terminals.Heartland, 1), Tx(1, 1250, 42), Tx(2, 700, 43), Tx(38), Tx(1, 5100, 44));
+
+            Approved(r[1], 1, 1250, "SUCCESS");
+            int id = int.Parse((string)r[1]["NoTransaction"]);
+            Assert.Equal(1, (int)r[1]["CardBrand"]);
+            string receipt = Lines(r[1]["CustomerReceipt"]);
+            Assert.Contains("APPROVAL:                         H" + id.ToString("00000"), receipt);
+            Assert.Contains("TOTAL:                   $12.50", receipt);
+            Assert.Contains("CHECK #:                              42", receipt);
+            Assert.Contains("CUSTOMER COPY", receipt);
+
+            Approved(r[2], 2, 700, "SUCCESS");
+            Assert.Equal((id + 1).ToString(), (string)r[2]["NoTransaction"]);
+            Assert.Contains("$7.00", Lines(r[2]["MerchantReceipt"]));
+
+            Assert.Equal(1, (int)r[3]["Result"]);
+            Assert.Equal("CARD OK", (string)r[3]["Message"]);
+
+            Assert.Equal(0, (int)r[4]["Result"]);
+            Assert.Equal("DECLINED", (string)r[4]["Message"]);
+        }
+
+        [Fact]
+        public void FirstData_PurchaseRefundAndPing()
+        {
+            int before = terminals.FirstData.Requests.Count;
+            var r = Session(5, Init(2, 8, terminals.FirstData.Port, 1, 10000), Tx(1, 1250, 42), Tx(2, 500, 43), Tx(19));
+
+            Assert.Equal("OPEN PORT OK", (string)r[0]["Message"]);
+            // The terminal's approval code is the message and the transaction number.
+            string approval = (string)r[1]["NoTransaction"];
+            Assert.StartsWith("A0", approval);
+            Approved(r[1], 1, 1250, approval);
+            string receipt = Lines(r[1]["CustomerReceipt"]);
+            Assert.Contains("SALE  $12.50", receipt);
+            Assert.Contains("APPROVED " + approval, receipt);
+
+            string refund = (string)r[2]["NoTransaction"];
+            Approved(r[2], 2, 500, refund);
+            Assert.Contains("REFUND  $5.00", Lines(r[2]["MerchantReceipt"]));
+            Assert.Equal(1, (int)r[3]["Result"]);
+
+            var sent = terminals.FirstData.Requests.Skip(before).Select(PinpadReply.Fields).ToList();
+            Assert.Equal(new[] { "sale", "refund", "ping" }, sent.Select(f => f["transactiontype"]));
+            Assert.Equal("1250", sent[0]["baseamount"]);
+            Assert.Equal("43", sent[1]["invoicenumber"]);
+            Assert.All(sent, f => Assert.Equal("M77", f["merchantid"]));
+        }
+
+        [Fact]
+        public void FirstData_DeclinedSale_InFrench()
+        {
+            var r = Session(5, Init(2, 8, terminals.FirstData.Port, 0, 10000), Tx(1, 5100, 44));
+
+            Assert.Equal("OUVERTURE DU PORT OK", (string)r[0]["Message"]);
+            Assert.Equal(0, (int)r[1]["Result"]);
+            Assert.Equal("OPERATION REFUSEE", (string)r[1]["Message"]);
+            Assert.Contains("DECLINED 51", Lines(r[1]["CustomerReceipt"]));
+        }
+
+        [Fact]
+        public void FirstData_SaleNotAnsweredInTime_IsReversedBeforeTheNextSale()
+        {
+            // With a 1 s timeout the sale runs out (the client first waits 3 s after the Initialization).
+            var r = Session(5, Init(2, 8, terminals.FirstData.Port, 1, 1000), Tx(1, 1250, 77),
+                Init(2, 8, terminals.FirstData.Port, 1, 10000), Tx(1, 900, 78));
+
+            Assert.Equal(0, (int)r[1]["Result"]);
+            Assert.True((bool)r[1]["Timeout"]);
+            Assert.Equal("TIMEOUT", (string)r[1]["Message"]);
+            Approved(r[3], 1, 900, (string)r[3]["NoTransaction"]);
+
+            var sent = terminals.FirstData.Requests.Select(PinpadReply.Fields).ToList();
+            int sale = sent.FindLastIndex(f => f["transactiontype"] == "sale" && f["invoicenumber"] == "77");
+            Assert.Equal("void", sent[sale + 1]["transactiontype"]);
+            Assert.Equal("77", sent[sale + 1]["invoicenumber"]);
+            Assert.Equal("78", sent[sale + 2]["invoicenumber"]);
+        }
     }
 }

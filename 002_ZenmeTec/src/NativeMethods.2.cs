@@ -3089,6 +3089,12 @@ namespace ZenmeTec
             string message = "";
             EftHeartlandUSAProcess com = new EftHeartlandUSAProcess();
 
+            // The POS sends French = 0; Heartland and the branches below read English = 0, as the other terminals do after their swap
+            if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.French)
+                request.Language = (int)LanvaliaEftsDisplayLanguagesType.English;
+            else if (request.Language == (int)LanvaliaEftsDisplayLanguagesType.English)
+                request.Language = (int)LanvaliaEftsDisplayLanguagesType.French;
+
             switch (request.DeviceModel)
             {
                 case (int)LanvaliaEftsDeviceModelsType.VerifoneE285:

@@ -17,6 +17,8 @@ namespace Pinpad
         private static readonly string[] TerminalTypes = { "ping", "closebatch", "summary", "settlement", "report", "reprint" };
 
         private int invoice = 1000;
+        /// <summary>The approved sales and refunds by the POS's invoice number, which a void (reversal) finds.</summary>
+        private readonly Dictionary<string, long> journal = new Dictionary<string, long>();
 
         /// <summary>The key/value pairs of a caret body ("k^v^k^v…").</summary>
         public static Dictionary<string, string> Fields(string body)
@@ -50,20 +52,52 @@ namespace Pinpad
                     "responsecode", declined ? "51" : "00", "responsedetails", declined ? "DECLINED" : "APPROVED", "invoicenumber", inv.ToString(),
                     "cardholdername", "TEST CARD", "entrymode", "CHIP", "tipamount", Get(f, "tipamount"),
                     "customerreceipt", receipt("CUSTOMER COPY"), "merchantreceipt", receipt("MERCHANT COPY") });
+                if (!declined && (type == "sale" || type == "refund"))
+                    lock (journal) journal[Get(f, "invoicenumber")] = type == "sale" ? total : -total;
                 if (type == "gettoken")
                     r.AddRange(new[] { "tokendata", Convert.ToBase64String(Encoding.UTF8.GetBytes("token=TK" + inv + "&expdate=1230&name=TEST CARD")) });
             }
             else if (TerminalTypes.Contains(type))
             {
                 string what = type + (f.ContainsKey("reporttype") ? " " + f["reporttype"] : "") + (f.ContainsKey("reprinttype") ? " " + f["reprinttype"] : "");
+                // First Data reads its report under its own key, and the log it asks for with terminallog^1.
+                if (type == "settlement" || type == "summary")
+                    r.AddRange(new[] { type + "report", Report(type == "settlement") });
+                if (Get(f, "terminallog") == "1")
+                    r.AddRange(new[] { "terminallog", string.Join("\n", "", "TERMINAL LOG", "MERCHANT " + Get(f, "merchantid"), "LAST INVOICE " + (inv - 1), "") });
                 r.AddRange(new[] { "responsecode", "00", "responsedetails", what.ToUpper() + " OK", "totalamount", "0",
                     "reportreceipt", string.Join("\n", "RENLAREX TEST TERMINAL", what.ToUpper(), "MERCHANT " + Get(f, "merchantid"), "DATE " + Get(f, "transactiondate") + " " + Get(f, "transactiontime")) });
+            }
+            else if (type == "void")
+            {
+                // The reversal of a sale or refund by its invoice number (First Data), approved once.
+                long total;
+                bool found;
+                lock (journal) found = journal.TryGetValue(Get(f, "invoicenumber"), out total) && journal.Remove(Get(f, "invoicenumber"));
+                r.AddRange(new[] { "responsecode", found ? "00" : "58", "responsedetails", found ? "VOIDED" : "NO SUCH INVOICE", "totalamount", Math.Abs(total).ToString(),
+                    "approvalcode", found ? "V" + inv.ToString("00000") : "", "invoicenumber", Get(f, "invoicenumber") });
             }
             else
             {
                 r.AddRange(new[] { "responsecode", "98", "responsedetails", "INVALID TRANSACTION TYPE" });
             }
             return string.Join("^", r);
+        }
+
+        /// <summary>The totals of the journal; a settlement also closes it.</summary>
+        private string Report(bool settle)
+        {
+            lock (journal)
+            {
+                var sales = journal.Values.Where(v => v > 0).ToList();
+                var refunds = journal.Values.Where(v => v < 0).ToList();
+                Func<long, string> money = c => "$" + (Math.Abs(c) / 100) + "." + (Math.Abs(c) % 100).ToString("00");
+                // Its lines are framed by line feeds, as the terminal prints them.
+                string report = string.Join("\n", "", settle ? "SETTLEMENT" : "SUMMARY", "SALES " + sales.Count + " " + money(sales.Sum()),
+                    "REFUNDS " + refunds.Count + " " + money(refunds.Sum()), "NET " + (journal.Values.Sum() < 0 ? "-" : "") + money(journal.Values.Sum()), "");
+                if (settle) journal.Clear();
+                return report;
+            }
         }
 
         private static string Get(Dictionary<string, string> f, string key)
