@@ -64,7 +64,7 @@ namespace Pinpad
                 if (type == "settlement" || type == "summary")
                     r.AddRange(new[] { type + "report", Report(type == "settlement") });
                 if (Get(f, "terminallog") == "1")
-                    r.AddRange(new[] { "terminallog", string.Join("\n", "", "TERMINAL LOG", "MERCHANT " + Get(f, "merchantid"), "LAST INVOICE " + (inv - 1), "") });
+                    r.AddRange(new[] { "terminallog", string.Join("\n", "TERMINAL LOG", "MERCHANT " + Get(f, "merchantid"), "LAST INVOICE " + (inv - 1), "") });
                 r.AddRange(new[] { "responsecode", "00", "responsedetails", what.ToUpper() + " OK", "totalamount", "0",
                     "reportreceipt", string.Join("\n", "RENLAREX TEST TERMINAL", what.ToUpper(), "MERCHANT " + Get(f, "merchantid"), "DATE " + Get(f, "transactiondate") + " " + Get(f, "transactiontime")) });
             }

@@ -150,15 +150,19 @@ namespace SpsiTerminal
 
         static string CloseBatch()
         {
-            var sales = batch.Where(r => r.Code == "00" && !r.Voided).ToList();
-            var refunds = batch.Where(r => r.Code == "03" && !r.Voided).ToList();
+            // Moneris counts every purchase and refund and subtracts the corrections; Elavon counts
+            // what was not voided beside the voids.
+            var sales = batch.Where(r => r.Code == "00" && (moneris || !r.Voided)).ToList();
+            var refunds = batch.Where(r => r.Code == "03" && (moneris || !r.Voided)).ToList();
             var voids = batch.Where(r => r.Code == "05").ToList();
-            long total = sales.Sum(r => r.Amount) - refunds.Sum(r => r.Amount);
+            long total = batch.Where(r => r.Code != "05" && !r.Voided).Sum(r => r.Code == "00" ? r.Amount : -r.Amount);
             string now = DateTime.Now.ToString("yyMMdd"), time = DateTime.Now.ToString("HHmmss");
+            // Moneris reads its batch report by position: a 3-digit status, then type, date, host code,
+            // language, terminal, batch, purchases, refunds, corrections (count, amount), five unused
+            // places, the total count and amount, each field closed by FS.
             string reply = moneris
-                ? Fields("00", "100", "20", "102", now, "103", time, "500", batchNumber.ToString(), "502", (sales.Count + refunds.Count).ToString(), "503", total.ToString(),
-                    "504", sales.Count.ToString(), "505", sales.Sum(r => r.Amount).ToString(), "507", refunds.Count.ToString(), "508", refunds.Sum(r => r.Amount).ToString(),
-                    "510", voids.Count.ToString(), "511", voids.Sum(r => r.Amount).ToString(), "601", "T0000001")
+                ? string.Join(FS.ToString(), "099", "20", now, "027", "0", "T0000001", batchNumber, sales.Count, sales.Sum(r => r.Amount), refunds.Count,
+                    refunds.Sum(r => r.Amount), voids.Count, voids.Sum(r => r.Amount), "", "", "", "", "", sales.Count + refunds.Count, total, "")
                 : Fields("00", "100", "21", "102", now, "103", time, "500", batchNumber.ToString(), "502", total.ToString(), "503", (sales.Count + refunds.Count).ToString(),
                     "504", sales.Sum(r => r.Amount).ToString(), "505", sales.Count.ToString(), "506", refunds.Sum(r => r.Amount).ToString(), "507", refunds.Count.ToString(),
                     "508", voids.Sum(r => r.Amount).ToString(), "509", voids.Count.ToString(), "601", "T0000001", "602", "M000000001") + FS;
