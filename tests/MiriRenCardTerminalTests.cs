@@ -109,7 +109,7 @@ namespace Enterprise.Tests
             Assert.Contains(sale + "\n", receipt);
             Assert.Contains("$12.50", receipt);
             Assert.Contains(approval + reference.ToString("00000"), receipt);
-            Assert.Contains("REF: " + reference.ToString("00000000"), receipt.Replace("REF#: ", "REF: ").Replace("NO REF: ", "REF: "));
+            Assert.Matches("(REF#|NO REF): " + reference.ToString("00000000"), receipt);
             Assert.Contains(invoice, receipt);
             Assert.Equal(1, (int)r[1]["CardBrand"]);
 

@@ -1,9 +1,9 @@
 // Stand-in for the SPSI card terminal on TCP that MiriRen drives for Elavon, Global Payments CA and
 // Chase (EftElavonCANProcess) and for Moneris model 8, DXprod_8000_series (EftMonerisCANProcess):
 //   mono SpsiTerminal.exe elavon <port>      or      mono SpsiTerminal.exe moneris <port>
-// It listens on 127.0.0.1:<port>, reads one request "code<FS>tag+value…" per connection, sends a 0x11
-// heartbeat, then the whole reply "status<FS>tag+value…" in one burst, waits for the client's "990"
-// and closes. It approves with a running reference and approval number and echoes the amount; an
+// It listens on 127.0.0.1:<port>, reads one request "code<FS>tag+value…" per connection, sends the
+// whole reply "status<FS>tag+value…" in one burst followed by a 0x11 heartbeat, waits for the client's
+// "990" and closes. It approves with a running reference and approval number and echoes the amount; an
 // amount of 5100 (51.00) is declined. It keeps the open batch: a void (Elavon 05 with the reference in
 // field 011) or a correction (Moneris 05/06 with the amount) finds its transaction there, a reprint
 // returns the last one, and a close batch reports the totals of what was sent, then opens a new batch.
@@ -71,9 +71,9 @@ namespace SpsiTerminal
                     string reply;
                     lock (batch)
                         reply = Reply(request);
-                    s.Write(new byte[] { 0x11 }, 0, 1);
-                    Thread.Sleep(100);
-                    byte[] bytes = Encoding.ASCII.GetBytes(reply);
+                    // The reply, then a heartbeat while it waits for the 990: the client keeps what
+                    // comes before a heartbeat in a read and drops what follows it.
+                    byte[] bytes = Encoding.ASCII.GetBytes(reply + (char)0x11);
                     s.Write(bytes, 0, bytes.Length);
                     Console.WriteLine("reply: " + reply.Replace(FS, '|'));
                     try
