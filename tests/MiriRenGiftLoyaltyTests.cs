@@ -31,6 +31,16 @@ namespace Enterprise.Tests
             Assert.True(ready.Wait(20000), name + " did not start");
         }
 
+        /// <summary>Whether the stand-in printed the line within a few seconds (it prints what it did).</summary>
+        public bool Printed(string line)
+        {
+            for (var until = DateTime.Now.AddSeconds(5); DateTime.Now < until; Thread.Sleep(50))
+                lock (output)
+                    if (output.ToString().Split('\n').Any(l => l.TrimEnd('\r') == line))
+                        return true;
+            return false;
+        }
+
         public void Dispose()
         {
             if (!process.HasExited)
@@ -237,6 +247,101 @@ namespace Enterprise.Tests
             Assert.Equal(2000, (int)voided["Amount"]);
             Assert.Equal(2500, (int)voided["Amount2"]);
             Assert.Contains("VOID OF " + replies[0]["NoTransaction"], Receipt(voided));
+        }
+    }
+
+    public sealed class WinWinStandIn : StandIn
+    {
+        public WinWinStandIn() : base("WinWin", "ww-token M:42 " +
+            "P:1001:42:5550001:5145551234:ann@example.com:Ann:Smith:fr:500 P:1002:42:5550002:4185550000:bob@example.com:Bob:Roy:en:120 P:1003:42:5550003:8195550000:cy@example.com:Cy:Tremblay:en:40 " +
+            "\"K:71:1001:C71:1:5:5 $ off\" \"K:72:1001:C72:0:12.5:12.5 % off\" \"K:73:1001:C73:2:9.99:Fixed price\" \"K:81:1003:C81:1:2:2 $ off\"")
+        { }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenWinWinTests : GiftLoyaltyTests, IClassFixture<WinWinStandIn>
+    {
+        readonly WinWinStandIn winWin;
+
+        public MiriRenWinWinTests(MiriRenGateway gateway, WinWinStandIn winWin) : base(gateway)
+        {
+            this.winWin = winWin;
+        }
+
+        string Loy(int language = 1, string token = "ww-token", string merchant = "42") =>
+            "{\"TransactionType\": 51, \"Acquirer\": 2998, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("winwin") + "\", \"LOY_Host1\": \"localhost:" + winWin.Port +
+            "\", \"LOY_UserId\": \"" + merchant + "\", \"LOY_UserPw\": \"" + token + "\", \"LOY_Branch\": \"3\", \"LOY_Timeout\": 3000}";
+
+        [Fact]
+        public void Ping_LoyaltyAndGiftCard_ReachTheMerchant_AndAWrongTokenIsRefused()
+        {
+            Assert.Equal(1, (int)Session(Loy(), "{\"TransactionType\": 50}")[0]["Result"]);
+            var gc = Session("{\"TransactionType\": 32, \"Acquirer\": 1999, \"Language\": 0, \"LogPath\": \"" + gateway.LogPath("winwin") + "\", \"GC_Host1\": \"localhost:" + winWin.Port +
+                "\", \"GC_UserId\": \"42\", \"GC_Token\": \"ww-token\", \"GC_Timeout\": 3000}", "{\"TransactionType\": 49}")[0];
+            Assert.Equal(1, (int)gc["Result"]);
+            Assert.Equal("SUCCÈS", (string)gc["Message"]);
+
+            var refused = Session(Loy(0, "stale-token"), "{\"TransactionType\": 50}")[0];
+            Assert.Equal(0, (int)refused["Result"]);
+            Assert.Equal("MEMBRE NON TROUVE", (string)refused["Message"]);
+        }
+
+        [Theory]
+        [InlineData(1, "5550001")]
+        [InlineData(2, "5145551234")]
+        [InlineData(3, "ann@example.com")]
+        public void Search_FindsTheMemberByNumberPhoneOrEmail(int searchType, string value)
+        {
+            var found = Session(Loy(), "{\"TransactionType\": 41, \"SearchType\": " + searchType + ", \"SearchString\": \"" + value + "\"}")[0];
+            Assert.Equal(1, (int)found["Result"]);
+            Assert.Equal("SUCCESS", (string)found["Message"]);
+            var profile = found["ProfilesList"]["Profiles"].Single();
+            Assert.Equal(1, (int)found["ProfilesList"]["NbProfiles"]);
+            Assert.Equal("5550001", (string)profile["NoCard"]);
+            Assert.Equal("ANN SMITH", (string)profile["Name"]);
+            Assert.Equal("514-555-1234", (string)profile["Phone"]);
+            Assert.Equal(0, (int)profile["Language"]);
+        }
+
+        [Fact]
+        public void Search_AnUnknownMember_IsNotFound()
+        {
+            var missing = Session(Loy(0), "{\"TransactionType\": 41, \"SearchType\": 1, \"SearchString\": \"5559999\"}")[0];
+            Assert.Equal(0, (int)missing["Result"]);
+            Assert.Equal("MEMBRE NON TROUVE", (string)missing["Message"]);
+        }
+
+        [Fact]
+        public void CouponsList_GivesTheMembersDiscounts_WithoutFixedPrices()
+        {
+            var list = Session(Loy(), "{\"TransactionType\": 59, \"NoCard\": \"M5550001\"}")[0];
+            Assert.Equal(1, (int)list["Result"]);
+            Assert.Equal(2, (int)list["DiscountsList"]["DiscountCount"]);
+            var discounts = list["DiscountsList"]["Discounts"].ToArray();
+            Assert.Equal(new[] { 71, 72 }, discounts.Select(d => (int)d["Discount"]));
+            Assert.Equal(new[] { "5 $ off", "12.5 % off" }, discounts.Select(d => (string)d["Description"]));
+            Assert.Equal(new[] { 1, 2 }, discounts.Select(d => (int)d["Type"]));
+            Assert.Equal(new[] { "500", "1250" }, discounts.Select(d => (string)d["Value"]));
+        }
+
+        [Fact]
+        public void AddPoints_ByAmount_AddsAPointADollar()
+        {
+            var added = Session(Loy(), "{\"TransactionType\": 44, \"NoCard\": \"5550002\", \"Amount\": 1275}")[0];
+            Assert.Equal(1, (int)added["Result"]);
+            Assert.Equal("SUCCESS", (string)added["Message"]);
+            Assert.True(winWin.Printed("member 1002: +12 points = 132"));
+        }
+
+        [Fact]
+        public void AddPoints_ByProducts_UsesTheCoupon()
+        {
+            var replies = Session(Loy(),
+                "{\"TransactionType\": 44, \"NoCard\": \"5550003\", \"CouponId\": 81, \"Items\": [{\"NoItem\": \"A1\", \"Desc\": \"Coffee\", \"Qty\": 3, \"Price\": 325, \"Total\": 975}]}",
+                "{\"TransactionType\": 59, \"NoCard\": \"5550003\"}");
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.True(winWin.Printed("member 1003: +9 points = 49, coupon 81 used"));
+            Assert.Equal("", (string)replies[1]["DiscountsList"]);
         }
     }
 }

@@ -1518,6 +1518,7 @@ namespace ZenmeTec
 
                     case (int)LanvaliaEftTypeTransaction.LoyAddPoints:
                         request.MemberId = newRequest.MemberId;
+                        request.CouponId = newRequest.CouponId;
                         request.Amount = newRequest.Amount;
                         request.TotalBeforeTaxes = newRequest.TotalBeforeTaxes;
                         request.TotalAmount = newRequest.TotalAmount;
