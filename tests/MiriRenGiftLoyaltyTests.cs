@@ -67,11 +67,11 @@ namespace Enterprise.Tests
             return lines.Skip(2).Select(MiriRenGateway.Reply).ToList();
         }
 
-        /// <summary>The receipt lines of a tagged receipt, tags left out.</summary>
+        /// <summary>The receipt lines of a tagged receipt, tags left out and runs of spaces made one.</summary>
         protected static string[] Receipt(JObject reply, string field = "TaggedCustomerReceipt")
         {
             string text = string.Concat(reply[field]["Chunks"].Select(c => (string)c));
-            return Regex.Split(Regex.Replace(text, @"\[/?[A-Z]+\]", m => m.Value == "[CR]" ? "\n" : ""), "\n").Where(l => l.Length > 0).ToArray();
+            return Regex.Split(Regex.Replace(text, @"\[/?[A-Z]+\]", m => m.Value == "[CR]" ? "\n" : ""), "\n").Where(l => l.Length > 0).Select(l => Regex.Replace(l, " {2,}", " ")).ToArray();
         }
     }
 
@@ -342,6 +342,153 @@ namespace Enterprise.Tests
             Assert.Equal(1, (int)replies[0]["Result"]);
             Assert.True(winWin.Printed("member 1003: +9 points = 49, coupon 81 used"));
             Assert.Equal("", (string)replies[1]["DiscountsList"]);
+        }
+    }
+
+    public sealed class ConnectnGoStandIn : StandIn
+    {
+        public ConnectnGoStandIn() : base("ConnectnGo", "U:7:cs-secret:pos@shop:pw1:12 " +
+            "W:1000001:501:Marie:Tremblay C:1000001:1:Credits:25.00 C:1000001:2:Bonus:5.00 I:1000001:61:1001:Coffee:2 \"B:1000001:31:10% off:41:0.1:0:3:2001\" \"B:1000001:32:2$ off:42:0:2:1:2002\" " +
+            "W:1000002:502:Luc:Gagnon \"B:1000002:33:Free muffin:43:0:3.5:2:2003\" W:1000003:503:Eve:Roy I:1000003:62:1002:Tea:1 " +
+            "W:1000004:504:Max:Roy C:1000004:1:Credits:40.00 W:1000005:505:Ana:Roy C:1000005:1:Credits:30.00 W:1000006:506:Ivo:Roy C:1000006:1:Credits:30.00 " +
+            "W:1000007:507:Zoe:Roy C:1000007:1:Credits:20.00 W:1000008:508:Guy:Roy C:1000008:1:Credits:8.00")
+        { }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenConnectnGoTests : GiftLoyaltyTests, IClassFixture<ConnectnGoStandIn>
+    {
+        readonly ConnectnGoStandIn cng;
+
+        public MiriRenConnectnGoTests(MiriRenGateway gateway, ConnectnGoStandIn cng) : base(gateway)
+        {
+            this.cng = cng;
+        }
+
+        string Loy(int language = 1, string password = "pw1") =>
+            "{\"TransactionType\": 51, \"Acquirer\": 2002, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("cng") + "\", \"LOY_Host1\": \"localhost:" + cng.Port +
+            "\", \"LOY_Branch\": \"7\", \"LOY_ClientSecret\": \"cs-secret\", \"LOY_UserId\": \"pos@shop\", \"LOY_UserPw\": \"" + password + "\", \"LOY_TenantID\": 12, \"LOY_Timeout\": 3000}";
+
+        static string Balance(string card) => "{\"TransactionType\": 56, \"NoCard\": \";" + card + "\"}";
+
+        [Fact]
+        public void State_LogsIn_AndAWrongPasswordIsAConnectionError()
+        {
+            var state = Session(Loy(), "{\"TransactionType\": 50}")[0];
+            Assert.Equal(1, (int)state["Result"]);
+            Assert.Equal("SUCCESS", (string)state["Message"]);
+            var refused = Session(Loy(0, "stale"), "{\"TransactionType\": 50}")[0];
+            Assert.Equal(0, (int)refused["Result"]);
+            Assert.Equal("ERREUR DE CONNEXION", (string)refused["Message"]);
+        }
+
+        [Fact]
+        public void Balance_GivesTheWallet_ItsBenefitsAndItems_AndAnUnknownCardHasNoRecord()
+        {
+            var replies = Session(Loy(), Balance("1000001"), Balance("1999999"));
+            var balance = replies[0];
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(2500, (int)balance["LoyPtsAvailableDollars"]);
+            Assert.Equal("Marie Tremblay", (string)balance["LastName"]);
+            Assert.Equal("\"https://localhost/avatars/501.png\"", (string)balance["Photo"]);
+            Assert.Equal(new[] { "41:10% off", "42:2$ off" }, balance["ProgressList"]["Progresses"].Select(p => p["Id"] + ":" + p["Name"]));
+            Assert.Equal(2, (int)balance["RewardsList"]["RewardCount"]);
+            Assert.All(balance["RewardsList"]["Rewards"], r => Assert.Equal("1001/61/Coffee", r["Item"] + "/" + r["Reward"] + "/" + r["Description"]));
+            var receipt = Receipt(balance);
+            Assert.Equal(new[] { "CARD INFO", "Marie Tremblay", "1000001", "BALANCE - $25", "BENEFITSQTY", "10% off3", "2$ off1", "PRE-PURCHASED ITEMSQTY", "Coffee2", "CUSTOMER COPY" }, receipt.Skip(1));
+
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("NO RECORDS FOUND", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void DiscountsList_ApplyAndRelease_TakeAndGiveBackTheBenefit()
+        {
+            var replies = Session(Loy(0), "{\"TransactionType\": 59, \"NoCard\": \";1000002\"}",
+                "{\"TransactionType\": 85, \"NoCard\": \";1000002\", \"Discounts\": [{\"Discount\": \"33\", \"Qty\": 1, \"Name\": \"Free muffin\"}]}",
+                "{\"TransactionType\": 59, \"NoCard\": \";1000002\"}");
+            var list = replies[0]["DiscountsList"]["Discounts"].Single();
+            Assert.Equal("33/Free muffin/2/2/350/2003", list["Discount"] + "/" + list["Description"] + "/" + list["Qty"] + "/" + list["Type"] + "/" + list["Value"] + "/" + list["Items"].Single());
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal("SUCCÈS", (string)replies[1]["Message"]);
+            var applied = replies[1]["DiscountsList"]["Discounts"].Single();
+            Assert.Equal(33, (int)applied["Id"]);
+            string authorization = (string)applied["NoTransaction"];
+            Assert.Equal(1, (int)replies[2]["DiscountsList"]["Discounts"].Single()["Qty"]);
+
+            var release = Session(Loy(0), "{\"TransactionType\": 86, \"LOY_Discounts\": [\"" + authorization + "\"]}", "{\"TransactionType\": 59, \"NoCard\": \";1000002\"}");
+            Assert.Equal(1, (int)release[0]["Result"]);
+            Assert.Equal(authorization, (string)release[0]["NoTransaction"]);
+            Assert.Equal(2, (int)release[1]["DiscountsList"]["Discounts"].Single()["Qty"]);
+        }
+
+        [Fact]
+        public void RedeemItem_ThenItsCancel_TakeAndGiveBackThePrepurchasedItem()
+        {
+            var replies = Session(Loy(), Balance("1000003"), "{\"TransactionType\": 62, \"NoCard\": \";1000003\", \"Reward\": \"62\", \"Item\": \"Tea\"}", Balance("1000003"));
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            string authorization = (string)replies[1]["NoTransaction"];
+            string line = "Tea(" + authorization + "): 1";
+            Assert.Equal(new[] { "REDEEM PRE-PURCHASED ITEM", line, "CUSTOMER COPY" }, Receipt(replies[1]).Skip(1));
+            Assert.Equal("", (string)replies[2]["RewardsList"]);
+
+            var cancel = Session(Loy(), "{\"TransactionType\": 82, \"NoTransaction\": \"" + authorization + "\"}", Balance("1000003"));
+            Assert.Equal(1, (int)cancel[0]["Result"]);
+            Assert.Equal(new[] { "CANCEL PRE-PURCHASED ITEM", line, "CUSTOMER COPY" }, Receipt(cancel[0]).Skip(1));
+            Assert.Equal(1, (int)cancel[1]["RewardsList"]["RewardCount"]);
+        }
+
+        [Fact]
+        public void Redeem_ThenComplete_PrintsTheHeldAmountUnderTheInvoice()
+        {
+            var replies = Session(Loy(), Balance("1000007"),
+                "{\"TransactionType\": 55, \"NoCard\": \";1000007\", \"Amount\": 1550, \"NoCheck\": 88}");
+            Assert.Equal(2000, (int)replies[0]["LoyPtsAvailableDollars"]);
+            var redeem = replies[1];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1550, (int)redeem["Total"]);
+            string authorization = (string)redeem["NoTransaction"];
+            string line = "AMOUNT(" + authorization + "): $15.5";
+            Assert.Equal(new[] { "INVOICE #: 88", "REDEEM CASHLESS", line, "CUSTOMER COPY" }, Receipt(redeem).Skip(1));
+
+            var complete = Session(Loy(), "{\"TransactionType\": 104, \"NoCheck\": 88, \"LOY_Payments\": [\"{\\\"authorization_number\\\": " + authorization + ", \\\"amount\\\": 15.5}\"]}", Balance("1000007"));
+            Assert.Equal(1, (int)complete[0]["Result"]);
+            Assert.Equal(authorization, (string)complete[0]["NoTransaction"]);
+            Assert.Equal(new[] { "INVOICE #: 88", "REDEEM CASHLESS", line, "CUSTOMER COPY" }, Receipt(complete[0]).Skip(1));
+            Assert.True(cng.Printed("authorization " + authorization + " completed in transaction 88"));
+            Assert.Equal(450, (int)complete[1]["LoyPtsAvailableDollars"]);
+        }
+
+        [Theory]
+        [InlineData(58, "1000004")]
+        [InlineData(83, "1000005")]
+        [InlineData(94, "1000006")]
+        public void Cancels_RefundTheRedeemedAmount(int type, string card)
+        {
+            var replies = Session(Loy(), Balance(card), "{\"TransactionType\": 55, \"NoCard\": \";" + card + "\", \"Amount\": 1200}");
+            Assert.Equal(1200, (int)replies[1]["Total"]);
+            string authorization = (string)replies[1]["NoTransaction"];
+            var cancel = Session(Loy(), "{\"TransactionType\": " + type + ", \"NoCard\": \";" + card + "\", \"Amount\": 1200, \"NoTransaction\": \"" + authorization + "\"}", Balance(card));
+            Assert.Equal(1, (int)cancel[0]["Result"]);
+            Assert.Equal(1200, (int)cancel[0]["Total"]);
+            Assert.Equal(authorization, (string)cancel[0]["NoTransaction"]);
+            Assert.Contains("CANCEL CASHLESS", Receipt(cancel[0]));
+            Assert.Equal((int)replies[0]["LoyPtsAvailableDollars"], (int)cancel[1]["LoyPtsAvailableDollars"]);
+        }
+
+        [Fact]
+        public void Redeem_OverTheBalance_TakesWhatThereIs_ThenNoAmountIsAvailable()
+        {
+            var replies = Session(Loy(0), Balance("1000008"),
+                "{\"TransactionType\": 55, \"NoCard\": \";1000008\", \"Amount\": 2000}",
+                Balance("1000008"),
+                "{\"TransactionType\": 55, \"NoCard\": \";1000008\", \"Amount\": 500}");
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal(800, (int)replies[1]["Total"]);
+            Assert.Contains("ECHANGE SANS ESPÈCES", Receipt(replies[1]));
+            Assert.Equal(0, (int)replies[2]["LoyPtsAvailableDollars"]);
+            Assert.Equal(0, (int)replies[3]["Result"]);
+            Assert.Equal("TRANSACTION NON COMPLETÉE\r\nAUCUN MONTANT DISPONIBLE", (string)replies[3]["Message"]);
         }
     }
 }
