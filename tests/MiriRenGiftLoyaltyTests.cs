@@ -383,6 +383,15 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void RedemptionTypes_AreAnsweredByTheGateway_WithTheInvoiceAsReference()
+        {
+            var redemption = Session(Loy(0), "{\"TransactionType\": 60, \"NoCard\": \";1000001\", \"Amount\": 500, \"NoCheck\": 4321}")[0];
+            Assert.Equal(1, (int)redemption["Result"]);
+            Assert.Equal("SUCCÈS", (string)redemption["Message"]);
+            Assert.Equal("4321", (string)redemption["NoTransaction"]);
+        }
+
+        [Fact]
         public void Balance_GivesTheWallet_ItsBenefitsAndItems_AndAnUnknownCardHasNoRecord()
         {
             var replies = Session(Loy(), Balance("1000001"), Balance("1999999"));
