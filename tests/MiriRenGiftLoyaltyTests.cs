@@ -15,13 +15,13 @@ namespace Enterprise.Tests
     public class MiriRenGiftLoyaltyCollection : ICollectionFixture<MiriRenGateway> { }
 
     /// <summary>A stand-in of stubs/ run under Mono on a free port until the tests end.</summary>
-    public abstract class StandIn : IDisposable
+    public abstract class GiftLoyaltyStandIn : IDisposable
     {
         public readonly int Port = TestSupport.FreePort();
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
 
-        protected StandIn(string name, string seed)
+        protected GiftLoyaltyStandIn(string name, string seed)
         {
             string pfx = System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx");
             var ready = new ManualResetEventSlim();
@@ -68,14 +68,14 @@ namespace Enterprise.Tests
         }
 
         /// <summary>The receipt lines of a tagged receipt, tags left out and runs of spaces made one.</summary>
-        protected static string[] Receipt(JObject reply, string field = "TaggedCustomerReceipt")
+        protected static string[] Receipt(JObject reply)
         {
-            string text = string.Concat(reply[field]["Chunks"].Select(c => (string)c));
+            string text = string.Concat(reply["TaggedCustomerReceipt"]["Chunks"].Select(c => (string)c));
             return Regex.Split(Regex.Replace(text, @"\[/?[A-Z]+\]", m => m.Value == "[CR]" ? "\n" : ""), "\n").Where(l => l.Length > 0).Select(l => Regex.Replace(l, " {2,}", " ")).ToArray();
         }
     }
 
-    public sealed class SeeMyAppsStandIn : StandIn
+    public sealed class SeeMyAppsStandIn : GiftLoyaltyStandIn
     {
         public SeeMyAppsStandIn() : base("SeeMyApps",
             "T:ACT-BAL:pw-bal:TRM-BAL T:ACT-INIT:pw-init:TRM-INIT T:ACT-STATE:pw-state:TRM-STATE T:ACT-POS:pw-pos:TRM-POS T:ACT-GC:pw-gc:TRM-GC " +
@@ -250,7 +250,7 @@ namespace Enterprise.Tests
         }
     }
 
-    public sealed class WinWinStandIn : StandIn
+    public sealed class WinWinStandIn : GiftLoyaltyStandIn
     {
         public WinWinStandIn() : base("WinWin", "ww-token M:42 " +
             "P:1001:42:5550001:5145551234:ann@example.com:Ann:Smith:fr:500 P:1002:42:5550002:4185550000:bob@example.com:Bob:Roy:en:120 P:1003:42:5550003:8195550000:cy@example.com:Cy:Tremblay:en:40 " +
@@ -345,7 +345,7 @@ namespace Enterprise.Tests
         }
     }
 
-    public sealed class ConnectnGoStandIn : StandIn
+    public sealed class ConnectnGoStandIn : GiftLoyaltyStandIn
     {
         public ConnectnGoStandIn() : base("ConnectnGo", "U:7:cs-secret:pos@shop:pw1:12 " +
             "W:1000001:501:Marie:Tremblay C:1000001:1:Credits:25.00 C:1000001:2:Bonus:5.00 I:1000001:61:1001:Coffee:2 \"B:1000001:31:10% off:41:0.1:0:3:2001\" \"B:1000001:32:2$ off:42:0:2:1:2002\" " +
