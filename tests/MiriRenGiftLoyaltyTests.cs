@@ -351,7 +351,7 @@ namespace Enterprise.Tests
             "W:1000001:501:Marie:Tremblay C:1000001:1:Credits:25.00 C:1000001:2:Bonus:5.00 I:1000001:61:1001:Coffee:2 \"B:1000001:31:10% off:41:0.1:0:3:2001\" \"B:1000001:32:2$ off:42:0:2:1:2002\" " +
             "W:1000002:502:Luc:Gagnon \"B:1000002:33:Free muffin:43:0:3.5:2:2003\" W:1000003:503:Eve:Roy I:1000003:62:1002:Tea:1 " +
             "W:1000004:504:Max:Roy C:1000004:1:Credits:40.00 W:1000005:505:Ana:Roy C:1000005:1:Credits:30.00 W:1000006:506:Ivo:Roy C:1000006:1:Credits:30.00 " +
-            "W:1000007:507:Zoe:Roy C:1000007:1:Credits:20.00 W:1000008:508:Guy:Roy C:1000008:1:Credits:8.00")
+            "W:1000007:507:Zoe:Roy C:1000007:1:Credits:20.00 W:1000008:508:Guy:Roy C:1000008:1:Credits:8.29")
         { }
     }
 
@@ -492,8 +492,9 @@ namespace Enterprise.Tests
                 "{\"TransactionType\": 55, \"NoCard\": \";1000008\", \"Amount\": 2000}",
                 Balance("1000008"),
                 "{\"TransactionType\": 55, \"NoCard\": \";1000008\", \"Amount\": 500}");
+            Assert.Equal(829, (int)replies[0]["LoyPtsAvailableDollars"]);
             Assert.Equal(1, (int)replies[1]["Result"]);
-            Assert.Equal(800, (int)replies[1]["Total"]);
+            Assert.Equal(829, (int)replies[1]["Total"]);
             Assert.Contains("ECHANGE SANS ESPÈCES", Receipt(replies[1]));
             Assert.Equal(0, (int)replies[2]["LoyPtsAvailableDollars"]);
             Assert.Equal(0, (int)replies[3]["Result"]);

@@ -298,9 +298,9 @@ namespace ZenmeTec.ConnectnGo.Client
                                     if (pipeValues.LOY_CashlessID == 0)
                                     {
                                         CashlessId = resultWallet.Cashless[0].Cashless_Type.Id;
-                                        // Balance is converted to cents and truncated by the int
-                                        // cast. Example: 12.5 becomes 1250.
-                                        TransactionTotalAmount = (int)(resultWallet.Cashless[0].Balance * 100);
+                                        // Balance is converted to cents, rounded to the nearest
+                                        // cent. Example: 12.29 becomes 1229.
+                                        TransactionTotalAmount = (int)Math.Round(resultWallet.Cashless[0].Balance * 100);
                                         WalletBalance = TransactionTotalAmount;
                                         customer = "BALANCE - $" + Convert.ToString(resultWallet.Cashless[0].Balance);
                                         TaggedReceipttoPrint.AddLeft(customer, TaggedReceiptBuilder.ReceiptPartSize.NORMAL, TaggedReceiptBuilder.ReceiptPartColor.NORMAL);
@@ -313,7 +313,7 @@ namespace ZenmeTec.ConnectnGo.Client
                                             if (resultWallet.Cashless[num].Cashless_Type.Id == pipeValues.LOY_CashlessID)
                                             {
                                                 CashlessId = resultWallet.Cashless[num].Cashless_Type.Id;
-                                                TransactionTotalAmount = (int)(resultWallet.Cashless[num].Balance * 100);
+                                                TransactionTotalAmount = (int)Math.Round(resultWallet.Cashless[num].Balance * 100);
                                                 WalletBalance = TransactionTotalAmount;
                                                 customer = "BALANCE - $" + Convert.ToString(resultWallet.Cashless[num].Balance);
                                                 TaggedReceipttoPrint.AddLeft(customer, TaggedReceiptBuilder.ReceiptPartSize.NORMAL, TaggedReceiptBuilder.ReceiptPartColor.NORMAL);
@@ -488,7 +488,7 @@ namespace ZenmeTec.ConnectnGo.Client
                                     if (pipeValues.LOY_CashlessID == 0)
                                     {
                                         CashlessId = resultWallet.Cashless[0].Cashless_Type.Id;
-                                        TransactionTotalAmount = (int)(resultWallet.Cashless[0].Balance * 100);
+                                        TransactionTotalAmount = (int)Math.Round(resultWallet.Cashless[0].Balance * 100);
                                         WalletBalance = TransactionTotalAmount;
                                         found = true;
                                     }
@@ -499,7 +499,7 @@ namespace ZenmeTec.ConnectnGo.Client
                                             if (resultWallet.Cashless[num].Cashless_Type.Id == pipeValues.LOY_CashlessID)
                                             {
                                                 CashlessId = resultWallet.Cashless[num].Cashless_Type.Id;
-                                                TransactionTotalAmount = (int)(resultWallet.Cashless[num].Balance * 100);
+                                                TransactionTotalAmount = (int)Math.Round(resultWallet.Cashless[num].Balance * 100);
                                                 WalletBalance = TransactionTotalAmount;
                                                 found = true;
                                                 break;
@@ -872,7 +872,7 @@ namespace ZenmeTec.ConnectnGo.Client
                                 if (pipeValues.LOY_CashlessID == 0)
                                 {
                                     CashlessId = resultWallet.Cashless[0].Cashless_Type.Id;
-                                    TransactionTotalAmount = (int)(resultWallet.Cashless[0].Balance * 100);
+                                    TransactionTotalAmount = (int)Math.Round(resultWallet.Cashless[0].Balance * 100);
                                     WalletBalance = TransactionTotalAmount;
                                     found = true;
                                 }
@@ -883,7 +883,7 @@ namespace ZenmeTec.ConnectnGo.Client
                                         if (resultWallet.Cashless[num].Cashless_Type.Id == pipeValues.LOY_CashlessID)
                                         {
                                             CashlessId = resultWallet.Cashless[num].Cashless_Type.Id;
-                                            TransactionTotalAmount = (int)(resultWallet.Cashless[num].Balance * 100);
+                                            TransactionTotalAmount = (int)Math.Round(resultWallet.Cashless[num].Balance * 100);
                                             WalletBalance = TransactionTotalAmount;
                                             found = true;
                                             break;
