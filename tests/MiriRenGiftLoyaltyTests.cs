@@ -98,9 +98,9 @@ namespace Enterprise.Tests
             "{\"TransactionType\": 51, \"Acquirer\": 2003, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("sma") + "\", \"LOY_Host1\": \"localhost\", \"LOY_Port1\": " + sma.Port +
             ", \"LOY_UserId\": \"" + activation + "\", \"LOY_UserPw\": \"" + password + "\", \"LOY_Timeout\": 3000}";
 
-        string Gc(int language = 1) =>
+        string Gc(int language = 1, string terminal = "TRM-GC") =>
             "{\"TransactionType\": 32, \"Acquirer\": 1004, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("sma") + "\", \"GC_Host1\": \"localhost\", \"GC_Port1\": " + sma.Port +
-            ", \"GC_UserId\": \"TRM-GC\", \"GC_Timeout\": 3000}";
+            ", \"GC_UserId\": \"" + terminal + "\", \"GC_Timeout\": 3000}";
 
         [Fact]
         public void LoyaltyInit_ActivatesTheTerminal_AndAWrongPasswordGetsTheServiceText()
@@ -216,6 +216,14 @@ namespace Enterprise.Tests
             Assert.Contains("SOLDE CARTE-CADEAU: 50.00 $", Receipt(replies[1]));
             Assert.Equal(0, (int)replies[2]["Result"]);
             Assert.Equal("SEEMYAPPS\r\n\r\n\r\nCode d'erreur: 3001\r\n\r\nCarte introuvable\r\n\r\n", (string)replies[2]["Message"]);
+        }
+
+        [Fact]
+        public void GiftState_WithATerminalTheServiceDoesNotKnow_IsRefused()
+        {
+            var state = Session(Gc(1, "TRM-NONE"), "{\"TransactionType\": 49}")[0];
+            Assert.Equal(0, (int)state["Result"]);
+            Assert.Equal("SEEMYAPPS\r\n\r\n\r\nError Code: 206\r\n\r\nInvalid terminal id\r\n\r\n", (string)state["Message"]);
         }
 
         [Fact]

@@ -487,11 +487,12 @@ namespace ZenmeTec.SeeMyApps.Client
 			_responseXml.Reset();
 			try
 			{
-				// successResponse starts out true, so with no reply at all the transaction is
-				// still reported as successful with zero amounts.
+				// Only a reply with errorCode 0 counts as a success; no reply or a service error
+				// code fails the transaction.
 				bool successResponse = true;
 
 				hasResponse = MakeRequest(Build_Query(request), timeOut, request);
+				successResponse = hasResponse && _responseXml.GetResponseValueByTag("errorCode") == "0";
 
 				if (hasResponse)
 				{
