@@ -39,6 +39,8 @@ namespace Enterprise.Tests
                 RedirectStandardOutput = redirect,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // Mono's trust store of this run (cert-sync --user writes a whole store, so runs must not share one).
+            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(TlsFolder(), "config");
             return Process.Start(psi);
         }
 
@@ -48,6 +50,7 @@ namespace Enterprise.Tests
         /// The folder of this run's test CA: ca.pem, trusted by Mono for this user (cert-sync --user), and
         /// localhost.pfx (password "test"), a server certificate for DNS:localhost signed by it, which the
         /// TLS and HTTPS stand-ins load. Made once with openssl, as the README shows for a run by hand.
+        /// The trust store is the folder's own (XDG_CONFIG_HOME=config), which StartMono gives every program.
         /// </summary>
         internal static string TlsFolder()
         {
@@ -62,7 +65,7 @@ namespace Enterprise.Tests
                 Run(dir, "openssl", "req -newkey rsa:2048 -nodes -keyout localhost.key -out localhost.csr -subj /CN=localhost");
                 Run(dir, "openssl", "x509 -req -in localhost.csr -CA ca.pem -CAkey ca.key -CAcreateserial -days 30 -extfile ext.cnf -out localhost.pem");
                 Run(dir, "openssl", "pkcs12 -export -inkey localhost.key -in localhost.pem -out localhost.pfx -passout pass:test -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-                Run(dir, "cert-sync", "--user ca.pem");
+                Run(dir, "env", "XDG_CONFIG_HOME=" + Path.Combine(dir, "config") + " cert-sync --user ca.pem");
                 return tlsFolder = dir;
             }
         }

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>One MiriRen shared by the gift-card and loyalty test classes, each on its own lane.</summary>
+    [CollectionDefinition("MiriRen gift and loyalty")]
+    public class MiriRenGiftLoyaltyCollection : ICollectionFixture<MiriRenGateway> { }
+
+    /// <summary>The GiftLoyalty stand-in in one mode, on a free port, with the run's localhost certificate.</summary>
+    public abstract class GiftLoyaltyStandIn : IDisposable
+    {
+        readonly List<Process> processes = new List<Process>();
+
+        protected int Start(string mode, params string[] args)
+        {
+            int port = TestSupport.FreePort();
+            string pfx = System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx");
+            var process = TestSupport.StartMono(TestSupport.RepoPath("stubs", "GiftLoyalty", "bin", "Debug", "net48", "GiftLoyalty.exe"),
+                mode + " " + port + " \"" + pfx + "\" " + string.Join(" ", args), TestSupport.RepoPath(), true);
+            processes.Add(process);
+            Assert.Equal("ready", process.StandardOutput.ReadLine());
+            new Thread(() => process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in processes)
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.WaitForExit(5000);
+            }
+        }
+    }
+
+    /// <summary>What the gift-card and loyalty tests share: the lane session and the reply's receipt.</summary>
+    public abstract class GiftLoyaltyLane
+    {
+        readonly MiriRenGateway gateway;
+        readonly int lane;
+
+        protected GiftLoyaltyLane(MiriRenGateway gateway, int lane)
+        {
+            this.gateway = gateway;
+            this.lane = lane;
+        }
+
+        /// <summary>Sends the config message, then the transactions; returns the transactions' replies.</summary>
+        protected List<JObject> Session(JObject config, params object[] transactions)
+        {
+            config["LogPath"] = gateway.LogPath("lane" + lane);
+            var output = gateway.Pos(lane, new[] { config.ToString(Formatting.None) }
+                .Concat(transactions.Select(t => JObject.FromObject(t).ToString(Formatting.None))).ToArray());
+            Assert.Equal(transactions.Length + 2, output.Count);
+            var configReply = MiriRenGateway.Reply(output[1]);
+            Assert.Equal(1, (int)configReply["Result"]);
+            return output.Skip(2).Select(MiriRenGateway.Reply).ToList();
+        }
+
+        /// <summary>The customer receipt's text, chunks joined.</summary>
+        protected static string Receipt(JObject reply, string field = "CustomerReceipt")
+            => reply[field].Type == JTokenType.Object ? string.Join("", reply[field]["Chunks"]) : (string)reply[field];
+    }
+
+    public class GivexStandIns : GiftLoyaltyStandIn
+    {
+        public readonly int Primary, Backup;
+
+        public GivexStandIns()
+        {
+            string[] seed = { "pos1", "secret", "6034000000000001=50.00:1234", "6034000000000002=80.00", "6034000000000003=20.00", "6034000000000004=30.00" };
+            Primary = Start("givex", seed);
+            Backup = Start("givex", seed);
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenGivexTests : GiftLoyaltyLane, IClassFixture<GivexStandIns>
+    {
+        readonly GivexStandIns givex;
+
+        public MiriRenGivexTests(MiriRenGateway gateway, GivexStandIns givex) : base(gateway, 1)
+        {
+            this.givex = givex;
+        }
+
+        JObject Config(int language = 1, string password = "secret", int port1 = 0) => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1000, ["Language"] = language,
+            ["GC_Host1"] = "localhost", ["GC_Port1"] = port1 == 0 ? givex.Primary : port1,
+            ["GC_Host2"] = "localhost", ["GC_Port2"] = givex.Backup,
+            ["GC_UserId"] = "pos1", ["GC_UserPw"] = password, ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void Balance_ReportsTheCardsBalanceAndReceipt()
+        {
+            var balance = Session(Config(), new { TransactionType = 34, NoCard = "6034000000000001", PIN = "1234" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(5000, (int)balance["Amount"]);
+            Assert.Equal(5000, (int)balance["Total"]);
+            string receipt = Receipt(balance);
+            Assert.Contains("SECURE BALANCE", receipt);
+            Assert.Contains("[ST]CARD: [/ST]603400XXXXX0000X", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$50.00", receipt);
+        }
+
+        [Theory]
+        [InlineData(40)]
+        [InlineData(33)]
+        public void Redemption_DebitsTheCard(int type)
+        {
+            string card = type == 40 ? "6034000000000002" : "6034000000000003";
+            long before = type == 40 ? 8000 : 2000;
+            var replies = Session(Config(),
+                new { TransactionType = type, NoCard = card, Amount = 1250, NoCheck = 42 },
+                new { TransactionType = 34, NoCard = card });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1250, (int)redeem["Amount"]);
+            Assert.Matches(@"^\d+$", (string)redeem["NoTransaction"]);
+            string receipt = Receipt(redeem, "TaggedCustomerReceipt");
+            Assert.Contains("[ST]CHECK: [/ST]42", receipt);
+            Assert.Contains("[ST]TRANS. NO: [/ST]" + redeem["NoTransaction"], receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$" + ((before - 1250) / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), receipt);
+            Assert.Contains("[ST]REDEEM AMOUNT: [/ST]$12.50", receipt);
+            Assert.Contains("APPROVED", receipt);
+            Assert.Equal(before - 1250, (int)replies[1]["Amount"]);
+        }
+    }
+}
