@@ -65,9 +65,10 @@ namespace Enterprise.Tests
             return output.Skip(2).Select(MiriRenGateway.Reply).ToList();
         }
 
-        /// <summary>The customer receipt's text, chunks joined.</summary>
+        /// <summary>The customer receipt's text: tagged chunks joined, or lines joined by newlines.</summary>
         protected static string Receipt(JObject reply, string field = "CustomerReceipt")
-            => reply[field].Type == JTokenType.Object ? string.Join("", reply[field]["Chunks"]) : (string)reply[field];
+            => reply[field]["Chunks"] != null ? string.Join("", reply[field]["Chunks"])
+                : string.Join("\n", reply[field]["Lines"].Select(l => System.Text.RegularExpressions.Regex.Replace((string)l["Text"], " {2,}", " ").Trim()));
     }
 
     public class GivexStandIns : GiftLoyaltyStandIn
@@ -134,6 +135,63 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]REDEEM AMOUNT: [/ST]$12.50", receipt);
             Assert.Contains("APPROVED", receipt);
             Assert.Equal(before - 1250, (int)replies[1]["Amount"]);
+        }
+    }
+
+    public class AckrooStandIn : GiftLoyaltyStandIn
+    {
+        public readonly int Port;
+
+        public AckrooStandIn()
+        {
+            Port = Start("ackroo", "tok123", "dev9", "6277000000000001=10.00:2.50", "6277000000000002=40.00:5.00", "6277000000000003=30.00:0.00");
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenAckrooTests : GiftLoyaltyLane, IClassFixture<AckrooStandIn>
+    {
+        readonly AckrooStandIn ackroo;
+
+        public MiriRenAckrooTests(MiriRenGateway gateway, AckrooStandIn ackroo) : base(gateway, 2)
+        {
+            this.ackroo = ackroo;
+        }
+
+        JObject GcConfig(int language = 1, string token = "tok123") => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1002, ["Language"] = language,
+            ["GC_Host1"] = "localhost:" + ackroo.Port, ["GC_UserId"] = token, ["NoDevice"] = "dev9", ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void GiftBalance_AddsGiftAndLoyaltyBalances()
+        {
+            var balance = Session(GcConfig(), new { TransactionType = 34, NoCard = "6277000000000001" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal("Balance: \tSUCCESS", (string)balance["Message"]);
+            Assert.Equal(1250, (int)balance["Amount"]);
+            string receipt = Receipt(balance);
+            Assert.Contains("CARD NUMBER: ************0001", receipt);
+            Assert.Contains("GIFT: $10.00\nLOYALTY: $2.50", receipt);
+        }
+
+        [Fact]
+        public void GiftRedemption_DebitsTheCard()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 40, NoCard = "6277000000000002", Amount = 1150, NoCheck = 43 },
+                new { TransactionType = 34, NoCard = "6277000000000002" });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal("Redemption: \tSUCCESS", (string)redeem["Message"]);
+            Assert.Equal(1150, (int)redeem["Amount"]);
+            string receipt = Receipt(redeem);
+            Assert.Contains("TRANSACTION ID: " + redeem["NoTransaction"], receipt);
+            Assert.Contains("INVOICE#: 43", receipt);
+            Assert.Contains("REDEEM CARD\n\nAMOUNT: $11.50", receipt);
+            Assert.Contains("GIFT: $28.50\nLOYALTY: $5.00", receipt);
+            Assert.Equal(4500 - 1150, (int)replies[1]["Amount"]);
         }
     }
 }

@@ -70,6 +70,7 @@ namespace GiftLoyalty
             switch (args[0])
             {
                 case "givex": serve = new Givex(rest).Serve; break;
+                case "ackroo": serve = Http(new Ackroo(rest).Handle); break;
                 default: Console.Error.WriteLine("unknown mode " + args[0]); return 2;
             }
             Console.WriteLine("ready");
