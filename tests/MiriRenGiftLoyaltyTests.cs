@@ -194,4 +194,61 @@ namespace Enterprise.Tests
             Assert.Equal(4500 - 1150, (int)replies[1]["Amount"]);
         }
     }
+
+    public class AnyCardStandIns : GiftLoyaltyStandIn
+    {
+        public readonly int Port, ShortTokens;
+
+        public AnyCardStandIns()
+        {
+            string[] cards = { "7777000000000001=25.00:4321", "7777000000000002=60.00:1111", "7777000000000003=10.00" };
+            Port = Start("anycard", new[] { "key42", "store7", "pw7", "loc3", "600" }.Concat(cards).ToArray());
+            ShortTokens = Start("anycard", new[] { "key42", "store7", "pw7", "loc3", "1" }.Concat(cards).ToArray());
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenAnyCardTests : GiftLoyaltyLane, IClassFixture<AnyCardStandIns>
+    {
+        readonly AnyCardStandIns anyCard;
+
+        public MiriRenAnyCardTests(MiriRenGateway gateway, AnyCardStandIns anyCard) : base(gateway, 3)
+        {
+            this.anyCard = anyCard;
+        }
+
+        JObject Config(int language = 1, string apiKey = "key42", int port = 0) => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1005, ["Language"] = language,
+            ["GC_Host1"] = "localhost:" + (port == 0 ? anyCard.Port : port), ["GC_UserId"] = "store7", ["GC_UserPw"] = "pw7",
+            ["GC_ApiKey"] = apiKey, ["GC_Branch"] = "loc3", ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void Balance_ReportsTheCardsBalance()
+        {
+            var balance = Session(Config(), new { TransactionType = 34, NoCard = "7777000000000001", PIN = "4321" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(2500, (int)balance["Amount"]);
+            string receipt = Receipt(balance);
+            Assert.Contains("[ST]CARD: [/ST]******0001[CR][ST][/ST]RELOADABLE", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$25.00", receipt);
+        }
+
+        [Fact]
+        public void Redemption_DebitsTheCard()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 40, NoCard = "7777000000000002", PIN = "1111", Amount = 1000, NoCheck = 44 },
+                new { TransactionType = 34, NoCard = "7777000000000002", PIN = "1111" });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1000, (int)redeem["Amount"]);
+            string receipt = Receipt(redeem);
+            Assert.Contains("[ST]INVOICE #: [/ST]44", receipt);
+            Assert.Contains("[ST]TRANSACTION: [/ST]" + redeem["NoTransaction"], receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$50.00", receipt);
+            Assert.Equal(5000, (int)replies[1]["Amount"]);
+        }
+    }
 }

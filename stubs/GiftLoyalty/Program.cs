@@ -2,7 +2,7 @@
 // TLS server on 127.0.0.1 (addressed as localhost) with the certificate of the given pfx (password "test"):
 //   mono GiftLoyalty.exe givex <port> <pfx> <user> <password> <card=balance[:pin]>...     TLS socket
 //   mono GiftLoyalty.exe ackroo <port> <pfx> <token> <device> <card=gift:loyalty>...     HTTPS
-//   mono GiftLoyalty.exe anycard <port> <pfx> <apiKey> <user> <password> <card=balance:pin>...  HTTPS
+//   mono GiftLoyalty.exe anycard <port> <pfx> <apiKey> <user> <password> <locId> <token seconds> <card=balance[:pin]>...  HTTPS
 //   mono GiftLoyalty.exe datacandy <port> <pfx> <mid> <mpw> <appUser> <appPw> <card=balance>...  HTTPS
 // Amounts in the seeds are in dollars. State (cards, journals) lives in memory; it prints "ready".
 using System;
@@ -71,6 +71,7 @@ namespace GiftLoyalty
             {
                 case "givex": serve = new Givex(rest).Serve; break;
                 case "ackroo": serve = Http(new Ackroo(rest).Handle); break;
+                case "anycard": serve = Http(new AnyCard(rest).Handle); break;
                 default: Console.Error.WriteLine("unknown mode " + args[0]); return 2;
             }
             Console.WriteLine("ready");
