@@ -251,4 +251,67 @@ namespace Enterprise.Tests
             Assert.Equal(5000, (int)replies[1]["Amount"]);
         }
     }
+
+    public class DataCandyStandIn : GiftLoyaltyStandIn
+    {
+        public readonly int Port;
+
+        public DataCandyStandIn()
+        {
+            Port = Start("datacandy", "m100", "mpw100", "appu", "apppw", "6200000000000001=30.00", "6200000000000002=45.00", "6200000000000003=20.00",
+                "6200000000000004=new", "6200000000000005=promo");
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenDataCandyTests : GiftLoyaltyLane, IClassFixture<DataCandyStandIn>
+    {
+        readonly DataCandyStandIn dataCandy;
+
+        public MiriRenDataCandyTests(MiriRenGateway gateway, DataCandyStandIn dataCandy) : base(gateway, 4)
+        {
+            this.dataCandy = dataCandy;
+        }
+
+        JObject GcConfig(int language = 1, string password = "mpw100") => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1003, ["Language"] = language, ["NoStation"] = 2,
+            ["GC_Host1"] = "localhost:" + dataCandy.Port, ["GC_Branch"] = "b12", ["GC_UserId"] = "m100", ["GC_UserPw"] = password, ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void GiftBalance_ReportsTheCardsBalance()
+        {
+            var balance = Session(GcConfig(), new { TransactionType = 34, NoCard = "6200000000000001" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal("Balance: \tSUCCESS", (string)balance["Message"]);
+            Assert.Equal(3000, (int)balance["Amount"]);
+            string receipt = Receipt(balance, "TaggedCustomerReceipt");
+            Assert.Contains("CARD BALANCE", receipt);
+            Assert.Contains("[ST]GIFT CARD: [/ST]620000******0001[CR][ST]CONFIRMATION #: [/ST]" + balance["NoTransaction"], receipt);
+            Assert.Contains("[ST] BALANCE[/ST]$30.00", receipt);
+        }
+
+        [Theory]
+        [InlineData(40)]
+        [InlineData(33)]
+        public void GiftRedemption_DebitsTheCardOnCommit(int type)
+        {
+            string card = type == 40 ? "6200000000000002" : "6200000000000003";
+            int before = type == 40 ? 4500 : 2000;
+            var replies = Session(GcConfig(),
+                new { TransactionType = type, NoCard = card, Amount = 1234, NoCheck = 45 },
+                new { TransactionType = 34, NoCard = card });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1234, (int)redeem["Amount"]);
+            Assert.Equal(before - 1234, (int)redeem["Amount2"]);
+            string receipt = Receipt(redeem, "TaggedCustomerReceipt");
+            Assert.Contains("CARD REDEMPTION", receipt);
+            Assert.Contains("[ST]INVOICE #: [/ST]45", receipt);
+            Assert.Contains("[ST]CONFIRMATION #: [/ST]" + redeem["NoTransaction"], receipt);
+            Assert.Contains("[ST] AMOUNT[/ST]$12.34", receipt);
+            Assert.Equal(before - 1234, (int)replies[1]["Amount"]);
+        }
+    }
 }

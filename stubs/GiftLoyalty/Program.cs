@@ -3,7 +3,7 @@
 //   mono GiftLoyalty.exe givex <port> <pfx> <user> <password> <card=balance[:pin]>...     TLS socket
 //   mono GiftLoyalty.exe ackroo <port> <pfx> <token> <device> <card=gift:loyalty>...     HTTPS
 //   mono GiftLoyalty.exe anycard <port> <pfx> <apiKey> <user> <password> <locId> <token seconds> <card=balance[:pin]>...  HTTPS
-//   mono GiftLoyalty.exe datacandy <port> <pfx> <mid> <mpw> <appUser> <appPw> <card=balance>...  HTTPS
+//   mono GiftLoyalty.exe datacandy <port> <pfx> <mid> <mpw> <appUser> <appPw> <card=balance|new|promo>...  HTTPS
 // Amounts in the seeds are in dollars. State (cards, journals) lives in memory; it prints "ready".
 using System;
 using System.Collections.Generic;
@@ -72,6 +72,7 @@ namespace GiftLoyalty
                 case "givex": serve = new Givex(rest).Serve; break;
                 case "ackroo": serve = Http(new Ackroo(rest).Handle); break;
                 case "anycard": serve = Http(new AnyCard(rest).Handle); break;
+                case "datacandy": serve = Http(new DataCandy(rest).Handle); break;
                 default: Console.Error.WriteLine("unknown mode " + args[0]); return 2;
             }
             Console.WriteLine("ready");
