@@ -77,7 +77,7 @@ namespace Enterprise.Tests
 
         public GivexStandIns()
         {
-            string[] seed = { "pos1", "secret", "6034000000000001=50.00:1234", "6034000000000002=80.00", "6034000000000003=20.00", "6034000000000004=30.00" };
+            string[] seed = { "pos1", "secret", "6034000000000001=50.00:1234", "6034000000000002=80.00", "6034000000000003=20.00", "6034000000000004=30.00", "6034000000000005=10.00:2222" };
             Primary = Start("givex", seed);
             Backup = Start("givex", seed);
         }
@@ -135,6 +135,134 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]REDEEM AMOUNT: [/ST]$12.50", receipt);
             Assert.Contains("APPROVED", receipt);
             Assert.Equal(before - 1250, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void State_LogsOnWithABalanceOfCardZero()
+        {
+            var state = Session(Config(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+            Assert.Equal("SUCCESS", (string)state["Message"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40)]
+        [InlineData(68, 39)]
+        [InlineData(69, 39)]
+        public void Cancel_ReversesTheOriginalTransaction(int cancel, int original)
+        {
+            var first = Session(Config(), new { TransactionType = original, NoCard = "6034000000000004", Amount = 500, NoCheck = 46 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(Config(),
+                new { TransactionType = cancel, NoCard = "6034000000000004", Amount = 500, NoCheck = 46, NoTransaction = (string)first["NoTransaction"] },
+                new { TransactionType = 34, NoCard = "6034000000000004" },
+                new { TransactionType = cancel, NoCard = "6034000000000004", Amount = 500, NoCheck = 46, NoTransaction = (string)first["NoTransaction"] });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.NotEqual((string)first["NoTransaction"], (string)replies[0]["NoTransaction"]);
+            string receipt = Receipt(replies[0]);
+            Assert.Contains("CANCEL", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$30.00", receipt);
+            Assert.Equal(3000, (int)replies[1]["Amount"]);
+            Assert.Equal(0, (int)replies[2]["Result"]);
+            Assert.Equal("Transaction already cancelled", (string)replies[2]["Message"]);
+        }
+
+        [Fact]
+        public void Reload_CreditsTheCard()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 39, NoCard = "6034000000000005", PIN = "2222", Amount = 2000, NoCheck = 47 },
+                new { TransactionType = 34, NoCard = "6034000000000005", PIN = "2222" });
+            var reload = replies[0];
+            Assert.Equal(1, (int)reload["Result"]);
+            Assert.Equal(2000, (int)reload["Amount"]);
+            Assert.Contains("INCREMENT", Receipt(reload));
+            Assert.Contains("[ST]BALANCE: [/ST]$30.00", Receipt(reload));
+            Assert.Equal(3000, (int)replies[1]["Amount"]);
+            Assert.Contains("[ST]TRANS. NO: [/ST]" + reload["NoTransaction"], Receipt(reload));
+        }
+
+        [Fact]
+        public void Activation_ActivatesANewCardOnce()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 47, NoCard = "6034000000009999", PIN = "5555", Amount = 2500, NoCheck = 48 },
+                new { TransactionType = 34, NoCard = "6034000000009999", PIN = "5555" },
+                new { TransactionType = 47, NoCard = "6034000000009999", PIN = "5555", Amount = 2500, NoCheck = 48 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(2500, (int)replies[0]["Amount"]);
+            Assert.Matches(@"^\d+$", (string)replies[0]["NoTransaction"]);
+            Assert.Contains("ACTIVATION", Receipt(replies[0]));
+            Assert.Contains("[ST]BALANCE: [/ST]$25.00", Receipt(replies[0]));
+            Assert.Equal(2500, (int)replies[1]["Amount"]);
+            Assert.Equal(0, (int)replies[2]["Result"]);
+            Assert.Equal("Card already active", (string)replies[2]["Message"]);
+        }
+
+        [Fact]
+        public void CreateCard_IssuesANewCardWithItsBalance()
+        {
+            var replies = Session(Config(), new { TransactionType = 95, Amount = 1500, NoCheck = 49 });
+            var created = replies[0];
+            Assert.Equal(1, (int)created["Result"]);
+            string card = (string)created["NoCard"];
+            Assert.Matches(@"^\d{16}$", card);
+            Assert.Matches(@"^\d+$", (string)created["NoTransaction"]);
+            string receipt = Receipt(created);
+            Assert.Contains("REGISTER", receipt);
+            Assert.Contains("[CENTER][ST]" + card + "[/ST][/CENTER]", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$15.00", receipt);
+            string pin = System.Text.RegularExpressions.Regex.Match(receipt, @"\[ST\]PIN: \[/ST\](\d+)").Groups[1].Value;
+            var balance = Session(Config(), new { TransactionType = 34, NoCard = card, PIN = pin }).Single();
+            Assert.Equal(1500, (int)balance["Amount"]);
+        }
+
+        [Theory]
+        [InlineData(48)]
+        [InlineData(43)]
+        [InlineData(67)]
+        [InlineData(93)]
+        public void UnsupportedTypes_AreRefusedInThePosLanguage(int type)
+        {
+            var replies = Session(Config(0), new { TransactionType = type, NoCard = "6034000000000002", Amount = 100 });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("OPERATION NON SUPPORTÉE", (string)replies[0]["Message"]);
+        }
+
+        [Fact]
+        public void Failover_WhenHost1RefusesHost2Answers()
+        {
+            var balance = Session(Config(port1: TestSupport.FreePort()), new { TransactionType = 34, NoCard = "6034000000000001", PIN = "1234" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(5000, (int)balance["Amount"]);
+        }
+
+        [Fact]
+        public void Mistakes_AreAnsweredWithTheHostsTextInThePosLanguage()
+        {
+            var french = Session(Config(0),
+                new { TransactionType = 34, NoCard = "6034000000000404" },
+                new { TransactionType = 34, NoCard = "6034000000000001", PIN = "9999" });
+            Assert.Equal(0, (int)french[0]["Result"]);
+            Assert.Equal("Carte inexistante", (string)french[0]["Message"]);
+            Assert.Equal("NIP invalide", (string)french[1]["Message"]);
+            var wrongPassword = Session(Config(password: "wrong"), new { TransactionType = 34, NoCard = "6034000000000001", PIN = "1234" }).Single();
+            Assert.Equal(0, (int)wrongPassword["Result"]);
+            Assert.Equal("Invalid user or password", (string)wrongPassword["Message"]);
+        }
+
+        [Fact]
+        public void RedemptionOverTheBalance_RedeemsWhatIsLeft()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 34, NoCard = "6034000000000003" },
+                new { TransactionType = 40, NoCard = "6034000000000003", Amount = 9000, NoCheck = 50 },
+                new { TransactionType = 34, NoCard = "6034000000000003" });
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal((int)replies[0]["Amount"], (int)replies[1]["Amount"]);
+            Assert.Contains("Partial redemption[/ST][/CENTER][CR][CENTER][ST]APPROVED", Receipt(replies[1]));
+            Assert.Contains("[ST]BALANCE: [/ST]$0.00", Receipt(replies[1]));
+            Assert.Equal(0, (int)replies[2]["Amount"]);
         }
     }
 

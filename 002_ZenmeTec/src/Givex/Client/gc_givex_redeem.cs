@@ -136,7 +136,7 @@ namespace ZenmeTec.Givex.Client
 
         public (bool?, string, string) GetResult()
         {
-            return (Result == "0", ErrorMessage, ReceiptMessage);
+            return (IsSuccess, ErrorMessage, ReceiptMessage);
         }
     }
 
