@@ -272,7 +272,9 @@ namespace Enterprise.Tests
 
         public AckrooStandIn()
         {
-            Port = Start("ackroo", "tok123", "dev9", "6277000000000001=10.00:2.50", "6277000000000002=40.00:5.00", "6277000000000003=30.00:0.00");
+            Port = Start("ackroo", "tok123", "dev9", "6277000000000001=10.00:2.50", "6277000000000002=40.00:5.00", "6277000000000003=30.00:0.00",
+                "6277000000000004=20.00:0.00", "6277000000000005=20.00:0.00", "6277000000000006=25.00:1.00", "6277000000000008=5.00:0.00",
+                "6277000000000009=50.00:0.00", "6277000000000010=20.00:3.00", "6277000000000011=8.00:4.00", "6277000000000012=0.00:6.00");
         }
     }
 
@@ -320,6 +322,164 @@ namespace Enterprise.Tests
             Assert.Contains("REDEEM CARD\n\nAMOUNT: $11.50", receipt);
             Assert.Contains("GIFT: $28.50\nLOYALTY: $5.00", receipt);
             Assert.Equal(4500 - 1150, (int)replies[1]["Amount"]);
+        }
+
+        JObject LoyConfig(int language = 1) => new JObject
+        {
+            ["TransactionType"] = 51, ["Acquirer"] = 2999, ["Language"] = language,
+            ["LOY_Host1"] = "localhost:" + ackroo.Port, ["LOY_UserId"] = "tok123", ["LOY_UserPw"] = "unused", ["NoDevice"] = "dev9", ["LOY_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void State_IsConnectedWhenTheServiceAnswers()
+        {
+            var gift = Session(GcConfig(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)gift["Result"]);
+            Assert.Equal("Communication state: \tSUCCESS", (string)gift["Message"]);
+            var loyalty = Session(LoyConfig(0), new { TransactionType = 50 }).Single();
+            Assert.Equal(1, (int)loyalty["Result"]);
+            Assert.Equal("État de la communication: \tSUCCÈS", (string)loyalty["Message"]);
+        }
+
+        [Fact]
+        public void PartialRedemption_DebitsWhatTheCardHolds()
+        {
+            var redeem = Session(GcConfig(), new { TransactionType = 33, NoCard = "6277000000000003", Amount = 5000, NoCheck = 51 }).Single();
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(3000, (int)redeem["Amount"]);
+            Assert.Contains("AMOUNT: $30.00", Receipt(redeem));
+            Assert.Contains("GIFT: $0.00", Receipt(redeem));
+        }
+
+        [Theory]
+        [InlineData(39, "6277000000000004", "Reload card: \tSUCCESS", "FUND CARD")]
+        [InlineData(48, "6277000000000005", "Refund card: \tSUCCESS", "REFUND CARD")]
+        public void ReloadAndRefund_CreditTheGiftBalance(int type, string card, string message, string label)
+        {
+            var credit = Session(GcConfig(), new { TransactionType = type, NoCard = card, Amount = 1525, NoCheck = 52 }).Single();
+            Assert.Equal(1, (int)credit["Result"]);
+            Assert.Equal(message, (string)credit["Message"]);
+            Assert.Equal(1525, (int)credit["Amount"]);
+            Assert.Contains(label + "\n\nAMOUNT: $15.25", Receipt(credit));
+            Assert.Contains("GIFT: $35.25", Receipt(credit));
+        }
+
+        [Fact]
+        public void CashOut_EmptiesTheGiftBalance()
+        {
+            var cash = Session(GcConfig(), new { TransactionType = 43, NoCard = "6277000000000006", NoCheck = 53 }).Single();
+            Assert.Equal(1, (int)cash["Result"]);
+            Assert.Equal(2500, (int)cash["Amount"]);
+            Assert.Contains("CASH OUT\n\nAMOUNT: $25.00", Receipt(cash));
+            Assert.Contains("GIFT: $0.00\nLOYALTY: $1.00", Receipt(cash));
+        }
+
+        [Fact]
+        public void GiftActivation_IssuesTheCardOnce()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = 0, NoCard = "6277000000009001", Amount = 3000, NoCheck = 54 },
+                new { TransactionType = 47, CardType = 0, NoCard = "6277000000009001", Amount = 3000, NoCheck = 54 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(3000, (int)replies[0]["Amount"]);
+            Assert.Contains("ACTIVATE CARD\n\nAMOUNT: $30.00", Receipt(replies[0]));
+            Assert.Contains("GIFT: $30.00", Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Card activation: \tCARD HAS ALREADY BEEN ACTIVATED", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void PromoActivation_CreditsAnActiveCardAndIssuesANewOne()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = 1, NoCard = "6277000000000008", Amount = 1000, Expiration = "2027-01-31", NoCheck = 55 },
+                new { TransactionType = 47, CardType = 1, NoCard = "6277000000009002", Amount = 700, Expiration = "2027-02-28", NoCheck = 55 },
+                new { TransactionType = 34, NoCard = "6277000000000008" });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(1, (int)replies[0]["CardType"]);
+            Assert.Contains("PROMOTION: $10.00", Receipt(replies[0]));
+            Assert.Contains("GIFT: $5.00", Receipt(replies[0]));
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal(700, (int)replies[1]["Amount"]);
+            Assert.Contains("PROMOTION: $7.00", Receipt(replies[1]));
+            Assert.Equal(1500, (int)replies[2]["Amount"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40, "REDEEM CARD CANCEL")]
+        [InlineData(67, 47, "ACTIVATE CARD CANCEL")]
+        [InlineData(68, 39, "FUND CARD CANCEL")]
+        [InlineData(69, 48, "REFUND CARD CANCEL")]
+        public void Cancels_ReverseTheOriginalTransaction(int cancel, int original, string label)
+        {
+            string card = original == 47 ? "627700000000919" + cancel % 10 : "6277000000000009";
+            var first = Session(GcConfig(), new { TransactionType = original, CardType = 0, NoCard = card, Amount = 1200, NoCheck = 56 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(GcConfig(),
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], NoCheck = 56 },
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], NoCheck = 56 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(1200, (int)replies[0]["Amount"]);
+            Assert.Contains(label + "\n\nAMOUNT: $12.00", Receipt(replies[0]));
+            Assert.Contains("GIFT: $" + (original == 47 ? "0.00" : "50.00"), Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.EndsWith("\tTHE TRANSACTION HAS ALREADY BEEN REVERSED", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void Mistakes_AreAnsweredWithTheServicesText()
+        {
+            var french = Session(GcConfig(0),
+                new { TransactionType = 34, NoCard = "6277000000000404" },
+                new { TransactionType = 40, NoCard = "6277000000000001", Amount = 99900, NoCheck = 57 });
+            Assert.Equal(0, (int)french[0]["Result"]);
+            Assert.Equal("Solde: \tLA CARTE EST INVALIDE / N'EXISTE PAS", (string)french[0]["Message"]);
+            Assert.Equal(0, (int)french[1]["Result"]);
+            Assert.StartsWith("Rachat: \tLE SOLDE", (string)french[1]["Message"]);
+            var wrongToken = Session(GcConfig(token: "stolen"), new { TransactionType = 40, NoCard = "6277000000000001", Amount = 100, NoCheck = 57 }).Single();
+            Assert.Equal(0, (int)wrongToken["Result"]);
+            Assert.Equal("Redemption: \tUNAUTHORIZED", (string)wrongToken["Message"]);
+        }
+
+        [Fact]
+        public void LoyaltyAccumulation_EarnsOnActiveCardsAndIssuesNewOnes()
+        {
+            var replies = Session(LoyConfig(),
+                new { TransactionType = 55, NoCard = "6277000000000010", Amount = 4000, NoCheck = 58 },
+                new { TransactionType = 55, NoCard = "6277000000009003", Amount = 2000, NoCheck = 58 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("Accumulation: \tSUCCESS", (string)replies[0]["Message"]);
+            Assert.Equal(200, (int)replies[0]["Amount"]);
+            Assert.Contains("LOYALTY: $5.00", Receipt(replies[0]));
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal(100, (int)replies[1]["Amount"]);
+            Assert.Contains("LOYALTY: $1.00", Receipt(replies[1]));
+        }
+
+        [Fact]
+        public void LoyaltyRedemptionAndItsCancel()
+        {
+            var redeem = Session(LoyConfig(), new { TransactionType = 60, NoCard = "6277000000000011", Amount = 1000, NoCheck = 59 }).Single();
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal("Redemption: \tSUCCESS", (string)redeem["Message"]);
+            Assert.Equal(1000, (int)redeem["Amount"]);
+            Assert.Contains("GIFT: $0.00\nLOYALTY: $2.00", Receipt(redeem));
+            var cancel = Session(LoyConfig(), new { TransactionType = 66, NoCard = "6277000000000011", NoTransaction = (string)redeem["NoTransaction"], NoCheck = 59 }).Single();
+            Assert.Equal(1, (int)cancel["Result"]);
+            Assert.Equal("Redemption cancel: \tSUCCESS", (string)cancel["Message"]);
+            Assert.Equal(1000, (int)cancel["Amount"]);
+            Assert.Contains("GIFT: $8.00\nLOYALTY: $4.00", Receipt(cancel));
+        }
+
+        [Fact]
+        public void LoyaltyBalance_ReportsTheCardsBalances()
+        {
+            var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = "6277000000000012" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(600, (int)balance["LoyPtsAvailableDollars"]);
+            Assert.Equal(1, (int)balance["LoyRedeemable"]);
+            Assert.Contains("BALANCE", Receipt(balance));
+            Assert.Contains("GIFT: $0.00\nLOYALTY: $6.00", Receipt(balance));
         }
     }
 

@@ -356,7 +356,7 @@ namespace  ZenmeTec.Ackroo.Client
                 }
             }
             //loyalty card info
-            else if (request.TransactionType == 52)
+            else if (request.TransactionType == 52 || request.TransactionType == 56)
             {
 
                 if (request.Language == 1)
@@ -615,7 +615,7 @@ namespace  ZenmeTec.Ackroo.Client
                         transactionAmount = Convert.ToDecimal(transactionResponse.Amount_Redeemed, CultureInfo.InvariantCulture);
                     }
                 }
-                else if (request.TransactionType == 52)
+                else if (request.TransactionType == 52 || request.TransactionType == 56)
                 {
                     if (request.Language == 1)
                     {
