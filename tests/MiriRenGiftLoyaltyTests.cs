@@ -489,7 +489,8 @@ namespace Enterprise.Tests
 
         public AnyCardStandIns()
         {
-            string[] cards = { "7777000000000001=25.00:4321", "7777000000000002=60.00:1111", "7777000000000003=10.00" };
+            string[] cards = { "7777000000000001=25.00:4321", "7777000000000002=60.00:1111", "7777000000000003=10.00", "7777000000000004=40.00",
+                "7777000000000005=40.00", "7777000000000006=15.00" };
             Port = Start("anycard", new[] { "key42", "store7", "pw7", "loc3", "600" }.Concat(cards).ToArray());
             ShortTokens = Start("anycard", new[] { "key42", "store7", "pw7", "loc3", "1" }.Concat(cards).ToArray());
         }
@@ -537,6 +538,102 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]TRANSACTION: [/ST]" + redeem["NoTransaction"], receipt);
             Assert.Contains("[ST]BALANCE: [/ST]$50.00", receipt);
             Assert.Equal(5000, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void State_GetsAToken()
+        {
+            var state = Session(Config(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+        }
+
+        [Theory]
+        [InlineData(48, "Refund")]
+        [InlineData(39, "Reload")]
+        public void RefundAndReload_CreditTheCard(int type, string label)
+        {
+            string card = type == 48 ? "7777000000000004" : "7777000000000005";
+            var credit = Session(Config(), new { TransactionType = type, NoCard = card, Amount = 1550, NoCheck = 61 }).Single();
+            Assert.Equal(1, (int)credit["Result"]);
+            Assert.Equal(1550, (int)credit["Amount"]);
+            string receipt = Receipt(credit);
+            Assert.Contains(label, receipt);
+            Assert.Contains("[ST]TRANSACTION: [/ST]" + credit["NoTransaction"], receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$55.50", receipt);
+        }
+
+        [Fact]
+        public void ActivationAndDeactivation()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 47, NoCard = "7777000000009001", Amount = 2000, NoCheck = 62 },
+                new { TransactionType = 47, NoCard = "7777000000009001", Amount = 2000, NoCheck = 62 },
+                new { TransactionType = 93, NoCard = "7777000000009001" },
+                new { TransactionType = 34, NoCard = "7777000000009001" });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(2000, (int)replies[0]["Amount"]);
+            Assert.Contains("[ST]BALANCE: [/ST]$20.00", Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Card is already active", (string)replies[1]["Message"]);
+            Assert.Equal(1, (int)replies[2]["Result"]);
+            Assert.Contains("Deactivate", Receipt(replies[2]));
+            Assert.Equal(0, (int)replies[3]["Result"]);
+            Assert.Equal("Card is not active", (string)replies[3]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40)]
+        [InlineData(67, 47)]
+        [InlineData(68, 39)]
+        [InlineData(69, 48)]
+        public void Cancels_ReverseTheTransaction(int cancel, int original)
+        {
+            string card = original == 47 ? "777700000000919" + cancel % 10 : "7777000000000006";
+            var first = Session(Config(), new { TransactionType = original, NoCard = card, Amount = 500, NoCheck = 63 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(Config(),
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], OriginalTransactionType = original, NoCheck = 63 },
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], OriginalTransactionType = original, NoCheck = 63 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Contains("[ST]BALANCE: [/ST]$" + (original == 47 ? "0.00" : "15.00"), Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Transaction already reversed", (string)replies[1]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(43)]
+        [InlineData(95)]
+        public void UnsupportedTypes_AreRefused(int type)
+        {
+            var reply = Session(Config(), new { TransactionType = type, NoCard = "7777000000000003", Amount = 100 }).Single();
+            Assert.Equal(0, (int)reply["Result"]);
+            Assert.Equal("OPERATION NOT SUPPORTED", (string)reply["Message"]);
+        }
+
+        [Fact]
+        public void ExpiredToken_IsRenewedAndTheCallRetried()
+        {
+            var first = Session(Config(port: anyCard.ShortTokens), new { TransactionType = 34, NoCard = "7777000000000003" }).Single();
+            Assert.Equal(1000, (int)first["Amount"]);
+            Thread.Sleep(1500);
+            var second = Session(Config(port: anyCard.ShortTokens), new { TransactionType = 34, NoCard = "7777000000000003" }).Single();
+            Assert.Equal(1, (int)second["Result"]);
+            Assert.Equal(1000, (int)second["Amount"]);
+        }
+
+        [Fact]
+        public void Mistakes_AreAnsweredWithTheServicesText()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 34, NoCard = "7777000000000404" },
+                new { TransactionType = 40, NoCard = "7777000000000001", PIN = "0000", Amount = 100, NoCheck = 64 });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("Card not found", (string)replies[0]["Message"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Invalid PIN", (string)replies[1]["Message"]);
+            var wrongKey = Session(Config(apiKey: "guess"), new { TransactionType = 49 }).Single();
+            Assert.Equal(0, (int)wrongKey["Result"]);
+            Assert.Equal("Invalid API credentials", (string)wrongKey["Message"]);
         }
     }
 
