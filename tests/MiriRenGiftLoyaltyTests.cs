@@ -644,7 +644,8 @@ namespace Enterprise.Tests
         public DataCandyStandIn()
         {
             Port = Start("datacandy", "m100", "mpw100", "appu", "apppw", "6200000000000001=30.00", "6200000000000002=45.00", "6200000000000003=20.00",
-                "6200000000000004=new", "6200000000000005=promo");
+                "6200000000000004=new", "6200000000000005=promo", "6200000000000006=new", "6200000000000007=20.00", "6200000000000008=20.00",
+                "6200000000000009=33.00", "6200000000000010=50.00");
         }
     }
 
@@ -697,6 +698,108 @@ namespace Enterprise.Tests
             Assert.Contains("[ST]CONFIRMATION #: [/ST]" + redeem["NoTransaction"], receipt);
             Assert.Contains("[ST] AMOUNT[/ST]$12.34", receipt);
             Assert.Equal(before - 1234, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void GiftState_AsksForTheMerchant()
+        {
+            var state = Session(GcConfig(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+            Assert.Equal("Communication state: \tSUCCESS", (string)state["Message"]);
+        }
+
+        [Theory]
+        [InlineData("6200000000000004", 0, "GIFT CARD: ", "")]
+        [InlineData("6200000000000005", 1, "PROMO CARD: ", "2027-06-30")]
+        public void GiftActivation_ActivatesOnCommit(string card, int cardType, string cardLabel, string expiry)
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = cardType, NoCard = card, Amount = 2500, NoCheck = 65 },
+                new { TransactionType = 34, NoCard = card });
+            var activation = replies[0];
+            Assert.Equal(1, (int)activation["Result"]);
+            Assert.Equal("Card activation: \tSUCCESS", (string)activation["Message"]);
+            Assert.Equal(2500, (int)activation["Amount"]);
+            Assert.Equal(cardType, (int)activation["CardType"]);
+            Assert.Equal(expiry, (string)activation["ExpDate"]);
+            string receipt = Receipt(activation, "TaggedCustomerReceipt");
+            Assert.Contains("CARD ACTIVATION", receipt);
+            Assert.Contains("[ST]" + cardLabel + "[/ST]620000******" + card.Substring(12), receipt);
+            Assert.Contains("[ST] BALANCE[/ST]$25.00", receipt);
+            Assert.Equal(2500, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void GiftActivation_OfTheWrongCardTypeIsNotCommitted()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = 1, NoCard = "6200000000000006", Amount = 2500, NoCheck = 66 },
+                new { TransactionType = 34, NoCard = "6200000000000006" });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("Card activation: \tBAD CARD TYPE", (string)replies[0]["Message"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Balance: \tCard not found (3)", (string)replies[1]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(39, "6200000000000007", "CARD INCREMENT")]
+        [InlineData(48, "6200000000000008", "CARD REFUND")]
+        public void GiftReloadAndRefund_CreditTheCard(int type, string card, string label)
+        {
+            var credit = Session(GcConfig(), new { TransactionType = type, NoCard = card, Amount = 1010, NoCheck = 67 }).Single();
+            Assert.Equal(1, (int)credit["Result"]);
+            Assert.Equal(1010, (int)credit["Amount"]);
+            Assert.Equal(3010, (int)credit["Amount2"]);
+            string receipt = Receipt(credit, "TaggedCustomerReceipt");
+            Assert.Contains(label, receipt);
+            Assert.Contains("[ST]INVOICE #: [/ST]" + (type == 48 ? "R" : "") + "67", receipt);
+            Assert.Contains("[ST] AMOUNT[/ST]$10.10", receipt);
+            Assert.Contains("[ST] BALANCE[/ST]$30.10", receipt);
+        }
+
+        [Fact]
+        public void GiftCashOut_EmptiesTheCard()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 43, NoCard = "6200000000000009", NoCheck = 68 },
+                new { TransactionType = 34, NoCard = "6200000000000009" });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(3300, (int)replies[0]["Amount"]);
+            Assert.Equal(0, (int)replies[0]["Amount2"]);
+            Assert.Contains("EMPTY A CARD", Receipt(replies[0], "TaggedCustomerReceipt"));
+            Assert.Equal(0, (int)replies[1]["Amount"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40)]
+        [InlineData(68, 39)]
+        [InlineData(69, 48)]
+        [InlineData(67, 47)]
+        public void GiftCancels_ReverseTheCommittedTransaction(int cancel, int original)
+        {
+            string card = original == 47 ? "620000000000919" + cancel % 10 : "6200000000000010";
+            var first = Session(GcConfig(), new { TransactionType = original, NoCard = card, Amount = 700, NoCheck = 69 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(GcConfig(),
+                new { TransactionType = cancel, NoCard = card, Amount = 700, NoCheck = 69, NoTransaction = (string)first["NoTransaction"] },
+                new { TransactionType = cancel, NoCard = card, Amount = 700, NoCheck = 69, NoTransaction = (string)first["NoTransaction"] });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(700, (int)replies[0]["Amount"]);
+            Assert.Equal(original == 47 ? 0 : 5000, (int)replies[0]["Amount2"]);
+            Assert.Contains("CANCEL", Receipt(replies[0], "TaggedCustomerReceipt"));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.EndsWith("\tTransaction already cancelled (13)", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void GiftMistakes_AreAnsweredWithTheHostsText()
+        {
+            var french = Session(GcConfig(0), new { TransactionType = 34, NoCard = "6200000000000404" }).Single();
+            Assert.Equal(0, (int)french["Result"]);
+            Assert.Equal("Solde: \tCarte inexistante (3)", (string)french["Message"]);
+            var wrongPassword = Session(GcConfig(password: "nope"), new { TransactionType = 34, NoCard = "6200000000000001" }).Single();
+            Assert.Equal(0, (int)wrongPassword["Result"]);
+            Assert.Equal("Balance: \tInvalid merchant or password (401)", (string)wrongPassword["Message"]);
         }
     }
 }

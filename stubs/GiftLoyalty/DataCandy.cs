@@ -12,7 +12,7 @@ namespace GiftLoyalty
     partial class DataCandy
     {
         class Card { public long Balance; public bool Active = true; public string Expiry = ""; }
-        class Entry { public string Card; public long Delta; public bool Committed, Reversed; public Entry Cancels; }
+        class Entry { public string Card; public long Delta; public bool Committed, Reversed, Activates; public Entry Cancels; }
 
         readonly string mid, mpw, appUser, appPassword;
         readonly Dictionary<string, Card> cards = new Dictionary<string, Card>();
@@ -63,6 +63,7 @@ namespace GiftLoyalty
                 pending.Committed = true;
                 var target = cards[pending.Card];
                 target.Balance += pending.Delta;
+                target.Active |= pending.Activates;
                 if (pending.Cancels != null) pending.Cancels.Reversed = true;
                 return Reply(("LNG", r["LNG"]), ("RES", 1), ("TCN", r["TCR"]), ("BAL", Program.Dollars(target.Balance)));
             }
@@ -70,8 +71,9 @@ namespace GiftLoyalty
             {
                 if (card != null && card.Active) return Fail(fr, 5, "Card already active", "Carte déjà active");
                 if (card == null) cards[number] = card = new Card { Active = false };
-                card.Active = true;
-                return Pending(r, number, card, amount);
+                var reply = Pending(r, number, card, amount);
+                journal[lastTcn.ToString()].Activates = true;
+                return reply;
             }
             if (card == null || !card.Active) return Fail(fr, 3, "Card not found", "Carte inexistante");
             switch (trx)
