@@ -645,7 +645,10 @@ namespace Enterprise.Tests
         {
             Port = Start("datacandy", "m100", "mpw100", "appu", "apppw", "6200000000000001=30.00", "6200000000000002=45.00", "6200000000000003=20.00",
                 "6200000000000004=new", "6200000000000005=promo", "6200000000000006=new", "6200000000000007=20.00", "6200000000000008=20.00",
-                "6200000000000009=33.00", "6200000000000010=50.00");
+                "6200000000000009=33.00", "6200000000000010=50.00",
+                "L7000000000000001=2500:Anne:Roy:5145550101:anne@example.com:fr", "L7000000000000002=1000:Bob:Lee:4185550102:bob@example.com:en",
+                "L7000000000000003=800:Carl:Diaz:4505550103:carl@example.com:en", "L7000000000000004=0:Dana:Fox:8195550104:dana@example.com:fr",
+                "L7000000000000005=3000:Eve:Gold:6135550105:eve@example.com:en");
         }
     }
 
@@ -789,6 +792,155 @@ namespace Enterprise.Tests
             Assert.Contains("CANCEL", Receipt(replies[0], "TaggedCustomerReceipt"));
             Assert.Equal(0, (int)replies[1]["Result"]);
             Assert.EndsWith("\tTransaction already cancelled (13)", (string)replies[1]["Message"]);
+        }
+
+        JObject LoyConfig(int language = 1) => new JObject
+        {
+            ["TransactionType"] = 51, ["Acquirer"] = 2001, ["Language"] = language, ["NoStation"] = 2,
+            ["LOY_Host1"] = "localhost:" + dataCandy.Port, ["LOY_Branch"] = "b12", ["LOY_UserId"] = "m100", ["LOY_UserPw"] = "mpw100", ["LOY_Timeout"] = 3000,
+            ["LOY_AppHost"] = "localhost:" + dataCandy.Port, ["LOY_AppUser"] = "appu", ["LOY_AppPw"] = "apppw", ["LOY_AppKey"] = "key7", ["LOY_AppFormat"] = "f2",
+        };
+
+        [Fact]
+        public void LoyaltyState_AsksForTheMerchant()
+        {
+            var state = Session(LoyConfig(), new { TransactionType = 50 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+            Assert.Equal("Communication state: \tSUCCESS", (string)state["Message"]);
+        }
+
+        [Fact]
+        public void ProfileSearch_FindsTheMemberByPhone()
+        {
+            var search = Session(LoyConfig(), new { TransactionType = 41, SearchType = 2, SearchString = "514-555-0101" }).Single();
+            Assert.Equal(1, (int)search["Result"]);
+            var profile = (JObject)search["ProfilesList"]["Profiles"].Single();
+            Assert.Equal("7000000000000001", (string)profile["NoCard"]);
+            Assert.Equal(0, (int)profile["Language"]);
+            Assert.Equal("ANNE ROY", (string)profile["Name"]);
+            Assert.Equal("514-555-0101", (string)profile["Phone"]);
+        }
+
+        [Fact]
+        public void VirtualCard_IsCreatedAndUsable()
+        {
+            var created = Session(LoyConfig(), new { TransactionType = 65 }).Single();
+            Assert.Equal(1, (int)created["Result"]);
+            string card = (string)created["NoCard"];
+            Assert.Matches(@"^\d{15}$", card);
+            var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = card }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(0, (int)balance["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void LoyaltyBalance_ReportsPointsAndDollars()
+        {
+            var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = "7000000000000002" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal("Balance: \tSUCCESS", (string)balance["Message"]);
+            Assert.Equal(100000, (int)balance["LoyPtsAvailable"]);
+            Assert.Equal(1000, (int)balance["LoyPtsAvailableDollars"]);
+            Assert.Equal(1000, (int)balance["LoyPtsTotalDollars"]);
+        }
+
+        [Fact]
+        public void Accumulation_EarnsOnEligibleItemsAndReportsRewardsAndProgress()
+        {
+            var acc = Session(LoyConfig(), new
+            {
+                TransactionType = 55, NoCard = "7000000000000005", Amount = 6500, NoCheck = 72,
+                Items = new[] { new { NoItem = "COFFEE", Qty = 2m, Total = 5200, Eligible = 1 }, new { NoItem = "GIFTCARD", Qty = 1m, Total = 1300, Eligible = 0 } },
+            }).Single();
+            Assert.Equal(1, (int)acc["Result"]);
+            Assert.Equal(5200, (int)acc["Total"]);
+            Assert.Equal(352000, (int)acc["LoyPtsAvailable"]);
+            Assert.Equal(3520, (int)acc["LoyPtsAvailableDollars"]);
+            Assert.Equal("You earned 520 points", (string)acc["CustomMessage"][0]);
+            Assert.Equal("FREE COFFEE", (string)acc["RewardsList"]["Rewards"].Single()["Description"]);
+            Assert.EndsWith("$2.00/$50.00", (string)acc["ProgressList"]["Progresses"].Single());
+            string receipt = Receipt(acc, "TaggedCustomerReceipt");
+            Assert.Contains("POINTS ACCUMULATION", receipt);
+            Assert.Contains("[ST]CONFIRMATION #: [/ST]" + acc["NoTransaction"], receipt);
+            Assert.Contains("[ST]AMOUNT: [/ST]$52.00", receipt);
+        }
+
+        [Fact]
+        public void Redemption_SpendsPointsOnCommit()
+        {
+            var replies = Session(LoyConfig(),
+                new { TransactionType = 60, NoCard = "7000000000000003", Amount = 500, NoCheck = 73 },
+                new { TransactionType = 56, NoCard = "7000000000000003" });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal("Points redemption: \tSUCCESS", (string)redeem["Message"]);
+            Assert.Equal(500, (int)redeem["Total"]);
+            Assert.Equal(300, (int)redeem["LoyPtsAvailableDollars"]);
+            Assert.Contains("[ST]AMOUNT: [/ST]$5.00", Receipt(redeem, "TaggedCustomerReceipt"));
+            Assert.Equal(30000, (int)replies[1]["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void DiscountPromotions_DependOnTheAmountAndItems()
+        {
+            var promos = Session(LoyConfig(), new
+            {
+                TransactionType = 59, NoCard = "7000000000000002", Amount = 2500,
+                Items = new[] { new { NoItem = "MUFFIN", Qty = 1m, Total = 500, Eligible = 1 } },
+            }).Single();
+            Assert.Equal(1, (int)promos["Result"]);
+            var discounts = promos["DiscountsList"]["Discounts"].ToList();
+            Assert.Equal(2, discounts.Count);
+            Assert.Equal("10% OFF $20 AND MORE", (string)discounts[0]["Description"]);
+            Assert.Equal(1501, (int)discounts[0]["Discount"]);
+            Assert.Equal("1000", (string)discounts[0]["Value"]);
+            Assert.Equal(2, (int)discounts[1]["Type"]);
+            Assert.Equal("200", (string)discounts[1]["Value"]);
+        }
+
+        [Fact]
+        public void RewardRedemption_ConsumesTheRewardOnce()
+        {
+            var acc = Session(LoyConfig(), new { TransactionType = 55, NoCard = "7000000000000002", Amount = 5000, NoCheck = 74 }).Single();
+            string reward = (string)acc["RewardsList"]["Rewards"].Single()["Reward"];
+            var replies = Session(LoyConfig(),
+                new { TransactionType = 62, NoCard = "7000000000000002", Reward = reward },
+                new { TransactionType = 62, NoCard = "7000000000000002", Reward = reward });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("FREE COFFEE", (string)replies[0]["LastName"]);
+            Assert.Matches(@"^\d+$", (string)replies[0]["NoTransaction"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.EndsWith("Reward not available (9)", (string)replies[1]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(58, 55)]
+        [InlineData(66, 60)]
+        public void LoyaltyCancels_ReverseThePoints(int cancel, int original)
+        {
+            var first = Session(LoyConfig(), new { TransactionType = original, NoCard = "7000000000000001", Amount = 1000, NoCheck = 75 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(LoyConfig(),
+                new { TransactionType = cancel, NoCard = "7000000000000001", NoTransaction = (string)first["NoTransaction"], NoCheck = 75 },
+                new { TransactionType = 56, NoCard = "7000000000000001" },
+                new { TransactionType = cancel, NoCard = "7000000000000001", NoTransaction = (string)first["NoTransaction"], NoCheck = 75 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(1000, (int)replies[0]["Total"]);
+            Assert.Equal(2500, (int)replies[1]["LoyPtsAvailableDollars"]);
+            Assert.Equal(0, (int)replies[2]["Result"]);
+            Assert.EndsWith("Transaction already cancelled (13)", (string)replies[2]["Message"]);
+        }
+
+        [Fact]
+        public void LoyaltyMistakes_AreAnsweredWithTheHostsText()
+        {
+            var replies = Session(LoyConfig(0),
+                new { TransactionType = 56, NoCard = "7000000000000404" },
+                new { TransactionType = 60, NoCard = "7000000000000004", Amount = 500, NoCheck = 76 });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("Solde: \tCarte inexistante (3)", (string)replies[0]["Message"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Rachat de points: \tAUCUN MONTANT DISPONIBLE", (string)replies[1]["Message"]);
         }
 
         [Fact]

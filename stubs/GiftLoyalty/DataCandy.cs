@@ -3,6 +3,8 @@
 // dispatch on PRG/TRX) and answers "KEY=value&..." with RES=1 on approval or RES=<code>&MSG=<text>.
 // Money operations are pending under a TCN until "cmt&TCR=<TCN>" finalises them.
 // It keeps prepaid cards (cents; promo cards with an expiry) and the committed journal by TCN.
+// Seeds: <card>=<dollars>|new|promo for prepaid cards, L<card>=<points>:<first>:<last>:<phone>:<email>:<fr|en>
+// for loyalty accounts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,11 +28,12 @@ namespace GiftLoyalty
             appUser = args[2];
             appPassword = args[3];
             foreach (var seed in Program.Seeds(args.Skip(4)))
-                if (seed.Value[0] == "new" || seed.Value[0] == "promo")
+                if (seed.Key.StartsWith("L"))
+                    accounts[seed.Key.Substring(1)] = new Account { Points = int.Parse(seed.Value[0]), Earned = int.Parse(seed.Value[0]), First = seed.Value[1], Last = seed.Value[2], Phone = seed.Value[3], Email = seed.Value[4], Language = seed.Value[5] };
+                else if (seed.Value[0] == "new" || seed.Value[0] == "promo")
                     cards[seed.Key] = new Card { Active = false, Expiry = seed.Value[0] == "promo" ? "2027-06-30" : "" };
                 else
                     cards[seed.Key] = new Card { Balance = Program.Cents(seed.Value[0]).Value };
-            SeedLoyalty(args.Skip(4));
         }
 
         static string Reply(params (string key, object value)[] fields)

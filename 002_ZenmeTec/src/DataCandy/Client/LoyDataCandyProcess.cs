@@ -942,6 +942,13 @@ namespace ZenmeTec.DataCandy.Client
 						"",
 						"",
 						request.LOY_UserPw);
+					if (requestResult && mValues.ContainsKey("PTT") && mValues.ContainsKey("BLT") && mValues.ContainsKey("PTA") && mValues.ContainsKey("BLA"))
+					{
+						loyPtsTotal = Convert.ToInt32(Convert.ToDecimal(mValues["PTT"], CultureInfo.InvariantCulture) * 100);
+						loyPtsTotalDollars = Convert.ToInt32(Convert.ToDecimal(mValues["BLT"], CultureInfo.InvariantCulture) * 100);
+						loyPtsAvailable = Convert.ToInt32(Convert.ToDecimal(mValues["PTA"], CultureInfo.InvariantCulture) * 100);
+						loyPtsAvailableDollars = Convert.ToInt32(Convert.ToDecimal(mValues["BLA"], CultureInfo.InvariantCulture) * 100);
+					}
 					break;
 
 				case (int)eTransaction.EFT_LOY_REDEMPTION: //60
@@ -1278,7 +1285,7 @@ namespace ZenmeTec.DataCandy.Client
 			{
 				response.ProfilesList = profilesList;
 			} 
-			else if (request.TransactionType == (int)eTransaction.EFT_CARD_INFO) 
+			else if (request.TransactionType == (int)eTransaction.EFT_CARD_INFO || request.TransactionType == (int)eTransaction.EFT_BALANCE) 
 			{
 				response.LoyPtsTotal = loyPtsTotal;
 				response.LoyPtsTotalDollars = loyPtsTotalDollars;
