@@ -37,6 +37,7 @@ namespace GiftLoyalty
             string number = r["cardnumber"];
             if (string.IsNullOrEmpty(number)) return Error("MissingParameter");
             cards.TryGetValue(number, out Card card);
+            if (card != null) card.Earned = 0;
             long amount = Program.Cents(r["amount"]) ?? 0;
             if (r.Path == "/device/card")
             {
