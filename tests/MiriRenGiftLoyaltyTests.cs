@@ -472,6 +472,16 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void LoyaltyReturnConfig_GivesBackTheLanesSettings()
+        {
+            var config = Session(LoyConfig(), new { TransactionType = 63 }).Single();
+            Assert.Equal(1, (int)config["Result"]);
+            Assert.Equal(2999, (int)config["Acquirer"]);
+            Assert.Equal("localhost:" + ackroo.Port, (string)config["Loy_Host1"]);
+            Assert.Equal("dev9", (string)config["NoDevice"]);
+        }
+
+        [Fact]
         public void LoyaltyBalance_ReportsTheCardsBalances()
         {
             var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = "6277000000000012" }).Single();
@@ -800,6 +810,17 @@ namespace Enterprise.Tests
             ["LOY_Host1"] = "localhost:" + dataCandy.Port, ["LOY_Branch"] = "b12", ["LOY_UserId"] = "m100", ["LOY_UserPw"] = "mpw100", ["LOY_Timeout"] = 3000,
             ["LOY_AppHost"] = "localhost:" + dataCandy.Port, ["LOY_AppUser"] = "appu", ["LOY_AppPw"] = "apppw", ["LOY_AppKey"] = "key7", ["LOY_AppFormat"] = "f2",
         };
+
+        [Fact]
+        public void LoyaltyReturnConfig_GivesBackTheLanesSettings()
+        {
+            var config = Session(LoyConfig(0), new { TransactionType = 63 }).Single();
+            Assert.Equal(1, (int)config["Result"]);
+            Assert.Equal("SUCCÈS", (string)config["Message"]);
+            Assert.Equal(2001, (int)config["Acquirer"]);
+            Assert.Equal("b12", (string)config["Loy_Branch"]);
+            Assert.Equal("localhost:" + dataCandy.Port, (string)config["Loy_AppHost"]);
+        }
 
         [Fact]
         public void LoyaltyState_AsksForTheMerchant()
