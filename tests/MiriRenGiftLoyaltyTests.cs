@@ -2,511 +2,977 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Enterprise.Tests
 {
-    /// <summary>One MiriRen for the gift-card and loyalty provider tests below.</summary>
+    /// <summary>One MiriRen shared by the gift-card and loyalty test classes, each on its own lane.</summary>
     [CollectionDefinition("MiriRen gift and loyalty")]
     public class MiriRenGiftLoyaltyCollection : ICollectionFixture<MiriRenGateway> { }
 
-    /// <summary>A stand-in of stubs/ run under Mono on a free port until the tests end.</summary>
+    /// <summary>The GiftLoyalty stand-in in one mode, on a free port, with the run's localhost certificate.</summary>
     public abstract class GiftLoyaltyStandIn : IDisposable
     {
-        public readonly int Port = TestSupport.FreePort();
-        readonly Process process;
-        readonly StringBuilder output = new StringBuilder();
+        readonly List<Process> processes = new List<Process>();
 
-        protected GiftLoyaltyStandIn(string name, string seed)
+        protected int Start(string mode, params string[] args)
         {
+            int port = TestSupport.FreePort();
             string pfx = System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx");
-            var ready = new ManualResetEventSlim();
-            process = TestSupport.StartMono(TestSupport.RepoPath("stubs", name, "bin", "Debug", "net48", name + ".exe"), Port + " " + pfx + " test " + seed, System.IO.Path.GetTempPath(), true);
-            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); ready.Set(); };
-            process.BeginOutputReadLine();
-            Assert.True(ready.Wait(20000), name + " did not start");
-        }
-
-        /// <summary>Whether the stand-in printed the line within a few seconds (it prints what it did).</summary>
-        public bool Printed(string line)
-        {
-            for (var until = DateTime.Now.AddSeconds(5); DateTime.Now < until; Thread.Sleep(50))
-                lock (output)
-                    if (output.ToString().Split('\n').Any(l => l.TrimEnd('\r') == line))
-                        return true;
-            return false;
+            var process = TestSupport.StartMono(TestSupport.RepoPath("stubs", "GiftLoyalty", "bin", "Debug", "net48", "GiftLoyalty.exe"),
+                mode + " " + port + " \"" + pfx + "\" " + string.Join(" ", args), TestSupport.RepoPath(), true);
+            processes.Add(process);
+            Assert.Equal("ready", process.StandardOutput.ReadLine());
+            new Thread(() => process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            return port;
         }
 
         public void Dispose()
         {
-            if (!process.HasExited)
-                process.Kill();
-            process.WaitForExit(5000);
+            foreach (var process in processes)
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.WaitForExit(5000);
+            }
         }
     }
 
-    public abstract class GiftLoyaltyTests
+    /// <summary>What the gift-card and loyalty tests share: the lane session and the reply's receipt.</summary>
+    public abstract class GiftLoyaltyLane
     {
-        protected readonly MiriRenGateway gateway;
+        readonly MiriRenGateway gateway;
+        readonly int lane;
 
-        protected GiftLoyaltyTests(MiriRenGateway gateway)
+        protected GiftLoyaltyLane(MiriRenGateway gateway, int lane)
         {
             this.gateway = gateway;
+            this.lane = lane;
         }
 
-        /// <summary>Runs the configuration message then the requests on a lane; returns the replies after the configuration's.</summary>
-        protected List<JObject> Session(string config, params string[] requests)
+        /// <summary>Sends the config message, then the transactions; returns the transactions' replies.</summary>
+        protected List<JObject> Session(JObject config, params object[] transactions)
         {
-            var lines = gateway.Pos(3, new[] { config }.Concat(requests).ToArray());
-            var configReply = MiriRenGateway.Reply(lines[1]);
+            config["LogPath"] = gateway.LogPath("lane" + lane);
+            var output = gateway.Pos(lane, new[] { config.ToString(Formatting.None) }
+                .Concat(transactions.Select(t => JObject.FromObject(t).ToString(Formatting.None))).ToArray());
+            Assert.Equal(transactions.Length + 2, output.Count);
+            var configReply = MiriRenGateway.Reply(output[1]);
             Assert.Equal(1, (int)configReply["Result"]);
-            return lines.Skip(2).Select(MiriRenGateway.Reply).ToList();
+            return output.Skip(2).Select(MiriRenGateway.Reply).ToList();
         }
 
-        /// <summary>The receipt lines of a tagged receipt, tags left out and runs of spaces made one.</summary>
-        protected static string[] Receipt(JObject reply)
-        {
-            string text = string.Concat(reply["TaggedCustomerReceipt"]["Chunks"].Select(c => (string)c));
-            return Regex.Split(Regex.Replace(text, @"\[/?[A-Z]+\]", m => m.Value == "[CR]" ? "\n" : ""), "\n").Where(l => l.Length > 0).Select(l => Regex.Replace(l, " {2,}", " ")).ToArray();
-        }
+        /// <summary>The customer receipt's text: tagged chunks joined, or lines joined by newlines.</summary>
+        protected static string Receipt(JObject reply, string field = "CustomerReceipt")
+            => reply[field]["Chunks"] != null ? string.Join("", reply[field]["Chunks"])
+                : string.Join("\n", reply[field]["Lines"].Select(l => System.Text.RegularExpressions.Regex.Replace((string)l["Text"], " {2,}", " ").Trim()));
     }
 
-    public sealed class SeeMyAppsStandIn : GiftLoyaltyStandIn
+    public class GivexStandIns : GiftLoyaltyStandIn
     {
-        public SeeMyAppsStandIn() : base("SeeMyApps",
-            "T:ACT-BAL:pw-bal:TRM-BAL T:ACT-INIT:pw-init:TRM-INIT T:ACT-STATE:pw-state:TRM-STATE T:ACT-POS:pw-pos:TRM-POS T:ACT-GC:pw-gc:TRM-GC " +
-            "C:7000000000000001:1500:0.01:0 C:7000000000000002:800:0.02:0 C:7000000000000003:300:0.01:0 C:7000000000000004:1000:0.01:0 C:7000000000000005:400:0.01:0 " +
-            "C:6000000000000001:0:0.01:50.00 C:6000000000000002:0:0.01:10.00 C:6000000000000003:0:0.01:20.00 C:6000000000000004:0:0.01:30.00")
-        { }
+        public readonly int Primary, Backup;
+
+        public GivexStandIns()
+        {
+            string[] seed = { "pos1", "secret", "6034000000000001=50.00:1234", "6034000000000002=80.00", "6034000000000003=20.00", "6034000000000004=30.00", "6034000000000005=10.00:2222" };
+            Primary = Start("givex", seed);
+            Backup = Start("givex", seed);
+        }
     }
 
     [Collection("MiriRen gift and loyalty")]
-    public class MiriRenSeeMyAppsTests : GiftLoyaltyTests, IClassFixture<SeeMyAppsStandIn>
+    public class MiriRenGivexTests : GiftLoyaltyLane, IClassFixture<GivexStandIns>
     {
-        readonly SeeMyAppsStandIn sma;
+        readonly GivexStandIns givex;
 
-        public MiriRenSeeMyAppsTests(MiriRenGateway gateway, SeeMyAppsStandIn sma) : base(gateway)
+        public MiriRenGivexTests(MiriRenGateway gateway, GivexStandIns givex) : base(gateway, 1)
         {
-            this.sma = sma;
+            this.givex = givex;
         }
 
-        string Loy(string activation, string password, int language = 1) =>
-            "{\"TransactionType\": 51, \"Acquirer\": 2003, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("sma") + "\", \"LOY_Host1\": \"localhost\", \"LOY_Port1\": " + sma.Port +
-            ", \"LOY_UserId\": \"" + activation + "\", \"LOY_UserPw\": \"" + password + "\", \"LOY_Timeout\": 3000}";
-
-        string Gc(int language = 1, string terminal = "TRM-GC") =>
-            "{\"TransactionType\": 32, \"Acquirer\": 1004, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("sma") + "\", \"GC_Host1\": \"localhost\", \"GC_Port1\": " + sma.Port +
-            ", \"GC_UserId\": \"" + terminal + "\", \"GC_Timeout\": 3000}";
+        JObject Config(int language = 1, string password = "secret", int port1 = 0) => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1000, ["Language"] = language,
+            ["GC_Host1"] = "localhost", ["GC_Port1"] = port1 == 0 ? givex.Primary : port1,
+            ["GC_Host2"] = "localhost", ["GC_Port2"] = givex.Backup,
+            ["GC_UserId"] = "pos1", ["GC_UserPw"] = password, ["GC_Timeout"] = 3000,
+        };
 
         [Fact]
-        public void LoyaltyInit_ActivatesTheTerminal_AndAWrongPasswordGetsTheServiceText()
+        public void Balance_ReportsTheCardsBalanceAndReceipt()
         {
-            var replies = Session(Loy("ACT-INIT", "pw-init"), "{\"TransactionType\": 92}");
-            Assert.Equal(1, (int)replies[0]["Result"]);
-            Assert.Equal("SUCCESS", (string)replies[0]["Message"]);
-            Assert.Matches(@"^TRM7\d{3}$", (string)replies[0]["SmaTerminalId"]);
-
-            var refused = Session(Loy("ACT-INIT", "wrong", 0), "{\"TransactionType\": 92}")[0];
-            Assert.Equal(0, (int)refused["Result"]);
-            Assert.Equal("SEEMYAPPS\r\n\r\n\r\nCode d'erreur: 201\r\n\r\nIdentifiant d'activation ou mot de passe invalide\r\n\r\n", (string)refused["Message"]);
-        }
-
-        [Fact]
-        public void LoyaltyState_WithTheTerminal_ThenAfterItsDeactivation_ReactivatesAndRetries()
-        {
-            var replies = Session(Loy("ACT-STATE", "pw-state"),
-                "{\"TransactionType\": 50, \"TerminalId\": \"TRM-STATE\"}",
-                "{\"TransactionType\": 92}",
-                // TRM-STATE is deactivated by the activation above: 2101, re-activation, then the retry.
-                "{\"TransactionType\": 50, \"TerminalId\": \"TRM-STATE\"}",
-                "{\"TransactionType\": 50, \"TerminalId\": \"NO-SUCH\"}");
-            Assert.Equal(1, (int)replies[0]["Result"]);
-            Assert.Equal(1, (int)replies[1]["Result"]);
-            Assert.Equal(1, (int)replies[2]["Result"]);
-            Assert.Equal(1, (int)replies[3]["Result"]);
-        }
-
-        [Fact]
-        public void LoyaltyBalance_ActivatesForItsTerminal_AndAnswersPointsAndTheirValue()
-        {
-            var balance = Session(Loy("ACT-BAL", "pw-bal"), "{\"TransactionType\": 52, \"NoCard\": \"M7000000000000002\"}")[0];
+            var balance = Session(Config(), new { TransactionType = 34, NoCard = "6034000000000001", PIN = "1234" }).Single();
             Assert.Equal(1, (int)balance["Result"]);
-            Assert.Equal("SUCCESS", (string)balance["Message"]);
-            Assert.Equal(800, (int)balance["LoyPtsAvailable"]);
-            Assert.Equal(1600, (int)balance["LoyPtsAvailableDollars"]);
-            Assert.Equal(1600, (int)balance["LoyPtsTotal"]);
-            Assert.Equal(new[] { "SEEMYAPPS", "****0002", "POINTS BALANCE: 800", "VALUE: 16.00 $", "GIFT BALANCE: 0.00 $" }, Receipt(balance));
-        }
-
-        [Fact]
-        public void LoyaltyRedeem_CapsAtTheRequest_AndEarnsOnTheRest()
-        {
-            var redeem = Session(Loy("ACT-POS", "pw-pos", 0),
-                "{\"TransactionType\": 60, \"NoCard\": \"7000000000000001\", \"TerminalId\": \"TRM-POS\", \"Amount\": 500, \"TotalBeforeTaxes\": 2000, \"TotalAmount\": 2300, \"Items\": [{\"NoItem\": \"123\", \"Qty\": 1, \"Total\": 2000}]}")[0];
-            Assert.Equal(1, (int)redeem["Result"]);
-            Assert.Equal("SUCCÈS", (string)redeem["Message"]);
-            Assert.Equal(500, (int)redeem["Total"]);
-            Assert.Equal(500, (int)redeem["LoyPtsRedeemed"]);
-            Assert.Equal(15, (int)redeem["LoyPtsEarned"]);
-            Assert.Equal(1500, (int)redeem["LoyPtsBefore"]);
-            Assert.Equal(1015, (int)redeem["LoyPtsTotal"]);
-            string number = (string)redeem["NoTransaction"];
-            Assert.Matches(@"^5\d{5}$", number);
-            Assert.Equal(new[] { "SEEMYAPPS", "****0001", "POINTS ÉCHANGÉS: 500", "MONTANT ÉCHANGÉ: 5.00 $", "POINTS GAGNÉS: 15", "TRANSACTION: " + number, "NOUVEAU SOLDE: 1015" }, Receipt(redeem));
-        }
-
-        [Fact]
-        public void LoyaltyReward_AddsAPointADollarBeforeTaxes()
-        {
-            var reward = Session(Loy("ACT-POS", "pw-pos"),
-                "{\"TransactionType\": 55, \"NoCard\": \"7000000000000003\", \"TerminalId\": \"TRM-POS\", \"Amount\": 4599, \"TotalBeforeTaxes\": 4000, \"TotalAmount\": 4599}")[0];
-            Assert.Equal(1, (int)reward["Result"]);
-            Assert.Equal(40, (int)reward["LoyPtsEarned"]);
-            Assert.Equal(300, (int)reward["LoyPtsBefore"]);
-            Assert.Equal(340, (int)reward["LoyPtsTotal"]);
-            Assert.Equal(4599, (int)reward["Total"]);
-            Assert.Contains("POINTS EARNED: 40", Receipt(reward));
-        }
-
-        [Fact]
-        public void LoyaltyRedeemRefund_ReturnsThePointsPaid_AndTakesBackThoseEarned()
-        {
-            var refund = Session(Loy("ACT-POS", "pw-pos"),
-                "{\"TransactionType\": 83, \"NoCard\": \"7000000000000004\", \"TerminalId\": \"TRM-POS\", \"Amount\": 300, \"TotalBeforeTaxes\": 1300, \"TotalAmount\": 1495}")[0];
-            Assert.Equal(1, (int)refund["Result"]);
-            Assert.Equal(300, (int)refund["Total"]);
-            Assert.Equal(10, (int)refund["LoyPtsEarned"]);
-            Assert.Equal(1000, (int)refund["LoyPtsBefore"]);
-            Assert.Equal(1290, (int)refund["LoyPtsTotal"]);
-            Assert.Contains("POINTS RETURNED: 300", Receipt(refund));
-        }
-
-        [Fact]
-        public void LoyaltyVoid_ReversesTheReward_AndARepeatIsAlreadyVoided()
-        {
-            string terms = "\"NoCard\": \"7000000000000005\", \"TerminalId\": \"TRM-POS\"";
-            var reward = Session(Loy("ACT-POS", "pw-pos"), "{\"TransactionType\": 55, " + terms + ", \"Amount\": 2500, \"TotalBeforeTaxes\": 2500, \"TotalAmount\": 2500}")[0];
-            string number = (string)reward["NoTransaction"];
-            var replies = Session(Loy("ACT-POS", "pw-pos"),
-                "{\"TransactionType\": 58, " + terms + ", \"Amount\": 2500, \"NoTransaction\": \"" + number + "\"}",
-                "{\"TransactionType\": 66, " + terms + ", \"Amount\": 2500, \"NoTransaction\": \"" + number + "\"}");
-            Assert.Equal(1, (int)replies[0]["Result"]);
-            Assert.Equal(425, (int)replies[0]["LoyPtsBefore"]);
-            Assert.Equal(400, (int)replies[0]["LoyPtsTotal"]);
-            Assert.Contains("VOID OF " + number, Receipt(replies[0]));
-            Assert.Equal(0, (int)replies[1]["Result"]);
-            Assert.Equal("sma: Transaction already voided", (string)replies[1]["Message"]);
-        }
-
-        [Fact]
-        public void GiftState_AndBalance_AndAnUnknownCard()
-        {
-            var replies = Session(Gc(0),
-                "{\"TransactionType\": 49}",
-                "{\"TransactionType\": 34, \"NoCard\": \"6000000000000001\"}",
-                "{\"TransactionType\": 34, \"NoCard\": \"6999999999999999\"}");
-            Assert.Equal(1, (int)replies[0]["Result"]);
-            Assert.Equal("SUCCÈS", (string)replies[0]["Message"]);
-            Assert.Equal(1, (int)replies[1]["Result"]);
-            Assert.Equal(5000, (int)replies[1]["Amount"]);
-            Assert.Contains("SOLDE CARTE-CADEAU: 50.00 $", Receipt(replies[1]));
-            Assert.Equal(0, (int)replies[2]["Result"]);
-            Assert.Equal("SEEMYAPPS\r\n\r\n\r\nCode d'erreur: 3001\r\n\r\nCarte introuvable\r\n\r\n", (string)replies[2]["Message"]);
-        }
-
-        [Fact]
-        public void GiftState_WithATerminalTheServiceDoesNotKnow_IsRefused()
-        {
-            var state = Session(Gc(1, "TRM-NONE"), "{\"TransactionType\": 49}")[0];
-            Assert.Equal(0, (int)state["Result"]);
-            Assert.Equal("SEEMYAPPS\r\n\r\n\r\nError Code: 206\r\n\r\nInvalid terminal id\r\n\r\n", (string)state["Message"]);
-        }
-
-        [Fact]
-        public void GiftLoad_AddsTheAmount()
-        {
-            var load = Session(Gc(), "{\"TransactionType\": 39, \"NoCard\": \"6000000000000002\", \"Amount\": 2575}")[0];
-            Assert.Equal(1, (int)load["Result"]);
-            Assert.Equal(2575, (int)load["Amount"]);
-            Assert.Equal(3575, (int)load["Amount2"]);
-            Assert.Matches(@"^5\d{5}$", (string)load["NoTransaction"]);
-            Assert.Equal(new[] { "SEEMYAPPS", "****0002", "LOAD: 25.75 $", "TRANSACTION: " + load["NoTransaction"], "NEW BALANCE: 35.75 $" }, Receipt(load));
-        }
-
-        [Fact]
-        public void GiftWithdrawal_TakesWhatRemains_ThenItsRefundAndVoid()
-        {
-            var replies = Session(Gc(),
-                "{\"TransactionType\": 40, \"NoCard\": \"6000000000000003\", \"Amount\": 2500}",
-                "{\"TransactionType\": 48, \"NoCard\": \"6000000000000003\", \"Amount\": 500}");
-            Assert.Equal(1, (int)replies[0]["Result"]);
-            Assert.Equal(2000, (int)replies[0]["Amount"]);
-            Assert.Equal(0, (int)replies[0]["Amount2"]);
-            Assert.Contains("WITHDRAWAL: 20.00 $", Receipt(replies[0]));
-            Assert.Equal(500, (int)replies[1]["Amount"]);
-            Assert.Equal(500, (int)replies[1]["Amount2"]);
-
-            var voided = Session(Gc(), "{\"TransactionType\": 35, \"NoCard\": \"6000000000000003\", \"Amount\": 2000, \"NoTransaction\": \"" + replies[0]["NoTransaction"] + "\"}")[0];
-            Assert.Equal(1, (int)voided["Result"]);
-            Assert.Equal(2000, (int)voided["Amount"]);
-            Assert.Equal(2500, (int)voided["Amount2"]);
-            Assert.Contains("VOID OF " + replies[0]["NoTransaction"], Receipt(voided));
-        }
-    }
-
-    public sealed class WinWinStandIn : GiftLoyaltyStandIn
-    {
-        public WinWinStandIn() : base("WinWin", "ww-token M:42 " +
-            "P:1001:42:5550001:5145551234:ann@example.com:Ann:Smith:fr:500 P:1002:42:5550002:4185550000:bob@example.com:Bob:Roy:en:120 P:1003:42:5550003:8195550000:cy@example.com:Cy:Tremblay:en:40 " +
-            "\"K:71:1001:C71:1:5:5 $ off\" \"K:72:1001:C72:0:12.5:12.5 % off\" \"K:73:1001:C73:2:9.99:Fixed price\" \"K:81:1003:C81:1:2:2 $ off\"")
-        { }
-    }
-
-    [Collection("MiriRen gift and loyalty")]
-    public class MiriRenWinWinTests : GiftLoyaltyTests, IClassFixture<WinWinStandIn>
-    {
-        readonly WinWinStandIn winWin;
-
-        public MiriRenWinWinTests(MiriRenGateway gateway, WinWinStandIn winWin) : base(gateway)
-        {
-            this.winWin = winWin;
-        }
-
-        string Loy(int language = 1, string token = "ww-token", string merchant = "42") =>
-            "{\"TransactionType\": 51, \"Acquirer\": 2998, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("winwin") + "\", \"LOY_Host1\": \"localhost:" + winWin.Port +
-            "\", \"LOY_UserId\": \"" + merchant + "\", \"LOY_UserPw\": \"" + token + "\", \"LOY_Branch\": \"3\", \"LOY_Timeout\": 3000}";
-
-        [Fact]
-        public void Ping_LoyaltyAndGiftCard_ReachTheMerchant_AndAWrongTokenIsRefused()
-        {
-            Assert.Equal(1, (int)Session(Loy(), "{\"TransactionType\": 50}")[0]["Result"]);
-            var gc = Session("{\"TransactionType\": 32, \"Acquirer\": 1999, \"Language\": 0, \"LogPath\": \"" + gateway.LogPath("winwin") + "\", \"GC_Host1\": \"localhost:" + winWin.Port +
-                "\", \"GC_UserId\": \"42\", \"GC_Token\": \"ww-token\", \"GC_Timeout\": 3000}", "{\"TransactionType\": 49}")[0];
-            Assert.Equal(1, (int)gc["Result"]);
-            Assert.Equal("SUCCÈS", (string)gc["Message"]);
-
-            var refused = Session(Loy(0, "stale-token"), "{\"TransactionType\": 50}")[0];
-            Assert.Equal(0, (int)refused["Result"]);
-            Assert.Equal("MEMBRE NON TROUVE", (string)refused["Message"]);
+            Assert.Equal(5000, (int)balance["Amount"]);
+            Assert.Equal(5000, (int)balance["Total"]);
+            string receipt = Receipt(balance);
+            Assert.Contains("SECURE BALANCE", receipt);
+            Assert.Contains("[ST]CARD: [/ST]603400XXXXX0000X", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$50.00", receipt);
         }
 
         [Theory]
-        [InlineData(1, "5550001")]
-        [InlineData(2, "5145551234")]
-        [InlineData(3, "ann@example.com")]
-        public void Search_FindsTheMemberByNumberPhoneOrEmail(int searchType, string value)
+        [InlineData(40)]
+        [InlineData(33)]
+        public void Redemption_DebitsTheCard(int type)
         {
-            var found = Session(Loy(), "{\"TransactionType\": 41, \"SearchType\": " + searchType + ", \"SearchString\": \"" + value + "\"}")[0];
-            Assert.Equal(1, (int)found["Result"]);
-            Assert.Equal("SUCCESS", (string)found["Message"]);
-            var profile = found["ProfilesList"]["Profiles"].Single();
-            Assert.Equal(1, (int)found["ProfilesList"]["NbProfiles"]);
-            Assert.Equal("5550001", (string)profile["NoCard"]);
-            Assert.Equal("ANN SMITH", (string)profile["Name"]);
-            Assert.Equal("514-555-1234", (string)profile["Phone"]);
-            Assert.Equal(0, (int)profile["Language"]);
+            string card = type == 40 ? "6034000000000002" : "6034000000000003";
+            long before = type == 40 ? 8000 : 2000;
+            var replies = Session(Config(),
+                new { TransactionType = type, NoCard = card, Amount = 1250, NoCheck = 42 },
+                new { TransactionType = 34, NoCard = card });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1250, (int)redeem["Amount"]);
+            Assert.Matches(@"^\d+$", (string)redeem["NoTransaction"]);
+            string receipt = Receipt(redeem, "TaggedCustomerReceipt");
+            Assert.Contains("[ST]CHECK: [/ST]42", receipt);
+            Assert.Contains("[ST]TRANS. NO: [/ST]" + redeem["NoTransaction"], receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$" + ((before - 1250) / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), receipt);
+            Assert.Contains("[ST]REDEEM AMOUNT: [/ST]$12.50", receipt);
+            Assert.Contains("APPROVED", receipt);
+            Assert.Equal(before - 1250, (int)replies[1]["Amount"]);
         }
 
         [Fact]
-        public void Search_AnUnknownMember_IsNotFound()
+        public void State_LogsOnWithABalanceOfCardZero()
         {
-            var missing = Session(Loy(0), "{\"TransactionType\": 41, \"SearchType\": 1, \"SearchString\": \"5559999\"}")[0];
-            Assert.Equal(0, (int)missing["Result"]);
-            Assert.Equal("MEMBRE NON TROUVE", (string)missing["Message"]);
-        }
-
-        [Fact]
-        public void CouponsList_GivesTheMembersDiscounts_WithoutFixedPrices()
-        {
-            var list = Session(Loy(), "{\"TransactionType\": 59, \"NoCard\": \"M5550001\"}")[0];
-            Assert.Equal(1, (int)list["Result"]);
-            Assert.Equal(2, (int)list["DiscountsList"]["DiscountCount"]);
-            var discounts = list["DiscountsList"]["Discounts"].ToArray();
-            Assert.Equal(new[] { 71, 72 }, discounts.Select(d => (int)d["Discount"]));
-            Assert.Equal(new[] { "5 $ off", "12.5 % off" }, discounts.Select(d => (string)d["Description"]));
-            Assert.Equal(new[] { 1, 2 }, discounts.Select(d => (int)d["Type"]));
-            Assert.Equal(new[] { "500", "1250" }, discounts.Select(d => (string)d["Value"]));
-        }
-
-        [Fact]
-        public void AddPoints_ByAmount_AddsAPointADollar()
-        {
-            var added = Session(Loy(), "{\"TransactionType\": 44, \"NoCard\": \"5550002\", \"Amount\": 1275}")[0];
-            Assert.Equal(1, (int)added["Result"]);
-            Assert.Equal("SUCCESS", (string)added["Message"]);
-            Assert.True(winWin.Printed("member 1002: +12 points = 132"));
-        }
-
-        [Fact]
-        public void AddPoints_ByProducts_UsesTheCoupon()
-        {
-            var replies = Session(Loy(),
-                "{\"TransactionType\": 44, \"NoCard\": \"5550003\", \"CouponId\": 81, \"Items\": [{\"NoItem\": \"A1\", \"Desc\": \"Coffee\", \"Qty\": 3, \"Price\": 325, \"Total\": 975}]}",
-                "{\"TransactionType\": 59, \"NoCard\": \"5550003\"}");
-            Assert.Equal(1, (int)replies[0]["Result"]);
-            Assert.True(winWin.Printed("member 1003: +9 points = 49, coupon 81 used"));
-            Assert.Equal("", (string)replies[1]["DiscountsList"]);
-        }
-    }
-
-    public sealed class ConnectnGoStandIn : GiftLoyaltyStandIn
-    {
-        public ConnectnGoStandIn() : base("ConnectnGo", "U:7:cs-secret:pos@shop:pw1:12 " +
-            "W:1000001:501:Marie:Tremblay C:1000001:1:Credits:25.00 C:1000001:2:Bonus:5.00 I:1000001:61:1001:Coffee:2 \"B:1000001:31:10% off:41:0.1:0:3:2001\" \"B:1000001:32:2$ off:42:0:2:1:2002\" " +
-            "W:1000002:502:Luc:Gagnon \"B:1000002:33:Free muffin:43:0:3.5:2:2003\" W:1000003:503:Eve:Roy I:1000003:62:1002:Tea:1 " +
-            "W:1000004:504:Max:Roy C:1000004:1:Credits:40.00 W:1000005:505:Ana:Roy C:1000005:1:Credits:30.00 W:1000006:506:Ivo:Roy C:1000006:1:Credits:30.00 " +
-            "W:1000007:507:Zoe:Roy C:1000007:1:Credits:20.00 W:1000008:508:Guy:Roy C:1000008:1:Credits:8.29")
-        { }
-    }
-
-    [Collection("MiriRen gift and loyalty")]
-    public class MiriRenConnectnGoTests : GiftLoyaltyTests, IClassFixture<ConnectnGoStandIn>
-    {
-        readonly ConnectnGoStandIn cng;
-
-        public MiriRenConnectnGoTests(MiriRenGateway gateway, ConnectnGoStandIn cng) : base(gateway)
-        {
-            this.cng = cng;
-        }
-
-        string Loy(int language = 1, string password = "pw1") =>
-            "{\"TransactionType\": 51, \"Acquirer\": 2002, \"Language\": " + language + ", \"LogPath\": \"" + gateway.LogPath("cng") + "\", \"LOY_Host1\": \"localhost:" + cng.Port +
-            "\", \"LOY_Branch\": \"7\", \"LOY_ClientSecret\": \"cs-secret\", \"LOY_UserId\": \"pos@shop\", \"LOY_UserPw\": \"" + password + "\", \"LOY_TenantID\": 12, \"LOY_Timeout\": 3000}";
-
-        static string Balance(string card) => "{\"TransactionType\": 56, \"NoCard\": \";" + card + "\"}";
-
-        [Fact]
-        public void State_LogsIn_AndAWrongPasswordIsAConnectionError()
-        {
-            var state = Session(Loy(), "{\"TransactionType\": 50}")[0];
+            var state = Session(Config(), new { TransactionType = 49 }).Single();
             Assert.Equal(1, (int)state["Result"]);
             Assert.Equal("SUCCESS", (string)state["Message"]);
-            var refused = Session(Loy(0, "stale"), "{\"TransactionType\": 50}")[0];
-            Assert.Equal(0, (int)refused["Result"]);
-            Assert.Equal("ERREUR DE CONNEXION", (string)refused["Message"]);
-        }
-
-        [Fact]
-        public void RedemptionTypes_AreAnsweredByTheGateway_WithTheInvoiceAsReference()
-        {
-            var redemption = Session(Loy(0), "{\"TransactionType\": 60, \"NoCard\": \";1000001\", \"Amount\": 500, \"NoCheck\": 4321}")[0];
-            Assert.Equal(1, (int)redemption["Result"]);
-            Assert.Equal("SUCCÈS", (string)redemption["Message"]);
-            Assert.Equal("4321", (string)redemption["NoTransaction"]);
-        }
-
-        [Fact]
-        public void Balance_GivesTheWallet_ItsBenefitsAndItems_AndAnUnknownCardHasNoRecord()
-        {
-            var replies = Session(Loy(), Balance("1000001"), Balance("1999999"));
-            var balance = replies[0];
-            Assert.Equal(1, (int)balance["Result"]);
-            Assert.Equal(2500, (int)balance["LoyPtsAvailableDollars"]);
-            Assert.Equal("Marie Tremblay", (string)balance["LastName"]);
-            Assert.Equal("\"https://localhost/avatars/501.png\"", (string)balance["Photo"]);
-            Assert.Equal(new[] { "41:10% off", "42:2$ off" }, balance["ProgressList"]["Progresses"].Select(p => p["Id"] + ":" + p["Name"]));
-            Assert.Equal(2, (int)balance["RewardsList"]["RewardCount"]);
-            Assert.All(balance["RewardsList"]["Rewards"], r => Assert.Equal("1001/61/Coffee", r["Item"] + "/" + r["Reward"] + "/" + r["Description"]));
-            var receipt = Receipt(balance);
-            Assert.Equal(new[] { "CARD INFO", "Marie Tremblay", "1000001", "BALANCE - $25", "BENEFITSQTY", "10% off3", "2$ off1", "PRE-PURCHASED ITEMSQTY", "Coffee2", "CUSTOMER COPY" }, receipt.Skip(1));
-
-            Assert.Equal(0, (int)replies[1]["Result"]);
-            Assert.Equal("NO RECORDS FOUND", (string)replies[1]["Message"]);
-        }
-
-        [Fact]
-        public void DiscountsList_ApplyAndRelease_TakeAndGiveBackTheBenefit()
-        {
-            var replies = Session(Loy(0), "{\"TransactionType\": 59, \"NoCard\": \";1000002\"}",
-                "{\"TransactionType\": 85, \"NoCard\": \";1000002\", \"Discounts\": [{\"Discount\": \"33\", \"Qty\": 1, \"Name\": \"Free muffin\"}]}",
-                "{\"TransactionType\": 59, \"NoCard\": \";1000002\"}");
-            var list = replies[0]["DiscountsList"]["Discounts"].Single();
-            Assert.Equal("33/Free muffin/2/2/350/2003", list["Discount"] + "/" + list["Description"] + "/" + list["Qty"] + "/" + list["Type"] + "/" + list["Value"] + "/" + list["Items"].Single());
-            Assert.Equal(1, (int)replies[1]["Result"]);
-            Assert.Equal("SUCCÈS", (string)replies[1]["Message"]);
-            var applied = replies[1]["DiscountsList"]["Discounts"].Single();
-            Assert.Equal(33, (int)applied["Id"]);
-            string authorization = (string)applied["NoTransaction"];
-            Assert.Equal(1, (int)replies[2]["DiscountsList"]["Discounts"].Single()["Qty"]);
-
-            var release = Session(Loy(0), "{\"TransactionType\": 86, \"LOY_Discounts\": [\"" + authorization + "\"]}", "{\"TransactionType\": 59, \"NoCard\": \";1000002\"}");
-            Assert.Equal(1, (int)release[0]["Result"]);
-            Assert.Equal(authorization, (string)release[0]["NoTransaction"]);
-            Assert.Equal(2, (int)release[1]["DiscountsList"]["Discounts"].Single()["Qty"]);
-        }
-
-        [Fact]
-        public void RedeemItem_ThenItsCancel_TakeAndGiveBackThePrepurchasedItem()
-        {
-            var replies = Session(Loy(), Balance("1000003"), "{\"TransactionType\": 62, \"NoCard\": \";1000003\", \"Reward\": \"62\", \"Item\": \"Tea\"}", Balance("1000003"));
-            Assert.Equal(1, (int)replies[1]["Result"]);
-            string authorization = (string)replies[1]["NoTransaction"];
-            string line = "Tea(" + authorization + "): 1";
-            Assert.Equal(new[] { "REDEEM PRE-PURCHASED ITEM", line, "CUSTOMER COPY" }, Receipt(replies[1]).Skip(1));
-            Assert.Equal("", (string)replies[2]["RewardsList"]);
-
-            var cancel = Session(Loy(), "{\"TransactionType\": 82, \"NoTransaction\": \"" + authorization + "\"}", Balance("1000003"));
-            Assert.Equal(1, (int)cancel[0]["Result"]);
-            Assert.Equal(new[] { "CANCEL PRE-PURCHASED ITEM", line, "CUSTOMER COPY" }, Receipt(cancel[0]).Skip(1));
-            Assert.Equal(1, (int)cancel[1]["RewardsList"]["RewardCount"]);
-        }
-
-        [Fact]
-        public void Redeem_ThenComplete_PrintsTheHeldAmountUnderTheInvoice()
-        {
-            var replies = Session(Loy(), Balance("1000007"),
-                "{\"TransactionType\": 55, \"NoCard\": \";1000007\", \"Amount\": 1550, \"NoCheck\": 88}");
-            Assert.Equal(2000, (int)replies[0]["LoyPtsAvailableDollars"]);
-            var redeem = replies[1];
-            Assert.Equal(1, (int)redeem["Result"]);
-            Assert.Equal(1550, (int)redeem["Total"]);
-            string authorization = (string)redeem["NoTransaction"];
-            string line = "AMOUNT(" + authorization + "): $15.5";
-            Assert.Equal(new[] { "INVOICE #: 88", "REDEEM CASHLESS", line, "CUSTOMER COPY" }, Receipt(redeem).Skip(1));
-
-            var complete = Session(Loy(), "{\"TransactionType\": 104, \"NoCheck\": 88, \"LOY_Payments\": [\"{\\\"authorization_number\\\": " + authorization + ", \\\"amount\\\": 15.5}\"]}", Balance("1000007"));
-            Assert.Equal(1, (int)complete[0]["Result"]);
-            Assert.Equal(authorization, (string)complete[0]["NoTransaction"]);
-            Assert.Equal(new[] { "INVOICE #: 88", "REDEEM CASHLESS", line, "CUSTOMER COPY" }, Receipt(complete[0]).Skip(1));
-            Assert.True(cng.Printed("authorization " + authorization + " completed in transaction 88"));
-            Assert.Equal(450, (int)complete[1]["LoyPtsAvailableDollars"]);
         }
 
         [Theory]
-        [InlineData(58, "1000004")]
-        [InlineData(83, "1000005")]
-        [InlineData(94, "1000006")]
-        public void Cancels_RefundTheRedeemedAmount(int type, string card)
+        [InlineData(35, 40)]
+        [InlineData(68, 39)]
+        [InlineData(69, 39)]
+        public void Cancel_ReversesTheOriginalTransaction(int cancel, int original)
         {
-            var replies = Session(Loy(), Balance(card), "{\"TransactionType\": 55, \"NoCard\": \";" + card + "\", \"Amount\": 1200}");
-            Assert.Equal(1200, (int)replies[1]["Total"]);
-            string authorization = (string)replies[1]["NoTransaction"];
-            var cancel = Session(Loy(), "{\"TransactionType\": " + type + ", \"NoCard\": \";" + card + "\", \"Amount\": 1200, \"NoTransaction\": \"" + authorization + "\"}", Balance(card));
-            Assert.Equal(1, (int)cancel[0]["Result"]);
-            Assert.Equal(1200, (int)cancel[0]["Total"]);
-            Assert.Equal(authorization, (string)cancel[0]["NoTransaction"]);
-            Assert.Contains("CANCEL CASHLESS", Receipt(cancel[0]));
-            Assert.Equal((int)replies[0]["LoyPtsAvailableDollars"], (int)cancel[1]["LoyPtsAvailableDollars"]);
+            var first = Session(Config(), new { TransactionType = original, NoCard = "6034000000000004", Amount = 500, NoCheck = 46 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(Config(),
+                new { TransactionType = cancel, NoCard = "6034000000000004", Amount = 500, NoCheck = 46, NoTransaction = (string)first["NoTransaction"] },
+                new { TransactionType = 34, NoCard = "6034000000000004" },
+                new { TransactionType = cancel, NoCard = "6034000000000004", Amount = 500, NoCheck = 46, NoTransaction = (string)first["NoTransaction"] });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.NotEqual((string)first["NoTransaction"], (string)replies[0]["NoTransaction"]);
+            string receipt = Receipt(replies[0]);
+            Assert.Contains("CANCEL", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$30.00", receipt);
+            Assert.Equal(3000, (int)replies[1]["Amount"]);
+            Assert.Equal(0, (int)replies[2]["Result"]);
+            Assert.Equal("Transaction already cancelled", (string)replies[2]["Message"]);
         }
 
         [Fact]
-        public void Redeem_OverTheBalance_TakesWhatThereIs_ThenNoAmountIsAvailable()
+        public void Reload_CreditsTheCard()
         {
-            var replies = Session(Loy(0), Balance("1000008"),
-                "{\"TransactionType\": 55, \"NoCard\": \";1000008\", \"Amount\": 2000}",
-                Balance("1000008"),
-                "{\"TransactionType\": 55, \"NoCard\": \";1000008\", \"Amount\": 500}");
-            Assert.Equal(829, (int)replies[0]["LoyPtsAvailableDollars"]);
+            var replies = Session(Config(),
+                new { TransactionType = 39, NoCard = "6034000000000005", PIN = "2222", Amount = 2000, NoCheck = 47 },
+                new { TransactionType = 34, NoCard = "6034000000000005", PIN = "2222" });
+            var reload = replies[0];
+            Assert.Equal(1, (int)reload["Result"]);
+            Assert.Equal(2000, (int)reload["Amount"]);
+            Assert.Contains("INCREMENT", Receipt(reload));
+            Assert.Contains("[ST]BALANCE: [/ST]$30.00", Receipt(reload));
+            Assert.Equal(3000, (int)replies[1]["Amount"]);
+            Assert.Contains("[ST]TRANS. NO: [/ST]" + reload["NoTransaction"], Receipt(reload));
+        }
+
+        [Fact]
+        public void Activation_ActivatesANewCardOnce()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 47, NoCard = "6034000000009999", PIN = "5555", Amount = 2500, NoCheck = 48 },
+                new { TransactionType = 34, NoCard = "6034000000009999", PIN = "5555" },
+                new { TransactionType = 47, NoCard = "6034000000009999", PIN = "5555", Amount = 2500, NoCheck = 48 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(2500, (int)replies[0]["Amount"]);
+            Assert.Matches(@"^\d+$", (string)replies[0]["NoTransaction"]);
+            Assert.Contains("ACTIVATION", Receipt(replies[0]));
+            Assert.Contains("[ST]BALANCE: [/ST]$25.00", Receipt(replies[0]));
+            Assert.Equal(2500, (int)replies[1]["Amount"]);
+            Assert.Equal(0, (int)replies[2]["Result"]);
+            Assert.Equal("Card already active", (string)replies[2]["Message"]);
+        }
+
+        [Fact]
+        public void CreateCard_IssuesANewCardWithItsBalance()
+        {
+            var replies = Session(Config(), new { TransactionType = 95, Amount = 1500, NoCheck = 49 });
+            var created = replies[0];
+            Assert.Equal(1, (int)created["Result"]);
+            string card = (string)created["NoCard"];
+            Assert.Matches(@"^\d{16}$", card);
+            Assert.Matches(@"^\d+$", (string)created["NoTransaction"]);
+            string receipt = Receipt(created);
+            Assert.Contains("REGISTER", receipt);
+            Assert.Contains("[CENTER][ST]" + card + "[/ST][/CENTER]", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$15.00", receipt);
+            string pin = System.Text.RegularExpressions.Regex.Match(receipt, @"\[ST\]PIN: \[/ST\](\d+)").Groups[1].Value;
+            var balance = Session(Config(), new { TransactionType = 34, NoCard = card, PIN = pin }).Single();
+            Assert.Equal(1500, (int)balance["Amount"]);
+        }
+
+        [Theory]
+        [InlineData(48)]
+        [InlineData(43)]
+        [InlineData(67)]
+        [InlineData(93)]
+        public void UnsupportedTypes_AreRefusedInThePosLanguage(int type)
+        {
+            var replies = Session(Config(0), new { TransactionType = type, NoCard = "6034000000000002", Amount = 100 });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("OPERATION NON SUPPORTÉE", (string)replies[0]["Message"]);
+        }
+
+        [Fact]
+        public void Failover_WhenHost1RefusesHost2Answers()
+        {
+            var balance = Session(Config(port1: TestSupport.FreePort()), new { TransactionType = 34, NoCard = "6034000000000001", PIN = "1234" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(5000, (int)balance["Amount"]);
+        }
+
+        [Fact]
+        public void Mistakes_AreAnsweredWithTheHostsTextInThePosLanguage()
+        {
+            var french = Session(Config(0),
+                new { TransactionType = 34, NoCard = "6034000000000404" },
+                new { TransactionType = 34, NoCard = "6034000000000001", PIN = "9999" });
+            Assert.Equal(0, (int)french[0]["Result"]);
+            Assert.Equal("Carte inexistante", (string)french[0]["Message"]);
+            Assert.Equal("NIP invalide", (string)french[1]["Message"]);
+            var wrongPassword = Session(Config(password: "wrong"), new { TransactionType = 34, NoCard = "6034000000000001", PIN = "1234" }).Single();
+            Assert.Equal(0, (int)wrongPassword["Result"]);
+            Assert.Equal("Invalid user or password", (string)wrongPassword["Message"]);
+        }
+
+        [Fact]
+        public void RedemptionOverTheBalance_RedeemsWhatIsLeft()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 34, NoCard = "6034000000000003" },
+                new { TransactionType = 40, NoCard = "6034000000000003", Amount = 9000, NoCheck = 50 },
+                new { TransactionType = 34, NoCard = "6034000000000003" });
             Assert.Equal(1, (int)replies[1]["Result"]);
-            Assert.Equal(829, (int)replies[1]["Total"]);
-            Assert.Contains("ECHANGE SANS ESPÈCES", Receipt(replies[1]));
-            Assert.Equal(0, (int)replies[2]["LoyPtsAvailableDollars"]);
+            Assert.Equal((int)replies[0]["Amount"], (int)replies[1]["Amount"]);
+            Assert.Contains("Partial redemption[/ST][/CENTER][CR][CENTER][ST]APPROVED", Receipt(replies[1]));
+            Assert.Contains("[ST]BALANCE: [/ST]$0.00", Receipt(replies[1]));
+            Assert.Equal(0, (int)replies[2]["Amount"]);
+        }
+    }
+
+    public class AckrooStandIn : GiftLoyaltyStandIn
+    {
+        public readonly int Port;
+
+        public AckrooStandIn()
+        {
+            Port = Start("ackroo", "tok123", "dev9", "6277000000000001=10.00:2.50", "6277000000000002=40.00:5.00", "6277000000000003=30.00:0.00",
+                "6277000000000004=20.00:0.00", "6277000000000005=20.00:0.00", "6277000000000006=25.00:1.00", "6277000000000008=5.00:0.00",
+                "6277000000000009=50.00:0.00", "6277000000000010=20.00:3.00", "6277000000000011=8.00:4.00", "6277000000000012=0.00:6.00");
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenAckrooTests : GiftLoyaltyLane, IClassFixture<AckrooStandIn>
+    {
+        readonly AckrooStandIn ackroo;
+
+        public MiriRenAckrooTests(MiriRenGateway gateway, AckrooStandIn ackroo) : base(gateway, 2)
+        {
+            this.ackroo = ackroo;
+        }
+
+        JObject GcConfig(int language = 1, string token = "tok123") => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1002, ["Language"] = language,
+            ["GC_Host1"] = "localhost:" + ackroo.Port, ["GC_UserId"] = token, ["NoDevice"] = "dev9", ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void GiftBalance_AddsGiftAndLoyaltyBalances()
+        {
+            var balance = Session(GcConfig(), new { TransactionType = 34, NoCard = "6277000000000001" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal("Balance: \tSUCCESS", (string)balance["Message"]);
+            Assert.Equal(1250, (int)balance["Amount"]);
+            string receipt = Receipt(balance);
+            Assert.Contains("CARD NUMBER: ************0001", receipt);
+            Assert.Contains("GIFT: $10.00\nLOYALTY: $2.50", receipt);
+        }
+
+        [Fact]
+        public void GiftRedemption_DebitsTheCard()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 40, NoCard = "6277000000000002", Amount = 1150, NoCheck = 43 },
+                new { TransactionType = 34, NoCard = "6277000000000002" });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal("Redemption: \tSUCCESS", (string)redeem["Message"]);
+            Assert.Equal(1150, (int)redeem["Amount"]);
+            string receipt = Receipt(redeem);
+            Assert.Contains("TRANSACTION ID: " + redeem["NoTransaction"], receipt);
+            Assert.Contains("INVOICE#: 43", receipt);
+            Assert.Contains("REDEEM CARD\n\nAMOUNT: $11.50", receipt);
+            Assert.Contains("GIFT: $28.50\nLOYALTY: $5.00", receipt);
+            Assert.Equal(4500 - 1150, (int)replies[1]["Amount"]);
+        }
+
+        JObject LoyConfig(int language = 1) => new JObject
+        {
+            ["TransactionType"] = 51, ["Acquirer"] = 2999, ["Language"] = language,
+            ["LOY_Host1"] = "localhost:" + ackroo.Port, ["LOY_UserId"] = "tok123", ["LOY_UserPw"] = "unused", ["NoDevice"] = "dev9", ["LOY_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void State_IsConnectedWhenTheServiceAnswers()
+        {
+            var gift = Session(GcConfig(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)gift["Result"]);
+            Assert.Equal("Communication state: \tSUCCESS", (string)gift["Message"]);
+            var loyalty = Session(LoyConfig(0), new { TransactionType = 50 }).Single();
+            Assert.Equal(1, (int)loyalty["Result"]);
+            Assert.Equal("État de la communication: \tSUCCÈS", (string)loyalty["Message"]);
+        }
+
+        [Fact]
+        public void PartialRedemption_DebitsWhatTheCardHolds()
+        {
+            var redeem = Session(GcConfig(), new { TransactionType = 33, NoCard = "6277000000000003", Amount = 5000, NoCheck = 51 }).Single();
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(3000, (int)redeem["Amount"]);
+            Assert.Contains("AMOUNT: $30.00", Receipt(redeem));
+            Assert.Contains("GIFT: $0.00", Receipt(redeem));
+        }
+
+        [Theory]
+        [InlineData(39, "6277000000000004", "Reload card: \tSUCCESS", "FUND CARD")]
+        [InlineData(48, "6277000000000005", "Refund card: \tSUCCESS", "REFUND CARD")]
+        public void ReloadAndRefund_CreditTheGiftBalance(int type, string card, string message, string label)
+        {
+            var credit = Session(GcConfig(), new { TransactionType = type, NoCard = card, Amount = 1525, NoCheck = 52 }).Single();
+            Assert.Equal(1, (int)credit["Result"]);
+            Assert.Equal(message, (string)credit["Message"]);
+            Assert.Equal(1525, (int)credit["Amount"]);
+            Assert.Contains(label + "\n\nAMOUNT: $15.25", Receipt(credit));
+            Assert.Contains("GIFT: $35.25", Receipt(credit));
+        }
+
+        [Fact]
+        public void CashOut_EmptiesTheGiftBalance()
+        {
+            var cash = Session(GcConfig(), new { TransactionType = 43, NoCard = "6277000000000006", NoCheck = 53 }).Single();
+            Assert.Equal(1, (int)cash["Result"]);
+            Assert.Equal(2500, (int)cash["Amount"]);
+            Assert.Contains("CASH OUT\n\nAMOUNT: $25.00", Receipt(cash));
+            Assert.Contains("GIFT: $0.00\nLOYALTY: $1.00", Receipt(cash));
+        }
+
+        [Fact]
+        public void GiftActivation_IssuesTheCardOnce()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = 0, NoCard = "6277000000009001", Amount = 3000, NoCheck = 54 },
+                new { TransactionType = 47, CardType = 0, NoCard = "6277000000009001", Amount = 3000, NoCheck = 54 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(3000, (int)replies[0]["Amount"]);
+            Assert.Contains("ACTIVATE CARD\n\nAMOUNT: $30.00", Receipt(replies[0]));
+            Assert.Contains("GIFT: $30.00", Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Card activation: \tCARD HAS ALREADY BEEN ACTIVATED", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void PromoActivation_CreditsAnActiveCardAndIssuesANewOne()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = 1, NoCard = "6277000000000008", Amount = 1000, Expiration = "2027-01-31", NoCheck = 55 },
+                new { TransactionType = 47, CardType = 1, NoCard = "6277000000009002", Amount = 700, Expiration = "2027-02-28", NoCheck = 55 },
+                new { TransactionType = 34, NoCard = "6277000000000008" });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(1, (int)replies[0]["CardType"]);
+            Assert.Contains("PROMOTION: $10.00", Receipt(replies[0]));
+            Assert.Contains("GIFT: $5.00", Receipt(replies[0]));
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal(700, (int)replies[1]["Amount"]);
+            Assert.Contains("PROMOTION: $7.00", Receipt(replies[1]));
+            Assert.Equal(1500, (int)replies[2]["Amount"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40, "REDEEM CARD CANCEL")]
+        [InlineData(67, 47, "ACTIVATE CARD CANCEL")]
+        [InlineData(68, 39, "FUND CARD CANCEL")]
+        [InlineData(69, 48, "REFUND CARD CANCEL")]
+        public void Cancels_ReverseTheOriginalTransaction(int cancel, int original, string label)
+        {
+            string card = original == 47 ? "627700000000919" + cancel % 10 : "6277000000000009";
+            var first = Session(GcConfig(), new { TransactionType = original, CardType = 0, NoCard = card, Amount = 1200, NoCheck = 56 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(GcConfig(),
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], NoCheck = 56 },
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], NoCheck = 56 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(1200, (int)replies[0]["Amount"]);
+            Assert.Contains(label + "\n\nAMOUNT: $12.00", Receipt(replies[0]));
+            Assert.Contains("GIFT: $" + (original == 47 ? "0.00" : "50.00"), Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.EndsWith("\tTHE TRANSACTION HAS ALREADY BEEN REVERSED", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void Mistakes_AreAnsweredWithTheServicesText()
+        {
+            var french = Session(GcConfig(0),
+                new { TransactionType = 34, NoCard = "6277000000000404" },
+                new { TransactionType = 40, NoCard = "6277000000000001", Amount = 99900, NoCheck = 57 });
+            Assert.Equal(0, (int)french[0]["Result"]);
+            Assert.Equal("Solde: \tLA CARTE EST INVALIDE / N'EXISTE PAS", (string)french[0]["Message"]);
+            Assert.Equal(0, (int)french[1]["Result"]);
+            Assert.StartsWith("Rachat: \tLE SOLDE", (string)french[1]["Message"]);
+            var wrongToken = Session(GcConfig(token: "stolen"), new { TransactionType = 40, NoCard = "6277000000000001", Amount = 100, NoCheck = 57 }).Single();
+            Assert.Equal(0, (int)wrongToken["Result"]);
+            Assert.Equal("Redemption: \tUNAUTHORIZED", (string)wrongToken["Message"]);
+        }
+
+        [Fact]
+        public void LoyaltyAccumulation_EarnsOnActiveCardsAndIssuesNewOnes()
+        {
+            var replies = Session(LoyConfig(),
+                new { TransactionType = 55, NoCard = "6277000000000010", Amount = 4000, NoCheck = 58 },
+                new { TransactionType = 55, NoCard = "6277000000009003", Amount = 2000, NoCheck = 58 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("Accumulation: \tSUCCESS", (string)replies[0]["Message"]);
+            Assert.Equal(200, (int)replies[0]["Amount"]);
+            Assert.Contains("LOYALTY: $5.00", Receipt(replies[0]));
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal(100, (int)replies[1]["Amount"]);
+            Assert.Contains("LOYALTY: $1.00", Receipt(replies[1]));
+        }
+
+        [Fact]
+        public void LoyaltyRedemptionAndItsCancel()
+        {
+            var redeem = Session(LoyConfig(), new { TransactionType = 60, NoCard = "6277000000000011", Amount = 1000, NoCheck = 59 }).Single();
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal("Redemption: \tSUCCESS", (string)redeem["Message"]);
+            Assert.Equal(1000, (int)redeem["Amount"]);
+            Assert.Contains("GIFT: $0.00\nLOYALTY: $2.00", Receipt(redeem));
+            var cancel = Session(LoyConfig(), new { TransactionType = 66, NoCard = "6277000000000011", NoTransaction = (string)redeem["NoTransaction"], NoCheck = 59 }).Single();
+            Assert.Equal(1, (int)cancel["Result"]);
+            Assert.Equal("Redemption cancel: \tSUCCESS", (string)cancel["Message"]);
+            Assert.Equal(1000, (int)cancel["Amount"]);
+            Assert.Contains("GIFT: $8.00\nLOYALTY: $4.00", Receipt(cancel));
+        }
+
+        [Fact]
+        public void LoyaltyReturnConfig_GivesBackTheLanesSettings()
+        {
+            var config = Session(LoyConfig(), new { TransactionType = 63 }).Single();
+            Assert.Equal(1, (int)config["Result"]);
+            Assert.Equal(2999, (int)config["Acquirer"]);
+            Assert.Equal("localhost:" + ackroo.Port, (string)config["Loy_Host1"]);
+            Assert.Equal("dev9", (string)config["NoDevice"]);
+        }
+
+        [Fact]
+        public void LoyaltyBalance_ReportsTheCardsBalances()
+        {
+            var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = "6277000000000012" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(600, (int)balance["LoyPtsAvailableDollars"]);
+            Assert.Equal(1, (int)balance["LoyRedeemable"]);
+            Assert.Contains("BALANCE", Receipt(balance));
+            Assert.Contains("GIFT: $0.00\nLOYALTY: $6.00", Receipt(balance));
+        }
+    }
+
+    public class AnyCardStandIns : GiftLoyaltyStandIn
+    {
+        public readonly int Port, ShortTokens;
+
+        public AnyCardStandIns()
+        {
+            string[] cards = { "7777000000000001=25.00:4321", "7777000000000002=60.00:1111", "7777000000000003=10.00", "7777000000000004=40.00",
+                "7777000000000005=40.00", "7777000000000006=15.00" };
+            Port = Start("anycard", new[] { "key42", "store7", "pw7", "loc3", "600" }.Concat(cards).ToArray());
+            ShortTokens = Start("anycard", new[] { "key42", "store7", "pw7", "loc3", "1" }.Concat(cards).ToArray());
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenAnyCardTests : GiftLoyaltyLane, IClassFixture<AnyCardStandIns>
+    {
+        readonly AnyCardStandIns anyCard;
+
+        public MiriRenAnyCardTests(MiriRenGateway gateway, AnyCardStandIns anyCard) : base(gateway, 3)
+        {
+            this.anyCard = anyCard;
+        }
+
+        JObject Config(int language = 1, string apiKey = "key42", int port = 0) => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1005, ["Language"] = language,
+            ["GC_Host1"] = "localhost:" + (port == 0 ? anyCard.Port : port), ["GC_UserId"] = "store7", ["GC_UserPw"] = "pw7",
+            ["GC_ApiKey"] = apiKey, ["GC_Branch"] = "loc3", ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void Balance_ReportsTheCardsBalance()
+        {
+            var balance = Session(Config(), new { TransactionType = 34, NoCard = "7777000000000001", PIN = "4321" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(2500, (int)balance["Amount"]);
+            string receipt = Receipt(balance);
+            Assert.Contains("[ST]CARD: [/ST]******0001[CR][ST][/ST]RELOADABLE", receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$25.00", receipt);
+        }
+
+        [Fact]
+        public void Redemption_DebitsTheCard()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 40, NoCard = "7777000000000002", PIN = "1111", Amount = 1000, NoCheck = 44 },
+                new { TransactionType = 34, NoCard = "7777000000000002", PIN = "1111" });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1000, (int)redeem["Amount"]);
+            string receipt = Receipt(redeem);
+            Assert.Contains("[ST]INVOICE #: [/ST]44", receipt);
+            Assert.Contains("[ST]TRANSACTION: [/ST]" + redeem["NoTransaction"], receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$50.00", receipt);
+            Assert.Equal(5000, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void State_GetsAToken()
+        {
+            var state = Session(Config(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+        }
+
+        [Theory]
+        [InlineData(48, "Refund")]
+        [InlineData(39, "Reload")]
+        public void RefundAndReload_CreditTheCard(int type, string label)
+        {
+            string card = type == 48 ? "7777000000000004" : "7777000000000005";
+            var credit = Session(Config(), new { TransactionType = type, NoCard = card, Amount = 1550, NoCheck = 61 }).Single();
+            Assert.Equal(1, (int)credit["Result"]);
+            Assert.Equal(1550, (int)credit["Amount"]);
+            string receipt = Receipt(credit);
+            Assert.Contains(label, receipt);
+            Assert.Contains("[ST]TRANSACTION: [/ST]" + credit["NoTransaction"], receipt);
+            Assert.Contains("[ST]BALANCE: [/ST]$55.50", receipt);
+        }
+
+        [Fact]
+        public void ActivationAndDeactivation()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 47, NoCard = "7777000000009001", Amount = 2000, NoCheck = 62 },
+                new { TransactionType = 47, NoCard = "7777000000009001", Amount = 2000, NoCheck = 62 },
+                new { TransactionType = 93, NoCard = "7777000000009001" },
+                new { TransactionType = 34, NoCard = "7777000000009001" });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(2000, (int)replies[0]["Amount"]);
+            Assert.Contains("[ST]BALANCE: [/ST]$20.00", Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Card is already active", (string)replies[1]["Message"]);
+            Assert.Equal(1, (int)replies[2]["Result"]);
+            Assert.Contains("Deactivate", Receipt(replies[2]));
             Assert.Equal(0, (int)replies[3]["Result"]);
-            Assert.Equal("TRANSACTION NON COMPLETÉE\r\nAUCUN MONTANT DISPONIBLE", (string)replies[3]["Message"]);
+            Assert.Equal("Card is not active", (string)replies[3]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40)]
+        [InlineData(67, 47)]
+        [InlineData(68, 39)]
+        [InlineData(69, 48)]
+        public void Cancels_ReverseTheTransaction(int cancel, int original)
+        {
+            string card = original == 47 ? "777700000000919" + cancel % 10 : "7777000000000006";
+            var first = Session(Config(), new { TransactionType = original, NoCard = card, Amount = 500, NoCheck = 63 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(Config(),
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], OriginalTransactionType = original, NoCheck = 63 },
+                new { TransactionType = cancel, NoCard = card, NoTransaction = (string)first["NoTransaction"], OriginalTransactionType = original, NoCheck = 63 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Contains("[ST]BALANCE: [/ST]$" + (original == 47 ? "0.00" : "15.00"), Receipt(replies[0]));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Transaction already reversed", (string)replies[1]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(43)]
+        [InlineData(95)]
+        public void UnsupportedTypes_AreRefused(int type)
+        {
+            var reply = Session(Config(), new { TransactionType = type, NoCard = "7777000000000003", Amount = 100 }).Single();
+            Assert.Equal(0, (int)reply["Result"]);
+            Assert.Equal("OPERATION NOT SUPPORTED", (string)reply["Message"]);
+        }
+
+        [Fact]
+        public void ExpiredToken_IsRenewedAndTheCallRetried()
+        {
+            var first = Session(Config(port: anyCard.ShortTokens), new { TransactionType = 34, NoCard = "7777000000000003" }).Single();
+            Assert.Equal(1000, (int)first["Amount"]);
+            Thread.Sleep(1500);
+            var second = Session(Config(port: anyCard.ShortTokens), new { TransactionType = 34, NoCard = "7777000000000003" }).Single();
+            Assert.Equal(1, (int)second["Result"]);
+            Assert.Equal(1000, (int)second["Amount"]);
+        }
+
+        [Fact]
+        public void Mistakes_AreAnsweredWithTheServicesText()
+        {
+            var replies = Session(Config(),
+                new { TransactionType = 34, NoCard = "7777000000000404" },
+                new { TransactionType = 40, NoCard = "7777000000000001", PIN = "0000", Amount = 100, NoCheck = 64 });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("Card not found", (string)replies[0]["Message"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Invalid PIN", (string)replies[1]["Message"]);
+            var wrongKey = Session(Config(apiKey: "guess"), new { TransactionType = 49 }).Single();
+            Assert.Equal(0, (int)wrongKey["Result"]);
+            Assert.Equal("Invalid API credentials", (string)wrongKey["Message"]);
+        }
+    }
+
+    public class DataCandyStandIn : GiftLoyaltyStandIn
+    {
+        public readonly int Port;
+
+        public DataCandyStandIn()
+        {
+            Port = Start("datacandy", "m100", "mpw100", "appu", "apppw", "6200000000000001=30.00", "6200000000000002=45.00", "6200000000000003=20.00",
+                "6200000000000004=new", "6200000000000005=promo", "6200000000000006=new", "6200000000000007=20.00", "6200000000000008=20.00",
+                "6200000000000009=33.00", "6200000000000010=50.00",
+                "L7000000000000001=2500:Anne:Roy:5145550101:anne@example.com:fr", "L7000000000000002=1000:Bob:Lee:4185550102:bob@example.com:en",
+                "L7000000000000003=800:Carl:Diaz:4505550103:carl@example.com:en", "L7000000000000004=0:Dana:Fox:8195550104:dana@example.com:fr",
+                "L7000000000000005=3000:Eve:Gold:6135550105:eve@example.com:en");
+        }
+    }
+
+    [Collection("MiriRen gift and loyalty")]
+    public class MiriRenDataCandyTests : GiftLoyaltyLane, IClassFixture<DataCandyStandIn>
+    {
+        readonly DataCandyStandIn dataCandy;
+
+        public MiriRenDataCandyTests(MiriRenGateway gateway, DataCandyStandIn dataCandy) : base(gateway, 4)
+        {
+            this.dataCandy = dataCandy;
+        }
+
+        JObject GcConfig(int language = 1, string password = "mpw100") => new JObject
+        {
+            ["TransactionType"] = 32, ["Acquirer"] = 1003, ["Language"] = language, ["NoStation"] = 2,
+            ["GC_Host1"] = "localhost:" + dataCandy.Port, ["GC_Branch"] = "b12", ["GC_UserId"] = "m100", ["GC_UserPw"] = password, ["GC_Timeout"] = 3000,
+        };
+
+        [Fact]
+        public void GiftBalance_ReportsTheCardsBalance()
+        {
+            var balance = Session(GcConfig(), new { TransactionType = 34, NoCard = "6200000000000001" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal("Balance: \tSUCCESS", (string)balance["Message"]);
+            Assert.Equal(3000, (int)balance["Amount"]);
+            string receipt = Receipt(balance, "TaggedCustomerReceipt");
+            Assert.Contains("CARD BALANCE", receipt);
+            Assert.Contains("[ST]GIFT CARD: [/ST]620000******0001[CR][ST]CONFIRMATION #: [/ST]" + balance["NoTransaction"], receipt);
+            Assert.Contains("[ST] BALANCE[/ST]$30.00", receipt);
+        }
+
+        [Theory]
+        [InlineData(40)]
+        [InlineData(33)]
+        public void GiftRedemption_DebitsTheCardOnCommit(int type)
+        {
+            string card = type == 40 ? "6200000000000002" : "6200000000000003";
+            int before = type == 40 ? 4500 : 2000;
+            var replies = Session(GcConfig(),
+                new { TransactionType = type, NoCard = card, Amount = 1234, NoCheck = 45 },
+                new { TransactionType = 34, NoCard = card });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal(1234, (int)redeem["Amount"]);
+            Assert.Equal(before - 1234, (int)redeem["Amount2"]);
+            string receipt = Receipt(redeem, "TaggedCustomerReceipt");
+            Assert.Contains("CARD REDEMPTION", receipt);
+            Assert.Contains("[ST]INVOICE #: [/ST]45", receipt);
+            Assert.Contains("[ST]CONFIRMATION #: [/ST]" + redeem["NoTransaction"], receipt);
+            Assert.Contains("[ST] AMOUNT[/ST]$12.34", receipt);
+            Assert.Equal(before - 1234, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void GiftState_AsksForTheMerchant()
+        {
+            var state = Session(GcConfig(), new { TransactionType = 49 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+            Assert.Equal("Communication state: \tSUCCESS", (string)state["Message"]);
+        }
+
+        [Theory]
+        [InlineData("6200000000000004", 0, "GIFT CARD: ", "")]
+        [InlineData("6200000000000005", 1, "PROMO CARD: ", "2027-06-30")]
+        public void GiftActivation_ActivatesOnCommit(string card, int cardType, string cardLabel, string expiry)
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = cardType, NoCard = card, Amount = 2500, NoCheck = 65 },
+                new { TransactionType = 34, NoCard = card });
+            var activation = replies[0];
+            Assert.Equal(1, (int)activation["Result"]);
+            Assert.Equal("Card activation: \tSUCCESS", (string)activation["Message"]);
+            Assert.Equal(2500, (int)activation["Amount"]);
+            Assert.Equal(cardType, (int)activation["CardType"]);
+            Assert.Equal(expiry, (string)activation["ExpDate"]);
+            string receipt = Receipt(activation, "TaggedCustomerReceipt");
+            Assert.Contains("CARD ACTIVATION", receipt);
+            Assert.Contains("[ST]" + cardLabel + "[/ST]620000******" + card.Substring(12), receipt);
+            Assert.Contains("[ST] BALANCE[/ST]$25.00", receipt);
+            Assert.Equal(2500, (int)replies[1]["Amount"]);
+        }
+
+        [Fact]
+        public void GiftActivation_OfTheWrongCardTypeIsNotCommitted()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 47, CardType = 1, NoCard = "6200000000000006", Amount = 2500, NoCheck = 66 },
+                new { TransactionType = 34, NoCard = "6200000000000006" });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("Card activation: \tBAD CARD TYPE", (string)replies[0]["Message"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Balance: \tCard not found (3)", (string)replies[1]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(39, "6200000000000007", "CARD INCREMENT")]
+        [InlineData(48, "6200000000000008", "CARD REFUND")]
+        public void GiftReloadAndRefund_CreditTheCard(int type, string card, string label)
+        {
+            var credit = Session(GcConfig(), new { TransactionType = type, NoCard = card, Amount = 1010, NoCheck = 67 }).Single();
+            Assert.Equal(1, (int)credit["Result"]);
+            Assert.Equal(1010, (int)credit["Amount"]);
+            Assert.Equal(3010, (int)credit["Amount2"]);
+            string receipt = Receipt(credit, "TaggedCustomerReceipt");
+            Assert.Contains(label, receipt);
+            Assert.Contains("[ST]INVOICE #: [/ST]" + (type == 48 ? "R" : "") + "67", receipt);
+            Assert.Contains("[ST] AMOUNT[/ST]$10.10", receipt);
+            Assert.Contains("[ST] BALANCE[/ST]$30.10", receipt);
+        }
+
+        [Fact]
+        public void GiftCashOut_EmptiesTheCard()
+        {
+            var replies = Session(GcConfig(),
+                new { TransactionType = 43, NoCard = "6200000000000009", NoCheck = 68 },
+                new { TransactionType = 34, NoCard = "6200000000000009" });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(3300, (int)replies[0]["Amount"]);
+            Assert.Equal(0, (int)replies[0]["Amount2"]);
+            Assert.Contains("EMPTY A CARD", Receipt(replies[0], "TaggedCustomerReceipt"));
+            Assert.Equal(0, (int)replies[1]["Amount"]);
+        }
+
+        [Theory]
+        [InlineData(35, 40)]
+        [InlineData(68, 39)]
+        [InlineData(69, 48)]
+        [InlineData(67, 47)]
+        public void GiftCancels_ReverseTheCommittedTransaction(int cancel, int original)
+        {
+            string card = original == 47 ? "620000000000919" + cancel % 10 : "6200000000000010";
+            var first = Session(GcConfig(), new { TransactionType = original, NoCard = card, Amount = 700, NoCheck = 69 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(GcConfig(),
+                new { TransactionType = cancel, NoCard = card, Amount = 700, NoCheck = 69, NoTransaction = (string)first["NoTransaction"] },
+                new { TransactionType = cancel, NoCard = card, Amount = 700, NoCheck = 69, NoTransaction = (string)first["NoTransaction"] });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(700, (int)replies[0]["Amount"]);
+            Assert.Equal(original == 47 ? 0 : 5000, (int)replies[0]["Amount2"]);
+            Assert.Contains("CANCEL", Receipt(replies[0], "TaggedCustomerReceipt"));
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.EndsWith("\tTransaction already cancelled (13)", (string)replies[1]["Message"]);
+        }
+
+        JObject LoyConfig(int language = 1) => new JObject
+        {
+            ["TransactionType"] = 51, ["Acquirer"] = 2001, ["Language"] = language, ["NoStation"] = 2,
+            ["LOY_Host1"] = "localhost:" + dataCandy.Port, ["LOY_Branch"] = "b12", ["LOY_UserId"] = "m100", ["LOY_UserPw"] = "mpw100", ["LOY_Timeout"] = 3000,
+            ["LOY_AppHost"] = "localhost:" + dataCandy.Port, ["LOY_AppUser"] = "appu", ["LOY_AppPw"] = "apppw", ["LOY_AppKey"] = "key7", ["LOY_AppFormat"] = "f2",
+        };
+
+        [Fact]
+        public void LoyaltyReturnConfig_GivesBackTheLanesSettings()
+        {
+            var config = Session(LoyConfig(0), new { TransactionType = 63 }).Single();
+            Assert.Equal(1, (int)config["Result"]);
+            Assert.Equal("SUCCÈS", (string)config["Message"]);
+            Assert.Equal(2001, (int)config["Acquirer"]);
+            Assert.Equal("b12", (string)config["Loy_Branch"]);
+            Assert.Equal("localhost:" + dataCandy.Port, (string)config["Loy_AppHost"]);
+        }
+
+        [Fact]
+        public void LoyaltyState_AsksForTheMerchant()
+        {
+            var state = Session(LoyConfig(), new { TransactionType = 50 }).Single();
+            Assert.Equal(1, (int)state["Result"]);
+            Assert.Equal("Communication state: \tSUCCESS", (string)state["Message"]);
+        }
+
+        [Fact]
+        public void ProfileSearch_FindsTheMemberByPhone()
+        {
+            var search = Session(LoyConfig(), new { TransactionType = 41, SearchType = 2, SearchString = "514-555-0101" }).Single();
+            Assert.Equal(1, (int)search["Result"]);
+            var profile = (JObject)search["ProfilesList"]["Profiles"].Single();
+            Assert.Equal("7000000000000001", (string)profile["NoCard"]);
+            Assert.Equal(0, (int)profile["Language"]);
+            Assert.Equal("ANNE ROY", (string)profile["Name"]);
+            Assert.Equal("514-555-0101", (string)profile["Phone"]);
+        }
+
+        [Fact]
+        public void VirtualCard_IsCreatedAndUsable()
+        {
+            var created = Session(LoyConfig(), new { TransactionType = 65 }).Single();
+            Assert.Equal(1, (int)created["Result"]);
+            string card = (string)created["NoCard"];
+            Assert.Matches(@"^\d{15}$", card);
+            var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = card }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal(0, (int)balance["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void LoyaltyBalance_ReportsPointsAndDollars()
+        {
+            var balance = Session(LoyConfig(), new { TransactionType = 56, NoCard = "7000000000000002" }).Single();
+            Assert.Equal(1, (int)balance["Result"]);
+            Assert.Equal("Balance: \tSUCCESS", (string)balance["Message"]);
+            Assert.Equal(100000, (int)balance["LoyPtsAvailable"]);
+            Assert.Equal(1000, (int)balance["LoyPtsAvailableDollars"]);
+            Assert.Equal(1000, (int)balance["LoyPtsTotalDollars"]);
+        }
+
+        [Fact]
+        public void Accumulation_EarnsOnEligibleItemsAndReportsRewardsAndProgress()
+        {
+            var acc = Session(LoyConfig(), new
+            {
+                TransactionType = 55, NoCard = "7000000000000005", Amount = 6500, NoCheck = 72,
+                Items = new[] { new { NoItem = "COFFEE", Qty = 2m, Total = 5200, Eligible = 1 }, new { NoItem = "GIFTCARD", Qty = 1m, Total = 1300, Eligible = 0 } },
+            }).Single();
+            Assert.Equal(1, (int)acc["Result"]);
+            Assert.Equal(5200, (int)acc["Total"]);
+            Assert.Equal(352000, (int)acc["LoyPtsAvailable"]);
+            Assert.Equal(3520, (int)acc["LoyPtsAvailableDollars"]);
+            Assert.Equal("You earned 520 points", (string)acc["CustomMessage"][0]);
+            Assert.Equal("FREE COFFEE", (string)acc["RewardsList"]["Rewards"].Single()["Description"]);
+            Assert.EndsWith("$2.00/$50.00", (string)acc["ProgressList"]["Progresses"].Single());
+            string receipt = Receipt(acc, "TaggedCustomerReceipt");
+            Assert.Contains("POINTS ACCUMULATION", receipt);
+            Assert.Contains("[ST]CONFIRMATION #: [/ST]" + acc["NoTransaction"], receipt);
+            Assert.Contains("[ST]AMOUNT: [/ST]$52.00", receipt);
+        }
+
+        [Fact]
+        public void Redemption_SpendsPointsOnCommit()
+        {
+            var replies = Session(LoyConfig(),
+                new { TransactionType = 60, NoCard = "7000000000000003", Amount = 500, NoCheck = 73 },
+                new { TransactionType = 56, NoCard = "7000000000000003" });
+            var redeem = replies[0];
+            Assert.Equal(1, (int)redeem["Result"]);
+            Assert.Equal("Points redemption: \tSUCCESS", (string)redeem["Message"]);
+            Assert.Equal(500, (int)redeem["Total"]);
+            Assert.Equal(300, (int)redeem["LoyPtsAvailableDollars"]);
+            Assert.Contains("[ST]AMOUNT: [/ST]$5.00", Receipt(redeem, "TaggedCustomerReceipt"));
+            Assert.Equal(30000, (int)replies[1]["LoyPtsAvailable"]);
+        }
+
+        [Fact]
+        public void DiscountPromotions_DependOnTheAmountAndItems()
+        {
+            var promos = Session(LoyConfig(), new
+            {
+                TransactionType = 59, NoCard = "7000000000000002", Amount = 2500,
+                Items = new[] { new { NoItem = "MUFFIN", Qty = 1m, Total = 500, Eligible = 1 } },
+            }).Single();
+            Assert.Equal(1, (int)promos["Result"]);
+            var discounts = promos["DiscountsList"]["Discounts"].ToList();
+            Assert.Equal(2, discounts.Count);
+            Assert.Equal("10% OFF $20 AND MORE", (string)discounts[0]["Description"]);
+            Assert.Equal(1501, (int)discounts[0]["Discount"]);
+            Assert.Equal("1000", (string)discounts[0]["Value"]);
+            Assert.Equal(2, (int)discounts[1]["Type"]);
+            Assert.Equal("200", (string)discounts[1]["Value"]);
+        }
+
+        [Fact]
+        public void RewardRedemption_ConsumesTheRewardOnce()
+        {
+            var acc = Session(LoyConfig(), new { TransactionType = 55, NoCard = "7000000000000002", Amount = 5000, NoCheck = 74 }).Single();
+            string reward = (string)acc["RewardsList"]["Rewards"].Single()["Reward"];
+            var replies = Session(LoyConfig(),
+                new { TransactionType = 62, NoCard = "7000000000000002", Reward = reward },
+                new { TransactionType = 62, NoCard = "7000000000000002", Reward = reward });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("FREE COFFEE", (string)replies[0]["LastName"]);
+            Assert.Matches(@"^\d+$", (string)replies[0]["NoTransaction"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.EndsWith("Reward not available (9)", (string)replies[1]["Message"]);
+        }
+
+        [Theory]
+        [InlineData(58, 55)]
+        [InlineData(66, 60)]
+        public void LoyaltyCancels_ReverseThePoints(int cancel, int original)
+        {
+            var first = Session(LoyConfig(), new { TransactionType = original, NoCard = "7000000000000001", Amount = 1000, NoCheck = 75 }).Single();
+            Assert.Equal(1, (int)first["Result"]);
+            var replies = Session(LoyConfig(),
+                new { TransactionType = cancel, NoCard = "7000000000000001", NoTransaction = (string)first["NoTransaction"], NoCheck = 75 },
+                new { TransactionType = 56, NoCard = "7000000000000001" },
+                new { TransactionType = cancel, NoCard = "7000000000000001", NoTransaction = (string)first["NoTransaction"], NoCheck = 75 });
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal(1000, (int)replies[0]["Total"]);
+            Assert.Equal(2500, (int)replies[1]["LoyPtsAvailableDollars"]);
+            Assert.Equal(0, (int)replies[2]["Result"]);
+            Assert.EndsWith("Transaction already cancelled (13)", (string)replies[2]["Message"]);
+        }
+
+        [Fact]
+        public void LoyaltyMistakes_AreAnsweredWithTheHostsText()
+        {
+            var replies = Session(LoyConfig(0),
+                new { TransactionType = 56, NoCard = "7000000000000404" },
+                new { TransactionType = 60, NoCard = "7000000000000004", Amount = 500, NoCheck = 76 });
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("Solde: \tCarte inexistante (3)", (string)replies[0]["Message"]);
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("Rachat de points: \tAUCUN MONTANT DISPONIBLE", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void GiftMistakes_AreAnsweredWithTheHostsText()
+        {
+            var french = Session(GcConfig(0), new { TransactionType = 34, NoCard = "6200000000000404" }).Single();
+            Assert.Equal(0, (int)french["Result"]);
+            Assert.Equal("Solde: \tCarte inexistante (3)", (string)french["Message"]);
+            var wrongPassword = Session(GcConfig(password: "nope"), new { TransactionType = 34, NoCard = "6200000000000001" }).Single();
+            Assert.Equal(0, (int)wrongPassword["Result"]);
+            Assert.Equal("Balance: \tInvalid merchant or password (401)", (string)wrongPassword["Message"]);
         }
     }
 }
