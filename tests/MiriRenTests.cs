@@ -21,7 +21,8 @@ namespace Enterprise.Tests
 
         public MiriRenGateway() : this(false) { }
 
-        internal MiriRenGateway(bool byPassClose)
+        /// <param name="preload">The pty shim: MiriRen runs with it in LD_PRELOAD and opens serial port N as /dev/pts/N.</param>
+        internal MiriRenGateway(bool byPassClose, string preload = null)
         {
             string bin = TestSupport.RepoPath("002_ZenmeTec", "bin", "Debug", "net48");
             Directory.CreateDirectory(Folder);
@@ -34,9 +35,11 @@ namespace Enterprise.Tests
                 if ((string)add.Attribute("key") == "PipeBaseName") add.SetAttributeValue("value", Name);
                 if ((string)add.Attribute("key") == "ByPassCloseMiriRen") add.SetAttributeValue("value", byPassClose ? "true" : "false");
             }
+            if (preload != null)
+                xml.Descendants("appSettings").Single().Add(new XElement("add", new XAttribute("key", "SerialPortName"), new XAttribute("value", "/dev/pts/{0}")));
             xml.Save(config);
 
-            Process = TestSupport.StartMono(Path.Combine(Folder, "MiriRen.exe"), "", Folder);
+            Process = TestSupport.StartMono(Path.Combine(Folder, "MiriRen.exe"), "", Folder, false, preload);
             var until = DateTime.Now.AddSeconds(30);
             while (!File.Exists(SocketPath(5)) && DateTime.Now < until)
                 System.Threading.Thread.Sleep(100);

@@ -29,7 +29,7 @@ namespace Enterprise.Tests
         }
 
         /// <summary>Starts exe under Mono with MONO_IOMAP=all, as the README runs the programs.</summary>
-        internal static Process StartMono(string exe, string args, string folder, bool redirect = false)
+        internal static Process StartMono(string exe, string args, string folder, bool redirect = false, string preload = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
             {
@@ -39,6 +39,7 @@ namespace Enterprise.Tests
                 RedirectStandardOutput = redirect,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (preload != null) psi.EnvironmentVariables["LD_PRELOAD"] = preload;
             return Process.Start(psi);
         }
 

@@ -20,6 +20,9 @@ namespace ZenmeTec
 {
     public partial class EftMonerisCANProcess : EftProcessTools
     {
+        // The dispatcher swaps the POS language for Moneris: request.Language is English 0, French 1 here.
+        private enum Language { English = LanvaliaEftsDisplayLanguagesType.English, French = LanvaliaEftsDisplayLanguagesType.French }
+
         /// <summary>
         /// Runs one request against the terminal: opens the link, checks the terminal mode, sends
         /// the command, polls for a reply until cancelled, timed out or host communication ends,

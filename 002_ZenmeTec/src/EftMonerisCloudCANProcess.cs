@@ -9,6 +9,9 @@ namespace ZenmeTec
     {
         private string activeLogPath = "";
 
+        // The dispatcher swaps the POS language for Moneris: request.Language is English 0, French 1 here.
+        private enum Language { English = LanvaliaEftsDisplayLanguagesType.English, French = LanvaliaEftsDisplayLanguagesType.French }
+
         public bool OpenPort(IVelbeTecRequest request, IVelbeTecResponse response, IVelbeTecRequest pipeValues)
         {
             Boolean _success = true;
