@@ -37,15 +37,20 @@ namespace Enterprise.Tests
         public readonly MiriRenGateway Gateway = new MiriRenGateway(false, TestSupport.RepoPath("stubs", "Pinpad", "bin", "libptyioctl.so"));
         public readonly int PospadPort = TestSupport.FreePort();
         public readonly StandIn Pospad;
+        public readonly int CloudPort = TestSupport.FreePort();
+        public readonly StandIn Cloud;
 
         public MonerisStandIns()
         {
             Pospad = new StandIn("Pospad", "tcp " + PospadPort + " merchant=M100 terminal=T200");
+            string tls = TestSupport.TlsFolder();
+            Cloud = new StandIn("MonerisCloud", CloudPort + " \"" + System.IO.Path.Combine(tls, "localhost.pfx") + "\" test store7 token7 P4007");
         }
 
         public void Dispose()
         {
             Pospad.Dispose();
+            Cloud.Dispose();
             Gateway.Dispose();
         }
     }
@@ -93,6 +98,30 @@ namespace Enterprise.Tests
             int purchase = log.LastIndexOf("<- 00|1250|||||42");
             Assert.Equal("<- 97", log[purchase - 2]);
             Assert.Contains("<- 57|0", log.Take(purchase));
+        }
+
+        string CloudInit(int language, string token = "token7") =>
+            "{\"TransactionType\": 20, \"Acquirer\": 4, \"Language\": " + language + ", \"LogPath\": \"" + s.Gateway.LogPath("cloud") +
+            "\", \"DeviceModel\": 14, \"CfgAddressA\": \"localhost:" + s.CloudPort + "\", \"Username\": \"store7\", \"Password\": \"" + token +
+            "\", \"NoDevice\": \"P4007\", \"Timeout\": 5000, \"PrintOnPOS\": 1}";
+
+        [Theory]
+        [InlineData(1, "SUCCESS")]
+        [InlineData(0, "SUCCÈS")]
+        public void Cloud_Purchase_IsApprovedWithItsReceiptAndTransactionIds(int language, string message)
+        {
+            var sale = Run(2, CloudInit(language), "{\"TransactionType\": 1, \"Amount\": 2500, \"NoCheck\": 77}").Single();
+
+            Assert.Equal(1, (int)sale["Result"]);
+            Assert.Equal(message, (string)sale["Message"]);
+            Assert.Equal(2500, (int)sale["Amount"]);
+            Assert.Equal(2500, (int)sale["Total"]);
+            Assert.Equal("4242", (string)sale["Last4"]);
+            var ids = ((string)sale["NoTransaction"]).Split('@');
+            Assert.StartsWith("77-", ids[0]);
+            var customer = Lines(sale["CustomerReceipt"]);
+            Assert.Equal(new[] { "TERMINAL P4007", "PURCHASE", "VISA ************4242", "AMOUNT $25.00", "RECEIPT " + ids[0], "TRANS " + ids[1], "APPROVED - THANK YOU", "CUSTOMER COPY" }, customer);
+            Assert.Equal("MERCHANT COPY", Lines(sale["MerchantReceipt"]).Last());
         }
     }
 }

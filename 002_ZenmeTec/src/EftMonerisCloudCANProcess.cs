@@ -31,7 +31,7 @@ namespace ZenmeTec
                 pipeValues.NoDevice = request.NoDevice;
                 pipeValues.Timeout = request.Timeout;
                 pipeValues.CommunicationType = request.CommunicationType;
-                pipeValues.Language = request.OriginalLanguage;
+                if (request.TransactionType == (int)LanvaliaEftTypeTransaction.Initialization) pipeValues.Language = request.OriginalLanguage;
                 pipeValues.PrintOnPOS = request.PrintOnPOS;
                 pipeValues.NoMerchant = request.NoMerchant;
                 pipeValues.CurrencyCode = request.CurrencyCode;
