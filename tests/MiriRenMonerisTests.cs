@@ -39,18 +39,26 @@ namespace Enterprise.Tests
         public readonly StandIn Pospad;
         public readonly int CloudPort = TestSupport.FreePort();
         public readonly StandIn Cloud;
+        public readonly StandIn SerialPospad;
+        public readonly int HostPort = TestSupport.FreePort();
+        public readonly StandIn Host;
+        public readonly int BinPort = TestSupport.FreePort();
+        public readonly StandIn Bins;
 
         public MonerisStandIns()
         {
             Pospad = new StandIn("Pospad", "tcp " + PospadPort + " merchant=M100 terminal=T200");
-            string tls = TestSupport.TlsFolder();
-            Cloud = new StandIn("MonerisCloud", CloudPort + " \"" + System.IO.Path.Combine(tls, "localhost.pfx") + "\" test store7 token7 P4007");
+            string pfx = "\"" + System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx") + "\" test ";
+            Cloud = new StandIn("MonerisCloud", CloudPort + " " + pfx + "store7 token7 P4007");
+            SerialPospad = new StandIn("Pospad", "serial merchant=M300 terminal=T400");
+            Host = new StandIn("MonerisHost", HostPort + " " + pfx + "M300");
+            Bins = new StandIn("BinService", BinPort + " bintoken7 2207 4512,5413");
         }
 
         public void Dispose()
         {
-            Pospad.Dispose();
-            Cloud.Dispose();
+            foreach (var standIn in new[] { Pospad, Cloud, SerialPospad, Host, Bins })
+                standIn.Dispose();
             Gateway.Dispose();
         }
     }
@@ -61,9 +69,10 @@ namespace Enterprise.Tests
 
         public MiriRenMonerisTests(MonerisStandIns standIns) { s = standIns; }
 
-        string P400Init(int language, int port) =>
+        string P400Init(int language, int port, int model = 16) =>
             "{\"TransactionType\": 20, \"Acquirer\": 4, \"Language\": " + language + ", \"LogPath\": \"" + s.Gateway.LogPath("moneris") +
-            "\", \"DeviceModel\": 16, \"CommunicationType\": 1, \"IpAddress\": \"127.0.0.1\", \"NoPort\": " + port + ", \"Timeout\": 5000, \"PrintOnPOS\": 1}";
+            "\", \"DeviceModel\": " + model + ", \"CommunicationType\": 1, \"IpAddress\": \"127.0.0.1\", \"NoPort\": " + port +
+            ", \"NoDevice\": \"T900\", \"NoMerchant\": \"M900\", \"Timeout\": 5000, \"PrintOnPOS\": 1}";
 
         /// <summary>Initialization then the requests on a lane; the replies of the requests.</summary>
         List<JObject> Run(int lane, string init, params string[] requests)
@@ -122,6 +131,183 @@ namespace Enterprise.Tests
             var customer = Lines(sale["CustomerReceipt"]);
             Assert.Equal(new[] { "TERMINAL P4007", "PURCHASE", "VISA ************4242", "AMOUNT $25.00", "RECEIPT " + ids[0], "TRANS " + ids[1], "APPROVED - THANK YOU", "CUSTOMER COPY" }, customer);
             Assert.Equal("MERCHANT COPY", Lines(sale["MerchantReceipt"]).Last());
+        }
+
+        /// <summary>The frames a terminal stand-in received after the given log position.</summary>
+        static List<string> Received(StandIn terminal, int from) => terminal.Lines.Skip(from).Where(l => l.StartsWith("<- ")).Select(l => l.Substring(3)).ToList();
+
+        [Fact]
+        public void P400Tcp_Refund_IsApproved()
+        {
+            var refund = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": 2, \"Amount\": 700, \"NoCheck\": 44}").Single();
+
+            Assert.Equal(1, (int)refund["Result"]);
+            Assert.Equal(700, (int)refund["Amount"]);
+            var lines = Lines(refund["CustomerReceipt"]);
+            Assert.Contains("REFUND", lines);
+            Assert.Contains("AMOUNT $7.00", lines);
+            Assert.Contains("AUTH # " + (string)refund["NoTransaction"], lines);
+        }
+
+        [Fact]
+        public void P400Tcp_DeclinedPurchase_IsReportedAsDeclined()
+        {
+            var sale = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": 1, \"Amount\": 5100, \"NoCheck\": 45}").Single();
+
+            Assert.Equal(0, (int)sale["Result"]);
+            Assert.Equal("TRANSACTION DECLINED", (string)sale["Message"]);
+            Assert.Equal("", (string)sale["NoTransaction"]);
+            Assert.Contains("DECLINED 051", Lines(sale["CustomerReceipt"]));
+        }
+
+        [Fact]
+        public void P400Tcp_RetryRequested_IsRetriedAndApproved()
+        {
+            int from = s.Pospad.Lines.Count;
+            var sale = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": 1, \"Amount\": 5151, \"NoCheck\": 46}").Single();
+
+            Assert.Equal(1, (int)sale["Result"]);
+            Assert.Equal(5151, (int)sale["Amount"]);
+            var frames = Received(s.Pospad, from);
+            Assert.Equal("98", frames[frames.IndexOf("00|5151|||||46") + 1]);
+        }
+
+        [Fact]
+        public void P400Tcp_SaleWithTips_ConfiguresTheTerminalsTipPrompt()
+        {
+            int from = s.Pospad.Lines.Count;
+            var sale = Run(1, P400Init(1, s.PospadPort),
+                "{\"TransactionType\": 1, \"Amount\": 3000, \"NoCheck\": 47, \"Tip\": 1, \"TipEntry\": {\"OpenTip\": true, \"Presets\": [{\"Percent\": 15}, {\"Percent\": 20}]}}").Single();
+
+            Assert.Equal(1, (int)sale["Result"]);
+            Assert.Equal("57|1|1|1|15|20|0|0|", Received(s.Pospad, from).First(f => f.StartsWith("57")));
+        }
+
+        [Theory]
+        [InlineData(4, "79", "SUCCESS")]
+        [InlineData(19, "97", "SUCCESS")]
+        public void P400Tcp_ReprintAndState_AreAnswered(int type, string command, string message)
+        {
+            int from = s.Pospad.Lines.Count;
+            var reply = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": " + type + "}").Single();
+
+            Assert.Equal(1, (int)reply["Result"]);
+            Assert.Equal(message, (string)reply["Message"]);
+            Assert.Equal(command, Received(s.Pospad, from).Last());
+        }
+
+        [Fact]
+        public void P400Tcp_ReadCard_ReturnsTheTrack2()
+        {
+            var read = Run(1, P400Init(0, s.PospadPort), "{\"TransactionType\": 78}").Single();
+
+            Assert.Equal(1, (int)read["Result"]);
+            Assert.Equal("SUCCES", (string)read["Message"]);
+            Assert.Equal("4512000000001234=2912101", (string)read["Track2"]);
+        }
+
+        [Fact]
+        public void P400Serial_Purchase_RelaysTheHostExchange()
+        {
+            string pty = s.SerialPospad.Lines[0];
+            int port = int.Parse(pty.Substring("/dev/pts/".Length));
+            string init = "{\"TransactionType\": 20, \"Acquirer\": 4, \"Language\": 1, \"LogPath\": \"" + s.Gateway.LogPath("serial") +
+                "\", \"DeviceModel\": 16, \"CommunicationType\": 0, \"NoPort\": " + port + ", \"CfgAddressA\": \"localhost\", \"CfgPortA\": " + s.HostPort +
+                ", \"Timeout\": 5000, \"PrintOnPOS\": 1}";
+            var sale = Run(3, init, "{\"TransactionType\": 1, \"Amount\": 3300, \"NoCheck\": 55}").Single();
+
+            Assert.Equal(1, (int)sale["Result"]);
+            Assert.Equal("TRANSACTION COMPLETED", (string)sale["Message"]);
+            Assert.Equal(3300, (int)sale["Amount"]);
+            // The approval is the host's: the terminal's host data went to it and its answer came back.
+            var host = s.Host.Lines;
+            Assert.Contains("<- 00|M300|T400|3300|", host);
+            Assert.Equal("-> 000|" + (string)sale["NoTransaction"], host[host.IndexOf("<- 00|M300|T400|3300|") + 1]);
+            Assert.Contains("AUTH # " + (string)sale["NoTransaction"], Lines(sale["CustomerReceipt"]));
+        }
+
+        [Fact]
+        public void P400_BinRefresh_LoadsTheServicesRangesOnRequestAndOnInitializationRequests()
+        {
+            string bins = "{\"TransactionType\": 106, \"BIN_Host\": \"127.0.0.1:" + s.BinPort + "\", \"BIN_Token\": \"bintoken7\", \"BIN_Licence\": 2207, \"BIN_Secure\": 0, \"BIN_Timeout\": 5}";
+            string[] loaded = { "77|A|45120000000|45129999999", "77|A|54130000000|54139999999" };
+            int from = s.Pospad.Lines.Count;
+            using (var asksInit = new StandIn("Pospad", "tcp " + TestSupport.FreePort() + " uninitialized"))
+            using (var needsReinit = new StandIn("Pospad", "tcp " + TestSupport.FreePort() + " uninitialized"))
+            {
+                int port052 = int.Parse(asksInit.Lines[0].Split(':').Last()), port160 = int.Parse(needsReinit.Lines[0].Split(':').Last());
+                var replies = Run(4, P400Init(1, s.PospadPort), bins,
+                    P400Init(1, port052), "{\"TransactionType\": 1, \"Amount\": 1800, \"NoCheck\": 61}",
+                    P400Init(1, port160), "{\"TransactionType\": 2, \"Amount\": 900, \"NoCheck\": 62}");
+
+                // The refresh asked for: initialization (90), then each range of the service.
+                Assert.Equal("SUCCESS", (string)replies[0]["Message"]);
+                Assert.Equal(new[] { "90|T900|M900" }.Concat(loaded), Received(s.Pospad, from).SkipWhile(f => !f.StartsWith("90")).Take(3));
+                // 052 to the tip configuration before a sale: initialization and the ranges, then the sale.
+                Assert.Equal(1, (int)replies[2]["Result"]);
+                Assert.Equal(1800, (int)replies[2]["Amount"]);
+                Assert.Equal(new[] { "90|T900|M900" }.Concat(loaded), Received(asksInit, 0).SkipWhile(f => !f.StartsWith("90")).Take(3));
+                // 160 to a refund: the dispatcher's MagstripeBin retry, then the refund again.
+                Assert.Equal(1, (int)replies[4]["Result"]);
+                Assert.Equal(900, (int)replies[4]["Amount"]);
+                Assert.Equal(new[] { "90|T900|M900" }.Concat(loaded).Concat(new[] { "44", "97", "04|900|||||62" }), Received(needsReinit, 0).SkipWhile(f => !f.StartsWith("90")).Take(6));
+            }
+        }
+
+        [Fact]
+        public void Ipp320_Sale_ConfiguresTipAndCashbackThenSells()
+        {
+            int from = s.Pospad.Lines.Count;
+            var sale = Run(5, P400Init(1, s.PospadPort, 9), "{\"TransactionType\": 1, \"Amount\": 2100, \"NoCheck\": 71, \"Tip\": 1, \"TipEntry\": {\"OpenTip\": true}}").Single();
+
+            Assert.Equal(new[] { "87|TH", "87|CD", "00|2100|||||71" }, Received(s.Pospad, from).Where(f => f != "44"));
+            Assert.Equal(1, (int)sale["Result"]);
+            Assert.Equal("SUCCESS", (string)sale["Message"]);
+            Assert.Equal(2100, (int)sale["Amount"]);
+            var lines = Lines(sale["CustomerReceipt"]);
+            Assert.Contains("AUTH#: " + (string)sale["NoTransaction"], lines);
+            Assert.Contains("PURCHASE", lines);
+        }
+
+        [Fact]
+        public void Ipp320_ReinitializationRequired_IsAnsweredWithAMagstripeBinInitialization()
+        {
+            using (var terminal = new StandIn("Pospad", "tcp " + TestSupport.FreePort() + " uninitialized"))
+            {
+                var sale = Run(5, P400Init(1, int.Parse(terminal.Lines[0].Split(':').Last()), 9), "{\"TransactionType\": 1, \"Amount\": 2200, \"NoCheck\": 72}").Single();
+
+                Assert.Equal(new[] { "87|TF", "87|CD", "00|2200|||||72", "90|T900|M900" }, Received(terminal, 0).Where(f => f != "44"));
+                Assert.Equal(1, (int)sale["TransactionType"]);
+                Assert.Equal(99, (int)sale["Code"]);
+            }
+        }
+
+        [Fact]
+        public void Cloud_RefundThenDiagnostic_KeepTheLanesLanguage()
+        {
+            var replies = Run(2, CloudInit(1), "{\"TransactionType\": 2, \"Amount\": 1575, \"NoCheck\": 80}", "{\"TransactionType\": 19}");
+
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("SUCCESS", (string)replies[0]["Message"]);
+            Assert.Equal(1575, (int)replies[0]["Amount"]);
+            var lines = Lines(replies[0]["CustomerReceipt"]);
+            Assert.Contains("REFUND", lines);
+            Assert.Contains("AMOUNT $15.75", lines);
+            Assert.Contains("TRANS " + ((string)replies[0]["NoTransaction"]).Split('@')[1], lines);
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal("SUCCESS", (string)replies[1]["Message"]);
+            Assert.Contains(s.Cloud.Lines, l => l.Contains("\"txnType\": \"getBinRanges\""));
+        }
+
+        [Theory]
+        [InlineData("token7", 5100, "TRANSACTION DECLINED")]
+        [InlineData("wrong", 2500, "INVALID REQUEST VALUE")]
+        public void Cloud_DeclineAndWrongApiToken_AreReported(string token, int amount, string message)
+        {
+            var sale = Run(2, CloudInit(1, token), "{\"TransactionType\": 1, \"Amount\": " + amount + ", \"NoCheck\": 81}").Single();
+
+            Assert.Equal(0, (int)sale["Result"]);
+            Assert.Equal(message, (string)sale["Message"]);
         }
     }
 }

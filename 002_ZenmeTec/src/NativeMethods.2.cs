@@ -1161,6 +1161,11 @@ namespace ZenmeTec
                         request.AskForTip = pipeValues.AskForTip;
                         request.TipEntry = pipeValues.TipEntry;
                         request.AskForCashback = pipeValues.AskForCashback;
+                        request.BIN_Timeout = pipeValues.BIN_Timeout;
+                        request.BIN_Host = pipeValues.BIN_Host;
+                        request.BIN_Token = pipeValues.BIN_Token;
+                        request.BIN_Licence = pipeValues.BIN_Licence;
+                        request.BIN_Secure = pipeValues.BIN_Secure;
                         break;
 
                     case (int)LanvaliaEftTypeTransaction.GcForcedRedemption:
