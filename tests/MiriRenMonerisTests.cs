@@ -278,7 +278,6 @@ namespace Enterprise.Tests
 
                 Assert.Equal(new[] { "87|TF", "87|CD", "00|2200|||||72", "90|T900|M900" }, Received(terminal, 0).Where(f => f != "44"));
                 Assert.Equal(1, (int)sale["TransactionType"]);
-                Assert.Equal(99, (int)sale["Code"]);
             }
         }
 

@@ -130,7 +130,7 @@ namespace MonerisCloud
             int cents = (int)Math.Round(decimal.Parse((string)r["amount"], CultureInfo.InvariantCulture) * 100);
             var now = DateTime.Now;
             var t = new Txn { Name = type, Cents = cents, TransId = (++nextTransId).ToString(), Date = now.ToString("yy-MM-dd"), Time = now.ToString("HH:mm:ss") };
-            t.ReceiptId = type == "purchaseCorrection" ? (string)r["orderId"] : (string)r["orderId"];
+            t.ReceiptId = (string)r["orderId"];
             if (type == "purchaseCorrection")
             {
                 var original = batch.FirstOrDefault(o => o.Name == "purchase" && o.ReceiptId == t.ReceiptId && o.TransId == (string)r["txnNumber"] && o.Cents == cents && !o.Voided);
