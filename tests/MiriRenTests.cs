@@ -21,8 +21,9 @@ namespace Enterprise.Tests
 
         public MiriRenGateway() : this(false) { }
 
+        /// <param name="preload">The pty shim: MiriRen runs with it in LD_PRELOAD and opens serial port N as /dev/pts/N.</param>
         /// <param name="settings">more app settings of MiriRen.exe.config, as key, value, key, value…</param>
-        internal MiriRenGateway(bool byPassClose, params string[] settings)
+        internal MiriRenGateway(bool byPassClose, string preload = null, params string[] settings)
         {
             string bin = TestSupport.RepoPath("002_ZenmeTec", "bin", "Debug", "net48");
             Directory.CreateDirectory(Folder);
@@ -37,9 +38,11 @@ namespace Enterprise.Tests
                 int setting = Array.IndexOf(settings, (string)add.Attribute("key"));
                 if (setting >= 0) add.SetAttributeValue("value", settings[setting + 1]);
             }
+            if (preload != null)
+                xml.Descendants("appSettings").Single().Add(new XElement("add", new XAttribute("key", "SerialPortName"), new XAttribute("value", "/dev/pts/{0}")));
             xml.Save(config);
 
-            Process = TestSupport.StartMono(Path.Combine(Folder, "MiriRen.exe"), "", Folder);
+            Process = TestSupport.StartMono(Path.Combine(Folder, "MiriRen.exe"), "", Folder, false, preload);
             var until = DateTime.Now.AddSeconds(30);
             while (!File.Exists(SocketPath(5)) && DateTime.Now < until)
                 System.Threading.Thread.Sleep(100);

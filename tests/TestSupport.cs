@@ -29,7 +29,7 @@ namespace Enterprise.Tests
         }
 
         /// <summary>Starts exe under Mono with MONO_IOMAP=all, as the README runs the programs.</summary>
-        internal static Process StartMono(string exe, string args, string folder, bool redirect = false)
+        internal static Process StartMono(string exe, string args, string folder, bool redirect = false, string preload = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
             {
@@ -41,6 +41,7 @@ namespace Enterprise.Tests
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             // Mono's trust store of this run (cert-sync --user writes a whole store, so runs must not share one).
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(TlsFolder(), "config");
+            if (preload != null) psi.EnvironmentVariables["LD_PRELOAD"] = preload;
             return Process.Start(psi);
         }
 

@@ -9,6 +9,9 @@ namespace ZenmeTec
     {
         private string activeLogPath = "";
 
+        // The dispatcher swaps the POS language for Moneris: request.Language is English 0, French 1 here.
+        private enum Language { English = LanvaliaEftsDisplayLanguagesType.English, French = LanvaliaEftsDisplayLanguagesType.French }
+
         public bool OpenPort(IVelbeTecRequest request, IVelbeTecResponse response, IVelbeTecRequest pipeValues)
         {
             Boolean _success = true;
@@ -28,7 +31,7 @@ namespace ZenmeTec
                 pipeValues.NoDevice = request.NoDevice;
                 pipeValues.Timeout = request.Timeout;
                 pipeValues.CommunicationType = request.CommunicationType;
-                pipeValues.Language = request.OriginalLanguage;
+                if (request.TransactionType == (int)LanvaliaEftTypeTransaction.Initialization) pipeValues.Language = request.OriginalLanguage;
                 pipeValues.PrintOnPOS = request.PrintOnPOS;
                 pipeValues.NoMerchant = request.NoMerchant;
                 pipeValues.CurrencyCode = request.CurrencyCode;
