@@ -32,11 +32,26 @@ namespace Enterprise.Tests
             System.Threading.Thread.Sleep(2000);
         }
 
+        Process restarted;
+
+        /// <summary>Stops MiriRen and starts it again in its folder: the lanes forget what they kept, Miriren.ini stays.</summary>
+        public void RestartMiriRen()
+        {
+            Process running = restarted ?? Gateway.Process;
+            running.Kill();
+            running.WaitForExit(10000);
+            for (int lane = 1; lane <= 5; lane++)
+                File.Delete(Gateway.SocketPath(lane));
+            restarted = TestSupport.StartMono(Path.Combine(Gateway.Folder, "MiriRen.exe"), "", Gateway.Folder);
+            for (var until = DateTime.Now.AddSeconds(30); !File.Exists(Gateway.SocketPath(5)) && DateTime.Now < until;)
+                System.Threading.Thread.Sleep(100);
+        }
+
         static string Stub(string name) => TestSupport.RepoPath("stubs", name, "bin", "Debug", "net48", name + ".exe");
 
         public void Dispose()
         {
-            foreach (Process p in standIns)
+            foreach (Process p in standIns.Concat(new[] { restarted }).Where(p => p != null))
             {
                 if (!p.HasExited) p.Kill();
                 p.Dispose();
@@ -115,6 +130,75 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void PayFactoCA_Void_CancelsThePurchaseByItsNumberOnce()
+        {
+            var purchase = Run(1, PayFactoCA(1, "pfca-void"), "{\"TransactionType\": 1, \"Amount\": 1500, \"NoCheck\": 61}")[1];
+            string cancel = "{\"TransactionType\": 24, \"Amount\": 1500, \"NoCheck\": 61, \"NoTransaction\": \"" + (string)purchase["NoTransaction"] + "\"}";
+            var r = Run(1, PayFactoCA(0, "pfca-void"), cancel, cancel);
+
+            Assert.Equal(1, (int)r[1]["Result"]);
+            Assert.Equal("SUCCÈS", (string)r[1]["Message"]);
+            Assert.Equal(1500, (int)r[1]["Total"]);
+            Assert.NotEqual((string)purchase["NoTransaction"], (string)r[1]["NoTransaction"]);
+            string merchant = Lines(r[1]["MerchantReceipt"]);
+            Assert.Contains("ANNULATION", merchant);
+            Assert.Matches("NUMÉRO DE FACTURE: +000000000061", merchant);
+            Assert.Equal(0, (int)r[2]["Result"]);
+            Assert.Equal("ALREADY VOIDED (12)", (string)r[2]["Message"]);
+        }
+
+        [Fact]
+        public void PayFactoCA_Completion_IsPostedForTheRequestedAmount()
+        {
+            string log = gateway.LogPath("pfca-completion");
+            var reply = Run(1, PayFactoCA(1, "pfca-completion"), "{\"TransactionType\": 6, \"Amount\": 800, \"NoCheck\": 62, \"NoTransaction\": \"000000000001\"}")[1];
+
+            // The processor posts the completion and reads nothing back: Result 0 with its default text.
+            Assert.Equal(0, (int)reply["Result"]);
+            Assert.Equal("SUCCESS", (string)reply["Message"]);
+            string text = File.ReadAllText(log);
+            Assert.Contains("InvoiceNumber=000000000062", text.Substring(text.LastIndexOf("PF #1 <- ")));
+            Assert.Contains("\"ReturnCode\":\"00\"", text.Substring(text.LastIndexOf("PF #1 -> ")));
+            Assert.Contains("\"Amount\":\"800\"", text.Substring(text.LastIndexOf("PF #1 -> ")));
+        }
+
+        [Fact]
+        public void PayFactoCA_Recover_AsksTheGatewayForTheLastTransaction()
+        {
+            string log = gateway.LogPath("pfca-recover");
+            var r = Run(1, PayFactoCA(0, "pfca-recover"), "{\"TransactionType\": 1, \"Amount\": 900, \"NoCheck\": 63}", "{\"TransactionType\": 19}");
+
+            Assert.Equal(0, (int)r[2]["Result"]);
+            Assert.Equal("SUCCÈS", (string)r[2]["Message"]);
+            string text = File.ReadAllText(log);
+            string answer = text.Substring(text.LastIndexOf("PF #1 -> "));
+            Assert.Contains("\"TransactionNumber\":\"" + (string)r[1]["NoTransaction"] + "\"", answer);
+            Assert.Contains("\"Amount\":\"900\"", answer);
+        }
+
+        [Fact]
+        public void PayFactoCA_CloseBatch_AfterARestart_ReadsTheBatchNumberBackFromMiriRenIni()
+        {
+            // Close what the other tests left open; then a purchase and a refund in the new batch.
+            Assert.Equal(1, (int)Run(1, PayFactoCA(1, "pfca-close"), "{\"TransactionType\": 1, \"Amount\": 100, \"NoCheck\": 70}", "{\"TransactionType\": 13}")[2]["Result"]);
+            var day = Run(1, PayFactoCA(1, "pfca-close"), "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 71}", "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 72}");
+            string batch = ((int)day[1]["NoBatch"]).ToString("0000");
+            s.RestartMiriRen();
+
+            var r = Run(1, PayFactoCA(1, "pfca-close"), "{\"TransactionType\": 13}", "{\"TransactionType\": 13}");
+
+            Assert.Equal(1, (int)r[1]["Result"]);
+            Assert.Equal("SUCCESS", (string)r[1]["Message"]);
+            string report = Lines(r[1]["MerchantReceipt"]);
+            Assert.Contains("CLOSE BATCH", report);
+            Assert.Matches("BATCH #: +" + batch, report);
+            Assert.Matches("TOTAL: +\\$7\\.00", report);
+            // The next close reads the same number again: that batch is closed now.
+            Assert.Equal(0, (int)r[2]["Result"]);
+            Assert.Equal("BATCH " + batch + " IS NOT OPEN", (string)r[2]["Message"]);
+        }
+
+        [Fact]
         public void CardConnect_SaleWithTip_ConnectsAsksTheTipAndCapturesTheTotal()
         {
             var r = Run(2, CardConnect(1, "cc-sale"), "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 42}");
@@ -161,6 +245,57 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void CardConnect_AuthThenCapture_CapturesTheAuthorisationForTheFinalAmount()
+        {
+            var auth = Run(2, CardConnect(1, "cc-auth-only"), "{\"TransactionType\": 5, \"Amount\": 2000, \"NoCheck\": 61}")[1];
+
+            Assert.Equal(1, (int)auth["Result"]);
+            Assert.Equal("APPROVAL", (string)auth["Message"]);
+            Assert.Equal(2000, (int)auth["Total"]);
+            Assert.Contains("TRANSACTION TYPE: AUTHORIZATION", Lines(auth["CustomerReceipt"]));
+            var capture = Run(2, CardConnect(1, "cc-capture"), "{\"TransactionType\": 6, \"Amount\": 2500, \"NoCheck\": 61, \"NoTransaction\": \"" + (string)auth["NoTransaction"] + "\"}")[1];
+            Assert.Equal(1, (int)capture["Result"]);
+            Assert.Equal(2500, (int)capture["Total"]);
+            Assert.Equal((string)auth["NoTransaction"], (string)capture["NoTransaction"]);
+            string receipt = Lines(capture["MerchantReceipt"]);
+            Assert.Contains("TRANSACTION TYPE: CAPTURE", receipt);
+            Assert.Contains("$25.00", receipt);
+            Assert.Equal("", (string)capture["CustomerReceipt"]);
+        }
+
+        [Fact]
+        public void CardConnect_Void_CancelsTheAuthorisationOnce()
+        {
+            var auth = Run(2, CardConnect(1, "cc-void"), "{\"TransactionType\": 5, \"Amount\": 700, \"NoCheck\": 62}")[1];
+            string cancel = "{\"TransactionType\": 24, \"Amount\": 700, \"NoCheck\": 62, \"NoTransaction\": \"" + (string)auth["NoTransaction"] + "\"}";
+            var r = Run(2, CardConnect(1, "cc-void"), cancel, cancel);
+
+            Assert.Equal(1, (int)r[1]["Result"]);
+            Assert.Equal(700, (int)r[1]["Total"]);
+            Assert.Equal((string)auth["NoTransaction"], (string)r[1]["NoTransaction"]);
+            Assert.Contains("TRANSACTION TYPE: VOID", Lines(r[1]["MerchantReceipt"]));
+            Assert.Equal(0, (int)r[2]["Result"]);
+            Assert.Equal("TXN NOT FOUND", (string)r[2]["Message"]);
+        }
+
+        [Fact]
+        public void CardConnect_CloseBatch_ReportsTheSettlementOfTheCapturedTransactions()
+        {
+            // The first close empties the batch of the other tests; the auth of 4.00 is never captured.
+            var r = Run(2, CardConnect(1, "cc-close"), "{\"TransactionType\": 13}", "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 63}",
+                "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 64}", "{\"TransactionType\": 5, \"Amount\": 400, \"NoCheck\": 65}", "{\"TransactionType\": 13}", "{\"TransactionType\": 13}");
+
+            Assert.Equal(1, (int)r[5]["Result"]);
+            Assert.Equal("SUCCESS", (string)r[5]["Message"]);
+            string report = Lines(r[5]["MerchantReceipt"]);
+            Assert.Matches("NO BATCH: \\d+", report);
+            Assert.Matches("CHARGE TOTAL: +\\$11\\.50", report);
+            Assert.Matches("REFUND TOTAL: +\\$3\\.00", report);
+            Assert.Equal(0, (int)r[6]["Result"]);
+            Assert.Equal("BATCH ALREADY CLOSED", (string)r[6]["Message"]);
+        }
+
+        [Fact]
         public void CardConnect_WrongAuthorization_IsRefusedAndReported()
         {
             var sale = Run(2, CardConnect(1, "cc-auth", "WRONG"), "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 44}")[1];
@@ -174,6 +309,7 @@ namespace Enterprise.Tests
         [InlineData(1, 1, 1250, "EMVSALE", "TRANSACTION NOT COMPLETED")]
         [InlineData(2, 0, 300, "EMVRETURN", "TRANSACTION NON COMPLETÉE")]
         [InlineData(19, 1, 0, "PING", "TRANSACTION NOT COMPLETED")]
+        [InlineData(13, 1, 0, "CLOSEBATCH", "TRANSACTION NOT COMPLETED")]
         public void PayFactoUSA_ReachesThePluginWhoseLicenceIsRefused(int type, int language, int amount, string pluginType, string message)
         {
             string log = "pfusa" + type;
@@ -201,7 +337,7 @@ namespace Enterprise.Tests
         }
 
         [Theory]
-        [InlineData(12, 20, 5, 1, "OPERATION NOT SUPPORTED")]
+        [InlineData(12, 20, 98, 1, "OPERATION NOT SUPPORTED")]
         [InlineData(12, 20, 4, 0, "OPERATION NON SUPPORTÉE")]
         [InlineData(12, 8, 20, 1, "TERMINAL NOT SUPPORTED")]
         [InlineData(14, 18, 4, 1, "OPERATION NOT SUPPORTED")]
@@ -260,12 +396,31 @@ namespace Enterprise.Tests
         [InlineData(106, 1, "TRANSACTION COMPLETE")]
         [InlineData(96, 1, "TRANSACTION COMPLETE")]
         [InlineData(97, 1, "TRANSACTION COMPLETE")]
+        [InlineData(108, 0, "TRANSACTION COMPLETEE")]
         public void GlobalUK_AdministrativeTasks_AreSentToTheTerminal(int type, int language, string message)
         {
             var reply = Run(4, GlobalUK(language, "uk-admin"), "{\"TransactionType\": " + type + "}")[1];
 
             Assert.Equal(1, (int)reply["Result"]);
             Assert.Equal(message, (string)reply["Message"]);
+        }
+
+        [Theory]
+        [InlineData(8, 0, "TRANSACTION COMPLETEE", "TRANSACTIONS 0001")]
+        [InlineData(14, 1, "XBAL COMPLETED", "TRANSACTIONS 0001")]
+        [InlineData(13, 1, "EOD COMPLETED", "TRANSACTIONS 0000")]
+        [InlineData(15, 1, "ZBAL COMPLETED", "TRANSACTIONS 0000")]
+        public void GlobalUK_Reports_AreFetchedFromTheTerminalAfterTheRequest(int type, int language, string message, string count)
+        {
+            // EOD first, so the terminal counts only the sale before the report.
+            var r = Run(4, GlobalUK(language, "uk-report"), "{\"TransactionType\": 13}", "{\"TransactionType\": 1, \"Amount\": 500, \"NoCheck\": 45}", "{\"TransactionType\": " + type + "}");
+
+            var reply = r[3];
+            Assert.Equal(1, (int)reply["Result"]);
+            Assert.Equal(message, (string)reply["Message"]);
+            string report = Lines(reply["ReportDetail"]);
+            Assert.Contains("STAND-IN TERMINAL", report);
+            Assert.Contains(count, report);
         }
 
         [Fact]

@@ -1125,6 +1125,13 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                    case (int)LanvaliaEftTypeTransaction.EftVoid:
+                    case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                    case (int)LanvaliaEftTypeTransaction.Reconciling:
+                    case (int)LanvaliaEftTypeTransaction.TransactionLog:
+                    case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
+                    case (int)LanvaliaEftTypeTransaction.EodQualifier:
+                    case (int)LanvaliaEftTypeTransaction.Registration:
                         request.Acquirer = pipeValues.Acquirer;
                         request.PipeName = pipeValues.PipeName;
                         request.Language = pipeValues.Language;
@@ -1309,6 +1316,8 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                    case (int)LanvaliaEftTypeTransaction.EftVoid:
+                    case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
                         request.Amount = newRequest.Amount;
                         request.NoCheck = newRequest.NoCheck;
                         request.NoCard = newRequest.NoCard;
@@ -2501,6 +2510,9 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -3180,6 +3192,10 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
+                            case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -3257,6 +3273,7 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                             case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                             case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
