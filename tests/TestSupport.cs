@@ -58,7 +58,7 @@ namespace Enterprise.Tests
                 string dir = Path.Combine(Path.GetTempPath(), "tls-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(dir);
                 File.WriteAllText(Path.Combine(dir, "ext.cnf"), "subjectAltName=DNS:localhost\nextendedKeyUsage=serverAuth\n");
-                Run(dir, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj /CN=EnterpriseTestCA");
+                Run(dir, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -days 30 -subj /CN=EnterpriseTestCA-" + Path.GetFileName(dir));
                 Run(dir, "openssl", "req -newkey rsa:2048 -nodes -keyout localhost.key -out localhost.csr -subj /CN=localhost");
                 Run(dir, "openssl", "x509 -req -in localhost.csr -CA ca.pem -CAkey ca.key -CAcreateserial -days 30 -extfile ext.cnf -out localhost.pem");
                 Run(dir, "openssl", "pkcs12 -export -inkey localhost.key -in localhost.pem -out localhost.pfx -passout pass:test -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
