@@ -109,10 +109,10 @@ namespace Enterprise.Tests
             Assert.Contains("<- 57|0", log.Take(purchase));
         }
 
-        string CloudInit(int language, string token = "token7") =>
+        string CloudInit(int language, string token = "token7", string terminal = "P4007", int askForTip = 0) =>
             "{\"TransactionType\": 20, \"Acquirer\": 4, \"Language\": " + language + ", \"LogPath\": \"" + s.Gateway.LogPath("cloud") +
             "\", \"DeviceModel\": 14, \"CfgAddressA\": \"localhost:" + s.CloudPort + "\", \"Username\": \"store7\", \"Password\": \"" + token +
-            "\", \"NoDevice\": \"P4007\", \"Timeout\": 5000, \"PrintOnPOS\": 1}";
+            "\", \"NoDevice\": \"" + terminal + "\", \"AskForTip\": " + askForTip + ", \"Timeout\": 5000, \"PrintOnPOS\": 1}";
 
         [Theory]
         [InlineData(1, "SUCCESS")]
@@ -204,6 +204,61 @@ namespace Enterprise.Tests
             Assert.Equal(1, (int)read["Result"]);
             Assert.Equal("SUCCES", (string)read["Message"]);
             Assert.Equal("4512000000001234=2912101", (string)read["Track2"]);
+        }
+
+        [Theory]
+        [InlineData(1, 24, "11", "PURCHASE CORRECTION")]
+        [InlineData(2, 29, "12", "REFUND CORRECTION")]
+        public void P400Tcp_Correction_VoidsTheOriginalByItsApproval(int original, int correction, string command, string name)
+        {
+            int from = s.Pospad.Lines.Count;
+            var first = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": " + original + ", \"Amount\": 1425, \"NoCheck\": 48}").Single();
+            string auth = (string)first["NoTransaction"];
+            var replies = Run(1, P400Init(1, s.PospadPort),
+                "{\"TransactionType\": " + correction + ", \"Amount\": 1425, \"NoCheck\": 48, \"NoTransaction\": \"" + auth + "\"}",
+                "{\"TransactionType\": " + correction + ", \"Amount\": 1425, \"NoCheck\": 48, \"NoTransaction\": \"" + auth + "\"}");
+
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("TRANSACTION COMPLETED", (string)replies[0]["Message"]);
+            Assert.Equal(1425, (int)replies[0]["Amount"]);
+            Assert.Contains(command + "|1425|||||48|||" + auth, Received(s.Pospad, from));
+            var lines = Lines(replies[0]["CustomerReceipt"]);
+            Assert.Contains(name, lines);
+            Assert.Contains("AUTH # " + (string)replies[0]["NoTransaction"], lines);
+            Assert.NotEqual(auth, (string)replies[0]["NoTransaction"]);
+            // The original is voided: a second correction of it is refused.
+            Assert.Equal(0, (int)replies[1]["Result"]);
+            Assert.Equal("TRANSACTION DECLINED", (string)replies[1]["Message"]);
+        }
+
+        [Fact]
+        public void P400Tcp_BatchClose_ReportsTheTotalsOfTheBatch()
+        {
+            var replies = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": 13}",
+                "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 49}", "{\"TransactionType\": 1, \"Amount\": 2550, \"NoCheck\": 50}",
+                "{\"TransactionType\": 2, \"Amount\": 400, \"NoCheck\": 51}", "{\"TransactionType\": 13}");
+
+            var close = replies[4];
+            Assert.Equal(1, (int)close["Result"]);
+            Assert.Equal("SUCCESS", (string)close["Message"]);
+            var report = Lines(close["ReportDetail"]);
+            Assert.Contains("PURCHASES          2            $35.50", report);
+            Assert.Contains("REFUNDS            1            -$4.00", report);
+            Assert.Contains("NET TOTAL          1            $31.50", report);
+        }
+
+        [Theory]
+        [InlineData(18, "90|T900|M900")]
+        [InlineData(16, "85|R|localhost|9999|1")]
+        public void P400Tcp_InitializationAndCodeDownload_AreSentToTheTerminal(int type, string command)
+        {
+            int from = s.Pospad.Lines.Count;
+            string init = P400Init(0, s.PospadPort).Replace("}", ", \"CfgAddressB\": \"localhost\", \"CfgPortB\": 9999}");
+            var reply = Run(1, init, "{\"TransactionType\": " + type + "}").Single();
+
+            Assert.Equal(1, (int)reply["Result"]);
+            Assert.Equal("TRANSACTION COMPLETEE", (string)reply["Message"]);
+            Assert.Contains(command, Received(s.Pospad, from));
         }
 
         [Fact]
@@ -307,6 +362,72 @@ namespace Enterprise.Tests
 
             Assert.Equal(0, (int)sale["Result"]);
             Assert.Equal(message, (string)sale["Message"]);
+        }
+
+        [Fact]
+        public void Cloud_PurchaseCorrection_VoidsTheSaleByItsIds()
+        {
+            var sale = Run(2, CloudInit(1), "{\"TransactionType\": 1, \"Amount\": 1890, \"NoCheck\": 82}").Single();
+            string ids = (string)sale["NoTransaction"];
+            string correction = "{\"TransactionType\": 24, \"Amount\": 1890, \"NoCheck\": 82, \"NoTransaction\": \"" + ids + "\"}";
+            var replies = Run(2, CloudInit(1), correction, correction);
+
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            Assert.Equal("SUCCESS", (string)replies[0]["Message"]);
+            Assert.Equal(1890, (int)replies[0]["Amount"]);
+            var lines = Lines(replies[0]["CustomerReceipt"]);
+            Assert.Contains("PURCHASECORRECTION", lines);
+            Assert.Contains("RECEIPT " + ids.Split('@')[0], lines);
+            Assert.Contains(s.Cloud.Lines, l => l.Contains("\"txnNumber\": \"" + ids.Split('@')[1] + "\""));
+            // The sale is voided: a second correction of it is refused.
+            Assert.Equal(0, (int)replies[1]["Result"]);
+        }
+
+        [Fact]
+        public void Cloud_BatchClose_ReportsTheTotalsOfTheBatch()
+        {
+            var replies = Run(2, CloudInit(1), "{\"TransactionType\": 13}",
+                "{\"TransactionType\": 1, \"Amount\": 1200, \"NoCheck\": 83}", "{\"TransactionType\": 1, \"Amount\": 805, \"NoCheck\": 84}",
+                "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 85}", "{\"TransactionType\": 13}");
+
+            var close = replies[4];
+            Assert.Equal(1, (int)close["Result"]);
+            Assert.Equal("SUCCESS", (string)close["Message"]);
+            var report = Lines(close["ReportDetail"]);
+            Assert.Contains("TERMINAL: P4007", report);
+            Assert.Contains("PURCHASES          2            $20.05", report);
+            Assert.Contains("REFUNDS            1            -$3.00", report);
+        }
+
+        [Fact]
+        public void Cloud_Initialization_SetsTheTipPrompt()
+        {
+            int from = s.Cloud.Lines.Count;
+            var reply = Run(2, CloudInit(0, askForTip: 1), "{\"TransactionType\": 18}").Single();
+
+            Assert.Equal(1, (int)reply["Result"]);
+            Assert.Equal("SUCCÈS", (string)reply["Message"]);
+            var log = s.Cloud.Lines.Skip(from).ToList();
+            Assert.Contains(log, l => l.Contains("\"txnType\": \"initialization\""));
+            Assert.Contains("tip settings: {\"enableTip\":\"1\",\"displayPercentageSelection\":\"1\",\"displayAmountSelection\":\"1\",\"predefinedPercentage1\":\"10\",\"predefinedPercentage2\":\"15\",\"predefinedPercentage3\":\"18\"}", log);
+        }
+
+        [Fact]
+        public void Cloud_PairAndUnpair_OpenAndCloseTheTerminalToSales()
+        {
+            string sale = "{\"TransactionType\": 1, \"Amount\": 650, \"NoCheck\": 86}";
+            var replies = Run(2, CloudInit(1, terminal: "P4008"), sale, "{\"TransactionType\": 76, \"Token\": \"PAIR-4008\"}", sale,
+                "{\"TransactionType\": 77}", sale);
+
+            Assert.Equal(0, (int)replies[0]["Result"]);
+            Assert.Equal("UNABLE TO LOCATE PINPAD", (string)replies[0]["Message"]);
+            Assert.Equal(1, (int)replies[1]["Result"]);
+            Assert.Equal("SUCCESS", (string)replies[1]["Message"]);
+            Assert.Equal(1, (int)replies[2]["Result"]);
+            Assert.Equal(650, (int)replies[2]["Amount"]);
+            Assert.Equal(1, (int)replies[3]["Result"]);
+            Assert.Equal(0, (int)replies[4]["Result"]);
+            Assert.Contains(s.Cloud.Lines, l => l.Contains("\"pairingToken\": \"PAIR-4008\""));
         }
     }
 }

@@ -1125,6 +1125,13 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                    case (int)LanvaliaEftTypeTransaction.Reconciling:
+                    case (int)LanvaliaEftTypeTransaction.EftCallTMS:
+                    case (int)LanvaliaEftTypeTransaction.EftReset:
+                    case (int)LanvaliaEftTypeTransaction.EftVoid:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                    case (int)LanvaliaEftTypeTransaction.EftPair:
+                    case (int)LanvaliaEftTypeTransaction.EftUnpair:
                         request.Acquirer = pipeValues.Acquirer;
                         request.PipeName = pipeValues.PipeName;
                         request.Language = pipeValues.Language;
@@ -1314,6 +1321,8 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                    case (int)LanvaliaEftTypeTransaction.EftVoid:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
                         request.Amount = newRequest.Amount;
                         request.NoCheck = newRequest.NoCheck;
                         request.NoCard = newRequest.NoCard;
@@ -1346,6 +1355,7 @@ namespace ZenmeTec
                         break;
 
                     case (int)LanvaliaEftTypeTransaction.TokenUpdate:
+                    case (int)LanvaliaEftTypeTransaction.EftPair:
                         request.Token = newRequest.Token;
                         break;
 
@@ -1946,6 +1956,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.TokenUpdate:
                             case (int)LanvaliaEftTypeTransaction.TokenDelete:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.EftPair:
+                            case (int)LanvaliaEftTypeTransaction.EftUnpair:
                                 monerisCloudPayment.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2000,6 +2015,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
                             case (int)LanvaliaEftTypeTransaction.ReadCardTrack2:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.EftCallTMS:
                                 bool bResultToReturn = false;
 
                                 if (request.TransactionType == (int)LanvaliaEftTypeTransaction.Sale)
