@@ -1132,6 +1132,11 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
                     case (int)LanvaliaEftTypeTransaction.EodQualifier:
                     case (int)LanvaliaEftTypeTransaction.Registration:
+                    case (int)LanvaliaEftTypeTransaction.EftCallTMS:
+                    case (int)LanvaliaEftTypeTransaction.EftReset:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                    case (int)LanvaliaEftTypeTransaction.EftPair:
+                    case (int)LanvaliaEftTypeTransaction.EftUnpair:
                         request.Acquirer = pipeValues.Acquirer;
                         request.PipeName = pipeValues.PipeName;
                         request.Language = pipeValues.Language;
@@ -1323,6 +1328,7 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
                     case (int)LanvaliaEftTypeTransaction.EftVoid:
                     case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
                         request.Amount = newRequest.Amount;
                         request.NoCheck = newRequest.NoCheck;
                         request.NoCard = newRequest.NoCard;
@@ -1355,6 +1361,7 @@ namespace ZenmeTec
                         break;
 
                     case (int)LanvaliaEftTypeTransaction.TokenUpdate:
+                    case (int)LanvaliaEftTypeTransaction.EftPair:
                         request.Token = newRequest.Token;
                         break;
 
@@ -1955,6 +1962,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.TokenUpdate:
                             case (int)LanvaliaEftTypeTransaction.TokenDelete:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.EftPair:
+                            case (int)LanvaliaEftTypeTransaction.EftUnpair:
                                 monerisCloudPayment.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2009,6 +2021,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
                             case (int)LanvaliaEftTypeTransaction.ReadCardTrack2:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.EftCallTMS:
                                 bool bResultToReturn = false;
 
                                 if (request.TransactionType == (int)LanvaliaEftTypeTransaction.Sale)
