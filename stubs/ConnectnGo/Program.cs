@@ -15,16 +15,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace ConnectnGo
 {
@@ -33,7 +26,6 @@ namespace ConnectnGo
     static class Program
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly object Gate = new object();
         static readonly List<string[]> Clients = new List<string[]>();
         static readonly Dictionary<string, JObject> Wallets = new Dictionary<string, JObject>();
         static readonly Dictionary<string, string> Tokens = new Dictionary<string, string>(); // access token -> tenant
@@ -68,64 +60,15 @@ namespace ConnectnGo
                         ["external_products"] = new JArray(new JObject { ["id"] = 1, ["external_id"] = s[8], ["name"] = s[8], ["productengine"] = new JObject { ["id"] = 1, ["name"] = "Lanvalia POS" } }),
                         ["external_categories"] = new JArray() });
             }
-            var certificate = new X509Certificate2(args[1], args[2]);
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            Console.WriteLine("Connect'n'Go stand-in on https://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            while (true)
+            var server = new HttpServer(int.Parse(args[0]), args[1], args[2], r =>
             {
-                TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => Serve(client, certificate)) { IsBackground = true }.Start();
-            }
-        }
-
-        /// <summary>One HTTP/1.1 request over TLS, answered with Connection: close.</summary>
-        static void Serve(TcpClient client, X509Certificate2 certificate)
-        {
-            try
-            {
-                using (client)
-                using (var ssl = new SslStream(client.GetStream(), false))
-                {
-                    ssl.ReadTimeout = 10000;
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    var head = new List<byte>();
-                    while (!(head.Count >= 4 && head[head.Count - 4] == '\r' && head[head.Count - 3] == '\n' && head[head.Count - 2] == '\r' && head[head.Count - 1] == '\n'))
-                    {
-                        int b = ssl.ReadByte();
-                        if (b < 0) return;
-                        head.Add((byte)b);
-                    }
-                    string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    string[] first = lines[0].Split(' ');
-                    var headers = lines.Skip(1).Select(l => l.Split(new[] { ':' }, 2)).ToDictionary(h => h[0].Trim().ToLowerInvariant(), h => h[1].Trim());
-                    if (headers.TryGetValue("expect", out string expect) && expect.StartsWith("100"))
-                        Send(ssl, "HTTP/1.1 100 Continue\r\n\r\n");
-                    var body = new byte[headers.TryGetValue("content-length", out string length) ? int.Parse(length) : 0];
-                    for (int read = 0, n; read < body.Length; read += n)
-                        if ((n = ssl.Read(body, read, body.Length - read)) <= 0) break;
-                    string text = Encoding.UTF8.GetString(body);
-                    Console.WriteLine("<- " + first[0] + " " + first[1] + " " + text);
-                    int status = 200;
-                    JToken answer;
-                    lock (Gate)
-                        answer = Answer(first[0], first[1].Split('?')[0], headers, text, ref status);
-                    string json = answer.ToString(Newtonsoft.Json.Formatting.None);
-                    Console.WriteLine("-> " + status + " " + json);
-                    byte[] bytes = Encoding.UTF8.GetBytes(json);
-                    Send(ssl, "HTTP/1.1 " + status + " " + (status < 300 ? "OK" : "Error") + "\r\nContent-Type: application/json\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
-                    ssl.Write(bytes);
-                    ssl.Flush();
-                }
-            }
-            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
-        }
-
-        static void Send(Stream stream, string text)
-        {
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Flush();
+                int status = 200;
+                JToken answer = Answer(r.Method, r.Target.Split('?')[0], r.Headers, r.Body, ref status);
+                return new HttpReply(answer.ToString(Newtonsoft.Json.Formatting.None), status);
+            }) { AnswerExceptions = false };
+            Console.WriteLine("Connect'n'Go stand-in on https://localhost:" + server.Port);
+            server.Run();
+            return 0;
         }
 
         static JToken Answer(string method, string path, Dictionary<string, string> headers, string body, ref int status)

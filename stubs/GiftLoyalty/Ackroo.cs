@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace GiftLoyalty
 {
@@ -30,7 +31,7 @@ namespace GiftLoyalty
 
         static HttpReply Error(string key) => new HttpReply(new JObject { ["error"] = key }.ToString());
 
-        public HttpReply Handle(HttpRequest r)
+        public HttpReply Handle(HttpRequestData r)
         {
             if (r.Header("Authorization") != "Bearer " + token) return Error("Unauthorized");
             if (r["device_id"] != device) return Error("DeviceInvalid");

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace GiftLoyalty
 {
@@ -45,7 +46,7 @@ namespace GiftLoyalty
 
         static string Money(long cents) => "$" + Program.Dollars(cents);
 
-        public HttpReply Handle(HttpRequest r)
+        public HttpReply Handle(HttpRequestData r)
         {
             string path = r.Path.Trim('/');
             if (path == "api_get_token")
@@ -57,7 +58,7 @@ namespace GiftLoyalty
                 reply.Headers["X-Token-Expiry"] = tokens[token].ToString("R");
                 return reply;
             }
-            string bearer = r.Header("Authorization");
+            string bearer = r.Header("Authorization") ?? "";
             if (!bearer.StartsWith("Bearer ") || !tokens.TryGetValue(bearer.Substring(7), out var expiry) || expiry < DateTime.UtcNow)
                 return Fail("Invalid or expired token", 401);
 

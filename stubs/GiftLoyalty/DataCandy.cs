@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using StandIns;
 
 namespace GiftLoyalty
 {
@@ -41,7 +42,7 @@ namespace GiftLoyalty
 
         string Fail(bool fr, int code, string en, string french) => Reply(("LNG", fr ? "fr" : "en"), ("RES", code), ("MSG", fr ? french : en));
 
-        public HttpReply Handle(HttpRequest r)
+        public HttpReply Handle(HttpRequestData r)
         {
             if (r.Path == "/api2/cardcreation/eloyalty") return new HttpReply(VirtualCard(r)) { ContentType = "text/plain" };
             if (!r.Path.StartsWith("/ms2v2/trx/") || !r.Path.EndsWith("/fit/")) return new HttpReply("not found", 404);
@@ -54,7 +55,7 @@ namespace GiftLoyalty
             return new HttpReply(body) { ContentType = "text/plain" };
         }
 
-        string Prepaid(HttpRequest r, bool fr)
+        string Prepaid(HttpRequestData r, bool fr)
         {
             string number = r["CID"] ?? "";
             cards.TryGetValue(number, out var card);
@@ -99,7 +100,7 @@ namespace GiftLoyalty
         }
 
         /// <summary>A money operation waiting for its commit: TCN, amount and the balance it will leave.</summary>
-        string Pending(HttpRequest r, string number, Card card, long delta, Entry cancels = null)
+        string Pending(HttpRequestData r, string number, Card card, long delta, Entry cancels = null)
         {
             string tcn = (++lastTcn).ToString();
             journal[tcn] = new Entry { Card = number, Delta = delta, Cancels = cancels };

@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using StandIns;
 
 namespace GiftLoyalty
 {
@@ -32,7 +33,7 @@ namespace GiftLoyalty
         string Balances(Account a) => Reply(("PTT", a.Earned), ("BLT", D(a.Earned / 100m)), ("PTA", a.Points), ("BLA", D(a.Points / 100m)),
             ("LOYREDEEMABLE", a.Points > 0 ? "yes" : "no"));
 
-        string Loyalty(HttpRequest r, bool fr)
+        string Loyalty(HttpRequestData r, bool fr)
         {
             string lng = r["LNG"];
             if (r["PRG"] == "sys" && r["TRX"] == "pfi")
@@ -133,7 +134,7 @@ namespace GiftLoyalty
                 account.Rewards.Add(new Reward { Sku = "1001", Label = "FREE COFFEE", Rid = (++lastRid).ToString() });
         }
 
-        string VirtualCard(HttpRequest r)
+        string VirtualCard(HttpRequestData r)
         {
             if (r.Header("Authorization") != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(appUser + ":" + appPassword)))
                 return "<response status=\"error\" message=\"Unauthorized\"/>";

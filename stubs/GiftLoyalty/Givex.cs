@@ -5,8 +5,8 @@
 // (user, txCode, code) already done gets the same answer without being done twice.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using System.Net.Security;
 using System.Text;
 
 namespace GiftLoyalty
@@ -31,7 +31,7 @@ namespace GiftLoyalty
                 cards[seed.Key] = new Card { Number = seed.Key, Balance = Program.Cents(seed.Value[0]).Value, Pin = seed.Value.Length > 1 ? seed.Value[1] : "" };
         }
 
-        public void Serve(SslStream ssl)
+        public void Serve(Stream ssl)
         {
             var buffer = new List<byte>();
             int b;

@@ -11,15 +11,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
+using StandIns;
 
 namespace SeeMyApps
 {
@@ -50,43 +46,29 @@ namespace SeeMyApps
                 else
                     Accounts[seed[1]] = new Account { Card = seed[1], Points = int.Parse(seed[2]), PointValue = decimal.Parse(seed[3], Inv), Gift = decimal.Parse(seed[4], Inv) };
             }
-            var certificate = new X509Certificate2(args[1], args[2]);
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            Console.WriteLine("SeeMyApps stand-in on localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            while (true)
-            {
-                TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => Serve(client, certificate)) { IsBackground = true }.Start();
-            }
+            var server = new StreamServer(int.Parse(args[0]), args[1], args[2], Serve);
+            Console.WriteLine("SeeMyApps stand-in on localhost:" + server.Port);
+            server.Run();
+            return 0;
         }
 
-        static void Serve(TcpClient client, X509Certificate2 certificate)
+        static void Serve(Stream stream)
         {
-            try
-            {
-                using (client)
-                using (var ssl = new SslStream(client.GetStream(), false))
-                {
-                    ssl.ReadTimeout = 10000;
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    var text = new StringBuilder();
-                    var buffer = new byte[4096];
-                    int n;
-                    while (text.ToString().IndexOf("</sma>", StringComparison.Ordinal) < 0 && (n = ssl.Read(buffer, 0, buffer.Length)) > 0)
-                        text.Append(Encoding.UTF8.GetString(buffer, 0, n));
-                    Console.WriteLine("<- " + text);
-                    XElement request = XDocument.Parse(text.ToString()).Root.Element("request");
-                    XElement response;
-                    lock (Gate)
-                        response = Answer(request);
-                    string reply = new XElement("sma", new XAttribute("version", "1.00"), response).ToString(SaveOptions.DisableFormatting);
-                    Console.WriteLine("-> " + reply);
-                    ssl.Write(Encoding.UTF8.GetBytes(reply));
-                    ssl.Flush();
-                }
-            }
-            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+            var text = new StringBuilder();
+            var buffer = new byte[4096];
+            int n;
+            while (text.ToString().IndexOf("</sma>", StringComparison.Ordinal) < 0 && (n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                text.Append(Encoding.UTF8.GetString(buffer, 0, n));
+            Console.WriteLine("<- " + text);
+            XElement request = XDocument.Parse(text.ToString()).Root.Element("request");
+            XElement response;
+            lock (Gate)
+                response = Answer(request);
+            string reply = new XElement("sma", new XAttribute("version", "1.00"), response).ToString(SaveOptions.DisableFormatting);
+            Console.WriteLine("-> " + reply);
+            byte[] bytes = Encoding.UTF8.GetBytes(reply);
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Flush();
         }
 
         static string Attr(XElement e, string name) => (string)e.Attribute(name) ?? "";

@@ -12,23 +12,15 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace WinWin
 {
     static class Program
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly object Gate = new object();
         static readonly HashSet<string> Merchants = new HashSet<string>();
         static readonly List<JObject> Members = new List<JObject>();
         static readonly List<JObject> Coupons = new List<JObject>();
@@ -54,64 +46,14 @@ namespace WinWin
                     Coupons.Add(new JObject { ["id"] = int.Parse(s[1]), ["memberId"] = int.Parse(s[2]), ["code"] = s[3], ["rebateType"] = int.Parse(s[4]),
                         ["value"] = double.Parse(s[5], Inv), ["promotionText"] = new JObject { ["rebate"] = s[6] }, ["used"] = false });
             }
-            var certificate = new X509Certificate2(args[1], args[2]);
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            Console.WriteLine("WinWin stand-in on https://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            while (true)
+            var server = new HttpServer(int.Parse(args[0]), args[1], args[2], r =>
             {
-                TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => Serve(client, certificate)) { IsBackground = true }.Start();
-            }
-        }
-
-        /// <summary>One HTTP/1.1 request over TLS, answered with Connection: close.</summary>
-        static void Serve(TcpClient client, X509Certificate2 certificate)
-        {
-            try
-            {
-                using (client)
-                using (var ssl = new SslStream(client.GetStream(), false))
-                {
-                    ssl.ReadTimeout = 10000;
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    var head = new List<byte>();
-                    while (!(head.Count >= 4 && head[head.Count - 4] == '\r' && head[head.Count - 3] == '\n' && head[head.Count - 2] == '\r' && head[head.Count - 1] == '\n'))
-                    {
-                        int b = ssl.ReadByte();
-                        if (b < 0) return;
-                        head.Add((byte)b);
-                    }
-                    string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    string[] first = lines[0].Split(' ');
-                    var headers = lines.Skip(1).Select(l => l.Split(new[] { ':' }, 2)).ToDictionary(h => h[0].Trim().ToLowerInvariant(), h => h[1].Trim());
-                    if (headers.TryGetValue("expect", out string expect) && expect.StartsWith("100"))
-                        Send(ssl, "HTTP/1.1 100 Continue\r\n\r\n");
-                    var body = new byte[headers.TryGetValue("content-length", out string length) ? int.Parse(length) : 0];
-                    for (int read = 0, n; read < body.Length; read += n)
-                        if ((n = ssl.Read(body, read, body.Length - read)) <= 0) break;
-                    string text = Encoding.UTF8.GetString(body);
-                    Console.WriteLine("<- " + first[0] + " " + first[1] + " " + text);
-                    int status;
-                    JToken answer;
-                    lock (Gate)
-                        answer = Answer(first[0], new Uri("https://localhost" + first[1]), headers, text, out status);
-                    string json = answer.ToString(Newtonsoft.Json.Formatting.None);
-                    Console.WriteLine("-> " + status + " " + json);
-                    byte[] bytes = Encoding.UTF8.GetBytes(json);
-                    Send(ssl, "HTTP/1.1 " + status + " " + (status < 300 ? "OK" : "Error") + "\r\nContent-Type: application/json\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
-                    ssl.Write(bytes);
-                    ssl.Flush();
-                }
-            }
-            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
-        }
-
-        static void Send(Stream stream, string text)
-        {
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Flush();
+                JToken answer = Answer(r.Method, new Uri("https://localhost" + r.Target), r.Headers, r.Body, out int status);
+                return new HttpReply(answer.ToString(Newtonsoft.Json.Formatting.None), status);
+            }) { AnswerExceptions = false };
+            Console.WriteLine("WinWin stand-in on https://localhost:" + server.Port);
+            server.Run();
+            return 0;
         }
 
         static JObject Error(out int status, int code, string message)
