@@ -186,8 +186,8 @@ namespace Enterprise.Tests
         [InlineData(0, "OUVERTURE DU PORT OK", "OPERATION NON SUPPORTÉE", "FERMETURE DU PORT OK", "TERMINAL NON SUPPORTÉ")]
         public void Heartland_PortsAndUnsupportedRequests_InThePosLanguage(int language, string open, string operation, string close, string terminal)
         {
-            // Credit auth (5) reaches the dispatcher's Heartland branch, which has no case for it.
-            var r = Session(4, Init(8, 19, terminals.Heartland, language), Tx(5, 1000, 45), Tx(21), Init(8, 8, terminals.Heartland, language));
+            // A reprint (4) reaches the dispatcher's Heartland branch, which has no case for it.
+            var r = Session(4, Init(8, 19, terminals.Heartland, language), Tx(4), Tx(21), Init(8, 8, terminals.Heartland, language));
 
             Assert.Equal(open, (string)r[0]["Message"]);
             Assert.Equal(1, (int)r[0]["Result"]);

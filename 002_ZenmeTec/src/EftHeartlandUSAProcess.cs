@@ -1218,6 +1218,8 @@ namespace ZenmeTec
                             transactionError = false;
                         }
                     }
+                    else
+                        resultBool = false;
                     // Short pause so the polling loop does not spin at full CPU between reads.
                     Thread.Sleep(10);
                 }

@@ -1125,6 +1125,12 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                    case (int)LanvaliaEftTypeTransaction.EftVoid:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                    case (int)LanvaliaEftTypeTransaction.Reconciling:
+                    case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
+                    case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                    case (int)LanvaliaEftTypeTransaction.EftReset:
                         request.Acquirer = pipeValues.Acquirer;
                         request.PipeName = pipeValues.PipeName;
                         request.Language = pipeValues.Language;
@@ -1309,6 +1315,9 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                    case (int)LanvaliaEftTypeTransaction.EftVoid:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                    case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
                         request.Amount = newRequest.Amount;
                         request.NoCheck = newRequest.NoCheck;
                         request.NoCard = newRequest.NoCard;
@@ -1814,6 +1823,9 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 monerisPayment.SendTransactionIp(request, response);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2189,6 +2201,8 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
                             case (int)LanvaliaEftTypeTransaction.ReverseRefund:
                             case (int)LanvaliaEftTypeTransaction.ReverseSale:
+                            case (int)LanvaliaEftTypeTransaction.CommLogging:
+                            case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
                                 ppa.SendTransactionIp(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2340,6 +2354,9 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransactionIp(request, response);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -3110,6 +3127,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
                             case (int)LanvaliaEftTypeTransaction.EftCardVerify:
+                            case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransactionIp(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
