@@ -119,10 +119,7 @@ namespace SipTerminal
                         return One(Reply(type, 2, "LANE CLOSED"));
                     if (original == null || original.Voided || (type == "CreditAuthComplete" && original.Type != "CreditAuth"))
                         return One(Reply(type, 1, "TRANSACTION NOT FOUND", "25", "NO SUCH TRANSACTION"));
-                    if (type == "Void")
-                        original.Voided = true;
-                    else
-                        original.Type = "Sale";
+                    original.Voided = true; // a completion takes the place of its authorization
                     return One(Approve(type, type == "Void" ? original.Amount : long.Parse(total)));
                 case "EOD":
                     return EndOfDay();

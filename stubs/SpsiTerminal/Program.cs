@@ -19,7 +19,7 @@ namespace SpsiTerminal
 {
     class Record
     {
-        public string Code;      // the request code that made it: 00 sale, 03 refund, 05/06 void or correction
+        public string Code;      // the request code that made it: 00 sale, 03 refund, 05/06 void or correction (of a refund)
         public long Amount;
         public int Reference;
         public string Approval;
@@ -105,14 +105,14 @@ namespace SpsiTerminal
             {
                 // Elavon voids by reference (011); Moneris corrects a purchase (05) or refund (06) by amount.
                 Record original = f.ContainsKey("011")
-                    ? batch.FirstOrDefault(r => r.Reference.ToString() == f["011"] && r.Code != "05")
+                    ? batch.FirstOrDefault(r => r.Reference.ToString() == f["011"] && (r.Code == "00" || r.Code == "03"))
                     : batch.LastOrDefault(r => r.Code == (code == "05" ? "00" : "03") && r.Amount.ToString() == amount && !r.Voided);
                 if (original == null)
                     return Fields("17", "401", "17", "402", "RECORD NOT FOUND");
                 if (original.Voided)
                     return Fields("18", "401", "18", "402", "ALREADY VOIDED");
                 original.Voided = true;
-                return Approve(new Record { Code = "05", Amount = original.Amount });
+                return Approve(new Record { Code = code, Amount = original.Amount });
             }
             if ((!moneris && code == "21") || (moneris && code == "20"))
                 return CloseBatch();
@@ -151,11 +151,11 @@ namespace SpsiTerminal
         static string CloseBatch()
         {
             // Moneris counts every purchase and refund and subtracts the corrections; Elavon counts
-            // what was not voided beside the voids.
+            // what was not voided beside the voids. Elavon reads the batch's status from field 101.
             var sales = batch.Where(r => r.Code == "00" && (moneris || !r.Voided)).ToList();
             var refunds = batch.Where(r => r.Code == "03" && (moneris || !r.Voided)).ToList();
-            var voids = batch.Where(r => r.Code == "05").ToList();
-            long total = batch.Where(r => r.Code != "05" && !r.Voided).Sum(r => r.Code == "00" ? r.Amount : -r.Amount);
+            var voids = batch.Where(r => r.Code == "05" || r.Code == "06").ToList();
+            long total = batch.Where(r => (r.Code == "00" || r.Code == "03") && !r.Voided).Sum(r => r.Code == "00" ? r.Amount : -r.Amount);
             string now = DateTime.Now.ToString("yyMMdd"), time = DateTime.Now.ToString("HHmmss");
             // Moneris reads its batch report by position: a 3-digit status, then type, date, host code,
             // language, terminal, batch, purchases, refunds, corrections (count, amount), five unused
@@ -163,7 +163,7 @@ namespace SpsiTerminal
             string reply = moneris
                 ? string.Join(FS.ToString(), "099", "20", now, "027", "0", "T0000001", batchNumber, sales.Count, sales.Sum(r => r.Amount), refunds.Count,
                     refunds.Sum(r => r.Amount), voids.Count, voids.Sum(r => r.Amount), "", "", "", "", "", sales.Count + refunds.Count, total, "")
-                : Fields("00", "100", "21", "102", now, "103", time, "500", batchNumber.ToString(), "502", total.ToString(), "503", (sales.Count + refunds.Count).ToString(),
+                : Fields("00", "100", "21", "101", "00", "102", now, "103", time, "500", batchNumber.ToString(), "502", total.ToString(), "503", (sales.Count + refunds.Count).ToString(),
                     "504", sales.Sum(r => r.Amount).ToString(), "505", sales.Count.ToString(), "506", refunds.Sum(r => r.Amount).ToString(), "507", refunds.Count.ToString(),
                     "508", voids.Sum(r => r.Amount).ToString(), "509", voids.Count.ToString(), "601", "T0000001", "602", "M000000001") + FS;
             batch.Clear();
