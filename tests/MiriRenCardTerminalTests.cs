@@ -12,12 +12,14 @@ namespace Enterprise.Tests
     /// <summary>
     /// The stand-in terminals, started once for the class: the SPSI terminal for Elavon / Global
     /// Payments CA / Chase and for Moneris DX8000, the Heartland SIP terminal, and the length-prefixed
-    /// pinpad First Data speaks to (in-process, so its requests can be read).
+    /// pinpad First Data speaks to (in-process, so its requests can be read). The tests that close a batch
+    /// have terminals of their own, so their reports hold only their own transactions.
     /// </summary>
     public sealed class CardTerminals : IDisposable
     {
         public readonly int Elavon = TestSupport.FreePort(), Moneris = TestSupport.FreePort(), Heartland = TestSupport.FreePort();
-        public readonly TcpPinpad FirstData = new TcpPinpad(0);
+        public readonly TcpPinpad FirstData = new TcpPinpad(0), FirstDataBatch = new TcpPinpad(0);
+        public readonly int ElavonBatch = TestSupport.FreePort(), MonerisBatch = TestSupport.FreePort(), HeartlandBatch = TestSupport.FreePort();
         readonly List<Process> processes = new List<Process>();
 
         public CardTerminals()
@@ -25,6 +27,9 @@ namespace Enterprise.Tests
             Start("SpsiTerminal", "elavon " + Elavon, Elavon);
             Start("SpsiTerminal", "moneris " + Moneris, Moneris);
             Start("SipTerminal", Heartland.ToString(), Heartland);
+            Start("SpsiTerminal", "elavon " + ElavonBatch, ElavonBatch);
+            Start("SpsiTerminal", "moneris " + MonerisBatch, MonerisBatch);
+            Start("SipTerminal", HeartlandBatch.ToString(), HeartlandBatch);
         }
 
         void Start(string name, string args, int port)
@@ -44,6 +49,7 @@ namespace Enterprise.Tests
         public void Dispose()
         {
             FirstData.Dispose();
+            FirstDataBatch.Dispose();
             foreach (var p in processes)
             {
                 if (!p.HasExited) p.Kill();
@@ -72,8 +78,8 @@ namespace Enterprise.Tests
             "\", \"DeviceModel\": " + model + ", \"CommunicationType\": 1, \"IpAddress\": \"127.0.0.1\", \"NoPort\": " + port +
             ", \"Timeout\": " + timeout + ", \"PrintOnPOS\": 1, \"NoMerchant\": \"M77\"}";
 
-        static string Tx(int type, int amount = 0, int check = 0) =>
-            "{\"TransactionType\": " + type + ", \"Amount\": " + amount + ", \"NoCheck\": " + check + "}";
+        static string Tx(int type, int amount = 0, int check = 0, string reference = "") =>
+            "{\"TransactionType\": " + type + ", \"Amount\": " + amount + ", \"NoCheck\": " + check + ", \"NoTransaction\": \"" + reference + "\"}";
 
         /// <summary>The replies of a lane session, one per request.</summary>
         List<JObject> Session(int lane, params string[] requests)
@@ -278,6 +284,110 @@ namespace Enterprise.Tests
             Assert.Equal("void", sent[sale + 1]["transactiontype"]);
             Assert.Equal("77", sent[sale + 1]["invoicenumber"]);
             Assert.Equal("78", sent[sale + 2]["invoicenumber"]);
+        }
+
+        [Fact]
+        public void Elavon_VoidVoidOfRefundAndCloseBatch()
+        {
+            var first = Session(1, Init(7, 8, terminals.ElavonBatch, 1, 1500), Tx(1, 1250, 61), Tx(1, 2000, 62), Tx(2, 300, 63));
+            string sale = (string)first[1]["NoTransaction"], refund = (string)first[3]["NoTransaction"];
+            // The voids name the reference of the transaction they cancel; the close batch waits out the 1.5 s timeout.
+            var r = Session(1, Init(7, 8, terminals.ElavonBatch, 1, 1500), Tx(24, 0, 61, sale), Tx(29, 0, 63, refund), Tx(24, 0, 61, sale), Tx(13));
+
+            Approved(r[1], 24, 1250, "SUCCESS");
+            int reference = int.Parse((string)r[1]["NoTransaction"]);
+            Assert.Equal(int.Parse(refund) + 1, reference);
+            string receipt = Lines(r[1]["CustomerReceipt"]);
+            Assert.Contains("VOID SALE\n", receipt);
+            Assert.Contains("REF#: " + reference.ToString("00000000"), receipt);
+            Assert.Contains("$12.50", receipt);
+            Approved(r[2], 29, 300, "SUCCESS");
+            Assert.Contains("$3.00", Lines(r[2]["MerchantReceipt"]));
+            Assert.Equal(0, (int)r[3]["Result"]);
+            Assert.Equal("ALREADY VOIDED", (string)r[3]["Message"]);
+
+            // What is left in the batch is the 20.00 sale, beside the two voids.
+            Assert.Equal(1, (int)r[4]["Result"]);
+            Assert.Equal("SUCCESS", (string)r[4]["Message"]);
+            string report = Lines(r[4]["ReportDetail"]);
+            Assert.Contains("SETTLEMENT RPT", report);
+            Assert.Contains("SALES              1            $20.00\nRETURNS            0             $0.00\nVOIDS              2           -$15.50\nTOTAL              3            $20.00", report);
+        }
+
+        [Fact]
+        public void MonerisDx8000_CorrectionsAndBatchClose()
+        {
+            // Corrections find the transaction by its amount.
+            var r = Session(3, Init(4, 8, terminals.MonerisBatch, 1, 1500), Tx(1, 1250, 61), Tx(1, 2000, 62), Tx(2, 300, 63),
+                Tx(24, 1250, 61), Tx(29, 300, 63), Tx(24, 1250, 61), Tx(13));
+
+            Approved(r[4], 24, 1250, "SUCCESS");
+            int reference = int.Parse((string)r[4]["NoTransaction"]);
+            Assert.Equal(int.Parse((string)r[3]["NoTransaction"]) + 1, reference);
+            string receipt = Lines(r[4]["MerchantReceipt"]);
+            Assert.Contains("PURCHASE CORRECTION\n", receipt);
+            Assert.Contains("AUTH#: A" + reference.ToString("00000"), receipt);
+            Assert.Contains("$12.50", receipt);
+            Approved(r[5], 29, 300, "SUCCESS");
+            Assert.Contains("REFUND CORRECTION\n", Lines(r[5]["MerchantReceipt"]));
+            Assert.Contains("$3.00", Lines(r[5]["MerchantReceipt"]));
+            Assert.Equal(0, (int)r[6]["Result"]);
+            Assert.Equal("RECORD NOT FOUND", (string)r[6]["Message"]);
+
+            Assert.Equal("SUCCESS", (string)r[7]["Message"]);
+            string report = Lines(r[7]["ReportDetail"]);
+            Assert.Contains("PURCHASES          2            $32.50\nREFUNDS            1            -$3.00\nCORRECTIONS        2           -$15.50\nNET TOTAL         -1            $14.00", report);
+            Assert.Contains("BATCH # 001 CLOSED", report);
+        }
+
+        [Fact]
+        public void FirstData_SummarySettlementAndPingWithLog()
+        {
+            var r = Session(5, Init(2, 8, terminals.FirstDataBatch.Port, 1, 10000), Tx(1, 2000, 64), Tx(14), Tx(13), Tx(30));
+
+            string approval = (string)r[1]["NoTransaction"];
+            Approved(r[1], 1, 2000, approval);
+            Assert.Equal(1, (int)r[2]["Result"]);
+            Assert.Equal("SUMMARY\nSALES 1 $20.00\nREFUNDS 0 $0.00\nNET $20.00", Lines(r[2]["ReportDetail"]));
+            Assert.Equal(1, (int)r[3]["Result"]);
+            Assert.Equal("SETTLEMENT\nSALES 1 $20.00\nREFUNDS 0 $0.00\nNET $20.00", Lines(r[3]["ReportDetail"]));
+            // The log names the merchant of the Initialization and the settlement as the last invoice.
+            Assert.Equal(1, (int)r[4]["Result"]);
+            Assert.Equal("TERMINAL                           LOG\nMERCHANT                           M77\nLAST INVOICE                      " + (int.Parse(approval.Substring(1)) + 2),
+                Lines(r[4]["ReportDetail"]));
+        }
+
+        [Fact]
+        public void Heartland_CreditAuthCompletionVoidResetAndEndOfDay()
+        {
+            var first = Session(4, Init(8, 19, terminals.HeartlandBatch, 1), Tx(5, 3000, 46), Tx(1, 1250, 47));
+            Approved(first[1], 5, 3000, "SUCCESS");
+            string auth = (string)first[1]["NoTransaction"], sale = (string)first[2]["NoTransaction"];
+            Assert.Contains("CreditAuth\n", Lines(first[1]["CustomerReceipt"]));
+            Assert.Contains("APPROVAL:                         H" + int.Parse(auth).ToString("00000"), Lines(first[1]["CustomerReceipt"]));
+            Assert.Contains("TOTAL:                   $30.00", Lines(first[1]["CustomerReceipt"]));
+
+            // The completion and the void name the terminal's transaction id; the void prints the amount the POS sends.
+            var r = Session(4, Init(8, 19, terminals.HeartlandBatch, 1), Tx(6, 3500, 46, auth), Tx(24, 1250, 47, sale), Tx(18), Tx(13));
+
+            Approved(r[1], 6, 3500, "SUCCESS");
+            string receipt = Lines(r[1]["MerchantReceipt"]);
+            Assert.Contains("CreditAuthComplete\n", receipt);
+            Assert.Contains("APPROVAL:                         H" + int.Parse((string)r[1]["NoTransaction"]).ToString("00000"), receipt);
+            Assert.Contains("TOTAL:                   $35.00", receipt);
+            Approved(r[2], 24, 1250, "SUCCESS");
+            Assert.Contains("Void\n", Lines(r[2]["CustomerReceipt"]));
+            Assert.Contains("TOTAL:                   $12.50", Lines(r[2]["CustomerReceipt"]));
+            Assert.Equal(1, (int)r[3]["Result"]);
+            Assert.Equal("SUCCESS", (string)r[3]["Message"]);
+
+            // End of day: only the completion is left in the batch; the authorization it completed and the voided sale are not.
+            Assert.Equal(1, (int)r[4]["Result"]);
+            Assert.Equal("BATCH CLOSED", (string)r[4]["Message"]);
+            string report = Lines(r[4]["ReportDetail"]);
+            Assert.Contains("Batch Trans Count:                     1\nBatch Trans Amount:               $35.00", report);
+            Assert.Contains("[SALE Transaction Summary Record]\nCount:                                 1\nTotalAmount:                      $35.00", report);
+            Assert.Contains("[CREDITAUTH Transaction Summary Record]\nCount:                                 0", report);
         }
     }
 }
