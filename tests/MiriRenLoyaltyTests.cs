@@ -12,8 +12,7 @@ namespace Enterprise.Tests
 {
     /// <summary>
     /// MiriRen with the loyalty stand-ins: LoyaltyServices on localhost:443 (Antavo, Freebees,
-    /// Spendgo) and the VelCloud coupon service over http and https. MiriRen and the stand-ins run
-    /// with a HOME of their own that trusts the run's test CA, so no other run's cert-sync touches it.
+    /// Spendgo) and the VelCloud coupon service over http and https.
     /// </summary>
     public sealed class LoyaltyServicesFixture : IDisposable
     {
@@ -25,28 +24,12 @@ namespace Enterprise.Tests
         {
             try { using (new TcpClient("127.0.0.1", 443)) throw new InvalidOperationException("port 443 is already taken"); }
             catch (SocketException) { }
-            string tls = TestSupport.TlsFolder();
-            string home = Path.Combine(Path.GetTempPath(), "loyalty-home-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
-            var sync = new ProcessStartInfo("cert-sync", "--user " + Path.Combine(tls, "ca.pem")) { UseShellExecute = false, RedirectStandardOutput = true };
-            sync.EnvironmentVariables["HOME"] = home;
-            using (var p = Process.Start(sync)) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
-
-            string previous = Environment.GetEnvironmentVariable("HOME");
-            Environment.SetEnvironmentVariable("HOME", home);
-            try
-            {
-                string pfx = Path.Combine(tls, "localhost.pfx");
-                standIns.Add(TestSupport.StartMono(TestSupport.RepoPath("stubs", "LoyaltyServices", "bin", "Debug", "net48", "LoyaltyServices.exe"), "443 " + pfx + " test", home));
-                string coupons = TestSupport.RepoPath("stubs", "VelCloudCoupons", "bin", "Debug", "net48", "VelCloudCoupons.exe");
-                standIns.Add(TestSupport.StartMono(coupons, CouponPort + " tok-abc 4321", home));
-                standIns.Add(TestSupport.StartMono(coupons, CouponTlsPort + " tok-abc 4321 " + pfx + " test", home));
-                Gateway = new MiriRenGateway();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("HOME", previous);
-            }
+            string pfx = Path.Combine(TestSupport.TlsFolder(), "localhost.pfx");
+            Gateway = new MiriRenGateway();
+            standIns.Add(TestSupport.StartMono(TestSupport.RepoPath("stubs", "LoyaltyServices", "bin", "Debug", "net48", "LoyaltyServices.exe"), "443 " + pfx + " test", Gateway.Folder));
+            string coupons = TestSupport.RepoPath("stubs", "VelCloudCoupons", "bin", "Debug", "net48", "VelCloudCoupons.exe");
+            standIns.Add(TestSupport.StartMono(coupons, CouponPort + " tok-abc 4321", Gateway.Folder));
+            standIns.Add(TestSupport.StartMono(coupons, CouponTlsPort + " tok-abc 4321 " + pfx + " test", Gateway.Folder));
             foreach (int port in new[] { 443, CouponPort, CouponTlsPort })
                 WaitForPort(port);
         }

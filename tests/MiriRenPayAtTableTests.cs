@@ -26,7 +26,7 @@ namespace Enterprise.Tests
         public PayAtTableSide()
         {
             string tls = TestSupport.TlsFolder();
-            MiriRen = new MiriRenGateway(false, "PayAtTablePort", XmlPort.ToString(), "CorePayAtTableDirectPort", CorePort.ToString());
+            MiriRen = new MiriRenGateway(false, null, "PayAtTablePort", XmlPort.ToString(), "CorePayAtTableDirectPort", CorePort.ToString());
             var openssl = Process.Start(new ProcessStartInfo("openssl", "pkcs12 -export -inkey localhost.key -in localhost.pem -out \"" +
                 Path.Combine(MiriRen.Folder, "tmcpayattable.p12") + "\" -passout pass:CERTIFICATE_PASSWORD -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1")
             { WorkingDirectory = tls, UseShellExecute = false });

@@ -1126,11 +1126,17 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
                     case (int)LanvaliaEftTypeTransaction.EftVoid:
-                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
-                    case (int)LanvaliaEftTypeTransaction.Reconciling:
-                    case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
                     case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                    case (int)LanvaliaEftTypeTransaction.Reconciling:
+                    case (int)LanvaliaEftTypeTransaction.TransactionLog:
+                    case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
+                    case (int)LanvaliaEftTypeTransaction.EodQualifier:
+                    case (int)LanvaliaEftTypeTransaction.Registration:
+                    case (int)LanvaliaEftTypeTransaction.EftCallTMS:
                     case (int)LanvaliaEftTypeTransaction.EftReset:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                    case (int)LanvaliaEftTypeTransaction.EftPair:
+                    case (int)LanvaliaEftTypeTransaction.EftUnpair:
                         request.Acquirer = pipeValues.Acquirer;
                         request.PipeName = pipeValues.PipeName;
                         request.Language = pipeValues.Language;
@@ -1167,6 +1173,11 @@ namespace ZenmeTec
                         request.AskForTip = pipeValues.AskForTip;
                         request.TipEntry = pipeValues.TipEntry;
                         request.AskForCashback = pipeValues.AskForCashback;
+                        request.BIN_Timeout = pipeValues.BIN_Timeout;
+                        request.BIN_Host = pipeValues.BIN_Host;
+                        request.BIN_Token = pipeValues.BIN_Token;
+                        request.BIN_Licence = pipeValues.BIN_Licence;
+                        request.BIN_Secure = pipeValues.BIN_Secure;
                         break;
 
                     case (int)LanvaliaEftTypeTransaction.GcForcedRedemption:
@@ -1316,8 +1327,8 @@ namespace ZenmeTec
                     case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                     case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
                     case (int)LanvaliaEftTypeTransaction.EftVoid:
-                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
                     case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                    case (int)LanvaliaEftTypeTransaction.ReverseRefund:
                         request.Amount = newRequest.Amount;
                         request.NoCheck = newRequest.NoCheck;
                         request.NoCard = newRequest.NoCard;
@@ -1350,6 +1361,7 @@ namespace ZenmeTec
                         break;
 
                     case (int)LanvaliaEftTypeTransaction.TokenUpdate:
+                    case (int)LanvaliaEftTypeTransaction.EftPair:
                         request.Token = newRequest.Token;
                         break;
 
@@ -1527,6 +1539,7 @@ namespace ZenmeTec
 
                     case (int)LanvaliaEftTypeTransaction.LoyAddPoints:
                         request.MemberId = newRequest.MemberId;
+                        request.CouponId = newRequest.CouponId;
                         request.Amount = newRequest.Amount;
                         request.TotalBeforeTaxes = newRequest.TotalBeforeTaxes;
                         request.TotalAmount = newRequest.TotalAmount;
@@ -1952,6 +1965,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.TokenUpdate:
                             case (int)LanvaliaEftTypeTransaction.TokenDelete:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.EftPair:
+                            case (int)LanvaliaEftTypeTransaction.EftUnpair:
                                 monerisCloudPayment.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2006,6 +2024,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
                             case (int)LanvaliaEftTypeTransaction.ReadCardTrack2:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.EftCallTMS:
                                 bool bResultToReturn = false;
 
                                 if (request.TransactionType == (int)LanvaliaEftTypeTransaction.Sale)
@@ -2518,6 +2541,9 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -3208,6 +3234,10 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
+                            case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -3285,6 +3315,7 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.FindDiscounts:
                             case (int)LanvaliaEftTypeTransaction.RecurringWithToken:
                             case (int)LanvaliaEftTypeTransaction.UpdatePaymentInfos:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransaction(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
