@@ -1836,6 +1836,9 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 monerisPayment.SendTransactionIp(request, response);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2221,6 +2224,8 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.OpenPort:
                             case (int)LanvaliaEftTypeTransaction.ReverseRefund:
                             case (int)LanvaliaEftTypeTransaction.ReverseSale:
+                            case (int)LanvaliaEftTypeTransaction.CommLogging:
+                            case (int)LanvaliaEftTypeTransaction.TerminalStatistics:
                                 ppa.SendTransactionIp(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -2372,6 +2377,9 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.ReverseRefund:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransactionIp(request, response);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
@@ -3145,6 +3153,11 @@ namespace ZenmeTec
                             case (int)LanvaliaEftTypeTransaction.GetTransaction:
                             case (int)LanvaliaEftTypeTransaction.CardVerification:
                             case (int)LanvaliaEftTypeTransaction.EftCardVerify:
+                            case (int)LanvaliaEftTypeTransaction.PreAuth:
+                            case (int)LanvaliaEftTypeTransaction.EftPreAuthCompletion:
+                            case (int)LanvaliaEftTypeTransaction.EftVoid:
+                            case (int)LanvaliaEftTypeTransaction.EftReset:
+                            case (int)LanvaliaEftTypeTransaction.Reconciling:
                                 com.SendTransactionIp(request, response, pipeValues);
                                 SerializeMessage(response, out message);
                                 SendMessage(message, clientse);
