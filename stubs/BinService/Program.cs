@@ -5,15 +5,8 @@
 // client sends (401 otherwise) and answers the ranges it holds as [{"BinRange":4512},...].
 //   mono BinService.exe <port> <token> <licence> <range,range,...> [server.pfx pfx-password]
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
-using System.Text;
-using System.Threading;
+using StandIns;
 
 namespace BinService
 {
@@ -28,44 +21,16 @@ namespace BinService
             }
             string token = args[1], licence = args[2];
             int[] ranges = args[3].Split(',').Select(int.Parse).ToArray();
-            var certificate = args.Length == 6 ? new X509Certificate2(args[4], args[5]) : null;
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            Console.WriteLine("BIN service on " + (certificate != null ? "https://localhost:" : "http://127.0.0.1:") + ((IPEndPoint)listener.LocalEndpoint).Port + "/partners/binRanges");
-            while (true)
+            bool tls = args.Length == 6;
+            var server = new HttpServer(int.Parse(args[0]), tls ? args[4] : null, tls ? args[5] : null, r =>
             {
-                var client = listener.AcceptTcpClient();
-                new Thread(() =>
-                {
-                    try
-                    {
-                        using (client)
-                        {
-                            Stream stream = client.GetStream();
-                            if (certificate != null)
-                            {
-                                var ssl = new SslStream(stream);
-                                ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                                stream = ssl;
-                            }
-                            string head = "";
-                            while (!head.EndsWith("\r\n\r\n")) { int b = stream.ReadByte(); if (b < 0) return; head += (char)b; }
-                            string[] lines = head.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                            Func<string, string> header = name => lines.Where(l => l.StartsWith(name + ":", StringComparison.OrdinalIgnoreCase)).Select(l => l.Substring(name.Length + 1).Trim()).FirstOrDefault();
-                            Console.WriteLine(lines[0]);
-                            string status = "200 OK", body;
-                            if (!lines[0].StartsWith("GET /partners/binRanges ")) { status = "404 Not Found"; body = "{\"error\":\"not found\"}"; }
-                            else if (header("Authorization") != "Bearer " + token || header("Licence") != licence) { status = "401 Unauthorized"; body = "{\"error\":\"invalid token or licence\"}"; }
-                            else body = "[" + string.Join(",", ranges.Select(r => "{\"BinRange\":" + r + "}")) + "]";
-                            Console.WriteLine(status + " " + body);
-                            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/json\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
-                            stream.Write(reply, 0, reply.Length);
-                            stream.Flush();
-                        }
-                    }
-                    catch (Exception e) { Console.WriteLine("error: " + e.Message); }
-                }) { IsBackground = true }.Start();
-            }
+                if (r.Method != "GET" || r.Target != "/partners/binRanges") return new HttpReply("{\"error\":\"not found\"}", 404) { Reason = "Not Found" };
+                if (r.Header("Authorization") != "Bearer " + token || r.Header("Licence") != licence) return new HttpReply("{\"error\":\"invalid token or licence\"}", 401) { Reason = "Unauthorized" };
+                return new HttpReply("[" + string.Join(",", ranges.Select(n => "{\"BinRange\":" + n + "}")) + "]");
+            });
+            Console.WriteLine("BIN service on " + (tls ? "https://localhost:" : "http://127.0.0.1:") + server.Port + "/partners/binRanges");
+            server.Run();
+            return 0;
         }
     }
 }

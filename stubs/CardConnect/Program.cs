@@ -13,12 +13,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace CardConnect
 {
@@ -56,59 +55,51 @@ namespace CardConnect
             Thread.Sleep(Timeout.Infinite);
         }
 
-        delegate int Handler(HttpListenerRequest request, string body, HttpListenerResponse response, out string json);
+        delegate int Handler(HttpRequestData request, string body, Dictionary<string, string> replyHeaders, out string json);
 
         static void Listen(string port, Handler handler)
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            new Thread(() =>
+            var server = new HttpServer(int.Parse(port), null, null, request =>
             {
-                while (true)
+                var headers = new Dictionary<string, string>();
+                string json;
+                int status;
+                lock (sync)
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    string json;
-                    int status;
-                    lock (sync)
-                    {
-                        try { status = handler(context.Request, body, context.Response, out json); }
-                        catch (Exception ex) { status = 400; json = Error(ex.Message); }
-                    }
-                    byte[] bytes = Encoding.UTF8.GetBytes(json);
-                    context.Response.StatusCode = status;
-                    context.Response.ContentType = "application/json";
-                    context.Response.ContentLength64 = bytes.Length;
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
+                    try { status = handler(request, request.Body, headers, out json); }
+                    catch (Exception ex) { status = 400; json = Error(ex.Message); }
                 }
-            }) { IsBackground = true }.Start();
+                return new HttpReply(json, status) { Reason = Reason(status), Headers = headers };
+            });
+            new Thread(server.Run) { IsBackground = true }.Start();
         }
+
+        /// <summary>The reason phrases HttpListener sent for the statuses answered here.</summary>
+        static string Reason(int status) => status == 200 ? "OK" : status == 400 ? "Bad Request" : status == 401 ? "Unauthorized" : "Not Found";
 
         static string Error(string message) => new JObject { ["errorCode"] = 1, ["errorMessage"] = message }.ToString();
 
         static string Dollars(long cents) => (cents / 100m).ToString("0.00", CultureInfo.InvariantCulture);
 
-        static int Terminal(HttpListenerRequest request, string body, HttpListenerResponse response, out string json)
+        static int Terminal(HttpRequestData request, string body, Dictionary<string, string> replyHeaders, out string json)
         {
-            if (request.HttpMethod != "POST" || request.Headers["Authorization"] != authorization)
+            if (request.Method != "POST" || request.Header("Authorization") != authorization)
             {
                 json = Error("Invalid authorization");
                 return 401;
             }
             JObject q = JObject.Parse(body);
             string hsn = (string)q["hsn"];
-            string path = request.Url.AbsolutePath;
+            string path = request.Path;
             if (path == "/api/v2/connect")
             {
                 string key = Guid.NewGuid().ToString("N");
                 sessions[hsn] = key;
-                response.Headers.Add("X-CardConnect-SessionKey", key + ";expires=" + DateTime.UtcNow.AddMinutes(30).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
+                replyHeaders.Add("X-CardConnect-SessionKey", key + ";expires=" + DateTime.UtcNow.AddMinutes(30).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
                 json = "";
                 return 200;
             }
-            if (!sessions.TryGetValue(hsn ?? "", out string session) || request.Headers["X-CardConnect-SessionKey"] != session)
+            if (!sessions.TryGetValue(hsn ?? "", out string session) || request.Header("X-CardConnect-SessionKey") != session)
             {
                 json = Error("Invalid session key for terminal " + hsn);
                 return 401;
@@ -169,15 +160,15 @@ namespace CardConnect
             };
         }
 
-        static int Gateway(HttpListenerRequest request, string body, HttpListenerResponse response, out string json)
+        static int Gateway(HttpRequestData request, string body, Dictionary<string, string> replyHeaders, out string json)
         {
-            if (request.Headers["Authorization"] != basic)
+            if (request.Header("Authorization") != basic)
             {
                 json = Error("Unauthorized");
                 return 401;
             }
-            string path = request.Url.AbsolutePath;
-            if (request.HttpMethod == "GET" && path.StartsWith("/cardconnect/rest/closebatch/"))
+            string path = request.Path;
+            if (request.Method == "GET" && path.StartsWith("/cardconnect/rest/closebatch/"))
             {
                 string merchId = path.Substring("/cardconnect/rest/closebatch/".Length);
                 if (!openBatch.TryGetValue(merchId, out int batch))
@@ -189,10 +180,10 @@ namespace CardConnect
                 json = new JObject { ["merchid"] = merchId, ["batchid"] = batch.ToString(), ["respcode"] = "success" }.ToString();
                 return 200;
             }
-            if (request.HttpMethod == "GET" && path == "/cardconnect/rest/settlestat")
+            if (request.Method == "GET" && path == "/cardconnect/rest/settlestat")
             {
-                string merchId = request.QueryString["merchid"];
-                int batch = int.Parse(request.QueryString["batchid"] ?? "0");
+                string merchId = request.QueryValue("merchid");
+                int batch = int.Parse(request.QueryValue("batchid") ?? "0");
                 var settled = auths.Values.Where(a => a.MerchId == merchId && a.Batch == batch && a.Captured && !a.Voided).ToList();
                 var txns = new JArray(settled.Select(a => new JObject { ["setlamount"] = Dollars(a.Cents), ["setlstat"] = "Y", ["salesdoc"] = a.RetRef, ["retref"] = a.RetRef }));
                 json = new JArray(new JObject
@@ -204,7 +195,7 @@ namespace CardConnect
                 }).ToString();
                 return 200;
             }
-            if (request.HttpMethod != "PUT")
+            if (request.Method != "PUT")
             {
                 json = Error("Unknown path " + path);
                 return 404;

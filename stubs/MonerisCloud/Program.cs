@@ -8,17 +8,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace MonerisCloud
 {
@@ -43,42 +37,12 @@ namespace MonerisCloud
                 Console.Error.WriteLine("usage: MonerisCloud.exe <port> <server.pfx> <pfx password> <storeId> <apiToken> <terminalId>");
                 return 2;
             }
-            var certificate = new X509Certificate2(args[1], args[2]);
             storeId = args[3]; apiToken = args[4]; paired.Add(args[5]);
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var server = new HttpServer(int.Parse(args[0]), args[1], args[2], r => new HttpReply(Answer(r.Method, r.Target, Encoding.ASCII.GetString(r.RawBody)))) { AnswerExceptions = false };
+            port = server.Port;
             Console.WriteLine("Moneris Cloud listening on https://localhost:" + port + "/Terminal/");
-            while (true)
-            {
-                var client = listener.AcceptTcpClient();
-                new Thread(() => Serve(client, certificate)) { IsBackground = true }.Start();
-            }
-        }
-
-        static void Serve(TcpClient client, X509Certificate2 certificate)
-        {
-            try
-            {
-                using (client)
-                using (var ssl = new SslStream(client.GetStream()))
-                {
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    string head = "";
-                    while (!head.EndsWith("\r\n\r\n")) { int b = ssl.ReadByte(); if (b < 0) return; head += (char)b; }
-                    string[] lines = head.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    string[] first = lines[0].Split(' ');
-                    int length = lines.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(l => int.Parse(l.Substring(15).Trim())).FirstOrDefault();
-                    var body = new byte[length];
-                    for (int read = 0; read < length;) read += ssl.Read(body, read, length - read);
-                    string answer;
-                    lock (batch) answer = Answer(first[0], first[1], Encoding.ASCII.GetString(body));
-                    byte[] reply = Encoding.ASCII.GetBytes(answer);
-                    byte[] header = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + reply.Length + "\r\nConnection: close\r\n\r\n");
-                    ssl.Write(header); ssl.Write(reply); ssl.Flush();
-                }
-            }
-            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+            server.Run();
+            return 0;
         }
 
         static string Answer(string method, string path, string body)

@@ -9,12 +9,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using StandIns;
 
 namespace MonerisHost
 {
@@ -27,50 +23,43 @@ namespace MonerisHost
                 Console.Error.WriteLine("usage: MonerisHost.exe <port> <server.pfx> <pfx password> <merchant id>");
                 return 2;
             }
-            var certificate = new X509Certificate2(args[1], args[2]);
             string merchant = args[3];
             var approved = new Dictionary<string, string>(); // approval -> code|amount, while it may be corrected
             int approval = 500000;
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            Console.WriteLine("Moneris host listening on localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            while (true)
+            var server = new StreamServer(int.Parse(args[0]), args[1], args[2], ssl =>
             {
-                using (var client = listener.AcceptTcpClient())
-                using (var ssl = new SslStream(client.GetStream()))
+                byte[] head = ReadExactly(ssl, 2);
+                string message = Encoding.ASCII.GetString(ReadExactly(ssl, head[0] << 8 | head[1]));
+                Console.WriteLine("<- " + message);
+                string[] f = message.Split('|');
+                string answer;
+                lock (approved)
                 {
-                    try
+                    if (f.Length < 5 || f[1] != merchant) answer = "150|";
+                    else if (f[3] == "5100") answer = "051|";
+                    else if (f[0] == "11" || f[0] == "12")
                     {
-                        ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                        byte[] head = ReadExactly(ssl, 2);
-                        string message = Encoding.ASCII.GetString(ReadExactly(ssl, head[0] << 8 | head[1]));
-                        Console.WriteLine("<- " + message);
-                        string[] f = message.Split('|');
-                        string answer;
-                        if (f.Length < 5 || f[1] != merchant) answer = "150|";
-                        else if (f[3] == "5100") answer = "051|";
-                        else if (f[0] == "11" || f[0] == "12")
-                        {
-                            string original = (f[0] == "11" ? "00" : "04") + "|" + f[3];
-                            answer = approved.TryGetValue(f[4], out string o) && o == original ? "000|" + (++approval).ToString("000000") : "481|";
-                            if (answer != "481|") approved.Remove(f[4]);
-                        }
-                        else
-                        {
-                            answer = "000|" + (++approval).ToString("000000");
-                            approved[approval.ToString("000000")] = f[0] + "|" + f[3];
-                        }
-                        Console.WriteLine("-> " + answer);
-                        // One write: MiriRen takes a single read as the whole answer.
-                        byte[] a = Encoding.ASCII.GetBytes("  " + answer);
-                        a[0] = (byte)((a.Length - 2) >> 8);
-                        a[1] = (byte)(a.Length - 2);
-                        ssl.Write(a);
-                        ssl.Flush();
+                        string original = (f[0] == "11" ? "00" : "04") + "|" + f[3];
+                        answer = approved.TryGetValue(f[4], out string o) && o == original ? "000|" + (++approval).ToString("000000") : "481|";
+                        if (answer != "481|") approved.Remove(f[4]);
                     }
-                    catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+                    else
+                    {
+                        answer = "000|" + (++approval).ToString("000000");
+                        approved[approval.ToString("000000")] = f[0] + "|" + f[3];
+                    }
                 }
-            }
+                Console.WriteLine("-> " + answer);
+                // One write: MiriRen takes a single read as the whole answer.
+                byte[] a = Encoding.ASCII.GetBytes("  " + answer);
+                a[0] = (byte)((a.Length - 2) >> 8);
+                a[1] = (byte)(a.Length - 2);
+                ssl.Write(a, 0, a.Length);
+                ssl.Flush();
+            });
+            Console.WriteLine("Moneris host listening on localhost:" + server.Port);
+            server.Run();
+            return 0;
         }
 
         static byte[] ReadExactly(Stream s, int n)

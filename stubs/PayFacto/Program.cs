@@ -8,16 +8,9 @@
 //   mono PayFacto.exe <port> <server .pfx (password "test")> <api key>
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
+using StandIns;
 
 namespace PayFacto
 {
@@ -31,7 +24,6 @@ namespace PayFacto
     class Program
     {
         const string Card = "4510000000001234";
-        static readonly object sync = new object();
         static readonly List<Txn> batch = new List<Txn>();
         static int batchNumber = 1, lastNumber, sequence;
         static string apiKey;
@@ -43,65 +35,14 @@ namespace PayFacto
                 Console.Error.WriteLine("usage: PayFacto <port> <pfx> <api key>");
                 Environment.Exit(2);
             }
-            var certificate = new X509Certificate2(args[1], "test");
             apiKey = args[2];
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
+            var server = new HttpServer(int.Parse(args[0]), args[1], "test", r =>
+            {
+                int status = Answer(r.Method, r.Target, r.Body, out string json);
+                return new HttpReply(json, status);
+            }) { AnswerExceptions = false };
             Console.WriteLine("PayFacto listening on https://localhost:" + args[0] + "/");
-            while (true)
-            {
-                TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => Serve(client, certificate)) { IsBackground = true }.Start();
-            }
-        }
-
-        static void Serve(TcpClient client, X509Certificate2 certificate)
-        {
-            try
-            {
-                using (client)
-                using (var ssl = new SslStream(client.GetStream()))
-                {
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    string head = ReadHead(ssl);
-                    string[] lines = head.Split(new[] { "\r\n" }, StringSplitOptions.None);
-                    string[] requestLine = lines[0].Split(' ');
-                    var headers = lines.Skip(1).Where(l => l.Contains(":")).ToDictionary(l => l.Substring(0, l.IndexOf(':')).Trim().ToLowerInvariant(), l => l.Substring(l.IndexOf(':') + 1).Trim());
-                    if (headers.TryGetValue("expect", out string expect) && expect.StartsWith("100"))
-                        Write(ssl, "HTTP/1.1 100 Continue\r\n\r\n");
-                    int length = headers.TryGetValue("content-length", out string cl) ? int.Parse(cl) : 0;
-                    byte[] body = new byte[length];
-                    for (int read = 0; read < length;)
-                        read += ssl.Read(body, read, length - read);
-                    int status = Answer(requestLine[0], requestLine[1], Encoding.UTF8.GetString(body), out string json);
-                    byte[] bytes = Encoding.UTF8.GetBytes(json);
-                    Write(ssl, "HTTP/1.1 " + status + (status == 200 ? " OK" : " Error") + "\r\nContent-Type: application/json\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
-                    ssl.Write(bytes);
-                    ssl.Flush();
-                }
-            }
-            catch (Exception ex)
-            {
-                Console.Error.WriteLine(ex.Message);
-            }
-        }
-
-        static string ReadHead(Stream s)
-        {
-            var sb = new StringBuilder();
-            while (!sb.ToString().EndsWith("\r\n\r\n"))
-            {
-                int b = s.ReadByte();
-                if (b < 0) break;
-                sb.Append((char)b);
-            }
-            return sb.ToString();
-        }
-
-        static void Write(Stream s, string text)
-        {
-            byte[] b = Encoding.ASCII.GetBytes(text);
-            s.Write(b, 0, b.Length);
+            server.Run();
         }
 
         /// <summary>"a=1&b=2" split at each '&', then at the first '=' (base64 and blanks stay as sent).</summary>
@@ -146,10 +87,7 @@ namespace PayFacto
                 json = Json("ReturnCode", "96", "ErrorDescription", "UNKNOWN MERCHANT");
                 return 200;
             }
-            lock (sync)
-            {
-                json = Operation(path.Substring(4), p);
-            }
+            json = Operation(path.Substring(4), p);
             return 200;
         }
 

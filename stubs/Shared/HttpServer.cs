@@ -1,9 +1,10 @@
 // The TCP/TLS and HTTP/1.1 plumbing the stand-ins of stubs/ share (LoyaltyServices, VelCloudCoupons,
-// ConnectnGo, WinWin, GiftLoyalty, SeeMyApps), each linking this file into its project with
-// <Compile Include="..\Shared\HttpServer.cs" />. StreamServer accepts on 127.0.0.1, plain TCP or TLS
-// with a PKCS#12 certificate (addressed as localhost), and hands each connection's stream to the
-// stand-in. HttpServer reads one request per connection (Content-Length body, 100-continue honoured)
-// and writes the handler's reply, then closes (or, with KeepAlive, reads the next request).
+// ConnectnGo, WinWin, GiftLoyalty, SeeMyApps, PayFacto, CardConnect, MonerisCloud, MonerisHost,
+// BinService), each linking this file into its project with <Compile Include="..\Shared\HttpServer.cs" />.
+// StreamServer accepts on 127.0.0.1, plain TCP or TLS with a PKCS#12 certificate (addressed as
+// localhost), and hands each connection's stream to the stand-in. HttpServer reads one request per
+// connection (Content-Length body, 100-continue honoured) and writes the handler's reply, then closes
+// (or, with KeepAlive, reads the next request).
 using System;
 using System.Collections.Generic;
 using System.IO;
