@@ -24,7 +24,7 @@ namespace Enterprise.Tests
     {
         private const string Config = "{\"CN\":\"Restaurant Test\",\"O\":\"MEV-A1B2-C3D4\",\"OU\":\"MEV-0000-0006.17\",\"SN\":\"CaisseTest\",\"GN\":\"ER0001\","
             + "\"NO_TPS\":\"123456789RT0001\",\"NO_TVQ\":\"1234567890TQ0001\",\"IDPARTN\":\"MEV-0000-0006\",\"IDSEV\":\"MEV-0000-0006.17.0x00.00\","
-            + "\"IDVERSI\":\"16\",\"VERSI\":\"8.6.1\",\"VERSIPARN\":\"8.6.1\",\"CODCERTIF\":\"FOB201999999\",\"TIMEOUT\":5000}";
+            + "\"IDVERSI\":\"16\",\"VERSI\":\"8.6.1\",\"VERSIPARN\":\"8.6.1\",\"CODCERTIF\":\"FOB201999999\",\"TIMEOUT\":30000}";
         private readonly StandIn m_StandIn;
 
         public MevWebDriverTests(StandIn standIn)
@@ -39,10 +39,10 @@ namespace Enterprise.Tests
             Assert.True(mev.SetupConfiguration(Config));
             JObject config = JObject.Parse(mev.GetConfiguration());
             Assert.Equal("123456789RT0001", (string)config["NO_TPS"]);
-            Assert.Equal(5000, (int)config["TIMEOUT"]);
+            Assert.Equal(30000, (int)config["TIMEOUT"]);
             Assert.Equal("QC", (string)config["S"]);
             Assert.Matches(@"^[+-]\d\d:\d\d$", (string)config["L"]);
-            Assert.ThrowsAny<ArgumentException>(() => mev.SetupConfiguration(Config.Replace(",\"TIMEOUT\":5000", "")));
+            Assert.ThrowsAny<ArgumentException>(() => mev.SetupConfiguration(Config.Replace(",\"TIMEOUT\":30000", "")));
         }
 
         [Fact]
