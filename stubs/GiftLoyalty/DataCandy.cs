@@ -17,7 +17,7 @@ namespace GiftLoyalty
         class Card { public long Balance; public bool Active = true; public string Expiry = ""; }
         class Entry { public string Card; public long Delta; public bool Committed, Reversed, Activates; public Entry Cancels; }
 
-        readonly string mid, mpw, appUser, appPassword;
+        readonly string mid, mpw, appUser, appPassword, appKey;
         readonly Dictionary<string, Card> cards = new Dictionary<string, Card>();
         readonly Dictionary<string, Entry> journal = new Dictionary<string, Entry>();
         int lastTcn = 310000;
@@ -28,7 +28,8 @@ namespace GiftLoyalty
             mpw = args[1];
             appUser = args[2];
             appPassword = args[3];
-            foreach (var seed in Program.Seeds(args.Skip(4)))
+            appKey = args[4];
+            foreach (var seed in Program.Seeds(args.Skip(5)))
                 if (seed.Key.StartsWith("L"))
                     accounts[seed.Key.Substring(1)] = new Account { Points = int.Parse(seed.Value[0]), Earned = int.Parse(seed.Value[0]), First = seed.Value[1], Last = seed.Value[2], Phone = seed.Value[3], Email = seed.Value[4], Language = seed.Value[5] };
                 else if (seed.Value[0] == "new" || seed.Value[0] == "promo")

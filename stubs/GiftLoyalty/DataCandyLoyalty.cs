@@ -140,6 +140,8 @@ namespace GiftLoyalty
                 return "<response status=\"error\" message=\"Unauthorized\"/>";
             if (string.IsNullOrEmpty(r["application_key"]) || string.IsNullOrEmpty(r["card_format_id"]))
                 return "<response status=\"error\" message=\"Missing parameter\"/>";
+            if (r["application_key"] != appKey)
+                return "<response status=\"error\" message=\"Unauthorized\"/>";
             string card = (++lastCard).ToString() + "000001";
             accounts[card] = new Account { Language = r["lang"] ?? "en" };
             return "<response status=\"ok\"><card card_id=\"" + card + "\" format=\"" + r["card_format_id"] + "\"/></response>";

@@ -3,7 +3,7 @@
 //   mono GiftLoyalty.exe givex <port> <pfx> <user> <password> <card=balance[:pin]>...     TLS socket
 //   mono GiftLoyalty.exe ackroo <port> <pfx> <token> <device> <card=gift:loyalty>...     HTTPS
 //   mono GiftLoyalty.exe anycard <port> <pfx> <apiKey> <user> <password> <locId> <token seconds> <card=balance[:pin]>...  HTTPS
-//   mono GiftLoyalty.exe datacandy <port> <pfx> <mid> <mpw> <appUser> <appPw> <card=balance|new|promo>...  HTTPS
+//   mono GiftLoyalty.exe datacandy <port> <pfx> <mid> <mpw> <appUser> <appPw> <appKey> <card=balance|new|promo>...  HTTPS
 // Amounts in the seeds are in dollars. State (cards, journals) lives in memory; it prints "ready".
 using System;
 using System.Collections.Generic;
