@@ -1,6 +1,7 @@
 // Part of the Moneris P400 (POSPAD) terminal stand-in. The terminal's two links: TCP on 127.0.0.1,
-// and a serial line on a pseudo-terminal (Linux libc pty calls; the stand-in keeps the slave side open so MiriRen may close and reopen the port). On both,
-// ACK/NAK bytes between frames are skipped, and each answer is sent as ACK + frame in one write.
+// and a serial line on a pseudo-terminal (Linux libc pty calls; the stand-in keeps the slave side open
+// so MiriRen may close and reopen the port). On both, ACK/NAK bytes between frames are skipped, and
+// each answer is sent as ACK + frame in one write.
 using System;
 using System.Collections.Generic;
 using System.IO;
