@@ -226,7 +226,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void FreebeesGift_Redemption_DebitsTheCardAndCancelRestoresIt()
+        public void FreebeesGift_Redemption_DebitsTheCard()
         {
             const string card = "6001000000000001";
             var r = Run(2, GiftConfig(0),
