@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,21 +14,44 @@ namespace Enterprise.Tests
     [CollectionDefinition("MiriRen gift and loyalty")]
     public class MiriRenGiftLoyaltyCollection : ICollectionFixture<MiriRenGateway> { }
 
-    /// <summary>The GiftLoyalty stand-in in one mode, on a free port, with the run's localhost certificate.</summary>
+    /// <summary>Stand-ins of stubs/ run under Mono with the run's localhost certificate until the tests end; what they print is kept.</summary>
     public abstract class GiftLoyaltyStandIn : IDisposable
     {
         readonly List<Process> processes = new List<Process>();
+        readonly StringBuilder output = new StringBuilder();
 
+        protected static string Pfx => "\"" + System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx") + "\"";
+
+        /// <summary>Starts stubs/name/name.exe with the arguments; returns the first line it prints.</summary>
+        protected string Launch(string name, string args)
+        {
+            var process = TestSupport.StartMono(TestSupport.RepoPath("stubs", name, "bin", "Debug", "net48", name + ".exe"), args, TestSupport.RepoPath(), true);
+            processes.Add(process);
+            string first = process.StandardOutput.ReadLine();
+            new Thread(() =>
+            {
+                for (string line; (line = process.StandardOutput.ReadLine()) != null; )
+                    lock (output) output.AppendLine(line);
+            }) { IsBackground = true }.Start();
+            return first;
+        }
+
+        /// <summary>The GiftLoyalty stand-in in one mode, on a free port.</summary>
         protected int Start(string mode, params string[] args)
         {
             int port = TestSupport.FreePort();
-            string pfx = System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx");
-            var process = TestSupport.StartMono(TestSupport.RepoPath("stubs", "GiftLoyalty", "bin", "Debug", "net48", "GiftLoyalty.exe"),
-                mode + " " + port + " \"" + pfx + "\" " + string.Join(" ", args), TestSupport.RepoPath(), true);
-            processes.Add(process);
-            Assert.Equal("ready", process.StandardOutput.ReadLine());
-            new Thread(() => process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            Assert.Equal("ready", Launch("GiftLoyalty", mode + " " + port + " " + Pfx + " " + string.Join(" ", args)));
             return port;
+        }
+
+        /// <summary>Whether a stand-in printed the line within a few seconds (it prints what it did).</summary>
+        public bool Printed(string line)
+        {
+            for (var until = DateTime.Now.AddSeconds(5); DateTime.Now < until; Thread.Sleep(50))
+                lock (output)
+                    if (output.ToString().Split('\n').Any(l => l.TrimEnd('\r') == line))
+                        return true;
+            return false;
         }
 
         public void Dispose()

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -14,38 +11,14 @@ namespace Enterprise.Tests
     [CollectionDefinition("MiriRen SeeMyApps, WinWin and ConnectnGo")]
     public class MiriRenSeeMyAppsWinWinConnectnGoCollection : ICollectionFixture<MiriRenGateway> { }
 
-    /// <summary>A stand-in of stubs/ run under Mono on a free port until the tests end.</summary>
-    public abstract class LoyaltyServiceStandIn : IDisposable
+    /// <summary>A stand-in of stubs/ on a free port with the run's localhost certificate, password "test".</summary>
+    public abstract class LoyaltyServiceStandIn : GiftLoyaltyStandIn
     {
         public readonly int Port = TestSupport.FreePort();
-        readonly Process process;
-        readonly StringBuilder output = new StringBuilder();
 
         protected LoyaltyServiceStandIn(string name, string seed)
         {
-            string pfx = System.IO.Path.Combine(TestSupport.TlsFolder(), "localhost.pfx");
-            var ready = new ManualResetEventSlim();
-            process = TestSupport.StartMono(TestSupport.RepoPath("stubs", name, "bin", "Debug", "net48", name + ".exe"), Port + " " + pfx + " test " + seed, System.IO.Path.GetTempPath(), true);
-            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); ready.Set(); };
-            process.BeginOutputReadLine();
-            Assert.True(ready.Wait(20000), name + " did not start");
-        }
-
-        /// <summary>Whether the stand-in printed the line within a few seconds (it prints what it did).</summary>
-        public bool Printed(string line)
-        {
-            for (var until = DateTime.Now.AddSeconds(5); DateTime.Now < until; Thread.Sleep(50))
-                lock (output)
-                    if (output.ToString().Split('\n').Any(l => l.TrimEnd('\r') == line))
-                        return true;
-            return false;
-        }
-
-        public void Dispose()
-        {
-            if (!process.HasExited)
-                process.Kill();
-            process.WaitForExit(5000);
+            Assert.NotNull(Launch(name, Port + " " + Pfx + " test " + seed));
         }
     }
 
