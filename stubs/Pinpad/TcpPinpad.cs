@@ -13,6 +13,7 @@ namespace Pinpad
     {
         private readonly TcpListener listener;
         private readonly PinpadReply replies = new PinpadReply();
+        private volatile bool stopped;
 
         /// <summary>Request bodies received, in order.</summary>
         public List<string> Requests { get; } = new List<string>();
@@ -35,31 +36,38 @@ namespace Pinpad
             {
                 TcpClient client;
                 try { client = listener.AcceptTcpClient(); }
-                catch (Exception) { return; }
-                try
-                {
-                    using (client)
-                    {
-                        NetworkStream s = client.GetStream();
-                        s.ReadTimeout = 5000;
-                        byte[] head = ReadExactly(s, 5);
-                        string body = Encoding.ASCII.GetString(ReadExactly(s, int.Parse(Encoding.ASCII.GetString(head))));
-                        lock (Requests) Requests.Add(body);
-                        Log("request: " + body);
-
-                        string reply = replies.Reply(body);
-                        byte[] answer = Encoding.ASCII.GetBytes(reply.Length.ToString("00000") + reply);
-                        s.Write(answer, 0, answer.Length);
-                        Log("reply: " + reply);
-
-                        int ack = -1;
-                        try { ack = s.ReadByte(); } catch (Exception) { }
-                        lock (Acks) Acks.Add(ack == 0x06);
-                        Log(ack == 0x06 ? "ACK received" : "no ACK");
-                    }
-                }
-                catch (Exception e) { Log("error: " + e.Message); }
+                catch (Exception) { if (stopped) return; continue; } // a client that left before its accept is no reason to stop
+                new Thread(() => Handle(client)) { IsBackground = true }.Start();
             }
+        }
+
+        /// <summary>One connection, on its own thread, so a host that never acknowledges holds up no other.</summary>
+        private void Handle(TcpClient client)
+        {
+            try
+            {
+                using (client)
+                {
+                    NetworkStream s = client.GetStream();
+                    s.ReadTimeout = 5000;
+                    byte[] head = ReadExactly(s, 5);
+                    string body = Encoding.ASCII.GetString(ReadExactly(s, int.Parse(Encoding.ASCII.GetString(head))));
+                    lock (Requests) Requests.Add(body);
+                    Log("request: " + body);
+
+                    string reply;
+                    lock (replies) reply = replies.Reply(body);
+                    byte[] answer = Encoding.ASCII.GetBytes(reply.Length.ToString("00000") + reply);
+                    s.Write(answer, 0, answer.Length);
+                    Log("reply: " + reply);
+
+                    int ack = -1;
+                    try { ack = s.ReadByte(); } catch (Exception) { }
+                    lock (Acks) Acks.Add(ack == 0x06);
+                    Log(ack == 0x06 ? "ACK received" : "no ACK");
+                }
+            }
+            catch (Exception e) { Log("error: " + e.Message); }
         }
 
         private static byte[] ReadExactly(NetworkStream s, int n)
@@ -74,6 +82,6 @@ namespace Pinpad
             return b;
         }
 
-        public void Dispose() { listener.Stop(); }
+        public void Dispose() { stopped = true; listener.Stop(); }
     }
 }
