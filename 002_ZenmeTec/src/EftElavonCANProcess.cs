@@ -173,7 +173,7 @@ namespace ZenmeTec
         /// character split across two reads decodes as two invalid characters. A read error is
         /// logged and the text read so far is returned.
         /// </summary>
-        private static string ReadData(NetworkStream network, string LogPath)
+        internal static string ReadData(NetworkStream network, string LogPath)
         {
             String responseData = String.Empty;
             Byte[] data = new Byte[10000];

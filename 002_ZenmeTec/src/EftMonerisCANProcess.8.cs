@@ -397,31 +397,12 @@ namespace ZenmeTec
         }
 
         /// <summary>
-        /// Reads only what is already buffered and returns right away (the same reader as
-        /// EftElavonCANProcess). Each chunk is decoded as UTF-8; a read error is logged and the
-        /// text read so far is returned.
+        /// Reads only what is already buffered and returns right away: the Elavon processor's
+        /// reader.
         /// </summary>
         private static string ReadData(NetworkStream network, string LogPath)
         {
-            String responseData = String.Empty;
-            Byte[] data = new Byte[10000];
-            Int32 bytes = 0;
-
-            try
-            {
-                while (network.DataAvailable)
-                {
-                    bytes = network.Read(data, 0, data.Length);
-                    responseData += String.Format("{0}", Encoding.UTF8.GetString(data, 0, bytes));
-                }
-
-                return responseData;
-            }
-            catch (Exception e)
-            {
-                LogToFile("***Erreur: " + e.ToString(), LogPath);
-                return responseData;
-            }
+            return EftElavonCANProcess.ReadData(network, LogPath);
         }
 
         /// <summary>

@@ -58,7 +58,9 @@ namespace EFT_LORDATIX
         private byte[] messageBytes;
         private SslStream sslStream;
 
-        private string certPath;
+        // The same PEM file serves as the client certificate in the handshake and as the trust
+        // anchor in validateServerCertificate (which the licence server check shares).
+        private static readonly string certPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "STPI_CA.pem");
 
         public LicenseFileCheck(string licenseNumber = "", string merchantId = "", string terminalId = "")
         {
@@ -67,10 +69,6 @@ namespace EFT_LORDATIX
             this.licenseNumber = licenseNumber;
             this.merchantId = merchantId;
             this.terminalId = terminalId;
-
-            // The same PEM file serves as the client certificate in the handshake and as the trust
-            // anchor in validateServerCertificate.
-            certPath = Path.Combine(baseDir, "STPI_CA.pem");
 
             try
             {
@@ -290,7 +288,7 @@ namespace EFT_LORDATIX
             return bytes[0];
         }
 
-        private bool validateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        internal static bool validateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             // Chains the OS already accepts pass straight through. Anything else is checked
             // against the bundled CA.

@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using NLog;
 using EFT_RENLAREX;
@@ -45,7 +43,7 @@ namespace EFT_LORDATIX.License
             {
                 string host = PosReceiver.data["licenseUrl"];
                 using (TcpClient tcpClient = new TcpClient(host, int.Parse(PosReceiver.data["licensePort"])))
-                using (SslStream sslStream = new SslStream(tcpClient.GetStream(), false, validateServerCertificate))
+                using (SslStream sslStream = new SslStream(tcpClient.GetStream(), false, LicenseFileCheck.validateServerCertificate))
                 {
                     sslStream.AuthenticateAsClient(host, null, SslProtocols.Tls12, false);
 
@@ -64,40 +62,6 @@ namespace EFT_LORDATIX.License
             catch (Exception e)
             {
                 Logger.Error("License server check failed: " + e.Message);
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// A certificate the OS accepts passes; otherwise its chain must end at the bundled
-        /// STPI_CA.pem beside the DLL, as for the licence file check.
-        /// </summary>
-        private static bool validateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
-        {
-            if (sslPolicyErrors == SslPolicyErrors.None)
-                return true;
-
-            if (certificate == null || (sslPolicyErrors & SslPolicyErrors.RemoteCertificateNotAvailable) != 0)
-                return false;
-
-            try
-            {
-                string certPath = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "STPI_CA.pem");
-                X509Certificate2 caCertificate = new X509Certificate2(certPath);
-                X509Chain customChain = new X509Chain();
-                customChain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                customChain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
-                customChain.ChainPolicy.ExtraStore.Add(caCertificate);
-
-                if (!customChain.Build(new X509Certificate2(certificate)))
-                    return false;
-
-                X509ChainElement root = customChain.ChainElements[customChain.ChainElements.Count - 1];
-                return root.Certificate.Thumbprint == caCertificate.Thumbprint;
-            }
-            catch (Exception e)
-            {
-                Logger.Error("Certificate validation failed: " + e.Message);
                 return false;
             }
         }
