@@ -234,17 +234,22 @@ namespace Enterprise.Tests
         [Fact]
         public void P400Tcp_BatchClose_ReportsTheTotalsOfTheBatch()
         {
-            var replies = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": 13}",
+            var sales = Run(1, P400Init(1, s.PospadPort), "{\"TransactionType\": 18}", "{\"TransactionType\": 13}",
                 "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 49}", "{\"TransactionType\": 1, \"Amount\": 2550, \"NoCheck\": 50}",
-                "{\"TransactionType\": 2, \"Amount\": 400, \"NoCheck\": 51}", "{\"TransactionType\": 13}");
+                "{\"TransactionType\": 2, \"Amount\": 400, \"NoCheck\": 51}");
+            var replies = Run(1, P400Init(1, s.PospadPort),
+                "{\"TransactionType\": 24, \"Amount\": 1000, \"NoCheck\": 49, \"NoTransaction\": \"" + (string)sales[2]["NoTransaction"] + "\"}", "{\"TransactionType\": 13}");
 
-            var close = replies[4];
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            var close = replies[1];
             Assert.Equal(1, (int)close["Result"]);
             Assert.Equal("SUCCESS", (string)close["Message"]);
             var report = Lines(close["ReportDetail"]);
+            Assert.Contains("TERMINAL: T900", report);
             Assert.Contains("PURCHASES          2            $35.50", report);
             Assert.Contains("REFUNDS            1            -$4.00", report);
-            Assert.Contains("NET TOTAL          1            $31.50", report);
+            Assert.Contains("CORRECTIONS        1           -$10.00", report);
+            Assert.Contains("NET TOTAL          0            $21.50", report);
         }
 
         [Theory]
@@ -324,6 +329,17 @@ namespace Enterprise.Tests
             Assert.Contains("PURCHASE", lines);
         }
 
+        [Theory]
+        [InlineData(1, "TRANSACTION DECLINED")]
+        [InlineData(0, "TRANSACTION REFUSEE")]
+        public void Ipp320_DeclinedSale_IsReportedAsDeclined(int language, string message)
+        {
+            var sale = Run(5, P400Init(language, s.PospadPort, 9), "{\"TransactionType\": 1, \"Amount\": 5100, \"NoCheck\": 73}").Single();
+
+            Assert.Equal(0, (int)sale["Result"]);
+            Assert.Equal(message, (string)sale["Message"]);
+        }
+
         [Fact]
         public void Ipp320_ReinitializationRequired_IsAnsweredWithAMagstripeBinInitialization()
         {
@@ -386,17 +402,22 @@ namespace Enterprise.Tests
         [Fact]
         public void Cloud_BatchClose_ReportsTheTotalsOfTheBatch()
         {
-            var replies = Run(2, CloudInit(1), "{\"TransactionType\": 13}",
+            var sales = Run(2, CloudInit(1), "{\"TransactionType\": 13}",
                 "{\"TransactionType\": 1, \"Amount\": 1200, \"NoCheck\": 83}", "{\"TransactionType\": 1, \"Amount\": 805, \"NoCheck\": 84}",
-                "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 85}", "{\"TransactionType\": 13}");
+                "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 85}");
+            var replies = Run(2, CloudInit(1),
+                "{\"TransactionType\": 24, \"Amount\": 1200, \"NoCheck\": 83, \"NoTransaction\": \"" + (string)sales[1]["NoTransaction"] + "\"}", "{\"TransactionType\": 13}");
 
-            var close = replies[4];
+            Assert.Equal(1, (int)replies[0]["Result"]);
+            var close = replies[1];
             Assert.Equal(1, (int)close["Result"]);
             Assert.Equal("SUCCESS", (string)close["Message"]);
             var report = Lines(close["ReportDetail"]);
             Assert.Contains("TERMINAL: P4007", report);
             Assert.Contains("PURCHASES          2            $20.05", report);
             Assert.Contains("REFUNDS            1            -$3.00", report);
+            Assert.Contains("CORRECTIONS        1           -$12.00", report);
+            Assert.Contains("NET TOTAL       0004             $5.05", report);
         }
 
         [Fact]

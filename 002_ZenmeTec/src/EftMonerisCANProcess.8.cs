@@ -276,6 +276,7 @@ namespace ZenmeTec
                                 }
                                 if (mValues.ContainsKey(SPSI_Moneris.HOST_RESPONSE_CODE))
                                 {
+                                    response.Code = GetResponseCodeFromHostCode(mValues[SPSI_Moneris.HOST_RESPONSE_CODE]);
                                     returnValue = GetApprovalFromHostCode(mValues[SPSI_Moneris.HOST_RESPONSE_CODE]);
                                 }
                                 if (mValues.ContainsKey(SPSI_Moneris.HOST_RESPONSE_TEXT))

@@ -118,12 +118,11 @@ namespace MonerisCloud
         {
             Func<string, IEnumerable<Txn>> of = n => batch.Where(t => t.Name == n);
             Func<IEnumerable<Txn>, string> total = ts => (ts.Sum(t => t.Cents) / 100m).ToString("0.00", CultureInfo.InvariantCulture);
-            var purchases = of("purchase").Where(t => !t.Voided);
             var reply = new JObject
             {
                 ["Completed"] = "true", ["Error"] = "false", ["TerminalId"] = terminal, ["BatchNumber"] = batchNumber.ToString("000"),
                 ["TransDate"] = DateTime.Now.ToString("yy-MM-dd"), ["TransTime"] = DateTime.Now.ToString("HH:mm:ss"),
-                ["DevicePurchaseCount"] = purchases.Count().ToString(), ["DevicePurchaseTotal"] = total(purchases),
+                ["DevicePurchaseCount"] = of("purchase").Count().ToString(), ["DevicePurchaseTotal"] = total(of("purchase")),
                 ["DeviceRefundCount"] = of("refund").Count().ToString(), ["DeviceRefundTotal"] = total(of("refund")),
                 ["DevicePaymentCorrectionCount"] = of("purchaseCorrection").Count().ToString(), ["DevicePaymentCorrectionTotal"] = total(of("purchaseCorrection")),
             };

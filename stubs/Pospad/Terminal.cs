@@ -137,15 +137,15 @@ namespace Pospad
         {
             Func<string, int> count = c => batch.Count(t => t.Code == c);
             Func<string, int> sum = c => batch.Where(t => t.Code == c).Sum(t => t.Amount);
-            int purchases = sum("00") - sum("11"), refunds = sum("04") - sum("12");
             var fields = new string[21];
             for (int i = 0; i < fields.Length; i++) fields[i] = "";
             fields[2] = "65"; fields[3] = DateTime.Now.ToString("yyMMddHHmmss"); fields[4] = "000"; fields[5] = "0";
-            fields[7] = batchNumber.ToString("000");
-            fields[8] = (count("00") - count("11")).ToString(); fields[9] = purchases.ToString();
-            fields[10] = (count("04") - count("12")).ToString(); fields[11] = refunds.ToString();
+            fields[6] = TerminalId; fields[7] = batchNumber.ToString("000");
+            // Purchases and refunds as made; the corrections apart.
+            fields[8] = count("00").ToString(); fields[9] = sum("00").ToString();
+            fields[10] = count("04").ToString(); fields[11] = sum("04").ToString();
             fields[12] = (count("11") + count("12")).ToString(); fields[13] = (sum("11") + sum("12")).ToString();
-            fields[19] = batch.Count.ToString(); fields[20] = (purchases - refunds).ToString();
+            fields[19] = batch.Count.ToString(); fields[20] = (sum("00") - sum("11") - sum("04") + sum("12")).ToString();
             batch.Clear();
             batchNumber++;
             return Frame("006", fields.Skip(2).ToArray());
