@@ -221,9 +221,10 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void CardConnect_Refund_ReadsTheCardAndCreditsItsToken()
+        public void CardConnect_Refund_ReadsTheCardAndCreditsItsToken_AndTheLaneKeepsItsLanguage()
         {
-            var refund = Run(2, CardConnect(1, "cc-refund"), "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 43}")[1];
+            var r = Run(2, CardConnect(1, "cc-refund"), "{\"TransactionType\": 2, \"Amount\": 300, \"NoCheck\": 43}", "{\"TransactionType\": 98}");
+            var refund = r[1];
 
             Assert.Equal(1, (int)refund["Result"]);
             Assert.Equal(300, (int)refund["Amount"]);
@@ -231,6 +232,7 @@ namespace Enterprise.Tests
             string receipt = Lines(refund["MerchantReceipt"]);
             Assert.Contains("TRANSACTION TYPE: REFUND", receipt);
             Assert.Contains("  AMOUNT:                  $3.00", receipt);
+            Assert.Equal("OPERATION NOT SUPPORTED", (string)r[2]["Message"]);
         }
 
         [Fact]

@@ -380,7 +380,7 @@ namespace Enterprise.Tests
             Assert.Equal(1, (int)balance["Result"]);
             Assert.Equal(2500, (int)balance["LoyPtsAvailableDollars"]);
             Assert.Equal("Marie Tremblay", (string)balance["LastName"]);
-            Assert.Equal("\"https://localhost/avatars/501.png\"", (string)balance["Photo"]);
+            Assert.Equal("https://localhost/avatars/501.png", (string)balance["Photo"]);
             Assert.Equal(new[] { "41:10% off", "42:2$ off" }, balance["ProgressList"]["Progresses"].Select(p => p["Id"] + ":" + p["Name"]));
             Assert.Equal(2, (int)balance["RewardsList"]["RewardCount"]);
             Assert.All(balance["RewardsList"]["Rewards"], r => Assert.Equal("1001/61/Coffee", r["Item"] + "/" + r["Reward"] + "/" + r["Description"]));
@@ -389,6 +389,7 @@ namespace Enterprise.Tests
 
             Assert.Equal(0, (int)replies[1]["Result"]);
             Assert.Equal("NO RECORDS FOUND", (string)replies[1]["Message"]);
+            Assert.Equal("", (string)replies[1]["Photo"]);
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace ZenmeTec
                 pipeValues.CommunicationType = request.CommunicationType;
                 pipeValues.IpAddress = request.IpAddress;
                 // The pipe keeps OriginalLanguage rather than Language.
-                pipeValues.Language = request.OriginalLanguage;
+                if (request.TransactionType == (int)LanvaliaEftTypeTransaction.Initialization) pipeValues.Language = request.OriginalLanguage;
                 pipeValues.PrintOnPOS = request.PrintOnPOS;
                 pipeValues.Authorization = request.Authorization;
                 pipeValues.NoMerchant = request.NoMerchant;

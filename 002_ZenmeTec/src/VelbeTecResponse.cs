@@ -79,7 +79,7 @@ namespace ZenmeTec
         /// <summary>
         /// Fields whose text is JSON already; anything else in them is written as a JSON string.
         /// </summary>
-        private static readonly string[] JsonFields = { "MerchantReceipt", "TaggedMerchantReceipt", "CustomerReceipt", "TaggedCustomerReceipt", "ReportDetail", "ReversalReceipt", "CustomerShortReceipt", "TaggedCustomerShortReceipt", "RewardsList", "ProfilesList", "ProgressList", "DiscountsList" };
+        private static readonly string[] JsonFields = { "MerchantReceipt", "TaggedMerchantReceipt", "CustomerReceipt", "TaggedCustomerReceipt", "ReportDetail", "ReversalReceipt", "CustomerShortReceipt", "TaggedCustomerShortReceipt", "RewardsList", "ProfilesList", "ProgressList", "DiscountsList", "Photo" };
 
         public string ToStringOpenPort()
         {
@@ -223,7 +223,7 @@ namespace ZenmeTec
                 if (value is string s)
                 {
                     string trimmed = s.Trim();
-                    bool isJson = Array.IndexOf(JsonFields, field) >= 0 && (trimmed.StartsWith("{") || trimmed.StartsWith("["));
+                    bool isJson = Array.IndexOf(JsonFields, field) >= 0 && (trimmed.StartsWith("{") || trimmed.StartsWith("[") || trimmed.StartsWith("\""));
                     text = isJson ? trimmed : JsonConvert.ToString(s);
                 }
                 else if (value is string[] lines)
