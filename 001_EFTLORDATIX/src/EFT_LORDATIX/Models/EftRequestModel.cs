@@ -110,8 +110,8 @@ namespace EFT_LORDATIX.Models
         }
 
         /// <summary>
-        /// Values are inserted without escaping, so characters such as '&lt;' or '&amp;' pass
-        /// straight into the XML. Inline tags neither change nor repeat the indentation.
+        /// Values are escaped, so characters such as '&lt;' or '&amp;' are written as XML entities.
+        /// Inline tags neither change nor repeat the indentation.
         /// </summary>
         private string CreateTag(string tag, string value)
         {
@@ -121,7 +121,7 @@ namespace EFT_LORDATIX.Models
             }
             else
             {
-                return StartTag(tag) + value + EndTag(tag, false, false);
+                return StartTag(tag) + System.Security.SecurityElement.Escape(value) + EndTag(tag, false, false);
             }
 
         }
