@@ -176,6 +176,10 @@ namespace EFT_LORDATIX
                  // A line with no '=' gives an empty value, and a repeated key makes Add throw.
                  foreach (var item in File.ReadAllLines(directory + "\\properties.ini"))
                  {
+                     if (String.IsNullOrWhiteSpace(item))
+                     {
+                         continue;
+                     }
                      data.Add(item.Split('=')[0],
                          String.Join("=", item.Split('=').Skip(1).ToArray()));
                  }
