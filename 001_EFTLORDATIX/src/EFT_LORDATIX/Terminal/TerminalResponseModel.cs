@@ -313,7 +313,7 @@ namespace EFT_LORDATIX.Terminal
                     {
                         result = CT_MASTER;
                     }
-                    else if (short.Parse(CardIssuerCode.Substring(0, 4)) >= 2221 && short.Parse(CardIssuerCode.Substring(0, 4)) <= 2720)
+                    else if (CardIssuerCode.Length >= 4 && short.Parse(CardIssuerCode.Substring(0, 4)) >= 2221 && short.Parse(CardIssuerCode.Substring(0, 4)) <= 2720)
                     {
                         result = CT_MASTER;
                     }
