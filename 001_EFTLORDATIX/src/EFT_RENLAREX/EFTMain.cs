@@ -99,13 +99,15 @@ namespace EFT_RENLAREX
             var resourceNames = GetType().Assembly.GetManifestResourceNames(); // for debugging
             // IKVM assemblies are embedded as resources named "EFT_LORDATIX.IKVM.<name>.dll" and loaded
             // from memory when the runtime cannot find them on disk. A name with no matching
-            // resource gives a null stream, and the handler then throws.
+            // resource gives a null stream, and the handler then returns null.
             AppDomain.CurrentDomain.AssemblyResolve += (object sender, ResolveEventArgs args) =>
             {
                 var resourceName = "EFT_LORDATIX.IKVM." + new AssemblyName(args.Name).Name + ".dll";
 
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {
+                    if (stream == null)
+                        return null;
                     var assemblyData = new byte[stream.Length];
                     // A single Read is trusted to fill the whole buffer with the resource bytes.
                     stream.Read(assemblyData, 0, assemblyData.Length);
