@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using EFT_RENLAREX;
@@ -31,7 +32,7 @@ namespace EFT_RENLAREX
                 EFTValues values = new EFTValues();
 
                 Logger.Info("Start processing POS request message..");
-                Logger.Info("POS Request Message: " + xml);
+                Logger.Info("POS Request Message received, length: " + (xml == null ? 0 : xml.Length));
 
                 XmlDocument xmlDoc = new XmlDocument();
                 // LoadXml throws on malformed XML. The outer catch turns that into a blank
@@ -245,7 +246,7 @@ namespace EFT_RENLAREX
 
 
                     // Amount may be left out only when the type is exactly "finalize".
-                    if (xml.ToLower().Contains("amount"))
+                    if (xml.ToLower().Contains("amount") && GetElementsByTagName(xmlDoc, "Amount").Count > 0)
                     {
                         XmlNodeList amt = GetElementsByTagName(xmlDoc, "Amount");
                         values.amt = amt[0].InnerText;
@@ -362,13 +363,13 @@ namespace EFT_RENLAREX
                 {
                     double tip = 0;
                     double preAmount = 0;
-                    if (double.TryParse(values.amt, out tip) && double.TryParse(values.preAmount, out preAmount))
+                    if (double.TryParse(values.amt, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tip) && double.TryParse(values.preAmount, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out preAmount))
                     {
                         if (tip > preAmount)
                         {
                             // Round then ToString yields "5" or "5.5". The padding below brings it
                             // to two decimals, "5.00" or "5.50".
-                            values.tipAmount = Math.Round((tip - preAmount), 2).ToString();
+                            values.tipAmount = Math.Round((tip - preAmount), 2).ToString(CultureInfo.InvariantCulture);
 
                             if (!values.tipAmount.Contains("."))
                             {
