@@ -78,8 +78,7 @@ namespace Pinpad
                     Write(answer.ToArray());
                     Log("reply: " + reply);
 
-                    // The host's ACK is a 16-bit char: 06 00.
-                    bool acked = ReadByte() == ACK && ReadByte() == 0;
+                    bool acked = ReadByte() == ACK;
                     lock (Acks) Acks.Add(acked);
                     Log(acked ? "ACK received" : "no ACK");
                 }

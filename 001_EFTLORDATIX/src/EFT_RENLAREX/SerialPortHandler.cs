@@ -106,16 +106,16 @@ namespace EFT_RENLAREX
                 if (!port.IsOpen)
                 {
                     port.Open();
-                    // BitConverter.GetBytes(char) gives two bytes, low byte first. An ASCII
-                    // control char such as 0x06 goes out as 06 00.
-                    Byte[] bytes = BitConverter.GetBytes(data);
+                    // The char is sent as a single byte. An ASCII
+                    // control char such as 0x06 goes out as 06.
+                    Byte[] bytes = new Byte[] { (byte)data };
                     port.Write(bytes, 0, bytes.Length);
                     port.Close();
                     return true;
                 }
                 else if (port.IsOpen)
                 {
-                    Byte[] bytes = BitConverter.GetBytes(data);
+                    Byte[] bytes = new Byte[] { (byte)data };
                     port.Write(bytes, 0, bytes.Length);
                     port.Close();
                     return true;
