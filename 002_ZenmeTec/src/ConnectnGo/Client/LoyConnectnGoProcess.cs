@@ -21,8 +21,8 @@ namespace ZenmeTec.ConnectnGo.Client
     {
         private const int WAITING_DELAY = 15000;
         /// <summary>
-        /// Set by balance, redeem and history lookups. Redeem skips its own wallet lookup while
-        /// this is non-zero, and the save-transaction body always sends this value as wallet_id.
+        /// Set by balance, redeem and history lookups. Redeem clears it and looks the wallet up
+        /// again, and the save-transaction body always sends this value as wallet_id.
         /// </summary>
         private static int WalletId = 0;
         /// <summary>
@@ -245,7 +245,9 @@ namespace ZenmeTec.ConnectnGo.Client
             }
 
             // Reached either with a token supplied by the register or with one just obtained.
-            // headerDefinition is filled only by the login path above.
+            // headerDefinition is filled by the login path above, or here for a supplied token.
+            if (request.LOY_Token != "" && headerDefinition == "")
+                headerDefinition = "Bearer " + request.LOY_Token;
             if (request.LOY_Token != "")
             {
                 switch (request.TransactionType)
@@ -469,9 +471,11 @@ namespace ZenmeTec.ConnectnGo.Client
                     /*Redeem notes (sale)*/
                     /*******************/
                     case ((byte)TypeOperation.LoyaltyRedeem):
-                        // The wallet is fetched only when no wallet id is cached. Otherwise the
-                        // cashless id and balance left by the previous lookup are used as they
-                        // stand.
+                        // The cached wallet state is cleared so the wallet of this card is always
+                        // fetched before the redeem.
+                        WalletId = 0;
+                        CashlessId = 0;
+                        WalletBalance = 0;
                         if (WalletId == 0)
                         {
                             pathDefinition = Loyalty_Transaction(request, "wallet/content/");
@@ -1232,8 +1236,8 @@ namespace ZenmeTec.ConnectnGo.Client
 
             try
             {
-                // Expects the full "<type> <token>" value. Only the login path sets it in this
-                // class; otherwise an empty value is sent.
+                // Expects the full "<type> <token>" value. It is set from the login result or
+                // from a token supplied by the register.
                 header = "Authorization:" + authorization;
                 headers.Add(header);
 
@@ -1263,17 +1267,17 @@ namespace ZenmeTec.ConnectnGo.Client
             return query;
         }
         /// <summary>
-        /// client_id is inserted unquoted, so LOY_Branch must be a valid JSON number. The other
-        /// fields are quoted but not escaped.
+        /// client_id is inserted unquoted, so LOY_Branch must be a valid JSON number. The client
+        /// secret and password are JSON-escaped; the username is quoted but not escaped.
         /// </summary>
         public static string Build_Login_Body(IVelbeTecRequest request) 
         {
             return "{" +
                         "\"grant_type\": \"password\"," +
                         "\"client_id\": " + request.LOY_Branch + "," +
-                        "\"client_secret\": \"" + request.LOY_ClientSecret + "\"," +
+                        "\"client_secret\": " + JsonConvert.ToString(request.LOY_ClientSecret) + "," +
                         "\"username\": \"" + request.LOY_UserId + "\"," +
-                        "\"password\": \"" + request.LOY_UserPw + "\"," +
+                        "\"password\": " + JsonConvert.ToString(request.LOY_UserPw) + "," +
                         "\"scope\": \"*\"" +
                        "}";
         }
