@@ -37,8 +37,9 @@ public class Client
 
         // Only accept certificates without policy errors
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-        // Adding with += on every call registers one more handler per call on a process-wide
-        // event.
+        // Removing before adding keeps a single registration of this handler on the
+        // process-wide event.
+        ServicePointManager.ServerCertificateValidationCallback -= new RemoteCertificateValidationCallback(ValidateServerCertificate);
         ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate);
 
         HttpWebRequest myReq = (HttpWebRequest)HttpWebRequest.Create(URI);
@@ -113,6 +114,7 @@ public class Client
         req.Credentials = CredentialCache.DefaultCredentials;
 
         // Only accept certificates without policy errors
+        System.Net.ServicePointManager.ServerCertificateValidationCallback -= new System.Net.Security.RemoteCertificateValidationCallback(ValidateServerCertificate);
         System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ValidateServerCertificate);
 
         req.Timeout = timeout;
