@@ -242,7 +242,11 @@ namespace ZenmeTec
         {
             this.clientSocket = theClientSocket;
             this.clientNo = clientNo;
-            Thread ctThread = new Thread(DoCommunication);
+            CorePayAtTableCloud handler = new CorePayAtTableCloud();
+            handler.clientSocket = theClientSocket;
+            handler.clientNo = clientNo;
+            handler.coreLogPath = coreLogPath;
+            Thread ctThread = new Thread(handler.DoCommunication);
             ctThread.Name = clientNo;
             ctThread.Start();
         }
@@ -314,13 +318,15 @@ namespace ZenmeTec
                         int intTaille = binTempon.Length;
                         objPipePatPost.Write(binTempon, 0, intTaille);
                         //Attend la reponse
+                        var responseBytes = new System.IO.MemoryStream();
                         do
                         {
                             string strResponse = "";
                             Byte[] biResponse = new Byte[10000];
                             int intLbuf = biResponse.Length;
-                            objPipePatPost.Read(biResponse, 0, intLbuf);
-                            strResponse = Encoding.UTF8.GetString(biResponse).TrimEnd('\0');
+                            int intRead = objPipePatPost.Read(biResponse, 0, intLbuf);
+                            responseBytes.Write(biResponse, 0, intRead);
+                            strResponse = Encoding.UTF8.GetString(responseBytes.ToArray()).TrimEnd('\0');
                             LogToFile("Reception de v: " + strResponse, coreLogPath);
                             strData = strResponse;
                         } while (!objPipePatPost.IsMessageComplete);
@@ -335,6 +341,7 @@ namespace ZenmeTec
                             objPipePatPost.Close();
                             objPipePatPost = null;
                         }
+                        throw;
                     }
                     finally
                     {
