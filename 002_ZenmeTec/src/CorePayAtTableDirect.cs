@@ -71,7 +71,11 @@ namespace ZenmeTec
         {
             clientSocket = theClientSocket;
             this.clientNo = clientNo;
-            Thread thread = new Thread(new ThreadStart(DoCommunication))
+            CorePayAtTableDirect handler = new CorePayAtTableDirect();
+            handler.clientSocket = theClientSocket;
+            handler.clientNo = clientNo;
+            handler.coreLogPath = coreLogPath;
+            Thread thread = new Thread(new ThreadStart(handler.DoCommunication))
             {
                 Name = clientNo
             };
@@ -149,13 +153,15 @@ namespace ZenmeTec
                         pipeStream.Write(bytesSend, 0, iNoBytes);
 
                         // Attente de la réponse de Lanvalia
+                        var responseBytes = new System.IO.MemoryStream();
                         do
                         {
                             byte[] buffer = new byte[10000];
                             int iBufferSize = buffer.Length;
 
-                            pipeStream.Read(buffer, 0, iBufferSize);
-                            messageToSend = Encoding.UTF8.GetString(buffer).TrimEnd('\0');
+                            int iRead = pipeStream.Read(buffer, 0, iBufferSize);
+                            responseBytes.Write(buffer, 0, iRead);
+                            messageToSend = Encoding.UTF8.GetString(responseBytes.ToArray()).TrimEnd('\0');
                             LogToFile("Reception de v: " + messageToSend, coreLogPath);
 
                         } while (Environment.OSVersion.Platform == PlatformID.Win32NT && pipeStream.IsMessageComplete == false);
@@ -168,6 +174,7 @@ namespace ZenmeTec
                             pipeStream.Close();
                             pipeStream = null;
                         }
+                        throw;
                     }
                     finally
                     {
