@@ -1673,7 +1673,7 @@ namespace ZenmeTec.DataCandy.Client
 								i = reward.IndexOf(" ", i + 1);
 								if (i == -1) { //	Si la position est -1, on est a la fin de la chaine
 									i = reward.Length;
-									if (((i - j)) > 40) {
+									if (((i - j)) > 40 && h > j) {
 										i = h;
 									}
 									message = reward.Substring(j, (i - j));												
@@ -1699,7 +1699,9 @@ namespace ZenmeTec.DataCandy.Client
 								} 
 								else if (((i - j)) > (40 - headerLength)) 
 								{ 
-									i = h;
+									if (h > j) {
+										i = h;
+									}
 									message = reward.Substring(j, (i - j));
 									if (continueLoop == false) {
 										message = messageTemp + message.TrimStart();
