@@ -256,6 +256,8 @@ namespace ZenmeTec
 
             activeLogPath = request.LogPath;
 
+            mValues.Clear();
+
             // Transaction types 24 and 29 both send a void. Any type not listed leaves pipe_ans
             // empty, which makes the result a failure, though a connection is still attempted
             // below.
@@ -383,9 +385,9 @@ namespace ZenmeTec
                         // to answer (though it stays in res).
                         for (int i = 0; i < res_n.Length; i++)
                         {
-                            if (Convert.ToByte(res_n[i]) != 17)
+                            if (res_n[i] != 17)
                             {
-                                answer.Add(Convert.ToByte(res_n[i]));
+                                answer.Add(res_n[i] <= 255 ? Convert.ToByte(res_n[i]) : (byte)'?');
                             }
                             else
                             {
@@ -457,8 +459,11 @@ namespace ZenmeTec
                         else
                         {
                             // The batch report is parsed and formatted only when PrintOnPOS is 1.
-                            // Otherwise mValues keeps earlier values and the status check below
-                            // reads whatever is there.
+                            // The reply's status is stored first so the status check below reads
+                            // this reply.
+                            mValues[SPSI_Elavon.TRANSACTION_STATUS] = new string(answer.Take(2).Select(b => (char)b).ToArray());
+                            askedCancel = false;
+
                             if (request.PrintOnPOS == 1)
                             {
                                 LogToFile("Terminal -> " + BytesConvertedToString(answer), request.LogPath);
@@ -471,9 +476,8 @@ namespace ZenmeTec
                                 CloseBatchToPrint(answer, request.Language, out batchReport);
 
                                 // For close-batch the loop can only exit through askedCancel.
-                                // Clearing it here keeps a successful batch report from being
-                                // reported as TIMEOUT further down. This happens only when
-                                // PrintOnPOS is 1.
+                                // Clearing it keeps a settled batch from being reported as
+                                // TIMEOUT further down.
                                 askedCancel = false;
 
                                 if (batchReport != "")
@@ -705,6 +709,8 @@ namespace ZenmeTec
             }
 
 
+            client.Close();
+
             response.Message = message;
             response.NoTransaction = noTransaction;
             response.Amount = amount;
@@ -797,9 +803,8 @@ namespace ZenmeTec
                                 val2.Add(ans[j]);
                             }
 
-                            // mValues is a class field that is never cleared in this class. A
-                            // field missing from this reply keeps the value from an earlier reply,
-                            // and that stale value can reach the receipt.
+                            // mValues is a class field cleared at the start of each transaction,
+                            // so a field missing from this reply stays absent.
                             if (mValues.ContainsKey((SPSI_Elavon)key2))
                             {
                                 mValues[(SPSI_Elavon)key2] = value2;
@@ -2327,8 +2332,8 @@ namespace ZenmeTec
 
         /// <summary>
         /// Builds the settlement report JSON from a close-batch reply. The fields are merged into
-        /// the same mValues used for sale receipts, so any field this reply lacks keeps its earlier
-        /// value.
+        /// the same mValues used for sale receipts, which is cleared at the start of each
+        /// transaction.
         /// </summary>
         private void CloseBatchToPrint(List<byte> ans, int languageMerch, out string report)
         {
@@ -3733,8 +3738,8 @@ namespace ZenmeTec
         }
 
         /// <summary>
-        /// Shared between ManageAnswer, CloseBatchToPrint and the receipt builders, and never
-        /// cleared here. Each instance therefore carries fields forward from one reply to the next.
+        /// Shared between ManageAnswer, CloseBatchToPrint and the receipt builders, and cleared at
+        /// the start of each SendTransactionIp call, so fields do not carry over between replies.
         /// </summary>
         private Dictionary<SPSI_Elavon, string> mValues = new Dictionary<SPSI_Elavon, string>();
         /// <summary>
