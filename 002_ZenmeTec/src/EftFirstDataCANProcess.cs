@@ -179,6 +179,20 @@ namespace ZenmeTec
         }
 
         /// <summary>
+        /// True when the answer holds at least the number of bytes given by its 5-character
+        /// length prefix, or when that prefix cannot be read.
+        /// </summary>
+        private static bool AnswerComplete(string answer)
+        {
+            int longueur;
+            if (answer.Length < 5 || !int.TryParse(answer.Substring(0, 5), out longueur))
+            {
+                return true;
+            }
+            return System.Text.Encoding.UTF8.GetByteCount(answer) - 5 >= longueur;
+        }
+
+        /// <summary>
         /// Builds the request for request.TransactionType and sends it. It then polls until the
         /// terminal answers or a timeout fires, parses the answer into mValues, and fills response
         /// with the amounts, tip, card brand and receipts. It returns true only for an approved
@@ -334,11 +348,19 @@ namespace ZenmeTec
                     String data2 = ReadData(stream, request.LogPath);
                     if (data2 != String.Empty)
                     {
+                        if (txt != "")
+                        {
+                            txt += data2;
+                            data2 = "";
+                            ACK = AnswerComplete(txt);
+                            retour = ACK;
+                        }
                         // Any buffered data of 8 characters or more is scanned. Each leading
                         // "00003ACK" block is a keep-alive: it is removed and the 12-second window
-                        // restarts. The first block that is not an ACK is taken as the answer,
-                        // together with everything after it in this read. Data shorter than 8
-                        // characters is dropped and not carried over to the next read.
+                        // restarts. The first block that is not an ACK starts the answer, together
+                        // with everything after it in this read; later reads are appended until
+                        // its length prefix is reached. Data shorter than 8 characters before the
+                        // answer is dropped and not carried over to the next read.
                         while (data2.Length >= 8 && !ACK)
                         {
                             if (data2.Substring(0, 8).Equals("00003ACK"))
@@ -358,8 +380,9 @@ namespace ZenmeTec
                             {
                                 //fin
                                 txt += data2;
-                                ACK = true;
-                                retour = true;
+                                data2 = "";
+                                ACK = AnswerComplete(txt);
+                                retour = ACK;
                             }
                         }
                     }
@@ -515,6 +538,7 @@ namespace ZenmeTec
                 }
             }
 
+            client.Close();
             response.Message = message;
             response.NoTransaction = refNo;
             response.Amount = montant;
