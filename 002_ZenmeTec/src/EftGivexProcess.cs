@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.Text;
@@ -113,6 +114,8 @@ namespace ZenmeTec
 
             if (hotError == false)
             {
+                try
+                {
                 using (SslStream stream = new SslStream(client.GetStream(), false, new RemoteCertificateValidationCallback(ValidateServerCertificate), null))
                 {
                     // The host string is also the TLS target name, so it must match the name in
@@ -208,6 +211,23 @@ namespace ZenmeTec
                     }   
                 }
 
+                }
+                catch (Exception ex)
+                {
+                    if (!(ex is AuthenticationException) && !(ex is IOException))
+                    {
+                        throw;
+                    }
+                    if (request.Language == (int)EnumLanguage.English)
+                    {
+                        outputMessage = "CONNECTION FAILED";
+                    }
+                    else if (request.Language == (int)EnumLanguage.French)
+                    {
+                        outputMessage = "LA CONNEXION A ECHOUE";
+                    }
+                }
+
                 client.Close();
 
                 //Sending a reversal to the primary host when there is a host error
@@ -222,8 +242,10 @@ namespace ZenmeTec
                     // reply is parsed but never turned into a receipt; it can only change
                     // outputMessage.
                     var response2 = Reversal(request);
-                    // This connect is outside any try block, so an unreachable host here throws
-                    // out of SendTransaction.
+                    // If the primary host cannot be reached again, the reversal is skipped and the
+                    // earlier message stands.
+                    try
+                    {
                     client = new TcpClient(URI, (int)request.NoPort);
 
                     using (SslStream stream = new SslStream(client.GetStream(), false, new RemoteCertificateValidationCallback(ValidateServerCertificate), null))
@@ -297,17 +319,23 @@ namespace ZenmeTec
                         }
                     }
 
+                    }
+                    catch (Exception)
+                    {
+                        isHostError = true;
+                    }
+
                     client.Close();
                 } //END IF BAD HOST
             }
 
-            // The secondary host is tried whenever SecondaryHost is non-empty, whatever the
-            // primary outcome. It resends the original request, not a reversal, and a successful
+            // The secondary host is tried when SecondaryHost is non-empty and the primary did not
+            // approve the request. It resends the original request, not a reversal, and a successful
             // reply replaces the receipt, amount and result.
             hotError = false;
 
             //Calling to secondary host
-            if (request.SecondaryHost != "")
+            if (request.SecondaryHost != "" && operationResult == false)
             {
                 // outputMessage is cleared so that the UNKNOWN HOST check below sees only this
                 // attempt's outcome.
@@ -488,9 +516,9 @@ namespace ZenmeTec
                         {
                             DICO_Givex[SPSI_Givex.CERTIFICATE_BALANCE] = resultData[numLigne];//certificateBalance;
                             // The balance text is converted to cents. For example, "25.50" becomes
-                            // 2550. Convert.ToDecimal uses the current culture, so the decimal
-                            // separator follows the machine settings.
-                            montant = Convert.ToInt32(Convert.ToDecimal(DICO_Givex[SPSI_Givex.CERTIFICATE_BALANCE]) * 100);
+                            // 2550. Convert.ToDecimal uses the invariant culture, so the decimal
+                            // separator is always a dot.
+                            montant = Convert.ToInt32(Convert.ToDecimal(DICO_Givex[SPSI_Givex.CERTIFICATE_BALANCE], CultureInfo.InvariantCulture) * 100);
                             success = true;
                         }
                         else
@@ -549,7 +577,7 @@ namespace ZenmeTec
                         // The redeemed amount is converted to cents in the same way as the
                         // balance: "10" becomes 1000. This is the amount reported back, not the
                         // amount requested.
-                        montant = Convert.ToInt32(Convert.ToDecimal(DICO_Givex[SPSI_Givex.AMOUNT_REDEEMED]) * 100);
+                        montant = Convert.ToInt32(Convert.ToDecimal(DICO_Givex[SPSI_Givex.AMOUNT_REDEEMED], CultureInfo.InvariantCulture) * 100);
                     }
                         
                     numLigne += 1;
@@ -1052,7 +1080,7 @@ namespace ZenmeTec
                Convert.ToChar(0x1C).ToString() + request.UserId +
                Convert.ToChar(0x1C).ToString() + request.UserPw +
                Convert.ToChar(0x1C).ToString() + request.NoCard +
-               Convert.ToChar(0x1C).ToString() + request.Amount +
+               Convert.ToChar(0x1C).ToString() + (request.Amount / 100m).ToString(CultureInfo.InvariantCulture) +
                 Convert.ToChar(0x03).ToString();
             return reponse;
         }
