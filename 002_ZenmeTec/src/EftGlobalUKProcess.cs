@@ -359,9 +359,9 @@ namespace ZenmeTec
 
                     //get amount 
                     GetPosition = RawPaymentData.IndexOf(">AMOUNT") + 1;
-                    pinPosition = RawPaymentData.Substring(GetPosition, 24);
                     if (GetPosition != 0)
                     {
+                        pinPosition = RawPaymentData.Substring(GetPosition, 24);
                         pinPosition2 = "";
                         // Scans the 24-character window right to left and prepends each digit, so
                         // the digits keep their order and every other character is dropped. For
@@ -378,9 +378,9 @@ namespace ZenmeTec
 
                     //get Cashback
                     GetPosition = RawPaymentData.IndexOf(">CASHBACK") + 1;
-                    pinPosition = RawPaymentData.Substring(GetPosition, 24);
                     if (GetPosition != 0)
                     {
+                        pinPosition = RawPaymentData.Substring(GetPosition, 24);
                         pinPosition2 = "";
                         for (i = 23; i >= 0; i--)
                         {
@@ -394,9 +394,9 @@ namespace ZenmeTec
 
                     //get gratuity
                     GetPosition = RawPaymentData.IndexOf(">GRATUITY") + 1;
-                    pinPosition = RawPaymentData.Substring(GetPosition, 24);
                     if (GetPosition != 0)
                     {
+                        pinPosition = RawPaymentData.Substring(GetPosition, 24);
                         pinPosition2 = "";
                         for (i = 23; i >= 0; i--)
                         {
@@ -512,7 +512,7 @@ namespace ZenmeTec
                     }
                     response.CardBrand = GetCardBrandFromName(cardbrand);
 
-                    if (tran_amt != 0 || tipEft == 0)
+                    if (tran_amt != 0 && tipEft == 0)
                     {
                         response.CardBrand = 3;
                     }
@@ -1668,9 +1668,9 @@ namespace ZenmeTec
 
                     //get amount 
                     GetPosition = RawPaymentData.IndexOf(">AMOUNT") + 1;
-                    pinPosition = RawPaymentData.Substring(GetPosition, 24);
                     if (GetPosition != 0)
                     {
+                        pinPosition = RawPaymentData.Substring(GetPosition, 24);
                         pinPosition2 = "";
                         for (i = 23; i >= 0; i--)
                         {
@@ -1684,9 +1684,9 @@ namespace ZenmeTec
 
                     //get Cashback
                     GetPosition = RawPaymentData.IndexOf(">CASHBACK") + 1;
-                    pinPosition = RawPaymentData.Substring(GetPosition, 24);
                     if (GetPosition != 0)
                     {
+                        pinPosition = RawPaymentData.Substring(GetPosition, 24);
                         pinPosition2 = "";
                         for (i = 23; i >= 0; i--)
                         {
@@ -1700,9 +1700,9 @@ namespace ZenmeTec
 
                     //get gratuity
                     GetPosition = RawPaymentData.IndexOf(">GRATUITY") + 1;
-                    pinPosition = RawPaymentData.Substring(GetPosition, 24);
                     if (GetPosition != 0)
                     {
+                        pinPosition = RawPaymentData.Substring(GetPosition, 24);
                         pinPosition2 = "";
                         for (i = 23; i >= 0; i--)
                         {
