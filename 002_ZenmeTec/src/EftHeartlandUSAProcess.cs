@@ -286,7 +286,9 @@ namespace ZenmeTec
             // Clears the reply buffer so only replies to this command are parsed; without it,
             // replies left from the lane open or close would be read as this transaction's answer.
             SIPResponseCount = 0;
+            SIPGlobalMessage = new string[1];
             SIPGlobalMessage[0] = "";
+            mValues.Clear();
 
             SIPRequestMessage = iSC250.Send(sCommand);
 
@@ -315,10 +317,10 @@ namespace ZenmeTec
                     {
                         EftProcessTools.LogToFile("Terminal -> " + SIPGlobalMessage[i], request.LogPath);
                     }
-                    // For end of day only the second reply is merged into mValues; this throws
-                    // IndexOutOfRange if the terminal sent a single reply. The whole array still
-                    // goes to the batch report.
-                    ManageAnswer(SIPGlobalMessage[1]);
+                    // For end of day only the second reply is merged into mValues, or the only
+                    // reply if the terminal sent a single one. The whole array still goes to the
+                    // batch report.
+                    ManageAnswer(SIPGlobalMessage[SIPGlobalMessage.Length > 1 ? 1 : 0]);
                     PrintBatchReport(SIPGlobalMessage, out receiptMerchant);
                 }
                 // The numeric Result is kept separately because code 104 triggers the lane reopen
