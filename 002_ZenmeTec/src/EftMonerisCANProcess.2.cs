@@ -126,8 +126,7 @@ namespace ZenmeTec
                     (string terminalStatus, Moneris_POSPAD_Mode mode) = GetTerminalModeP400Pospad(request, mySocket, mySerialPort);
                     terminalMode = mode;
                     // NONE means the terminal could not report a usable mode. The call reports
-                    // code 162 and returns before any command is written, so the port is left open
-                    // on this path.
+                    // code 162 and closes the link before returning, without writing any command.
                     if (terminalMode == Moneris_POSPAD_Mode.NONE)
                     {
                         bool francais = request.Language == (int)Language.French;
@@ -143,6 +142,8 @@ namespace ZenmeTec
                         }
                         response.Code = 162;
                         returnValue = false;
+                        mySocket?.Close();
+                        mySerialPort?.Close();
                         action();
                         return false;
                     }
@@ -217,7 +218,7 @@ namespace ZenmeTec
                             bytes.AddRange(UTF8Encoding.UTF8.GetBytes(respStr));
                             if (bytes.Count > 0)
                             {
-                                EftProcessTools.LogToFile("Terminal (might be already logged) -> " + EftProcessTools.BytesConvertedToString(bytes), request.LogPath);
+                                EftProcessTools.LogToFile("Terminal -> " + bytes.Count.ToString() + " bytes", request.LogPath);
 
                                 // A non-empty respCode means the chunk carried a final response.
                                 // Chunks without a code keep the loop waiting.
