@@ -168,7 +168,7 @@ namespace ZenmeTec
                     font = 0;
                     mValues[SPSI_Moneris.BATCH_REFUND_AMOUNT].Replace("+", "");
                     mValues[SPSI_Moneris.BATCH_REFUND_AMOUNT].Replace("-", "");
-                    decimal tempDecimal = Convert.ToDecimal(mValues[SPSI_Moneris.BATCH_REFUND_AMOUNT], System.Globalization.CultureInfo.InvariantCulture) / 100;
+                    decimal tempDecimal = Convert.ToDecimal(mValues[SPSI_Moneris.BATCH_REFUND_AMOUNT].Replace("+", "").Replace("-", ""), System.Globalization.CultureInfo.InvariantCulture) / 100;
                     // Refunds are subtracted from the net total even though the parsed value is
                     // used as a positive amount here.
                     total -= tempDecimal;
@@ -207,7 +207,7 @@ namespace ZenmeTec
                     font = 0;
                     mValues[SPSI_Moneris.BATCH_CORRECTION_AMOUNT].Replace("+", "");
                     mValues[SPSI_Moneris.BATCH_CORRECTION_AMOUNT].Replace("-", "");
-                    decimal tempDecimal = Convert.ToDecimal(mValues[SPSI_Moneris.BATCH_CORRECTION_AMOUNT], System.Globalization.CultureInfo.InvariantCulture) / 100;
+                    decimal tempDecimal = Convert.ToDecimal(mValues[SPSI_Moneris.BATCH_CORRECTION_AMOUNT].Replace("+", "").Replace("-", ""), System.Globalization.CultureInfo.InvariantCulture) / 100;
                     // Voids reduce the net amount in the same way as refunds.
                     total -= tempDecimal;
                     if (tempDecimal != 0)
