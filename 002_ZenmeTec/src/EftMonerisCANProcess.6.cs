@@ -1239,9 +1239,9 @@ namespace ZenmeTec
 			EftProcessTools.LogToFile("Terminal <- " + requestData, request.LogPath);
 			flag = this.WriteDataP400Pospad(request, requestData, client, port);
 			string str = "";
-			// Keeps reading until at least one byte has arrived. No timeout or retry limit is
-			// shown here, so a terminal that never answers keeps this loop running.
-			bool flag2 = false;
+			// Keeps reading until at least one byte has arrived or a read fails; nothing is read
+			// when the request could not be sent.
+			bool flag2 = !flag;
 			while (!flag2)
 			{
 				try
@@ -1267,6 +1267,8 @@ namespace ZenmeTec
 				catch (Exception ex)
 				{
 					EftProcessTools.LogToFile("***Erreur: " + ex.ToString(), request.LogPath);
+					flag2 = true;
+					flag = false;
 				}
 				// The first non-empty read ends the loop, so the reply must arrive in one read for
 				// the code check below to see all of it.
