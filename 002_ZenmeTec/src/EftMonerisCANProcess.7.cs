@@ -113,9 +113,10 @@ namespace ZenmeTec
             
             string paquets = "";
             bool end = false;
-            // Loops with no attempt limit: it exits only after some bytes arrive, so a silent
-            // terminal keeps this call waiting.
-            while (!end)
+            // Loops until some bytes arrive or the request timeout elapses.
+            int iTimeout = request.Timeout == 0 ? 180000 : (int)request.Timeout;
+            DateTime deadline = DateTime.Now.AddMilliseconds(iTimeout);
+            while (!end && DateTime.Now < deadline)
             {
                 try
                 {
@@ -139,6 +140,14 @@ namespace ZenmeTec
                     // A reset counts as successful only when the terminal answers with code "098".
                     ret = (val == "098");
                 }
+                else
+                {
+                    Thread.Sleep(10);
+                }
+            }
+            if (!end)
+            {
+                ret = false;
             }
             return ret;
         }
@@ -157,7 +166,9 @@ namespace ZenmeTec
             
             string paquets = "";
             bool end = false;
-            while (!end)
+            int iTimeout = request.Timeout == 0 ? 180000 : (int)request.Timeout;
+            DateTime deadline = DateTime.Now.AddMilliseconds(iTimeout);
+            while (!end && DateTime.Now < deadline)
             {
                 try
                 {
@@ -182,6 +193,10 @@ namespace ZenmeTec
                     ManageReceiptResponse(request, ans, out retVal);
                     
                     Thread.Sleep(10);                    
+                }
+                else
+                {
+                    Thread.Sleep(10);
                 }
             }
             // Always returns true; an empty receipt signals failure instead.
@@ -357,7 +372,9 @@ namespace ZenmeTec
 
                 string paquets = "";
                 bool end = false;
-                while (!end)
+                int iTimeout = request.Timeout == 0 ? 180000 : (int)request.Timeout;
+                DateTime deadline = DateTime.Now.AddMilliseconds(iTimeout);
+                while (!end && DateTime.Now < deadline)
                 {
                     try
                     {
@@ -389,6 +406,14 @@ namespace ZenmeTec
                             throw new Exception(GetMessageFromResponseCode(request.Language, Convert.ToInt32(val)));
                         }
                     }
+                    else
+                    {
+                        Thread.Sleep(10);
+                    }
+                }
+                if (!end)
+                {
+                    ret = false;
                 }
             }
             catch (Exception e) { LogToFile("***Erreur: " + e.ToString(), activeLogPath); };
