@@ -564,6 +564,8 @@ namespace ZenmeTec
                 }
             }
 
+            client.Close();
+
             response.Message = leMessage;
             response.NoTransaction = leNoTransaction;
             response.Amount = amount;
@@ -768,6 +770,8 @@ namespace ZenmeTec
             bool exceptionOccurred = false;
             int nb_retries = 0;
             uint timeout_delay = 0;
+            DateTime idleStart = DateTime.Now;
+            bool idle = false;
 
             timeout_delay = request.Timeout;
             if (timeout_delay == 0)
@@ -798,6 +802,7 @@ namespace ZenmeTec
                     {
                         if (port.BytesToRead > 0)
                         {
+                            idle = false;
                             // The 2 second read timeout applies only to the single ReadByte below,
                             // which runs once BytesToRead is above zero.
                             port.ReadTimeout = 2000;
@@ -850,6 +855,7 @@ namespace ZenmeTec
                                 {
                                     string ip = "";
                                     ip = request.CfgAddressA;
+                                    badHost = false;
                                     TcpClient client = new TcpClient();
                                     // The first TcpClient is closed at once; it is only a
                                     // placeholder so client is assigned if the real connect below
@@ -863,6 +869,8 @@ namespace ZenmeTec
                                     {
                                         LogToFile("***Erreur: " + ex.ToString(), request.LogPath);
                                         badHost = true;
+                                        exceptionOccurred = true;
+                                        stringHostMonerisResponse = BytesConvertedToString(responseBytes);
                                     }
                                     if (badHost)
                                     {
@@ -1027,10 +1035,21 @@ namespace ZenmeTec
                                 }
                             }
                         }
+                        else
+                        {
+                            // While no byte is waiting, the idle time is measured against the
+                            // request timeout.
+                            if (!idle)
+                            {
+                                idleStart = DateTime.Now;
+                                idle = true;
+                            }
+                            timeout = (DateTime.Now - idleStart).TotalMilliseconds > timeout_delay;
+                        }
                     }
 
-                    // The 5 second check runs only after a final response, so while frames are
-                    // pending the loop waits with no limit of its own.
+                    // The 5 second check runs only after a final response; while frames are
+                    // pending only the idle limit in the inner loop applies.
                     if (responseOK && !CanStopLooping)
                     {
                         timeout = ((DateTime.Now - dateExceptionResponse).TotalSeconds > 5);
@@ -1070,10 +1089,15 @@ namespace ZenmeTec
 
             string stringReceipt = "";
             bool responseOK = false;
+            DateTime modeStart = DateTime.Now;
+            uint modeTimeout = request.Timeout;
+            if (modeTimeout == 0)
+            {
+                modeTimeout = 180000;
+            }
 
-            // This loop exits only once some bytes have arrived, so a terminal that never answers
-            // keeps it running with no timeout.
-            while (!responseOK)
+            // This loop exits once some bytes have arrived or the request timeout has passed.
+            while (!responseOK && (DateTime.Now - modeStart).TotalMilliseconds <= modeTimeout)
             {
                 try
                 {
