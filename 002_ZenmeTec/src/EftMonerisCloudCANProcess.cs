@@ -553,7 +553,7 @@ namespace ZenmeTec
             if (request.ManualEntry != 0)
                 _query += "\"entryMethod\": \"M\", \n";
 
-            _query += "\"amount\": \"" + _amount.ToString("0.00") + "\" \n" +
+            _query += "\"amount\": \"" + _amount.ToString("0.00", CultureInfo.InvariantCulture) + "\" \n" +
                     "} \n" +
                     "} \n";
 
@@ -588,7 +588,7 @@ namespace ZenmeTec
             if (request.ManualEntry != 0)
                 _query += "\"entryMethod\": \"M\", \n";
 
-            _query += "\"amount\": \"" + _amount.ToString("0.00") + "\" \n" +
+            _query += "\"amount\": \"" + _amount.ToString("0.00", CultureInfo.InvariantCulture) + "\" \n" +
                     "} \n" +
                     "} \n";
 
@@ -615,7 +615,7 @@ namespace ZenmeTec
             if (request.ManualEntry != 0)
                 _query += "\"entryMethod\": \"M\", \n";
 
-            _query += "\"amount\": \"" + _amount.ToString("0.00") + "\" \n" +
+            _query += "\"amount\": \"" + _amount.ToString("0.00", CultureInfo.InvariantCulture) + "\" \n" +
                     "} \n" +
                     "} \n";
 
