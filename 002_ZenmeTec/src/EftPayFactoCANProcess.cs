@@ -305,8 +305,8 @@ namespace ZenmeTec
 					{
 						// The batch close reports its outcome in OperationStatus, not ReturnCode.
 						// A null OperationStatus, for example from an empty or unparseable body,
-						// throws here.
-						if (payFactoResponse.OperationStatus.Trim() == "00")
+						// is reported as a batch error.
+						if (payFactoResponse.OperationStatus != null && payFactoResponse.OperationStatus.Trim() == "00")
 						{
 							status = 1;
 						}
