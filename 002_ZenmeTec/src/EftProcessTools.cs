@@ -813,11 +813,13 @@ namespace ZenmeTec
             if (logPath != "")
             {
                 bool success = false;
-                // Retries with no delay and no limit until the append succeeds. A path that can
-                // never be written, such as a missing folder or a denied file, blocks the calling
-                // thread forever.
-                while (success == false)
+                int attempts = 0;
+                // Retries with no delay until the append succeeds, up to a fixed number of
+                // attempts. A path that can never be written, such as a missing folder or a denied
+                // file, drops the message after the last attempt.
+                while (success == false && attempts < 10)
                 {
+                    attempts++;
                     try
                     {
                         System.IO.File.AppendAllText(logPath, message);
