@@ -169,9 +169,8 @@ namespace ZenmeTec.FreebeesLegacy.Client
 
 			CashierName = r.EmployeeName;
 
-			// Date and Hour are taken from UTC, not the register's local clock, despite the
-			// variable name.
-			var local = DateTime.UtcNow;
+			// Date and Hour are taken from the register's local clock.
+			var local = DateTime.Now;
 			Date = local.ToString( "yyyyMMdd" );
 			Hour = local.ToString( "HHmm" );
 		}
