@@ -1503,7 +1503,7 @@ namespace ZenmeTec
             string passwordForLog = "";
 
             // The amount arrives in cents and is sent in dollars. For example, 1250 becomes 12.5.
-            // double.ToString uses the current culture and drops trailing zeros.
+            // It is written with invariant culture, so the separator is a dot, and trailing zeros are dropped.
             amount = request.Amount / 100D;
 
             message = (char)2 +
@@ -1513,7 +1513,7 @@ namespace ZenmeTec
                 request.GC_UserId + ((char)28).ToString() +
                 request.GC_UserPw + ((char)28).ToString() +
                 request.NoCard + ((char)28).ToString() +
-                amount.ToString() + ((char)3).ToString();
+                amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ((char)3).ToString();
 
             // The log copy is the same sequence with the password and card masked and no leading
             // STX.
@@ -1524,7 +1524,7 @@ namespace ZenmeTec
                 request.GC_UserId + ((char)28).ToString() +
                 GetMaskedPassword(request.GC_UserPw) + ((char)28).ToString() +
                 GetMaskedNumber(request.NoCard) + ((char)28).ToString() +
-                amount.ToString() + ((char)3).ToString();
+                amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ((char)3).ToString();
 
             messageForLog = passwordForLog;
 
@@ -1550,7 +1550,7 @@ namespace ZenmeTec
                 request.GC_UserId + ((char)28).ToString() +
                 request.GC_UserPw + ((char)28).ToString() +
                 request.NoCard + ((char)28).ToString() +
-                amount.ToString() + ((char)28).ToString() +
+                amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ((char)28).ToString() +
                 request.NoTransaction +
                 ((char)3).ToString();
 
@@ -1561,7 +1561,7 @@ namespace ZenmeTec
                 request.GC_UserId + ((char)28).ToString() +
                 GetMaskedPassword(request.GC_UserPw) + ((char)28).ToString() +
                 GetMaskedNumber(request.NoCard) + ((char)28).ToString() +
-                amount.ToString() + ((char)28).ToString() +
+                amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ((char)28).ToString() +
                 request.NoTransaction +
                 ((char)3).ToString();
 
