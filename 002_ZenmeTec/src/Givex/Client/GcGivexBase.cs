@@ -235,7 +235,20 @@ namespace ZenmeTec.Givex.Client
             var dataBytes = data
                 .SkipWhile(x => x == 0x02) // skip start record
                 .TakeWhile(x => x != 0x03); // take until end record
-            return Help.Encoder.GetString(dataBytes.ToArray());
+            return MaskReplyPin(Help.Encoder.GetString(dataBytes.ToArray()));
+        }
+
+        private static string MaskReplyPin(string text)
+        {
+            // On success the reference field may carry ":PIN"; the part after ':' is replaced by 'x'.
+            var fields = text.Split(Convert.ToChar(0x1C));
+            if (fields.Length > 3 && fields[2] == "0")
+            {
+                var i = fields[3].IndexOf(':');
+                if (i >= 0)
+                    fields[3] = fields[3].Substring(0, i + 1) + new string('x', fields[3].Length - i - 1);
+            }
+            return string.Join(Convert.ToChar(0x1C).ToString(), fields);
         }
 
         protected void Log(string data)
