@@ -28,6 +28,7 @@ namespace ZenmeTec.MonerisCloudCAN.Utils.Http
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             // Adding the handler on each call registers it again every time, so the callback list
             // grows with every request.
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
             // URI has already been used to create the request, so nothing after this line affects
             // the address that is sent.
@@ -59,7 +60,9 @@ namespace ZenmeTec.MonerisCloudCAN.Utils.Http
             catch (WebException ex)
             {
                 // ex.Response is null when no reply arrived, for example on a timeout or DNS
-                // failure, so this line can throw a NullReferenceException instead.
+                // failure, so the original network exception is rethrown in that case.
+                if (ex.Response == null)
+                    throw;
                 result = new System.IO.StreamReader((ex.Response as HttpWebResponse).GetResponseStream()).ReadToEnd().Trim();
                 throw new Exception(result);
             }
