@@ -50,6 +50,8 @@ namespace ZenmeTec
         private Thread listenThread;
         private SafeFileHandle clientHandle;
         public Client clientse;
+        [ThreadStatic]
+        private static Client requestClient;
         public string pipeName;
         public string pipeNamePath;
         public int pipeNumber;
@@ -268,6 +270,7 @@ namespace ZenmeTec
                                 var threadPCA = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessPayFactoCAN(request, response);
                                     }
                                 );
@@ -277,6 +280,7 @@ namespace ZenmeTec
                                 var threadPUS = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessPayFactoUSA(request, response);
                                     }
                                 );
@@ -286,6 +290,7 @@ namespace ZenmeTec
                                 var threadMCA = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessMonerisCAN(request, response);
                                     }
                                 );
@@ -295,6 +300,7 @@ namespace ZenmeTec
                                 var threadMGPCA = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessGlobalPaymentsCAN(request, response);
                                     }
                                 );
@@ -305,6 +311,7 @@ namespace ZenmeTec
                                 var threadFDCA = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessFirstDataCAN(request, response);
                                     }
                                 );
@@ -314,6 +321,7 @@ namespace ZenmeTec
                                 var threadCPCA = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessChasePaymentechCAN(request, response);
                                     }
                                 );
@@ -324,6 +332,7 @@ namespace ZenmeTec
                                 var threadECA = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessElavonCAN(request, response);
                                     }
                                 );
@@ -334,6 +343,7 @@ namespace ZenmeTec
                                 var threadCCUS = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessCardConnectUSA(request, response);
                                     }
                                 );
@@ -344,6 +354,7 @@ namespace ZenmeTec
                                 var threadHUS = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessHeartlandUSA(request, response);
                                     }
                                 );
@@ -354,6 +365,7 @@ namespace ZenmeTec
                                 var threadGPUK = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessGlobalPaymentsUK(request, response);
                                     }
                                 );
@@ -364,6 +376,7 @@ namespace ZenmeTec
                                 var threadDataCandyLoy = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessDataCandyLoyalty(request, response);
                                     }
                                 );
@@ -374,6 +387,7 @@ namespace ZenmeTec
                                 var threadDataCandyGC = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessDataCandyGiftCard(request, response);
                                     }
                                 );
@@ -384,6 +398,7 @@ namespace ZenmeTec
                                 var threadAckrooLoy = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessAckrooLoyalty(request, response);
                                     }
                                 );
@@ -394,6 +409,7 @@ namespace ZenmeTec
                                 var threadAckrooGC = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessAckrooGiftCard(request, response);
                                     }
                                 );
@@ -404,6 +420,7 @@ namespace ZenmeTec
                                 var threadWinWinLoy = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessWinWinLoyalty(request, response);
                                     }
                                 );
@@ -414,6 +431,7 @@ namespace ZenmeTec
                                 var threadWinWinGC = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessWinWinGiftCard(request, response);
                                     }
                                 );
@@ -424,6 +442,7 @@ namespace ZenmeTec
                                 var threadConnectnGoLoy = new Thread(
                                     () =>
                                     {
+                                        requestClient = client;
                                         this.ProcessConnectnGoLoyalty(request, response);
                                     }
                                 );
@@ -434,6 +453,7 @@ namespace ZenmeTec
                                 Thread threadSeeMyAppsGC = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessSeeMyAppsGiftCard(request, response);
                                     }
                                 );
@@ -444,6 +464,7 @@ namespace ZenmeTec
                                 Thread threadAnyCardGC = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessAnyCardGiftCard(request, response);
                                     }
                                 );
@@ -454,6 +475,7 @@ namespace ZenmeTec
                                 Thread threadSeeMyApps = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessSeeMyAppsLoyalty(request, response);
                                     }
                                 );
@@ -464,6 +486,7 @@ namespace ZenmeTec
                                 Thread threadGivex = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessGivex(request, response);
                                     }
                                 );
@@ -475,6 +498,7 @@ namespace ZenmeTec
                                 Thread threadSpendgo = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessSpendgoLoyalty(request, response);
                                     }
                                 );
@@ -486,6 +510,7 @@ namespace ZenmeTec
                                 Thread threadAntavo = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessAntavoSoldezoLoyalty(request, response);
                                     }
                                 );
@@ -496,6 +521,7 @@ namespace ZenmeTec
                                 Thread threadFreebeesLegacy = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessFreebeesLegacyLoyalty(request, response);
                                     }
                                 );
@@ -506,6 +532,7 @@ namespace ZenmeTec
                                 Thread threadFreebeesLegacyGC = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessFreebeesLegacyGift(request, response);
                                     }
                                 );
@@ -516,6 +543,7 @@ namespace ZenmeTec
                                 Thread threadOffers = new Thread(
                                     delegate ()
                                     {
+                                        requestClient = client;
                                         this.ProcessVelCloudCoupons(request, response);
                                     }
                                 );
@@ -893,6 +921,8 @@ namespace ZenmeTec
         }
         public void SendMessage(string message, Client client, IVelbeTecRequest request = null, IVelbeTecResponse response = null)
         {
+            if (requestClient != null)
+                client = requestClient;
             byte[] data = System.Text.Encoding.GetEncoding("windows-1252").GetBytes(message);
 
             string temp = message;
