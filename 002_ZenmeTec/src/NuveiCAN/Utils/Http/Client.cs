@@ -24,6 +24,7 @@ namespace ZenmeTec.NuveiCAN.Utils.Http
             HttpWebRequest req = WebRequest.Create(URI + query) as HttpWebRequest;
             req.Credentials = CredentialCache.DefaultCredentials;
 
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
             // The value is Basic authentication: Base64 of UTF-8 "username:password", with no
             // check for a colon in username.
@@ -46,6 +47,8 @@ namespace ZenmeTec.NuveiCAN.Utils.Http
                 // The full exception is logged before the body is read, so it is kept even if
                 // reading ex.Response fails.
                 EftProcessTools.LogToFile("***Erreur: " + ex.ToString(), logPath);
+                if (ex.Response == null)
+                    throw new Exception(ex.Message, ex);
                 throw new Exception(new System.IO.StreamReader((ex.Response as HttpWebResponse).GetResponseStream()).ReadToEnd().Trim());
             }
         }
@@ -58,6 +61,7 @@ namespace ZenmeTec.NuveiCAN.Utils.Http
             HttpWebRequest req = WebRequest.Create(URI) as HttpWebRequest;
             req.Credentials = CredentialCache.DefaultCredentials;
 
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
             req.Headers["Authorization"] = "Basic " + Base64Encode(username + ":" + password);
 
@@ -85,6 +89,8 @@ namespace ZenmeTec.NuveiCAN.Utils.Http
             catch (WebException ex)
             {
                 EftProcessTools.LogToFile("***Erreur: " + ex.ToString(), logPath);
+                if (ex.Response == null)
+                    throw new Exception(ex.Message, ex);
                 throw new Exception(new System.IO.StreamReader((ex.Response as HttpWebResponse).GetResponseStream()).ReadToEnd().Trim());
             }
         }
@@ -98,6 +104,7 @@ namespace ZenmeTec.NuveiCAN.Utils.Http
             HttpWebRequest req = WebRequest.Create(URI) as HttpWebRequest;
             req.Credentials = CredentialCache.DefaultCredentials;
 
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
             req.Headers["Authorization"] = authorization;
             // The session key header is added only when sessionKey is neither null nor empty.
@@ -130,6 +137,11 @@ namespace ZenmeTec.NuveiCAN.Utils.Http
             }
             catch (WebException ex)
             {
+                if (ex.Response == null)
+                {
+                    headerAnswer = ex.Message;
+                    throw new Exception(ex.Message, ex);
+                }
                 string result = new System.IO.StreamReader((ex.Response as HttpWebResponse).GetResponseStream()).ReadToEnd().Trim();
                 // On failure, callers get the error body here in place of headers, so they cannot
                 // tell from this value alone which case happened.
