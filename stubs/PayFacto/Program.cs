@@ -45,7 +45,7 @@ namespace PayFacto
             server.Run();
         }
 
-        /// <summary>"a=1&b=2" split at each '&', then at the first '=' (base64 and blanks stay as sent).</summary>
+        /// <summary>"a=1&b=2" split at each '&', then at the first '=' (values stay as sent; the payload is URL-decoded where it is read).</summary>
         static Dictionary<string, string> Form(string text)
         {
             var d = new Dictionary<string, string>();
@@ -75,7 +75,7 @@ namespace PayFacto
             Dictionary<string, string> p;
             try
             {
-                p = Form(Encoding.UTF8.GetString(Convert.FromBase64String(Get(form, "payload"))));
+                p = Form(Encoding.UTF8.GetString(Convert.FromBase64String(System.Net.WebUtility.UrlDecode(Get(form, "payload")))));
             }
             catch (FormatException)
             {

@@ -29,14 +29,15 @@ namespace ZenmeTec.PayFactoCAN.Utils.Http
             HttpWebRequest req = WebRequest.Create(URI) as HttpWebRequest;
             req.Credentials = CredentialCache.DefaultCredentials;
 
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
 
             // authKey is not URL-encoded, so any '&', '=' or '+' in it changes how the form is
             // read.
             string query = "auth-api-key=" + authKey;              
-            // Base64 output can contain '+', '/' and '=', and it is not URL-encoded either; a form
+            // Base64 output can contain '+', '/' and '=', so it is URL-encoded; otherwise a form
             // decoder may read '+' as a space.
-            query += "&payload=" + Base64Encode(parameters);
+            query += "&payload=" + Uri.EscapeDataString(Base64Encode(parameters));
 
             req.ContentType = "application/x-www-form-urlencoded";
             req.Accept = "application/json";
@@ -63,8 +64,10 @@ namespace ZenmeTec.PayFactoCAN.Utils.Http
             }
             catch (WebException ex)
             {              
-                // ex.Response is null when no reply was received, so this fails on a timeout or a
-                // connection error.
+                // ex.Response is null when no reply was received, so the original error is
+                // rethrown on a timeout or a connection error.
+                if (ex.Response == null)
+                    throw;
                 throw new Exception(new System.IO.StreamReader((ex.Response as HttpWebResponse).GetResponseStream()).ReadToEnd().Trim());
             }
         }
