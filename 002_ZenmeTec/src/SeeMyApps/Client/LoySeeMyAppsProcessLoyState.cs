@@ -264,7 +264,7 @@ namespace ZenmeTec.SeeMyApps.Client
 			// The receipt is read only when it is the first child of the response element, and its
 			// text is the receipt's first child.
 			XmlNode receiptNode = node.FirstChild;
-			if (receiptNode != null && receiptNode.Name == "receipt")
+			if (receiptNode != null && receiptNode.Name == "receipt" && receiptNode.FirstChild != null)
 			{
 				return receiptNode.FirstChild.Value;
 			}
