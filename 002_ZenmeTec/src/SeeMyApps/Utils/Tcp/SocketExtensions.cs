@@ -30,10 +30,13 @@ namespace ZenmeTec.SeeMyApps.Utils.Tcp
         public static string CreateRequest(string requestXML, string hostname, int port, int timeout)
         {
             TcpClient client = new TcpClient();
+            SslStream sslSocket = null;
+            try
+            {
             // The timeout is given in milliseconds but is cut to whole seconds here, so 1500 waits
             // 1 second and anything under 1000 waits 0.
             client.Connect(hostname, port, new TimeSpan(0, 0, timeout / 1000));
-            SslStream sslSocket = new SslStream(client.GetStream(), true,
+            sslSocket = new SslStream(client.GetStream(), true,
                             delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; });
 
             // The certificate callback accepts the server only when there are no policy errors, so
@@ -48,16 +51,16 @@ namespace ZenmeTec.SeeMyApps.Utils.Tcp
             byte[] message = new byte[2048];
 
             StringBuilder builder = new StringBuilder();
+            UTF8Encoding utf8 = new UTF8Encoding();
+            // One decoder for all chunks so a multi-byte UTF-8 character split across two
+            // reads is joined back together.
+            Decoder uniDecoder = utf8.GetDecoder();
             do
             {
                 // Reads until the closing </sma> tag arrives or the stream ends. ReadTimeout makes
                 // a stalled read throw instead of blocking.
                 bytes = sslSocket.Read(message, 0, message.Length);
 
-                UTF8Encoding utf8 = new UTF8Encoding();
-                // A new decoder on every chunk means a multi-byte UTF-8 character split across two
-                // reads is not joined back together.
-                Decoder uniDecoder = utf8.GetDecoder();
                 Char[] utf8Chars = new Char[uniDecoder.GetCharCount(message, 0, bytes)];
                 uniDecoder.GetChars(message, 0, bytes, utf8Chars, 0);
                 builder.Append(utf8Chars);
@@ -65,6 +68,13 @@ namespace ZenmeTec.SeeMyApps.Utils.Tcp
             } while (builder.ToString().IndexOf("</sma>") == -1 && bytes != 0);
 
             return builder.ToString();
+            }
+            finally
+            {
+                if (sslSocket != null)
+                    sslSocket.Close();
+                client.Close();
+            }
         }
     }
 }
