@@ -24,7 +24,7 @@ namespace ZenmeTec.Spendgo.Client
                     return;
                 }
 
-                var orderSpendgo       = new LoySpendgoPostOrder( member.Id, req )             ;
+                var orderSpendgo       = new LoySpendgoPostOrder( string.IsNullOrEmpty( member?.Id ) ? "guest" : member.Id, req ) ;
                 var resultOrderSpendgo = orderSpendgo.Send( req )                              ;
                     posted                 = resultOrderSpendgo.Item1                          ;
                     err                    = resultOrderSpendgo.Item2                          ;
@@ -36,6 +36,7 @@ namespace ZenmeTec.Spendgo.Client
 
                 // points accumulation with a requested receipt: add the balance to the receipt
                 if( !string.IsNullOrEmpty( req.NoCard ) && 
+                    !string.IsNullOrEmpty( member?.Id ) &&
                     req.TransactionType == 82 &&
                     req.LOY_PrintAccumulationReceipt == 1 )
                 {
