@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Forms;
 using ZenmeTec.WinWin.Utils.Json;
 using ZenmeTec.WinWin.Utils.Http;
@@ -361,7 +362,7 @@ namespace ZenmeTec.WinWin.Client
                 "&merchantId=" + request.GC_UserId + "" +
                 "&branchId=" + request.GC_Branch + "" +
                 "&type=add_point" +
-                "&amount=" + dAmount.ToString();
+                "&amount=" + dAmount.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -386,7 +387,7 @@ namespace ZenmeTec.WinWin.Client
             {
                 // Item prices are in cents: 499 becomes 4.99.
                 dPrice = (request.Items[ff].Price / 100d);
-                json = json + "{\"price\":" + dPrice.ToString() + ",\"qty\":" + request.Items[ff].Qty.ToString() + ",\"product\":{\"code\": " + JsonText(request.Items[ff].NoItem) + ",\"name\": " + JsonText(request.Items[ff].Desc) + "}},";
+                json = json + "{\"price\":" + dPrice.ToString(CultureInfo.InvariantCulture) + ",\"qty\":" + request.Items[ff].Qty.ToString() + ",\"product\":{\"code\": " + JsonText(request.Items[ff].NoItem) + ",\"name\": " + JsonText(request.Items[ff].Desc) + "}},";
             }
             // json is never empty here; the trim drops the last item comma, or with no items the
             // "[" itself.
