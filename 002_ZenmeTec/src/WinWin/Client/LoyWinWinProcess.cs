@@ -322,7 +322,7 @@ namespace ZenmeTec.WinWin.Client
                     request.SearchString = request.NoCard;
 
                     member = MakeSearchRequest(Search_Member(request), Build_Search_Query(request), request.LOY_UserPw, request.LogPath, iTimeout);
-                    // A member not found leaves Result as Failed with the success text still set.
+                    // A member not found leaves Result as Failed with the not-found text set.
                     if (member != null)
                     {
                         iCustID = member.Id;
@@ -349,6 +349,10 @@ namespace ZenmeTec.WinWin.Client
                         {
                             errorMessage();
                         }
+                    }
+                    else
+                    {
+                        notFoundMessage();
                     }
                     break;
 
@@ -458,7 +462,7 @@ namespace ZenmeTec.WinWin.Client
         }
 
         /// <summary>
-        /// Amount is in cents: 1250 becomes amount=12.5, formatted with the current culture.
+        /// Amount is in cents: 1250 becomes amount=12.5, formatted with the invariant culture.
         /// </summary>
         public static string Build_Add_Point_Transaction_Query(IVelbeTecRequest request)
         {
@@ -470,7 +474,7 @@ namespace ZenmeTec.WinWin.Client
                 "&merchantId=" + request.LOY_UserId + "" +
                 "&branchId=" + request.LOY_Branch + "" +
                 "&type=add_point" +
-                "&amount=" + dAmount.ToString();
+                "&amount=" + dAmount.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -492,7 +496,7 @@ namespace ZenmeTec.WinWin.Client
             for (int ff = 0; ff < request.Items.Count; ff++)
             {
                 dPrice = (request.Items[ff].Price / 100d);
-                json = json + "{\"price\":" + dPrice.ToString() + ",\"qty\":" + request.Items[ff].Qty.ToString() + ",\"product\":{\"code\": " + JsonText(request.Items[ff].NoItem) + ",\"name\": " + JsonText(request.Items[ff].Desc) + "}},";
+                json = json + "{\"price\":" + dPrice.ToString(CultureInfo.InvariantCulture) + ",\"qty\":" + request.Items[ff].Qty.ToString() + ",\"product\":{\"code\": " + JsonText(request.Items[ff].NoItem) + ",\"name\": " + JsonText(request.Items[ff].Desc) + "}},";
             }
             // Always true; the trim drops the last item comma, or the "[" when there are no items.
             if (json.Length > 0)
