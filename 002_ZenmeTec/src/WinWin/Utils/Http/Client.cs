@@ -40,6 +40,7 @@ namespace ZenmeTec.WinWin.Utils.Http
             req.Credentials = CredentialCache.DefaultCredentials;
             // Only certificates with no policy errors are accepted, so a chain or name mismatch
             // fails the request.
+            ServicePointManager.ServerCertificateValidationCallback -= new RemoteCertificateValidationCallback(ValidateServerCertificate);
             ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate); 
 
             req.Headers["api-token"] = oauth_token;
@@ -92,6 +93,7 @@ namespace ZenmeTec.WinWin.Utils.Http
             HttpWebRequest req = WebRequest.Create(URI) as HttpWebRequest;
 
             req.Credentials = CredentialCache.DefaultCredentials;
+            ServicePointManager.ServerCertificateValidationCallback -= new RemoteCertificateValidationCallback(ValidateServerCertificate);
             ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate); 
 
             req.Headers["api-token"] = oauth_token;
@@ -147,6 +149,7 @@ namespace ZenmeTec.WinWin.Utils.Http
             HttpWebRequest req = WebRequest.Create(URI) as HttpWebRequest;
 
             req.Credentials = CredentialCache.DefaultCredentials;
+            ServicePointManager.ServerCertificateValidationCallback -= new RemoteCertificateValidationCallback(ValidateServerCertificate);
             ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate); 
 
             req.Headers["api-token"] = oauth_token;
