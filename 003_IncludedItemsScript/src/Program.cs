@@ -20,8 +20,10 @@ namespace IncludedItemsScript
                 
                 ModifyItems();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.Error.WriteLine("Error: " + ex.Message);
+                Environment.ExitCode = 1;
                 return;
             }
         }
