@@ -312,7 +312,7 @@ namespace MevWebDriver
                     Utiles.SerializeSrmErrors(webSrmResponse, ref srmErrorMessageCount, jsonResponse);
                 }
                 else{
-                    if (!webSrmResponse.ResponseJsonWEBSRM.Contains("Error") && !webSrmResponse.ResponseJsonWEBSRM.Contains("délai d'attente")){
+                    if (webSrmResponse.ResponseExceptionWEBSRM == null && !webSrmResponse.ResponseJsonWEBSRM.Contains("Error") && !webSrmResponse.ResponseJsonWEBSRM.Contains("délai d'attente") && !webSrmResponse.ResponseJsonWEBSRM.Contains("La connexion sous-jacente a été fermée")){
                         //5- Supérieur - Supprimer le certificat
                         var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                         store.Open(OpenFlags.ReadWrite);
