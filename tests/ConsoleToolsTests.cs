@@ -47,7 +47,8 @@ namespace Enterprise.Tests
             byte[] before = data.ToArray();
             File.WriteAllBytes(Path.Combine(dir, "file1802.dat"), before);
 
-            RunMono(TestSupport.RepoPath("003_IncludedItemsScript", "bin", "Debug", "net48", "IncludedItemsScript.exe"), "", dir);
+            string exe = TestSupport.RepoPath("003_IncludedItemsScript", "bin", "Debug", "net48", "IncludedItemsScript.exe");
+            RunMono(exe, "", dir);
 
             byte[] after = File.ReadAllBytes(Path.Combine(dir, "file1802.dat"));
             Assert.Equal(before, File.ReadAllBytes(Path.Combine(dir, "file1802.dat.backup")));
@@ -56,6 +57,14 @@ namespace Enterprise.Tests
             Assert.Equal(0x00, after[2 * 1151 + 298]);
             after[298] = 0x04;
             Assert.Equal(before, after);
+
+            // Where the data file is missing, the run fails with an exit code instead of quietly.
+            using (var p = TestSupport.StartMono(exe, "", TempDir(), true))
+            {
+                p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000));
+                Assert.Equal(1, p.ExitCode);
+            }
         }
 
         static string VtaeFolder()

@@ -312,6 +312,10 @@ namespace Enterprise.Tests
             string report = Lines(r[4]["ReportDetail"]);
             Assert.Contains("SETTLEMENT RPT", report);
             Assert.Contains("SALES              1            $20.00\nRETURNS            0             $0.00\nVOIDS              2           -$15.50\nTOTAL              3            $20.00", report);
+
+            // A lane that prints no report still has its settled batch answered as such, not as a timeout.
+            var unprinted = Session(1, Init(7, 8, terminals.ElavonBatch, 1, 1500).Replace("\"PrintOnPOS\": 1", "\"PrintOnPOS\": 0"), Tx(13))[1];
+            Assert.Equal(1, (int)unprinted["Result"]);
         }
 
         [Fact]

@@ -544,12 +544,15 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Spendgo_GuestOrder_IsRecordedWithoutAMember()
+        public void Spendgo_GuestOrder_IsRecordedWithoutAMember_AsIsTheOrderOfAnUnknownCard()
         {
-            var r = Run(4, SpendgoConfig(1), new { TransactionType = 55, NoCard = "", NoCheck = 66, LOY_OrderDetails = SpendgoOrder("ord-66", 7, 1500) });
+            var r = Run(4, SpendgoConfig(1), new { TransactionType = 55, NoCard = "", NoCheck = 66, LOY_OrderDetails = SpendgoOrder("ord-66", 7, 1500) },
+                new { TransactionType = 55, NoCard = "5149999999", NoCheck = 69, LOY_OrderDetails = SpendgoOrder("ord-69", 7, 1200) });
             Ok(r[1]);
             Assert.Matches("^T\\d+$", (string)r[1]["NoTransaction"]);
             Assert.Equal("Guest order recorded", (string)r[1]["CustomMessage"][0]);
+            Ok(r[2]);
+            Assert.Equal("Guest order recorded", (string)r[2]["CustomMessage"][0]);
         }
 
         [Fact]

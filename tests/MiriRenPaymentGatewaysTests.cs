@@ -367,6 +367,7 @@ namespace Enterprise.Tests
             Assert.Equal(message, (string)reply["Message"]);
             Assert.Equal(amount, (int)reply["Amount"]);
             Assert.Equal(amount, (int)reply["Total"]);
+            Assert.Equal(1, (int)reply["CardBrand"]);     // the VISA the terminal names
             Assert.Matches("^\\d{4}$", (string)reply["NoTransaction"]);
             string receipt = Lines(reply["CustomerReceipt"]);
             Assert.Contains(title, receipt);

@@ -285,11 +285,12 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void Search_AnUnknownMember_IsNotFound()
+        public void SearchAndAddPoints_ForAnUnknownMember_AreNotFound()
         {
-            var missing = Session(Loy(0), "{\"TransactionType\": 41, \"SearchType\": 1, \"SearchString\": \"5559999\"}")[0];
-            Assert.Equal(0, (int)missing["Result"]);
-            Assert.Equal("MEMBRE NON TROUVE", (string)missing["Message"]);
+            var replies = Session(Loy(0), "{\"TransactionType\": 41, \"SearchType\": 1, \"SearchString\": \"5559999\"}",
+                "{\"TransactionType\": 44, \"NoCard\": \"5559999\", \"Amount\": 1275}");
+            Assert.All(replies, missing => Assert.Equal(0, (int)missing["Result"]));
+            Assert.All(replies, missing => Assert.Equal("MEMBRE NON TROUVE", (string)missing["Message"]));
         }
 
         [Fact]
@@ -465,6 +466,15 @@ namespace Enterprise.Tests
             Assert.Equal(authorization, (string)cancel[0]["NoTransaction"]);
             Assert.Contains("CANCEL CASHLESS", Receipt(cancel[0]));
             Assert.Equal((int)replies[0]["LoyPtsAvailableDollars"], (int)cancel[1]["LoyPtsAvailableDollars"]);
+        }
+
+        [Fact]
+        public void Redeem_AfterTheBalanceOfAnotherCard_ChargesTheRedeemedCard()
+        {
+            var replies = Session(Loy(), Balance("1000004"), Balance("1000001"),
+                "{\"TransactionType\": 55, \"NoCard\": \";1000004\", \"Amount\": 300}", Balance("1000004"));
+            Assert.Equal(300, (int)replies[2]["Total"]);
+            Assert.Equal((int)replies[0]["LoyPtsAvailableDollars"] - 300, (int)replies[3]["LoyPtsAvailableDollars"]);
         }
 
         [Fact]
