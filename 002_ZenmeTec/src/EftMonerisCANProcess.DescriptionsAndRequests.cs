@@ -18,7 +18,7 @@ namespace ZenmeTec
 			// Convert.ToInt32 runs before the try, so a non-numeric status throws to the caller
 			// instead of returning "UNKNOWN STATUS". A null string converts to 0, which maps to
 			// approved.
-			int num = Convert.ToInt32(transactionStatus);
+			int status = Convert.ToInt32(transactionStatus);
 			try
 			{
 				// Language 0 gives English and 1 gives French; any other value returns an empty
@@ -26,7 +26,7 @@ namespace ZenmeTec
 				switch (language)
 				{
 					case 0:
-						switch (num)
+						switch (status)
 						{
 							case 0:
 								result = "APPROVED";
@@ -112,7 +112,7 @@ namespace ZenmeTec
 						}
 						break;
 					case 1:
-						switch (num)
+						switch (status)
 						{
 							case 0:
 								result = "APPROUVEE";
@@ -212,7 +212,7 @@ namespace ZenmeTec
 			string result = "";
 			// The parse runs outside the try, so bad codes throw instead of falling back to
 			// "PURCHASE".
-			int num = Convert.ToInt32(transactionCode);
+			int code = Convert.ToInt32(transactionCode);
 			try
 			{
 				// The same number means different operations on different device models. For
@@ -224,7 +224,7 @@ namespace ZenmeTec
 						switch (language)
 						{
 							case 0:
-								switch (num)
+								switch (code)
 								{
 									case 0:
 										result = "PURCHASE";
@@ -247,7 +247,7 @@ namespace ZenmeTec
 								}
 								break;
 							case 1:
-								switch (num)
+								switch (code)
 								{
 									case 0:
 										result = "ACHAT";
@@ -278,7 +278,7 @@ namespace ZenmeTec
 						switch (language)
 						{
 							case 0:
-								switch (num)
+								switch (code)
 								{
 									case 0:
 										result = "PURCHASE";
@@ -298,7 +298,7 @@ namespace ZenmeTec
 								}
 								break;
 							case 1:
-								switch (num)
+								switch (code)
 								{
 									case 0:
 										result = "ACHAT";
@@ -326,7 +326,7 @@ namespace ZenmeTec
 						switch (language)
 						{
 							case 0:
-								switch (num)
+								switch (code)
 								{
 									case 0:
 										result = "PURCHASE";
@@ -352,7 +352,7 @@ namespace ZenmeTec
 								}
 								break;
 							case 1:
-								switch (num)
+								switch (code)
 								{
 									case 0:
 										result = "ACHAT";
@@ -417,13 +417,13 @@ namespace ZenmeTec
 		{
 			string result = "";
 			// The parse runs outside the try, so a non-numeric code throws to the caller.
-			int num = Convert.ToInt32(transactionCode);
+			int code = Convert.ToInt32(transactionCode);
 			try
 			{
 				switch (language)
 				{
 					case 0:
-						switch (num)
+						switch (code)
 						{
 							case 0:
 								result = "DEBIT";
@@ -470,7 +470,7 @@ namespace ZenmeTec
 						}
 						break;
 					case 1:
-						switch (num)
+						switch (code)
 						{
 							case 0:
 								result = "DEBIT";
@@ -668,13 +668,13 @@ namespace ZenmeTec
 			string result = "";
 			// An account code other than 0, 1 or 2 returns an empty string, while an unknown
 			// language returns "SAVINGS".
-			int num = Convert.ToInt32(accountType);
+			int code = Convert.ToInt32(accountType);
 			try
 			{
 				switch (language)
 				{
 					case 0:
-						switch (num)
+						switch (code)
 						{
 							case 0:
 								result = "FLASH DEFAULT";
@@ -688,7 +688,7 @@ namespace ZenmeTec
 						}
 						break;
 					case 1:
-						switch (num)
+						switch (code)
 						{
 							case 0:
 								result = "FLASH DEFAUT";
@@ -728,7 +728,7 @@ namespace ZenmeTec
 		private string EFT_Purchase(IVelbeTecRequest request)
 		{
 			string result = "";
-			string text = "";
+			string entryMethod = "";
 
 			// Model 8 uses a different layout: a two-digit code, then tagged fields made of a
 			// three-digit tag plus value ("001" amount, "002" "0"), with no char 4 terminator.
@@ -748,7 +748,7 @@ namespace ZenmeTec
 				// it is disabled, the field stays empty but its separator remains.
 				if (request.ManualEntry != App.MiriRenTerminal.ManualEntry.Disabled)
 				{
-					text = "M";
+					entryMethod = "M";
 				}
 
 				// This P400-style purchase puts the pre-tax total after a run of empty fields.
@@ -763,7 +763,7 @@ namespace ZenmeTec
 						+ Convert.ToChar(28).ToString()
 						+ Convert.ToChar(28).ToString()
 						+ Convert.ToChar(28).ToString()
-						+ text
+						+ entryMethod
 						+ Convert.ToChar(28).ToString()
 						+ request.NoCheck
 						+ Convert.ToChar(28).ToString()
@@ -787,7 +787,7 @@ namespace ZenmeTec
 						+ Convert.ToChar(28).ToString()
 						+ Convert.ToChar(28).ToString()
 						+ Convert.ToChar(28).ToString()
-						+ text
+						+ entryMethod
 						+ Convert.ToChar(28).ToString()
 						+ request.NoCheck
 						+ Convert.ToChar(4).ToString();
@@ -801,7 +801,7 @@ namespace ZenmeTec
 		private string EFT_Refund(IVelbeTecRequest request)
 		{
 			string result = "";
-			string text = "";
+			string entryMethod = "";
 			if (request.DeviceModel == 8)
 			{
 				result = 3.ToString("00")
@@ -815,7 +815,7 @@ namespace ZenmeTec
 			{
 				if (request.ManualEntry != App.MiriRenTerminal.ManualEntry.Disabled)
 				{
-					text = "M";
+					entryMethod = "M";
 				}
 				result = 4.ToString("00")
 					+ Convert.ToChar(28).ToString()
@@ -824,7 +824,7 @@ namespace ZenmeTec
 					+ Convert.ToChar(28).ToString()
 					+ Convert.ToChar(28).ToString()
 					+ Convert.ToChar(28).ToString()
-					+ text
+					+ entryMethod
 					+ Convert.ToChar(28).ToString()
 					+ request.NoCheck
 					+ Convert.ToChar(4).ToString();
@@ -835,7 +835,7 @@ namespace ZenmeTec
 		private string EFT_Purchase_Correction(IVelbeTecRequest request)
 		{
 			string result = "";
-			string text = "";
+			string entryMethod = "";
 			if (request.DeviceModel == 8)
 			{
 				result = 5.ToString("00")
@@ -849,7 +849,7 @@ namespace ZenmeTec
 			{
 				if (request.ManualEntry != App.MiriRenTerminal.ManualEntry.Disabled)
 				{
-					text = "M";
+					entryMethod = "M";
 				}
 				// A model 9 or 16 correction carries the original transaction number after three
 				// more separators following the check number.
@@ -860,7 +860,7 @@ namespace ZenmeTec
 					+ Convert.ToChar(28).ToString()
 					+ Convert.ToChar(28).ToString()
 					+ Convert.ToChar(28).ToString()
-					+ text
+					+ entryMethod
 					+ Convert.ToChar(28).ToString()
 					+ request.NoCheck
 					+ Convert.ToChar(28).ToString()
@@ -875,7 +875,7 @@ namespace ZenmeTec
 		private string EFT_Refund_Correction(IVelbeTecRequest request)
 		{
 			string result = "";
-			string text = "";
+			string entryMethod = "";
 			if (request.DeviceModel == 8)
 			{
 				result = 6.ToString("00")
@@ -889,7 +889,7 @@ namespace ZenmeTec
 			{
 				if (request.ManualEntry != App.MiriRenTerminal.ManualEntry.Disabled)
 				{
-					text = "M";
+					entryMethod = "M";
 				}
 				result = 12.ToString("00")
 					+ Convert.ToChar(28).ToString()
@@ -898,7 +898,7 @@ namespace ZenmeTec
 					+ Convert.ToChar(28).ToString()
 					+ Convert.ToChar(28).ToString()
 					+ Convert.ToChar(28).ToString()
-					+ text
+					+ entryMethod
 					+ Convert.ToChar(28).ToString()
 					+ request.NoCheck
 					+ Convert.ToChar(28).ToString()
@@ -1006,14 +1006,14 @@ namespace ZenmeTec
 
 		private string EFT_TipConfiguration(IVelbeTecRequest request)
 		{
-			string text = "";
+			string result = "";
 			if (request.DeviceModel == 16)
 			{
 				// When Tip is set, request.TipEntry must not be null, or its OpenTip property
 				// throws here.
 				if (Convert.ToBoolean(request.Tip))
 				{
-					text = "57"
+					result = "57"
 						+ Convert.ToChar(28).ToString()
 						+ "1"
 						+ Convert.ToChar(28).ToString()
@@ -1023,35 +1023,34 @@ namespace ZenmeTec
 						+ Convert.ToChar(28).ToString();
 					// The preset list goes right after the fixed leading flags, so field positions
 					// depend on this order.
-					text = AddPredefinedTipRange(text, request.TipEntry.Presets);
-					text = text
+					result = AddPredefinedTipRange(result, request.TipEntry.Presets);
+					result = result
 						+ Convert.ToString((byte)0)
 						+ Convert.ToChar(28).ToString();
 					// With tip-before-tax off, the last field is left empty instead of "0".
 					if (request.TipEntry.IsTipBeforeTax)
 					{
-						text += "1";
+						result += "1";
 					}
-					text += Convert.ToChar(4).ToString();
+					result += Convert.ToChar(4).ToString();
 				}
 				else
 				{
-					text = "57"
+					result = "57"
 						+ Convert.ToChar(28).ToString()
 						+ "0"
 						+ Convert.ToChar(4).ToString();
 				}
 			}
-			return text;
+			return result;
 		}
 
 		private string AddPredefinedTipRange(string value, TipPreset[] presets)
 		{
-			int num = 0;
+			int presetCount = 0;
 			if (presets != null)
 			{
-				TipPreset[] array = presets;
-				foreach (TipPreset tipPreset in array)
+				foreach (TipPreset tipPreset in presets)
 				{
 					// Presets outside 1 to 99 are skipped and do not count toward the three slots.
 					if (tipPreset.Percent >= 1 && tipPreset.Percent <= 99)
@@ -1059,7 +1058,7 @@ namespace ZenmeTec
 						// Each preset is written as its plain percent number followed by the field
 						// separator, char 28.
 						value = value + Convert.ToString(tipPreset.Percent) + Convert.ToChar(28);
-						num++;
+						presetCount++;
 					}
 				}
 			}
@@ -1067,7 +1066,7 @@ namespace ZenmeTec
 			// Pads the list with "0" fields so the message always has at least three preset slots.
 			// Example: presets 15 and 20 give "15<FS>20<FS>0<FS>". More than three valid presets
 			// are all added, and no padding follows them.
-			for (int i = 0; i < 3 - num; i++)
+			for (int i = 0; i < 3 - presetCount; i++)
 			{
 				value = value + Convert.ToString((byte)0) + Convert.ToChar(28);
 			}
@@ -1231,67 +1230,65 @@ namespace ZenmeTec
 
 		private bool SendTerminalInitialization(IVelbeTecRequest request, TcpClient client, SerialPort port, Moneris_POSPAD_Mode modePOSPAD)
 		{
-			bool flag = false;
+			bool initialized = false;
 			string requestData = "";
-			List<byte> list = new List<byte>();
-			string text = "";
+			List<byte> replyBytes = new List<byte>();
+			string statusCode = "";
 			requestData = this.EFT_Initialization(request);
 			EftProcessTools.LogToFile("Terminal <- " + requestData, request.LogPath);
-			flag = this.WriteDataP400Pospad(request, requestData, client, port);
-			string str = "";
+			initialized = this.WriteDataP400Pospad(request, requestData, client, port);
 			// Keeps reading until at least one byte has arrived or a read fails; nothing is read
 			// when the request could not be sent.
-			bool flag2 = !flag;
-			while (!flag2)
+			bool replyRead = !initialized;
+			while (!replyRead)
 			{
 				try
 				{
-					string text2 = "";
+					string chunk = "";
 					// In SPT mode over serial, the reply comes through the host-communication path
 					// and not a plain read.
 					if (modePOSPAD == Moneris_POSPAD_Mode.SPT_MODE && request.CommunicationType == 0)
 					{
-						text2 = this.DoHostCommunicationP400Pospad(request, port);
+						chunk = this.DoHostCommunicationP400Pospad(request, port);
 					}
 					else
 					{
-						text2 = this.ReadDataP400Pospad(request, client, port);
+						chunk = this.ReadDataP400Pospad(request, client, port);
 					}
-					str += text2;
-					if (text2 != string.Empty)
+					if (chunk != string.Empty)
 					{
-						byte[] bytes = Encoding.UTF8.GetBytes(text2);
-						list.AddRange(bytes);
+						byte[] bytes = Encoding.UTF8.GetBytes(chunk);
+						replyBytes.AddRange(bytes);
 					}
 				}
 				catch (Exception ex)
 				{
 					EftProcessTools.LogToFile("***Erreur: " + ex.ToString(), request.LogPath);
-					flag2 = true;
-					flag = false;
+					replyRead = true;
+					initialized = false;
 				}
 				// The first non-empty read ends the loop, so the reply must arrive in one read for
 				// the code check below to see all of it.
-				if (list.Count > 0)
+				if (replyBytes.Count > 0)
 				{
-					EftProcessTools.LogToFile("Terminal -> " + EftProcessTools.BytesConvertedToString(list), request.LogPath);
-					flag2 = true;
-					this.FormatFromPospadToMoneris(list, out text);
+					EftProcessTools.LogToFile("Terminal -> " + EftProcessTools.BytesConvertedToString(replyBytes), request.LogPath);
+					replyRead = true;
+					this.FormatFromPospadToMoneris(replyBytes, out statusCode);
 					// Initialization counts as successful only when the converted reply code is
 					// "099"; any other code returns false, even when the write succeeded.
-					if (text == "099")
+					if (statusCode == "099")
 					{
 						// Replaces the write result, so the return value reflects only the
 						// terminal's answer.
-						flag = true;
+						initialized = true;
 					}
 					else
 					{
-						flag = false;
+						initialized = false;
 					}
 				}
 			}
-			return flag;
+			return initialized;
 		}
 
 		private bool WriteDataP400Pospad(IVelbeTecRequest request, string requestData, TcpClient client, SerialPort port)
