@@ -191,13 +191,8 @@ namespace ZenmeTec
                     LogToFile("Terminal -> " + paquets, request.LogPath);
 
                     ManageReceiptResponse(request, ans, out retVal);
-                    
-                    Thread.Sleep(10);                    
                 }
-                else
-                {
-                    Thread.Sleep(10);
-                }
+                Thread.Sleep(10);
             }
             // Always returns true; an empty receipt signals failure instead.
             var ret = true;
