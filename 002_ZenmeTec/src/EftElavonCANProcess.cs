@@ -460,7 +460,9 @@ namespace ZenmeTec
                         {
                             // The batch report is parsed and formatted only when PrintOnPOS is 1.
                             // The reply's status is stored first so the status check below reads
-                            // this reply.
+                            // this reply. For close-batch the loop can only exit through
+                            // askedCancel; clearing it keeps a settled batch from being reported
+                            // as TIMEOUT further down.
                             mValues[SPSI_Elavon.TRANSACTION_STATUS] = new string(answer.Take(2).Select(b => (char)b).ToArray());
                             askedCancel = false;
 
@@ -474,11 +476,6 @@ namespace ZenmeTec
                                 }
 
                                 CloseBatchToPrint(answer, request.Language, out batchReport);
-
-                                // For close-batch the loop can only exit through askedCancel.
-                                // Clearing it keeps a settled batch from being reported as
-                                // TIMEOUT further down.
-                                askedCancel = false;
 
                                 if (batchReport != "")
                                 {
