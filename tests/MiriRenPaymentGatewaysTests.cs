@@ -298,13 +298,30 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void CardConnect_WrongAuthorization_IsRefusedAndReported()
+        public void CardConnect_CloseBatchRefusedByTheGateway_IsACommunicationError()
         {
-            var sale = Run(2, CardConnect(1, "cc-auth", "WRONG"), "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 44}")[1];
+            string init = CardConnect(1, "cc-close-refused").Replace("\"Password\": \"" + PaymentGatewayStandIns.CardConnectPassword, "\"Password\": \"wrong");
+            var close = Run(2, init, "{\"TransactionType\": 13}")[1];
 
-            Assert.Equal(0, (int)sale["Result"]);
-            Assert.Equal("INVALID AUTHORIZATION", (string)sale["Message"]);
-            Assert.Equal(0, (int)sale["Total"]);
+            Assert.Equal(0, (int)close["Result"]);
+            Assert.Equal("COMMUNICATION ERROR", (string)close["Message"]);
+        }
+
+        [Theory]
+        [InlineData("WRONG", false)]
+        [InlineData(PaymentGatewayStandIns.CardConnectAuth, true)]
+        public void CardConnect_WrongAuthorizationOrNoTerminal_IsNotConnected(string authorization, bool noTerminal)
+        {
+            string init = CardConnect(1, "cc-auth", authorization);
+            if (noTerminal)
+                init = init.Replace("\"CfgPortA\": " + s.TerminalPort, "\"CfgPortA\": " + TestSupport.FreePort());
+            var r = Run(2, init, "{\"TransactionType\": 1, \"Amount\": 1000, \"NoCheck\": 44}");
+
+            Assert.Equal(0, (int)r[0]["Result"]);
+            Assert.Equal("CANNOT OPEN PORT", (string)r[0]["Message"]);
+            Assert.Equal(0, (int)r[1]["Result"]);
+            Assert.Equal("COMMUNICATION ERROR", (string)r[1]["Message"]);
+            Assert.Equal(0, (int)r[1]["Total"]);
         }
 
         [Theory]

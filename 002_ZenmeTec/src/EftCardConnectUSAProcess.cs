@@ -107,14 +107,13 @@ namespace ZenmeTec
                 request.TransactionType = transactionType;
                 if (transaction != null)
                 {
-                    // PostRequest fills SessionKey from a response header. A null key fails both
-                    // tests here, so connect_result stays true while request.Token is left
-                    // unchanged.
-                    if (transaction.SessionKey != "")
+                    // PostRequest fills SessionKey from a response header. A reply without it
+                    // fails the connect like an empty key.
+                    if (!string.IsNullOrEmpty(transaction.SessionKey))
                     {
                         request.Token = transaction.SessionKey;
                     }
-                    else if (transaction.SessionKey == "")
+                    else
                     {
                         connect_result = false;
                         ligne_result = "CANNOT OPEN PORT";
@@ -326,16 +325,15 @@ namespace ZenmeTec
                                 readCard_query = ReadCardManual_Transaction(request);
                             }
 
-                            // The reply is used without a null check, so a failed read throws a
-                            // null reference here.
+                            // A failed read gives no token, and the refund is not sent.
                             transaction = PostRequest(readCard_query, Build_ReadCard_Query(request), request);
 
-                            if (transaction.Expiry != null)
+                            if (transaction != null && transaction.Expiry != null)
                             {
                                 respExpiry = transaction.Expiry;
                             }
 
-                            if (transaction.Token != null)
+                            if (transaction != null && transaction.Token != null)
                             {
                                 respToken = transaction.Token;
                             }
@@ -500,9 +498,12 @@ namespace ZenmeTec
 
                             transaction = GetRequest(closeBatch_query, "", request);
 
-                            // GetRequest returns null on an exception, and that case is not
-                            // checked here.
-                            if (transaction.BatchId != null)
+                            // GetRequest returns null on an exception or an empty reply.
+                            if (transaction == null)
+                            {
+                                respMessage = "COMMUNICATION ERROR";
+                            }
+                            else if (transaction.BatchId != null)
                             {
                                 respBatch = Convert.ToInt32(transaction.BatchId);
 
@@ -539,7 +540,7 @@ namespace ZenmeTec
 
                                 // The batch report goes out only as the merchant receipt, and no
                                 // customer receipt is made for a batch close.
-                                if (transaction.BatchId != null)
+                                if (transaction != null && transaction.BatchId != null)
                                 {
                                     MakeCloseBatch(transaction, request, out merchantReceipt);
                                 }
@@ -880,7 +881,9 @@ namespace ZenmeTec
             {
                 try
                 {
-                    responseXml = _download_serialized_json_data<CardConnectUSA.Utils.Json.Response>(responseHeader, request.LogPath);
+                    // No error text means the request never got through: null, as for no reply.
+                    if (responseHeader != "")
+                        responseXml = _download_serialized_json_data<CardConnectUSA.Utils.Json.Response>(responseHeader, request.LogPath);
 
                 }
                 catch

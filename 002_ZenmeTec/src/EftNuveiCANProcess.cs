@@ -106,13 +106,12 @@ namespace ZenmeTec
 
                 if (transaction != null)
                 {
-                    // A reply whose SessionKey is null matches neither branch. result then stays
-                    // true and request.Token is left unchanged.
-                    if (transaction.SessionKey != "")
+                    // A reply without a SessionKey fails the connect like an empty key.
+                    if (!string.IsNullOrEmpty(transaction.SessionKey))
                     {
                         request.Token = transaction.SessionKey;
                     }
-                    else if (transaction.SessionKey == "")
+                    else
                     {
                         result = false;
                         returnMessage = "CANNOT OPEN PORT";
@@ -261,14 +260,12 @@ namespace ZenmeTec
 
                         transaction = PostRequest(query, Build_ReadCard_Query(request), request);
 
-                        // transaction is dereferenced here without a null check. PostRequest
-                        // returns null only when both the post and the fallback parse of headers
-                        // failed.
-                        if (transaction.Expiry != null)
+                        // A failed read gives no token.
+                        if (transaction != null && transaction.Expiry != null)
                         {
                             transactionExpiry = transaction.Expiry;
                         }
-                        if (transaction.Token != null)
+                        if (transaction != null && transaction.Token != null)
                         {
                             transactionToken = transaction.Token;
                         }
@@ -796,12 +793,11 @@ namespace ZenmeTec
             catch (System.Exception err)
             {
                 // On a transport or parse failure, the headers text is parsed as a Response
-                // instead. If headers is empty, that gives an empty Response rather than null.
-                // Callers can therefore receive a non-null object with only default fields after a
-                // failed post.
+                // instead. If headers is empty, the request never got through and null is returned.
                 try
                 {
-                    transaction = _download_serialized_json_data<Response>(headers, request.LogPath);
+                    if (headers != "")
+                        transaction = _download_serialized_json_data<Response>(headers, request.LogPath);
                 }
                 catch
                 {
