@@ -17,7 +17,7 @@ namespace Enterprise.Tests
     /// </summary>
     public sealed class PayAtTableSide : IDisposable
     {
-        public const string Seed = "12=Patio:1201/4520/590,1202/3000/390;14=Bar:1401/1850/240;15=Terrace:1501/6400/830";
+        public const string Seed = "12=Patio:1201/4520/590,1202/3000/390;14=Bar & Grill:1401/1850/240;15=Terrace:1501/6400/830";
         public readonly int XmlPort = TestSupport.FreePort(), CorePort = TestSupport.FreePort();
         public readonly MiriRenGateway MiriRen;
         public readonly Dictionary<string, List<string>> PosOutput = new Dictionary<string, List<string>>();
@@ -151,7 +151,7 @@ namespace Enterprise.Tests
             Assert.Equal("payment: table 14 check 1401 amount 1000 tip 150 card 1 balance 850 tips 150", side.Payment("VelPayAtTable", "14", "1401"));
 
             var check = XmlReply(side.Terminal("xml", XmlRequest(103, 45, 14, 0))).Descendants("Check").Single();
-            Assert.Equal("850 1 R-88 T-55 4242 2", string.Join(" ", new[] { "amt", "paymentnum", "refno", "termserialno", "last4", "cardtype" }.Select(a => check.Attribute(a).Value)));
+            Assert.Equal("Bar & Grill 850 1 R-88 T-55 4242 2", string.Join(" ", new[] { "tablename", "amt", "paymentnum", "refno", "termserialno", "last4", "cardtype" }.Select(a => check.Attribute(a).Value)));
         }
 
         [Fact]
@@ -164,6 +164,12 @@ namespace Enterprise.Tests
             Assert.Equal(7520, (int)tables[0]["tableTotalAmount"]);
             Assert.Equal(7520, (int)tables[0]["tableRemainingAmount"]);
             Assert.Equal(1850, (int)tables[1]["tableTotalAmount"]);
+
+            // A quote in an id stays inside its JSON string, to the POS and back.
+            string quoted = side.Terminal("core", CoreRequest("getTables", 5006, "").Replace("\"5006\"", "\"50\\u002206\""));
+            reply = JObject.Parse(quoted.Split(new[] { '\n' }, 2)[1]);
+            Assert.Equal("50\"06", (string)reply["requestId"]);
+            Assert.Equal(3, reply["data"]["tables"].Count());
         }
 
         [Fact]

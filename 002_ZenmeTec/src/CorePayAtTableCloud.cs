@@ -615,8 +615,8 @@ namespace ZenmeTec
 
             if (lResult != "")
             {
-                lResult += "}}";
-                lResult = ",\"data\": { \"tables\": " + lResult;
+                lResult += "]}}";
+                lResult = ",\"data\": { \"tables\": [" + lResult;
             }
             else if (lResult == "")
             {

@@ -240,7 +240,7 @@ namespace ZenmeTec
                 overflowTrack2 = trk2;
                 trk2 = "0";
             }
-            output = "{ \n\"Id\": \"" + transaction.RequestId + "\", \n\"TransactionType\": " + ((int)TransType.TransGetTable).ToString() + ", \n\"NoSerial\": \"" + transaction.TerminalId + "\", \n\"NoServer\": " + transaction.Data.Server.ServerId + "\n";
+            output = "{ \n\"Id\": " + PayAtTable.JsonString(transaction.RequestId) + ", \n\"TransactionType\": " + ((int)TransType.TransGetTable).ToString() + ", \n\"NoSerial\": " + PayAtTable.JsonString(transaction.TerminalId) + ", \n\"NoServer\": " + PayAtTable.JsonNumberOrString(transaction.Data.Server.ServerId) + "\n";
             if (overflowTrack2 != "")
             {
                 output += ", \"Track2\": \"" + overflowTrack2 + "\"";
@@ -260,7 +260,7 @@ namespace ZenmeTec
                 overflowTrack2 = trk2;
                 trk2 = "0";
             }
-            output = "{ \n \"Id\": \"" + transaction.RequestId + "\", \n\"TransactionType\": " + ((int)TransType.TransGetTable).ToString() + ", \n\"NoSerial\": \"" + transaction.TerminalId + "\", \n\"NoServer\": " + transaction.Data.Server.ServerId + ", \n\"NoTable\": " + transaction.Data.TableId + "\n";
+            output = "{ \n \"Id\": " + PayAtTable.JsonString(transaction.RequestId) + ", \n\"TransactionType\": " + ((int)TransType.TransGetTable).ToString() + ", \n\"NoSerial\": " + PayAtTable.JsonString(transaction.TerminalId) + ", \n\"NoServer\": " + PayAtTable.JsonNumberOrString(transaction.Data.Server.ServerId) + ", \n\"NoTable\": " + PayAtTable.JsonNumberOrString(transaction.Data.TableId) + "\n";
             if (overflowTrack2 != "")
             {
                 output += ", \"Track2\": \"" + overflowTrack2 + "\"";
@@ -302,7 +302,7 @@ namespace ZenmeTec
                 overflowTrack2 = trk2;
                 trk2 = "0";
             }            
-            output = "{ \n \"Id\": \"" + transaction.RequestId + "\", \n\"TransactionType\": " + ((int)TransType.TransTablePaid).ToString() + ", \n\"NoSerial\": \"" + transaction.TerminalId + "\", \n\"NoServer\": \"" + transaction.Data.Server.ServerId + "\", \n\"NoTable\": " + transaction.Data.Check.TableId + ", \n\"NoCheck\": " + transaction.Data.Check.CheckId + ", \n\"Amount\": " + amount + ", \n\"Amount2\": " + transaction.Data.Payment.TipAmount + ", \n\"Total\": " + transaction.Data.Payment.PaidAmount + ", \n\"CardBrand\": " + customerCardType + ", \n\"Result\": " + result + ", \n\"Tip\": " + tip + ", \n\"PrintReceipt\": " + printReceipt + ", \n\"Message\": \"" + message + "\" \n";
+            output = "{ \n \"Id\": " + PayAtTable.JsonString(transaction.RequestId) + ", \n\"TransactionType\": " + ((int)TransType.TransTablePaid).ToString() + ", \n\"NoSerial\": " + PayAtTable.JsonString(transaction.TerminalId) + ", \n\"NoServer\": " + PayAtTable.JsonString(transaction.Data.Server.ServerId) + ", \n\"NoTable\": " + PayAtTable.JsonNumberOrString(transaction.Data.Check.TableId) + ", \n\"NoCheck\": " + PayAtTable.JsonNumberOrString(transaction.Data.Check.CheckId) + ", \n\"Amount\": " + amount + ", \n\"Amount2\": " + transaction.Data.Payment.TipAmount + ", \n\"Total\": " + transaction.Data.Payment.PaidAmount + ", \n\"CardBrand\": " + customerCardType + ", \n\"Result\": " + result + ", \n\"Tip\": " + tip + ", \n\"PrintReceipt\": " + printReceipt + ", \n\"Message\": \"" + message + "\" \n";
             if (overflowTrack2 != "")
             {
                 output += ", \"Track2\": \"" + overflowTrack2 + "\"";
@@ -398,7 +398,7 @@ namespace ZenmeTec
             }
 
 
-            return "{ \n" + "\"terminalId\": " + "\"" + transaction.TerminalId + "\", \n" + "\"merchantId\": " + "\"" + transaction.MerchantId + "\", \n" + "\"configCode\": " + "\"" + "C000466EMV" + "\", \n" + "\"requestId\": " + "\"" + transaction.RequestId + "\", \n" + "\"responseTimestamp\": " + "\"" + EftProcessTools.DateAndTimeGeneric("-") + "\", \n" + "\"status\": " + "\"" + result + "\", \n" + "\"statusDesc\": " + "\"" + resultText + "\" \n" + output;
+            return "{ \n" + "\"terminalId\": " + PayAtTable.JsonString(transaction.TerminalId) + ", \n" + "\"merchantId\": " + PayAtTable.JsonString(transaction.MerchantId) + ", \n" + "\"configCode\": " + "\"" + "C000466EMV" + "\", \n" + "\"requestId\": " + PayAtTable.JsonString(transaction.RequestId) + ", \n" + "\"responseTimestamp\": " + "\"" + EftProcessTools.DateAndTimeGeneric("-") + "\", \n" + "\"status\": " + "\"" + result + "\", \n" + "\"statusDesc\": " + "\"" + resultText + "\" \n" + output;
         }
 
         private string ConvertGetChecksLanvaliaToCore(CorePayAtTableResponse transaction, string message)
@@ -484,7 +484,7 @@ namespace ZenmeTec
                 output = "} \n";
             }           
             
-            return "{ \n" + "\"terminalId\": " + "\"" + transaction.TerminalId + "\", \n" + "\"merchantId\": " + "\"" + transaction.MerchantId + "\", \n" + "\"configCode\": " + "\"" + "C000466EMV" + "\", \n" + "\"apiVersion\": " + "\"1.0\", \n" + "\"requestId\": " + "\"" + transaction.RequestId + "\", \n" + "\"responseTimestamp\": " + "\"" + EftProcessTools.DateAndTimeGeneric("-") + "\", \n" + "\"status\": " + "\"" + result + "\", \n" + "\"statusDesc\": " + "\"" + resultText + "\" \n" + output;
+            return "{ \n" + "\"terminalId\": " + PayAtTable.JsonString(transaction.TerminalId) + ", \n" + "\"merchantId\": " + PayAtTable.JsonString(transaction.MerchantId) + ", \n" + "\"configCode\": " + "\"" + "C000466EMV" + "\", \n" + "\"apiVersion\": " + "\"1.0\", \n" + "\"requestId\": " + PayAtTable.JsonString(transaction.RequestId) + ", \n" + "\"responseTimestamp\": " + "\"" + EftProcessTools.DateAndTimeGeneric("-") + "\", \n" + "\"status\": " + "\"" + result + "\", \n" + "\"statusDesc\": " + "\"" + resultText + "\" \n" + output;
         }
 
         private string ConvertApplyPaymentLanvaliaToCore(CorePayAtTableResponse transaction, string message)
@@ -504,7 +504,7 @@ namespace ZenmeTec
             result = Convert.ToString(errorCodePayAtTable);
             
 
-            return "{ \n" + "\"terminalId\": " + "\"" + transaction.TerminalId + "\", \n" + "\"merchantId\": " + "\"" + transaction.MerchantId + "\", \n" + "\"configCode\": " + "\"" + "C000466EMV" + "\", \n" + "\"apiVersion\": " + "\"1.0\", \n" + "\"requestId\": " + "\"" + transaction.RequestId + "\", \n" + "\"responseTimestamp\": " + "\"" + EftProcessTools.DateAndTimeGeneric("-") + "\", \n" + "\"status\": " + "\"" + result + "\", \n" + "\"statusDesc\": " + "\"" + resultText + "\" \n" + "} \n";            
+            return "{ \n" + "\"terminalId\": " + PayAtTable.JsonString(transaction.TerminalId) + ", \n" + "\"merchantId\": " + PayAtTable.JsonString(transaction.MerchantId) + ", \n" + "\"configCode\": " + "\"" + "C000466EMV" + "\", \n" + "\"apiVersion\": " + "\"1.0\", \n" + "\"requestId\": " + PayAtTable.JsonString(transaction.RequestId) + ", \n" + "\"responseTimestamp\": " + "\"" + EftProcessTools.DateAndTimeGeneric("-") + "\", \n" + "\"status\": " + "\"" + result + "\", \n" + "\"statusDesc\": " + "\"" + resultText + "\" \n" + "} \n";            
         }
 
 

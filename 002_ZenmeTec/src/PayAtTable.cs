@@ -141,6 +141,7 @@ namespace ZenmeTec
                             pipeClient.Close();
                             pipeClient = null;
                         }
+                        throw;
                     }
                     finally
                     {
@@ -280,7 +281,7 @@ namespace ZenmeTec
                         Int64 tax = 0;
                         int paymentnum = list.Checks[iC].PaymentNumber;
 
-                        checks = checks + "<Check tableno='" + tableNo.ToString() + "' tablename='" + tableName + "' chkname='" + checkName +
+                        checks = checks + "<Check tableno='" + tableNo.ToString() + "' tablename='" + System.Security.SecurityElement.Escape(tableName) + "' chkname='" + checkName +
                             "' chkno='" + checkNo.ToString() + "' amt='" + amount.ToString() + "' tax='" + tax.ToString() +
                             "' taxamt='" + taxAmount.ToString() + "' maxsplits='" + maxSplits.ToString() + "' paymentnum='" + paymentnum.ToString();
                         if (refNo != "")
@@ -572,12 +573,12 @@ namespace ZenmeTec
         #endregion ConvertData
 
         #region utilitaires
-        private static string JsonString(string value)
+        internal static string JsonString(string value)
         {
             return JsonConvert.ToString(value ?? string.Empty);
         }
 
-        private static string JsonNumberOrString(string value)
+        internal static string JsonNumberOrString(string value)
         {
             long number;
             if (Int64.TryParse(value, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out number))
