@@ -1571,12 +1571,12 @@ namespace ZenmeTec
         }
 
         /// <summary>
-        /// The reversal repeats the forced redemption's fields, but sends request.Amount as the
-        /// integer cent value rather than divided by 100.
+        /// The reversal repeats the forced redemption's fields, the amount in dollars as there.
         /// </summary>
         private string Reversal(IVelbeTecRequest request, out string messageForLog)
         {
             string message;
+            double amount = request.Amount / 100D;
             string passwordForLog = "";
 
             message = (char)2 +
@@ -1586,7 +1586,7 @@ namespace ZenmeTec
                 request.GC_UserId + ((char)28).ToString() +
                 request.GC_UserPw + ((char)28).ToString() +
                 request.NoCard + ((char)28).ToString() +
-                request.Amount.ToString() + ((char)3).ToString();
+                amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ((char)3).ToString();
 
             passwordForLog =
                 918.ToString("000") + ((char)28).ToString() +
@@ -1595,7 +1595,7 @@ namespace ZenmeTec
                 request.GC_UserId + ((char)28).ToString() +
                 GetMaskedPassword(request.GC_UserPw) + ((char)28).ToString() +
                 GetMaskedNumber(request.NoCard) + ((char)28).ToString() +
-                request.Amount.ToString() + ((char)3).ToString();
+                amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ((char)3).ToString();
 
             messageForLog = passwordForLog;
 
