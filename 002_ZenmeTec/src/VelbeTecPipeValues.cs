@@ -7,7 +7,7 @@ namespace ZenmeTec
     /// COM interface for terminal settings. The GUID fixes its identity for COM clients, and
     /// registered clients depend on the member order, so do not reorder members or change the GUID.
     /// </summary>
-    [Guid("DACD4795-2560-4938-8D4F-1B5DC50AEE8E")]
+    [Guid("79DD9800-A533-4518-BE86-A6C431C18AC2")]
     [ComVisible(true)]
     public interface IVelbeTecPipeValues
     {
@@ -66,7 +66,7 @@ namespace ZenmeTec
     /// COM class for the settings. ComDefaultInterface makes late-bound clients see
     /// IVelbeTecPipeValues. The class GUID must stay stable for existing registrations.
     /// </summary>
-    [Guid("C24B7793-2333-4F7E-BF69-63704A445063")]
+    [Guid("5BED9F9E-8FD9-4313-A4CD-3426C2ADC544")]
     [ComDefaultInterface(typeof(IVelbeTecPipeValues))]
     [ComVisible(true)]
     public class VelbeTecPipeValues : IVelbeTecPipeValues
