@@ -313,8 +313,7 @@ namespace ZenmeTec.WinWin.Client
         }
 
         /// <summary>
-        /// Parses a reply into T; an empty reply or a parse error gives a new empty T rather than
-        /// null, so callers see a non-null object in both cases.
+        /// Parses a reply into T; an empty reply or a parse error gives null, as for no reply.
         /// </summary>
         private static T _download_serialized_json_data<T>(string json_data, string logPath) where T : new()
         {
@@ -326,7 +325,7 @@ namespace ZenmeTec.WinWin.Client
 
             if (string.IsNullOrEmpty(json_data))
             {
-                return new T();
+                return default(T);
             }
 
             try
@@ -336,7 +335,7 @@ namespace ZenmeTec.WinWin.Client
             catch (Exception e)
             {
                 LogToFile("***Erreur: " + e.Message, logPath);
-                return new T();
+                return default(T);
             }
         }
 
@@ -475,7 +474,7 @@ namespace ZenmeTec.WinWin.Client
         }
 
         /// <summary>
-        /// GET returning the coupon list; an empty reply gives an empty list, not null.
+        /// GET returning the coupon list; an empty reply gives null, which the caller treats as no coupons.
         /// </summary>
         public static List<Coupon> MakeCouponsRequest(string requestUrl, string query, string oauth_token, string logPath, int timeout)
         {

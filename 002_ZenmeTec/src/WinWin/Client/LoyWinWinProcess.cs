@@ -430,7 +430,7 @@ namespace ZenmeTec.WinWin.Client
         }
 
         /// <summary>
-        /// Parses a reply into T; an empty or unparsable reply gives a new empty T, not null.
+        /// Parses a reply into T; an empty or unparsable reply gives null, as for no reply.
         /// </summary>
         private static T _download_serialized_json_data<T>(string json_data, string logPath) where T : new()
         {
@@ -442,7 +442,7 @@ namespace ZenmeTec.WinWin.Client
 
             if (string.IsNullOrEmpty(json_data))
             {
-                return new T();
+                return default(T);
             }
 
             try
@@ -452,7 +452,7 @@ namespace ZenmeTec.WinWin.Client
             catch (Exception e)
             {
                 LogToFile("***Erreur: " + e.Message, logPath);
-                return new T();
+                return default(T);
             }
         }
 
