@@ -78,7 +78,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void GenerateQrGivesAnImageOfTheDataAndRefusesEmptyData()
+        public void GenerateQrGivesAnImageOfTheDataAndRefusesEmptyDataOrAnArray()
         {
             var mev = new MevWebServices();
             string base64 = (string)Reply(mev.GenerateQR("{\"data\":\"https://cnfr.qr.mev-web.ca?f=abc123\",\"height\":\"150\",\"width\":\"150\"}"))["QR"];
@@ -88,6 +88,7 @@ namespace Enterprise.Tests
                 Assert.Equal("https://cnfr.qr.mev-web.ca?f=abc123", new ZXing.BarcodeReader().Decode(image).Text);
             }
             Assert.Equal("Found empty contents", (string)Reply(mev.GenerateQR("{\"data\":\"\"}"))["ErrorMessage1"]);
+            Assert.NotNull((string)Reply(mev.GenerateQR("[\"https://cnfr.qr.mev-web.ca?f=abc123\"]"))["ErrorMessage1"]);
         }
 
         [Fact]

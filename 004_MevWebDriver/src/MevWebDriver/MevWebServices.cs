@@ -107,11 +107,10 @@ namespace MevWebDriver
         public string GenerateQR(string json)
         {
             var result = new JObject();
-            // Parsing happens outside the try, so malformed JSON throws to the caller instead of
-            // being reported as ErrorMessage1; a non-object root also throws on the cast.
-            var parsedJson = (JObject?)JsonConvert.DeserializeObject(json);
             try
             {
+                // Malformed JSON, or a root that is not an object, is reported as ErrorMessage1.
+                var parsedJson = (JObject?)JsonConvert.DeserializeObject(json);
                 // A JSON null input yields "{}" with no QR and no error key.
                 if (parsedJson is not null)
                 {
