@@ -53,7 +53,7 @@ namespace Enterprise.Tests
         public SeeMyAppsStandIn() : base("SeeMyApps",
             "T:ACT-BAL:pw-bal:TRM-BAL T:ACT-INIT:pw-init:TRM-INIT T:ACT-STATE:pw-state:TRM-STATE T:ACT-POS:pw-pos:TRM-POS T:ACT-GC:pw-gc:TRM-GC " +
             "C:7000000000000001:1500:0.01:0 C:7000000000000002:800:0.02:0 C:7000000000000003:300:0.01:0 C:7000000000000004:1000:0.01:0 C:7000000000000005:400:0.01:0 " +
-            "C:6000000000000001:0:0.01:50.00 C:6000000000000002:0:0.01:10.00 C:6000000000000003:0:0.01:20.00 C:6000000000000004:0:0.01:30.00")
+            "C:6000000000000001:0:0.01:50.00 C:6000000000000002:0:0.01:10.00 C:6000000000000003:0:0.01:20.00 C:6000000000000004:0:0.01:30.00 C:%B6000000000000005^MARTIN/MARY^3012?:0:0.01:15.00")
         { }
     }
 
@@ -181,7 +181,8 @@ namespace Enterprise.Tests
             var replies = Session(Gc(0),
                 "{\"TransactionType\": 49}",
                 "{\"TransactionType\": 34, \"NoCard\": \"6000000000000001\"}",
-                "{\"TransactionType\": 34, \"NoCard\": \"6999999999999999\"}");
+                "{\"TransactionType\": 34, \"NoCard\": \"6999999999999999\"}",
+                "{\"TransactionType\": 34, \"NoCard\": \"M%B6000000000000005^MARTIN/MARY^3012?\"}");
             Assert.Equal(1, (int)replies[0]["Result"]);
             Assert.Equal("SUCCÈS", (string)replies[0]["Message"]);
             Assert.Equal(1, (int)replies[1]["Result"]);
@@ -189,6 +190,8 @@ namespace Enterprise.Tests
             Assert.Contains("SOLDE CARTE-CADEAU: 50.00 $", Receipt(replies[1]));
             Assert.Equal(0, (int)replies[2]["Result"]);
             Assert.Equal("SEEMYAPPS\r\n\r\n\r\nCode d'erreur: 3001\r\n\r\nCarte introuvable\r\n\r\n", (string)replies[2]["Message"]);
+            // Swiped track data: only the leading card marker M is taken off.
+            Assert.Equal(1500, (int)replies[3]["Amount"]);
         }
 
         [Fact]

@@ -482,7 +482,10 @@ namespace ZenmeTec.SeeMyApps.Client
 			}
 
 			//FIX CRT_STORE_CARD_DATA_IN_WALLET, remove M from NOCARD
-			request.NoCard = request.NoCard.Replace("M", "");
+			if (0 == request.NoCard.IndexOf('M'))
+			{
+				request.NoCard = request.NoCard.Substring(1);
+			}
 
 			_responseXml.Reset();
 			try
