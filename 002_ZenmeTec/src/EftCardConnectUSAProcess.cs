@@ -86,7 +86,7 @@ namespace ZenmeTec
         /// <summary>
         /// This opens a terminal session and stores the returned session key in request.Token. It
         /// returns false with "CANNOT OPEN PORT" when there is no authorization, no reply, or an
-        /// empty key.
+        /// empty or missing key.
         /// </summary>
         public bool Connect(IVelbeTecRequest request, string message, out string messageRetour)
         {
